@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace CalraRen
+{
+    public partial class Calendar_DayAds : ContentPage
+    {
+    }
+}

@@ -1,0 +1,91 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Syncfusion.SfSchedule.XForms;
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace CalraRen
+{
+    public partial class MonthCellAppointmentTemplate : Frame
+    {
+        public MonthCellAppointmentTemplate()
+        {
+            InitializeComponent();
+        }
+
+        void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            Meeting appointment = e.Item as Meeting;
+            ListView vis = sender as ListView;
+
+            List<string> adlist = new List<string>();
+
+            // Every listing on that day goes to the day page, not only the tapped one.
+            foreach (object obj in vis.ItemsSource)
+            {
+                Meeting app = obj as Meeting;
+
+                Bug("Adding Item To Calendar Day View");
+                adlist.Add(app.AdID);
+            }
+
+            DateTime shortdate = appointment.From.Date;
+
+            // Clearing the selection lets the same row be tapped again.
+            vis.SelectedItem = null;
+
+            
+            Bug("Calendar Item Tapped: " + appointment.ToString());
+
+            Calendar_DayAds page = new Calendar_DayAds(adlist, shortdate);
+            Application.Current.MainPage.Navigation.PushAsync(page);
+        }
+
+        private void Bug(String msg)
+        {
+        }
+
+        void TapGestureRecognizer_Tapped(System.Object sender, System.EventArgs e)
+        {
+            try
+            {
+                StackLayout stack = sender as StackLayout;
+
+                List<string> adlist = new List<string>();
+
+                foreach (View obj in stack.Children)
+                {
+                    Bug("Adding Item To Calendar Day View");
+                    Bug("Calendar Item Tapped: " + obj.ClassId.ToString());
+
+                    // ClassId is bound to AdID, which must hold "id,date"; the part before the
+                    // comma is the listing id.
+                    adlist.Add(obj.ClassId.Split(',')[0]);
+                }
+
+                // The date is read from the first child only, so all children must share one day.
+                // An empty day or unparsable date throws here, and the catch leaves no page
+                // opened.
+                DateTime shortdate = DateTime.Parse(stack.Children[0].ClassId.Split(',')[1]);
+
+                Calendar_DayAds page = new Calendar_DayAds(adlist, shortdate);
+                Application.Current.MainPage.Navigation.PushAsync(page);
+            }
+            catch (Exception)
+            {
+                Bug("Calendar tap error");
+            }
+        }
+    }
+
+    public partial class MonthCellLeadTrailTemplate : Frame
+    {
+        public MonthCellLeadTrailTemplate()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using Plugin.Connectivity;
+using Rg.Plugins.Popup.Pages;
+using System;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Maps;
+using Xamarin.Forms.Xaml;
+using CalraRen.Services;
+using CalraRen.Utilities;
+
+namespace CalraRen.PopupPages
+{
+    public partial class SearchAdLocationPage : PopupPage
+    {
+        private async void tap_Tapped(object sender, EventArgs e)
+        {
+            try
+            {
+                this.searchText.Text = string.Empty;
+
+                // Clearing the text before parsing means the search box is emptied even when the
+                // saved coordinates are missing or malformed. In that case double.Parse throws,
+                // the catch swallows it, and the map stays where it is.
+                var lastLocation = new Location(double.Parse(Settings.LastPositionLatitude), double.Parse(Settings.LastPositionLongitude));
+                if (lastLocation != null)
+                {
+                    var googlePosition = new Position(lastLocation.Latitude, lastLocation.Longitude);
+
+                    var LastClickPin = new Pin
+                    {
+                        Type = PinType.Place,
+                        Position = googlePosition,
+                        Label = "",
+                        Address = "",
+                    };
+
+                    // Centres the map on the saved position with a 500 m radius around it.
+                    customMap.MoveToRegion(MapSpan.FromCenterAndRadius(googlePosition, Distance.FromMeters(500)));
+
+                }
+            }
+            catch (Exception ) { }
+        }
+
+        private async void close_Tapped(object sender, EventArgs e)
+        {
+            try
+            {
+                this.searchText.Text = string.Empty;
+                // false tells the awaiting caller that no location was chosen. This is skipped
+                // when no task is set. A second SetResult throws and is swallowed by the catch.
+                this._tcs?.SetResult(false);
+            }
+            catch (Exception ) { }
+        }
+    }
+}

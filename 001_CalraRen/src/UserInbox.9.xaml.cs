@@ -1,0 +1,231 @@
+using System;
+using FFImageLoading.Forms;
+using FFImageLoading.Transformations;
+using Newtonsoft.Json;
+using Plugin.Connectivity;
+using ServicesContracts;
+using Syncfusion.ListView.XForms;
+using Syncfusion.ListView.XForms.Control.Helpers;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Point = System.Drawing.Point;
+
+namespace CalraRen
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UserInbox : ContentPage
+    {
+        public DataTemplate LoadDataTemplate ()
+        {
+            // The factory runs once for every cell the list creates, so each row gets its own
+            // views, bindings and tap recognizer, and all bindings resolve against that row's
+            // item.
+            return new DataTemplate (() => {
+                var rowDefinition1 = new RowDefinition();
+                var rowDefinition2 = new RowDefinition();
+                var columnDefinition1 = new ColumnDefinition();
+                var rowDefinition3 = new RowDefinition();
+                var columnDefinition2 = new ColumnDefinition();
+                var columnDefinition3 = new ColumnDefinition();
+                var columnDefinition4 = new ColumnDefinition();
+                var rowDefinition4 = new RowDefinition();
+                var rowDefinition5 = new RowDefinition();
+                var rowDefinition6 = new RowDefinition();
+                var columnDefinition5 = new ColumnDefinition();
+                var columnDefinition6 = new ColumnDefinition();
+                var rowDefinition7 = new RowDefinition();
+                var rowDefinition8 = new RowDefinition();
+                var rowDefinition9 = new RowDefinition();
+                var columnDefinition7 = new ColumnDefinition();
+                var columnDefinition8 = new ColumnDefinition();
+                var SomethingGrid = new Grid { ColumnSpacing = 0, RowSpacing = 0 };
+                // The outer grid has an Auto row for the body and a fixed 1-unit row for the
+                // separator. When ShowUI is false the Auto row collapses and only the separator
+                // line remains.
+                rowDefinition1.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto");
+                SomethingGrid.RowDefinitions.Add(rowDefinition1);
+                rowDefinition2.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("1");
+                SomethingGrid.RowDefinitions.Add(rowDefinition2);
+                columnDefinition1.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
+                SomethingGrid.ColumnDefinitions.Add(columnDefinition1);
+                Grid bodyGrid = new Grid();
+                bodyGrid.SetValue(Grid.RowProperty, 0);
+                bodyGrid.SetValue(Grid.ColumnProperty, 0);
+                // The body row below is 100 tall, so with 5 units of padding above and below, its
+                // children get 90 units of height.
+                bodyGrid.Padding = new Thickness(0, 5, 0, 5);
+                var bindingBase1 = new Binding("ShowUI");
+                // ShowUI drives both this grid and the profile grid, so hiding the row also hides
+                // the picture.
+                bodyGrid.SetBinding(VisualElement.IsVisibleProperty, bindingBase1);
+                rowDefinition3.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("100");
+                bodyGrid.RowDefinitions.Add(rowDefinition3);
+                columnDefinition2.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("0");
+                bodyGrid.ColumnDefinitions.Add(columnDefinition2);
+                // The picture column is 100 wide. The frame's Padding of 2 on each side leaves a
+                // 96-wide area for the profile grid.
+                columnDefinition3.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("100");
+                bodyGrid.ColumnDefinitions.Add(columnDefinition3);
+                columnDefinition4.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
+                bodyGrid.ColumnDefinitions.Add(columnDefinition4);
+                var ReplyImage1 = new CachedImage {
+                    LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("black"),
+                    VerticalOptions = LayoutOptions.Start,
+                    WidthRequest = 30,
+                    Margin = new Thickness(15, 10, 0, 0),
+                    DownsampleToViewSize = true,
+                    HorizontalOptions = LayoutOptions.Fill
+                };
+                ReplyImage1.SetValue(Grid.RowProperty, 0);
+                ReplyImage1.SetValue(Grid.ColumnProperty, 0);
+                var bindingBase2 = new Binding("ShowReplyImage");
+                ReplyImage1.SetBinding(VisualElement.IsVisibleProperty, bindingBase2);
+                var bindingBase3 = new Binding("ReplyImage");
+                ReplyImage1.SetBinding(CachedImage.SourceProperty, bindingBase3);
+                bodyGrid.Children.Add(ReplyImage1);
+                var ProfileContentView = new Frame() { 
+                    BackgroundColor = Color.Transparent,
+                    BorderColor = Color.Transparent,
+                    IsVisible = true, 
+                    Padding = new Thickness(2)
+                };
+                ProfileContentView.SetValue(Grid.RowProperty, 0);
+                ProfileContentView.SetValue(Grid.ColumnProperty, 1);
+
+                var profileGrid = new Grid();
+                var bindingBase4 = new Binding("ShowUI");
+                profileGrid.SetBinding(VisualElement.IsVisibleProperty, bindingBase4);
+                // The profile grid has rows of 20, * and 30 and columns of * and 30. The badge
+                // sits in the bottom-left cell, and the image spans all six cells.
+                rowDefinition4.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("20");
+                profileGrid.RowDefinitions.Add(rowDefinition4);
+                rowDefinition5.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
+                profileGrid.RowDefinitions.Add(rowDefinition5);
+                rowDefinition6.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("30");
+                profileGrid.RowDefinitions.Add(rowDefinition6);
+                columnDefinition5.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
+                profileGrid.ColumnDefinitions.Add(columnDefinition5);
+                columnDefinition6.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("30");
+                profileGrid.ColumnDefinitions.Add(columnDefinition6);
+                var ProfileImage = new CachedImage {
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    Aspect = Aspect.AspectFill,
+                    BackgroundColor = Color.Transparent,
+                    LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("black"),
+                    DownsampleToViewSize = true,
+                    Source = new UriImageSource {
+                        CacheValidity = new TimeSpan(0),
+                        CachingEnabled = false,
+                    }
+                };
+                ProfileImage.SetValue(Grid.RowProperty, 0);
+                ProfileImage.SetValue(Grid.RowSpanProperty, 3);
+                ProfileImage.SetValue(Grid.ColumnProperty, 0);
+                ProfileImage.SetValue(Grid.ColumnSpanProperty, 2);
+                // The binding is set on the UriImageSource rather than on the image, so AdImage
+                // feeds the Uri of the source object itself.
+                var bindingBase5 = new Binding("AdImage");
+                ((UriImageSource)ProfileImage.Source).SetBinding(UriImageSource.UriProperty, bindingBase5);
+                // MessageID is stored in ClassId so the tap handler can tell from the sender which
+                // row was tapped.
+                var bindingBase6 = new Binding("MessageID");
+                ProfileImage.SetBinding(Grid.ClassIdProperty, bindingBase6);
+                var MsgListView_Ad_Clicked = new TapGestureRecognizer();
+                MsgListView_Ad_Clicked.NumberOfTapsRequired = 1;
+                // The recognizer is created per cell, and only this image, not the whole row,
+                // raises the ad or profile tap.
+                MsgListView_Ad_Clicked.Tapped += MsgListView_UserAd_Clicked;
+                ProfileImage.GestureRecognizers.Add(MsgListView_Ad_Clicked);
+                
+
+                profileGrid.Children.Add(ProfileImage);
+                // InputTransparent lets taps on this overlaid badge reach the ProfileImage beneath
+                // it, which shares the same cells.
+                Xamarin.Forms.Image trashIcon = new Xamarin.Forms.Image {
+                    InputTransparent = true,
+                    HorizontalOptions = LayoutOptions.Start,
+                    VerticalOptions = LayoutOptions.End,
+                    Margin = new Thickness(0, 0, 0, 0)
+                };
+                trashIcon.SetValue(Grid.RowProperty, 2);
+                trashIcon.SetValue(Grid.ColumnProperty, 0);
+                // Because the source comes from M4MBadge, the badge is blank whenever that
+                // property is null.
+                var bindingBase7 = new Binding("M4MBadge");
+                trashIcon.SetBinding(Xamarin.Forms.Image.SourceProperty, bindingBase7);
+                profileGrid.Children.Add(trashIcon);
+                ProfileContentView.Content = profileGrid;
+                
+                bodyGrid.Children.Add(ProfileContentView);
+                
+
+                Grid propNamesAndValues = new Grid { ColumnSpacing = 0, 
+                    IsVisible = true, RowSpacing = 0,
+                };
+                propNamesAndValues.SetValue(Grid.RowProperty, 0);
+                propNamesAndValues.SetValue(Grid.ColumnProperty, 2);
+                rowDefinition7.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
+                propNamesAndValues.RowDefinitions.Add(rowDefinition7);
+                // Rows of *, 3* and * split the 90 units of available height as 18, 54 and 18,
+                // which gives the description most of the space.
+                rowDefinition8.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("3*");
+                propNamesAndValues.RowDefinitions.Add(rowDefinition8);
+                rowDefinition9.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
+                propNamesAndValues.RowDefinitions.Add(rowDefinition9);
+                columnDefinition7.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
+                propNamesAndValues.ColumnDefinitions.Add(columnDefinition7);
+                // The 50-wide right column holds the checkmark, and the text takes the rest of the
+                // width.
+                columnDefinition8.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("50");
+                propNamesAndValues.ColumnDefinitions.Add(columnDefinition8);
+                var Headline = new Label { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, FontSize = 14, TextColor = Color.White, FontFamily = "SF-UI-Text-Regular", IsVisible = true };
+                Headline.SetValue(Grid.RowProperty, 0);
+                Headline.SetValue(Grid.ColumnProperty, 0);
+                var bindingBase8 = new Binding("Headline");
+                Headline.SetBinding(Label.TextProperty, bindingBase8);
+                propNamesAndValues.Children.Add(Headline);
+                // Html text is shown up to three lines, with the tail cut off, so long messages
+                // never grow the fixed 100-high row.
+                var Description = new Label { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation, TextColor = Color.White, TextType = TextType.Html, MaxLines = 3, FontSize = 14, FontFamily = "SF-UI-Text-Regular", VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Start") };
+                Description.SetValue(Grid.RowProperty, 1);
+                Description.SetValue(Grid.ColumnProperty, 0);
+                var bindingBase9 = new Binding("Description");
+                Description.SetBinding(Label.TextProperty, bindingBase9);
+                propNamesAndValues.Children.Add(Description);
+                // The source is fixed to the "off" image with no binding, so any checked state has
+                // to be applied to this view from elsewhere.
+                Xamarin.Forms.Image showTrashImage = new Xamarin.Forms.Image {
+                    VerticalOptions = LayoutOptions.Fill,
+                    HorizontalOptions = LayoutOptions.End,
+                    Margin = new Thickness(5, 0, 5, 0),
+                    Source = (ImageSource)new Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString("trash_checkmark_off"),
+                    IsVisible = true
+                };
+                showTrashImage.SetValue(Grid.RowProperty, 0);
+                // It spans all three rows so it can be centred over the full text height.
+                showTrashImage.SetValue(Grid.RowSpanProperty, 3);
+                showTrashImage.SetValue(Grid.ColumnProperty, 1);
+                propNamesAndValues.Children.Add(showTrashImage);
+
+                bodyGrid.Children.Add(propNamesAndValues);
+                
+                SomethingGrid.Children.Add(bodyGrid);
+                // HeightRequest 1 matches the 1-unit separator row, and Fill stretches the line
+                // across the whole width of the cell.
+                var separatorBoxView = new BoxView {
+                    Color = Color.Gray,
+                    HeightRequest = 1,
+                    BackgroundColor = Color.Gray,
+                    HorizontalOptions = LayoutOptions.Fill
+                };
+                separatorBoxView.SetValue(Grid.RowProperty, 1);
+                separatorBoxView.SetValue(Grid.ColumnProperty, 0);
+                SomethingGrid.Children.Add(separatorBoxView);
+
+                return new ViewCell { View = SomethingGrid };
+            });
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using FFImageLoading.Forms;
+using FFImageLoading.Transformations;
+using Plugin.InputKit.Shared.Controls;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using CalraRen.Core.APIAdapter;
+using CalraRen.Helpers;
+using CalraRen.TopTabbed_View;
+
+namespace CalraRen.View
+{
+    public partial class UserInboxMessage_iOS : ContentPage
+    {
+        private bool evr ()
+        {
+            // When willCheck is false, the block check is skipped for this tick.
+            if ( willCheck ) 
+            {
+                CheckIfBlocked();
+            }
+            // Returning true keeps a Device.StartTimer-style repetition running, so this callback
+            // never stops itself.
+            return true;
+        }
+    }
+}
