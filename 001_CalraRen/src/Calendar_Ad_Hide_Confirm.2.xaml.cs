@@ -10,7 +10,6 @@ using CalraRen.Code;
 
 namespace CalraRen
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Calendar_Ad_Hide_Confirm : ContentPage
 	{
 		/// <summary>

@@ -268,7 +268,7 @@ namespace CalraRen
         }
         private void UserInbox_Tapped(object sender, EventArgs e)
         {
-            Application.Current.MainPage.Navigation.PushAsync(new View.UserInbox());
+            Application.Current.MainPage.Navigation.PushAsync(new UserInbox());
         }
         private void LookingLogo_Tapped(object sender, EventArgs e)
         {

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CalraRen
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Calendar_DayAds : ContentPage
     {
         /// <summary>

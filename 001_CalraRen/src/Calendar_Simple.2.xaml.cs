@@ -434,7 +434,7 @@ namespace CalraRen
         /// 1, since a span of 1 is already the default, so unchanged spans stay at their default
         /// value.
         /// </summary>
-        private static void Place(View view, int row, int column, int rowSpan = 1, int columnSpan = 1)
+        private static void Place(Xamarin.Forms.View view, int row, int column, int rowSpan = 1, int columnSpan = 1)
         {
             Grid.SetRow(view, row);
             Grid.SetColumn(view, column);

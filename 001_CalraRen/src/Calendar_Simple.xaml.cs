@@ -76,7 +76,7 @@ namespace CalraRen
 					new ColumnDefinition { Width = GridLength.Star }
 				}
 			};
-			mainGrid.SetBinding(View.MarginProperty, Scaled("thickness=0,0,0,0|0,0,0,0"));
+			mainGrid.SetBinding(Xamarin.Forms.View.MarginProperty, Scaled("thickness=0,0,0,0|0,0,0,0"));
 			#endregion
 
 			#region Top navigation bar
@@ -362,7 +362,7 @@ namespace CalraRen
 					Source = source,
 					VerticalOptions = LayoutOptions.Fill
 				};
-				image.SetBinding(View.MarginProperty, Scaled(marginParameter));
+				image.SetBinding(Xamarin.Forms.View.MarginProperty, Scaled(marginParameter));
 				return image;
 			}
 

@@ -90,58 +90,6 @@ namespace CalraRen
                 ShowLoading(false);
             }
         }
-        public async Task MarkReadUserMessagesAsync(string aid, string uid)
-        {
-            ShowLoading(true);
-            string queryName = "searchmessage";
-            string getCallResponse = "";
-            string url = "qr=" + queryName;
-            Bug(queryName + " Query: " + url);
-
-            JObject parameters = new JObject();
-            parameters.Add("encAdvertGUID", aid);
-            parameters.Add("encUserGUID", Settings.UserGuid);
-            parameters.Add("encUserGUID2", uid);
-            Bug(queryName + " Query Json: " + parameters.ToString());
-            try
-            {
-                getCallResponse = await ServerGetAsync(url, parameters);
-            }
-            catch (Exception e)
-            {
-                Bug("Mark Messages As Read Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                MarkReadUserMessagesAsync(aid, uid);
-                return;
-            }
-            try
-            {
-                object a = JsonConvert.DeserializeObject<GetUserMsgJson>(getCallResponse);
-                GetUserMsgJson Response = (GetUserMsgJson)a;
-                string status = Response.Status;
-                string procname = Response.ProcName;
-                Bug("Server Response: " + status);
-                Bug("Server Response: " + procname);
-                if (status == "ACK")
-                {
-                    Bug(queryName + " Success");
-
-                }
-                else
-                {
-                    Bug(queryName + " Did Not Return ACK");
-                    await DisplayAlert("Error", "There was an error marking this reply as read", "OK");
-                    ShowLoading(false);
-                    Application.Current.MainPage.Navigation.PopAsync();
-                }
-            }
-            catch (Exception toke)
-            {
-                await DisplayAlert("Error", "There was an error marking this reply as read", "OK");
-                ShowLoading(false);
-                Application.Current.MainPage.Navigation.PopAsync();
-            }
-        }
         public async Task LoginUserAsync(string Email, string Pass)
         {
 

@@ -755,20 +755,6 @@ namespace CalraRen
             }
         }
 
-        private void ListView_SwipeStarted(object sender, Syncfusion.ListView.XForms.SwipeStartedEventArgs e)
-        {
-            Bug(DateTime.UtcNow.ToString());
-            // The user of the swiped row is remembered for the swipe actions.
-            InboxAdMessages x = (InboxAdMessages)e.ItemData;
-            swipe_userID = x.UserID;
-
-            // In inbox mode only rows for a user can be swiped. Swipes on ad and other rows are
-            // cancelled.
-            if (!x.IsUser && InboxMode)
-                e.Cancel = true;
-
-        }
-
         async void MsgListView_Clicked(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
 

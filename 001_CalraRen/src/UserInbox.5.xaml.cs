@@ -15,7 +15,6 @@ using Syncfusion.SfPullToRefresh.XForms;
 
 namespace CalraRen
 {
-    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class UserInbox : ContentPage
     {
         /// <summary>

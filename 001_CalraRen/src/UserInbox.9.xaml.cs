@@ -13,7 +13,6 @@ using Point = System.Drawing.Point;
 
 namespace CalraRen
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserInbox : ContentPage
     {
         public DataTemplate LoadDataTemplate ()

@@ -818,7 +818,7 @@ namespace CalraRen
                 {
                     // The inbox icon is updated from the last unread entry found. Any failure here
                     // is ignored, so reading the conversation does not depend on the inbox page.
-                    View.UserInbox.ReadMessageIcon(this, InboxAdMsg);
+                    UserInbox.ReadMessageIcon(this, InboxAdMsg);
                 }
             }
             catch (Exception)

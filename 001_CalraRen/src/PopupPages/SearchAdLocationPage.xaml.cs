@@ -53,7 +53,7 @@ namespace CalraRen.PopupPages
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
-            MapOverlayFrameLayout.SetBinding(View.MarginProperty, ScaleBinding(scaleHelper, "thickness=0,0,0,0|0,0,0,0"));
+            MapOverlayFrameLayout.SetBinding(Xamarin.Forms.View.MarginProperty, ScaleBinding(scaleHelper, "thickness=0,0,0,0|0,0,0,0"));
 
             var overlayMargin = new OnPlatform<Thickness>();
             overlayMargin.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = new Thickness(0, 0, 0, 0) });
@@ -205,7 +205,7 @@ namespace CalraRen.PopupPages
             };
             tutMapImageLogo.SetBinding(VisualElement.WidthRequestProperty, ScaleBinding(scaleHelper, "width=200|200"));
             tutMapImageLogo.SetBinding(VisualElement.HeightRequestProperty, ScaleBinding(scaleHelper, "height=35"));
-            tutMapImageLogo.SetBinding(View.MarginProperty, ScaleBinding(scaleHelper, "thickness=40,60,0,0|38,60,0,10"));
+            tutMapImageLogo.SetBinding(Xamarin.Forms.View.MarginProperty, ScaleBinding(scaleHelper, "thickness=40,60,0,0|38,60,0,10"));
             mapGrid.Children.Add(tutMapImageLogo);
 
             tutMapImage = new Image
@@ -219,7 +219,7 @@ namespace CalraRen.PopupPages
             mapGrid.Children.Add(tutMapImage, 0, 0);
 
             checkBoxStack = new StackLayout { VerticalOptions = LayoutOptions.End };
-            checkBoxStack.SetBinding(View.MarginProperty, ScaleBinding(scaleHelper, "thickness=0,0,0,20|0,0,0,20"));
+            checkBoxStack.SetBinding(Xamarin.Forms.View.MarginProperty, ScaleBinding(scaleHelper, "thickness=0,0,0,20|0,0,0,20"));
 
             tutMapLabel = new Image
             {
@@ -228,7 +228,7 @@ namespace CalraRen.PopupPages
             };
             tutMapLabel.SetBinding(VisualElement.WidthRequestProperty, ScaleBinding(scaleHelper, "width=200|220"));
             tutMapLabel.SetBinding(VisualElement.HeightRequestProperty, ScaleBinding(scaleHelper, "height=100|100"));
-            tutMapLabel.SetBinding(View.MarginProperty, ScaleBinding(scaleHelper, "thickness=35,0,0,0|35,0,0,-10"));
+            tutMapLabel.SetBinding(Xamarin.Forms.View.MarginProperty, ScaleBinding(scaleHelper, "thickness=35,0,0,0|35,0,0,-10"));
             checkBoxStack.Children.Add(tutMapLabel);
 
             var checkBoxRow = new StackLayout { Orientation = StackOrientation.Horizontal };
@@ -241,7 +241,7 @@ namespace CalraRen.PopupPages
             };
             TutCheckBox.SetBinding(VisualElement.WidthRequestProperty, ScaleBinding(scaleHelper, "width=20|20"));
             TutCheckBox.SetBinding(VisualElement.HeightRequestProperty, ScaleBinding(scaleHelper, "height=20|20"));
-            TutCheckBox.SetBinding(View.MarginProperty, ScaleBinding(scaleHelper, "thickness=35,0,0,0|35,0,0,0"));
+            TutCheckBox.SetBinding(Xamarin.Forms.View.MarginProperty, ScaleBinding(scaleHelper, "thickness=35,0,0,0|35,0,0,0"));
             var checkBoxTap = new TapGestureRecognizer();
             checkBoxTap.Tapped += Checkbox_Tapped;
             checkBoxTap.NumberOfTapsRequired = 1;

@@ -8,7 +8,7 @@ using Syncfusion.ListView.XForms.Control;
 using FFImageLoading.Forms;
 using Syncfusion.SfImageEditor.XForms;
 
-namespace CalraRen.View
+namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {

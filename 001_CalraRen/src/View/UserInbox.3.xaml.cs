@@ -2,11 +2,11 @@ using System;
 using Xamarin.Forms;
 using CalraRen.Helper;
 
-namespace CalraRen.View
+namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {
-        internal object LoadDataTemplate()
+        internal object LoadNoRepliesDataTemplate()
         {
             DataTemplate dataTemplate = new DataTemplate(() =>
             {
@@ -48,7 +48,7 @@ namespace CalraRen.View
                 };
                 // Margin goes through the converter too, so every thickness is scaled, even an
                 // all-zero one.
-                lbl_noReplies.SetBinding(View.MarginProperty, new Binding(".", converter: scaleHelper, converterParameter: "thickness=0,0,0,0"));
+                lbl_noReplies.SetBinding(Xamarin.Forms.View.MarginProperty, new Binding(".", converter: scaleHelper, converterParameter: "thickness=0,0,0,0"));
 
                 var bxv_separator = new BoxView
                 {
@@ -57,7 +57,7 @@ namespace CalraRen.View
                 };
                 bxv_separator.SetBinding(VisualElement.HeightRequestProperty, new Binding(".", converter: scaleHelper, converterParameter: "height=1"));
                 // The negative left margin lets the line start slightly past the cell's left edge.
-                bxv_separator.SetBinding(View.MarginProperty, new Binding(".", converter: scaleHelper, converterParameter: "thickness=-2,0,0,0"));
+                bxv_separator.SetBinding(Xamarin.Forms.View.MarginProperty, new Binding(".", converter: scaleHelper, converterParameter: "thickness=-2,0,0,0"));
 
                 // A single-cell grid stacks both children in one place, so the label and the
                 // separator overlap.

@@ -8,103 +8,10 @@ using CalraRen.Helper;
 using CalraRen.Helper.LVDataTemplates;
 using CalraRen.Model;
 using static MarcTron.Plugin.Controls.AdSize;
-namespace CalraRen.View
+namespace CalraRen
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserInbox : ContentPage
     {
-        #region Variables
-        MyInboxModel myInboxModel = new MyInboxModel();
-        #endregion
-        #region constructor
-        public UserInbox()
-        {
-            InitializeComponent();
-            this.adBannerView.IsTest = true;
-            this.adBannerView.AdSize = SMART_BANNER;
-            // The banner shows only when the remove-ads purchase is absent and ads are enabled
-            // app-wide; either condition alone hides it.
-            this.adBannerView.IsVisible = !App.PurchasedProductDict.ContainsKey(Constants.ADS_REMOVED_KEY) && App.isAdDisplay;
-        }
-        #endregion
-        #region Methods
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            var itemList = App.setInboxMessageCount();
-            // The marshalled block awaits the inbox call before it rebinds the profile source and
-            // follows a pending notification, so the detail view opens only after the inbox has
-            // loaded.
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                // With no network or an empty count list, the fetch is skipped, but the profile
-                // source is still rebuilt from the cached basic details.
-                if (Constants.IsNetworkStatus() && itemList.Count > 0)
-                {
-                    LoadingIndicator.IsVisible = true;
-                    await myInboxModel.CallMyInbox(itemList);
-                    LoadingIndicator.IsVisible = false;
-                }
-                // A new view model is assigned on every appearance, so the header always reflects
-                // the latest basic details.
-                appData.ItemSource = new ProfileCollectionViewModel(Constants.USER_BASIC_DETAIL);
-                // The flag is cleared before navigating so that coming back to this page does not
-                // open the detail view again.
-                if (App.IsFromNotification)
-                {
-                    App.IsFromNotification = false;
-                    await Shell.Current.GoToAsync($"{ViewNames.DetailInboxView}");
-                }
-            });
-        }
-
-        #endregion
-        #region Events
-        private async void Image_Tapped(object sender, TappedEventArgs e)
-        {
-            if (Constants.IsNetworkStatus())
-            {
-                var image = ((Image)sender);
-                // Navigation runs only when the tapped image is bound to a profile, and it passes
-                // that profile's id to the gallery.
-                if(image.BindingContext is ProfileCollectionViewModel contextModel)
-                await Shell.Current.GoToAsync($"{ViewNames.GallaryView}?EntityID={contextModel.Id}");
-            }
-        }
-        private async void ProfileImage_Tapped(object sender, TappedEventArgs e)
-        {
-            if (Constants.IsNetworkStatus())
-            {
-                var image = ((Image)sender);
-                if (image.BindingContext is ProfileCollectionViewModel contextModel)
-                    await Shell.Current.GoToAsync($"{ViewNames.UserProfileView}?{nameof(UserProfile.ItemId)}={contextModel.Id}");
-            }
-        }
-
-        private async void OnMessageTapped(object sender, TappedEventArgs e)
-        {
-            if(sender is Grid grid && grid.BindingContext is InboxItemsViewModel inboxItems)
-            {
-                await Shell.Current.GoToAsync($"{ViewNames.DetailInboxView}?IsFavorite={inboxItems}");
-                InboxItems = inboxItems;
-            }
-        }
-
-        private async void ToDeleteUserMessage(object sender, EventArgs e)
-        {
-            var button = ((Button)sender);
-            // Deletion needs a connection and a row bound to an inbox item; otherwise the tap does
-            // nothing.
-            if (Constants.IsNetworkStatus() && button.BindingContext is InboxItemsViewModel itemModel)
-            {
-                // Marks the data as changed before the delete call starts.
-                App.IsChangedLoaded = true;
-                Constants.TapVibrate();
-                if (itemModel != null)
-                    await CallDeleteUserMessage(itemModel);
-            }
-        }
-        #endregion
         #region Templates
         /// <summary>
         /// Builds the list header in code: a centered two-color label over a thin gray separator,

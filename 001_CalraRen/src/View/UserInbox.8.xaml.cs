@@ -12,7 +12,7 @@ using CalraRen.Resources.StaticStrings;
 using CalraRen.View.Directory_ad_pages.AdvertisementPage.Direction;
 using CalraRen.ViewModel;
 
-namespace CalraRen.View
+namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {

@@ -22,7 +22,7 @@ using CalraRen.PopupPages;
 using FFImageLoading.Forms;
 using System.ComponentModel;
 
-namespace CalraRen.View
+namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {
@@ -91,55 +91,6 @@ namespace CalraRen.View
             {
                 isClicked = false;
                 ShowLoading(false);
-            }
-
-        }
-
-        public async Task ShowMoreRepliesAsync(string AdID, bool SetOn)
-        {
-            string server_querye = "";
-            string _body = APIs.SET_MORE_REPLIES + "&aid=" + AdID + "&set=" + SetOn.ToString();
-
-            JObject oJsonObject = new JObject();
-            oJsonObject.Add("encUserGUID", Settings.UserGuid);
-
-            Bug("Query Json: " + oJsonObject.ToString());
-            Bug("Query: " + _body);
-
-            try
-            {
-                server_querye = await ServerPostAsync(_body, oJsonObject);
-            }
-            catch (Exception e)
-            {
-                Bug("Create User Failed, Retrying: " + e.ToString());
-                ShowMoreRepliesAsync(AdID, SetOn);
-                return;
-            }
-
-            Bug("Response: " + server_querye);
-            try
-            {
-                GetMessageResponse jsonResponse = JsonConvert.DeserializeObject<GetMessageResponse>(server_querye);
-                string statusResponse = jsonResponse.Status;
-                string procName = jsonResponse.ProcName;
-
-                Bug("Server Response: " + statusResponse);
-                Bug("Server Response: " + procName);
-
-                if (statusResponse == "ACK")
-                {
-                    Bug("Success");
-                }
-                else
-                {
-                    Bug("Did Not Return ACK");
-                }
-
-            }
-            catch (Exception)
-            {
-                Bug("Did Not Return ACK");
             }
 
         }

@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace CalraRen
-{
-    public partial class UserInboxMessage : ContentPage
-    {
-    }
-}
