@@ -662,7 +662,7 @@ namespace CalraRen
                                 if (Current.MainPage.Navigation.NavigationStack.Count > 0)
                                 {
                                     UserInbox inboxPage = new UserInbox();
-                                    UserInboxMessage_iOS userInboxMessage_IOS = new UserInboxMessage_iOS(info, false);
+                                    UserInboxMessage userInboxMessage_IOS = new UserInboxMessage(info, false);
                                     await Current.MainPage.Navigation.PushAsync(userInboxMessage_IOS);
 
                                     // The pages below are inserted only after the target page has

@@ -512,7 +512,7 @@ namespace CalraRen
                                 UserInbox inboxPage = new UserInbox();
 
                                 UserInboxMessage AndroidMsgPage = new UserInboxMessage(Constants.PushNotifInfo, false);
-                                UserInboxMessage_iOS IOSMsgPage = new UserInboxMessage_iOS(Constants.PushNotifInfo, false);
+                                UserInboxMessage IOSMsgPage = AndroidMsgPage;
 
                                 ////Goto the inbox, then goto convo that just came in.
                                 if (Device.RuntimePlatform == "Android")

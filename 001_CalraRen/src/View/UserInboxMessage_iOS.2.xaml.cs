@@ -8,9 +8,9 @@ using CalraRen.Core.APIAdapter;
 using CalraRen.Helpers;
 using CalraRen.TopTabbed_View;
 
-namespace CalraRen.View
+namespace CalraRen
 {
-    public partial class UserInboxMessage_iOS : ContentPage
+    public partial class UserInboxMessage : ContentPage
     {
         private bool evr ()
         {

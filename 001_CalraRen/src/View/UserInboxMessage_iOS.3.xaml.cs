@@ -3,8 +3,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using FormsView = Xamarin.Forms.View;
 
-namespace CalraRen.View {
-    public partial class UserInboxMessage_iOS : ContentPage {
+namespace CalraRen {
+    public partial class UserInboxMessage : ContentPage {
 
         private sealed partial class abx {
 

@@ -24,12 +24,12 @@ using Console = System.Console;
 /// <summary>
 /// Public UserInboxMessage Class Codebehind
 /// </summary>
-namespace CalraRen.View
+namespace CalraRen
 {
   /// <summary>
   /// Default Class
   /// </summary>
-  public partial class UserInboxMessage_iOS : ContentPage
+  public partial class UserInboxMessage : ContentPage
   {
     #region Get Checks
     public async Task SendUserMessagesAsync(string msgBody)
