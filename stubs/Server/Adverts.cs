@@ -131,7 +131,7 @@ namespace CalraRen.Server
                 .Where(a => db.UserById(a.OwnerId) is UserRec o && !db.IsBanned(o))
                 .Where(a => Store.Km(lat, lng, a.Lat, a.Lng) <= radius)
                 .Where(a => (from == null && to == null) || (a.MeetTime != null && a.MeetTime >= (from ?? DateTime.MinValue) && a.MeetTime <= (to ?? DateTime.MaxValue)))
-                .Where(a => category == "" || Norm(a.Category) == category)
+                .Where(a => category == "" || category == "all" || Norm(a.Category) == category)
                 .Where(a => string.IsNullOrEmpty(host) || a.Host == Store.Bool(host))
                 .Where(a => string.IsNullOrEmpty(word) || a.Headline.Contains(word, StringComparison.OrdinalIgnoreCase) || a.Description.Contains(word, StringComparison.OrdinalIgnoreCase));
             string sort = P("SortBy");

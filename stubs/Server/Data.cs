@@ -137,7 +137,11 @@ namespace CalraRen.Server
 
         public UserRec UserById(string id) => Users.FirstOrDefault(u => u.Id == id);
 
-        public UserRec UserByEmail(string email) => Users.FirstOrDefault(u => string.Equals(u.Email, email?.Trim(), StringComparison.OrdinalIgnoreCase));
+        public UserRec UserByEmail(string email)
+        {
+            email = email?.Trim();
+            return Users.FirstOrDefault(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase) || string.Equals(u.Email, email?.Replace(' ', '+'), StringComparison.OrdinalIgnoreCase));
+        }
 
         public AdRec AdById(string id) => Ads.FirstOrDefault(a => a.Id == id);
 

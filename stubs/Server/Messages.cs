@@ -119,7 +119,7 @@ namespace CalraRen.Server
                 return Ok(new { Version = db.Version, HasMore = false, Adverts = new[] { AdvertJson(ad, t == null ? new ThreadRec[0] : new[] { t }) } });
             }
             var owned = db.Ads.Where(a => a.OwnerId == me.Id && !a.Deleted).Select(a => (Ad: a, Threads: db.Threads.Where(t => t.AdId == a.Id).ToList()));
-            var replied = db.Threads.Where(t => t.ReplierId == me.Id).Select(t => (Ad: db.AdById(t.AdId), Threads: new List<ThreadRec> { t })).Where(x => x.Ad != null && !x.Ad.Deleted);
+            var replied = db.Threads.Where(t => t.ReplierId == me.Id).Select(t => (Ad: db.AdById(t.AdId), Threads: new List<ThreadRec> { t })).Where(x => x.Ad != null && !x.Ad.Deleted && db.Visible(me, x.Threads[0]).Any());
             var all = owned.Concat(replied).OrderByDescending(x => x.Threads.Select(t => t.Last).DefaultIfEmpty(x.Ad.EntryDate).Max()).ToList();
             int page = Math.Max(1, (int)Store.Num(P("PageNo")));
             int per = Has("PerPage") ? Math.Max(1, (int)Store.Num(P("PerPage"))) : int.MaxValue;

@@ -31,6 +31,7 @@ namespace CalraRen.Server
                 }
             });
             app.MapGet("/staticmap", () => Results.Bytes(BlankPng, "image/png"));
+            app.MapGet("/maps/api/staticmap", () => Results.Bytes(BlankPng, "image/png"));
             app.Map("/appserver", async (HttpContext ctx) =>
             {
                 var call = new Call(store, ctx);
@@ -343,7 +344,11 @@ namespace CalraRen.Server
 
         JsonObject GetUser()
         {
-            var u = db.UserById(P("uid")) ?? me;
+            var u = string.IsNullOrEmpty(P("uid")) ? me : db.UserById(P("uid"));
+            if (u == null)
+            {
+                return Err("BADUSER");
+            }
             var r = Ok(Profile(u));
             r.Remove("Email");
             if (u == me)
