@@ -20,18 +20,6 @@ namespace CalraRen.Renderers
         }
     }
 
-    public class CustomAdMap : Map
-    {
-        /// <summary>
-        /// Plain properties, not bindable: both start null and raise no change notice, so replacing
-        /// them later is not signalled.
-        /// </summary>
-        public List<CustomPinUnMove> CustomPins { get; set; }
-        public CustomCircleStatic Circle { get; set; }
-        public CustomAdMap()
-        { }
-    }
-
     public class CustomEntry : Entry
     {
         public CustomEntry()
@@ -56,5 +44,20 @@ namespace CalraRen.Renderers
         public SelectableLabel()
         {
         }
+    }
+}
+
+namespace CalraRen
+{
+    public class CustomMapUnMove : Map
+    {
+        /// <summary>
+        /// Plain properties, not bindable: both start null and raise no change notice, so replacing
+        /// them later is not signalled.
+        /// </summary>
+        public List<CustomPinUnMove> CustomPins { get; set; }
+        public CustomCircleStatic Circle { get; set; }
+        public CustomMapUnMove()
+        { }
     }
 }

@@ -1,0 +1,7 @@
+namespace CalraRen.DependencyServices
+{
+    public interface IToast
+    {
+        void Show(string message);
+    }
+}

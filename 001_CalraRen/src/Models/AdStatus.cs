@@ -1,0 +1,10 @@
+namespace CalraRen.Models
+{
+    public enum AdStatus
+    {
+        Active,
+        Hidden,
+        Expired,
+        Flagged
+    }
+}

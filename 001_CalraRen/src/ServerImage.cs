@@ -1,0 +1,7 @@
+namespace CalraRen
+{
+    public class ServerImage
+    {
+        public string Url { get; set; }
+    }
+}
