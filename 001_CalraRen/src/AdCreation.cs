@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace CalraRen
+{
+    public class AdCreation : ContentPage
+    {
+        public AdCreation()
+        {
+        }
+    }
+}
