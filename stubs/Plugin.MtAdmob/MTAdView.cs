@@ -1,0 +1,25 @@
+// Stand-in for MarcTron's AdMob banner: ads are a service not rebuilt here, so the banner takes its settings and never loads an ad.
+using System;
+using Xamarin.Forms;
+
+namespace MarcTron.Plugin.Controls
+{
+    public enum AdSize
+    {
+        Banner,
+        SMART_BANNER
+    }
+
+    public class MTAdView : View
+    {
+        public string AdsId { get; set; }
+
+        public bool IsTest { get; set; }
+
+        public AdSize AdSize { get; set; }
+
+        public event EventHandler AdsLoaded;
+
+        public event EventHandler AdsFailedToLoad;
+    }
+}

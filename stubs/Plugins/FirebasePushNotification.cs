@@ -1,0 +1,120 @@
+// Stand-in for Plugin.FirebasePushNotification: no push service; the phone stand-in hands in tokens and notifications, which raise the plugin's events.
+using System;
+using System.Collections.Generic;
+using Plugin.FirebasePushNotification.Abstractions;
+
+namespace Plugin.FirebasePushNotification.Abstractions
+{
+    public class FirebasePushNotificationTokenEventArgs : EventArgs
+    {
+        public FirebasePushNotificationTokenEventArgs(string token)
+        {
+            Token = token;
+        }
+
+        public string Token { get; }
+    }
+
+    public class FirebasePushNotificationDataEventArgs : EventArgs
+    {
+        public FirebasePushNotificationDataEventArgs(IDictionary<string, object> data)
+        {
+            Data = data;
+        }
+
+        public IDictionary<string, object> Data { get; }
+    }
+
+    public class FirebasePushNotificationResponseEventArgs : EventArgs
+    {
+        public FirebasePushNotificationResponseEventArgs(IDictionary<string, object> data, string identifier = "")
+        {
+            Data = data;
+            Identifier = identifier;
+        }
+
+        public IDictionary<string, object> Data { get; }
+
+        public string Identifier { get; }
+    }
+}
+
+namespace Plugin.FirebasePushNotification
+{
+    public delegate void FirebasePushNotificationTokenEventHandler(object source, FirebasePushNotificationTokenEventArgs e);
+
+    public delegate void FirebasePushNotificationDataEventHandler(object source, FirebasePushNotificationDataEventArgs e);
+
+    public delegate void FirebasePushNotificationResponseEventHandler(object source, FirebasePushNotificationResponseEventArgs e);
+
+    public static class CrossFirebasePushNotification
+    {
+        public static PushNotificationImplementation Current { get; } = new PushNotificationImplementation();
+    }
+
+    public class PushNotificationImplementation
+    {
+        readonly HashSet<string> topics = new HashSet<string>();
+
+        public string Token { get; private set; } = string.Empty;
+
+        public string[] SubscribedTopics
+        {
+            get
+            {
+                lock (topics)
+                {
+                    var copy = new string[topics.Count];
+                    topics.CopyTo(copy);
+                    return copy;
+                }
+            }
+        }
+
+        public event FirebasePushNotificationTokenEventHandler OnTokenRefresh;
+
+        public event FirebasePushNotificationDataEventHandler OnNotificationReceived;
+
+        public event FirebasePushNotificationResponseEventHandler OnNotificationOpened;
+
+        public event FirebasePushNotificationResponseEventHandler OnNotificationAction;
+
+        public event FirebasePushNotificationDataEventHandler OnNotificationDeleted;
+
+        public void RegisterForPushNotifications()
+        {
+        }
+
+        public void Subscribe(string topic)
+        {
+            lock (topics)
+            {
+                topics.Add(topic);
+            }
+        }
+
+        public void Unsubscribe(string topic)
+        {
+            lock (topics)
+            {
+                topics.Remove(topic);
+            }
+        }
+
+        public void RefreshToken(string token)
+        {
+            Token = token;
+            OnTokenRefresh?.Invoke(this, new FirebasePushNotificationTokenEventArgs(token));
+        }
+
+        public void ReceiveNotification(IDictionary<string, object> data)
+        {
+            OnNotificationReceived?.Invoke(this, new FirebasePushNotificationDataEventArgs(data));
+        }
+
+        public void OpenNotification(IDictionary<string, object> data)
+        {
+            OnNotificationOpened?.Invoke(this, new FirebasePushNotificationResponseEventArgs(data));
+        }
+    }
+}

@@ -1,0 +1,61 @@
+// Stand-in for Xamarin.Essentials' permissions: every permission is granted, as on a phone where the user has allowed them.
+using System;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public enum PermissionStatus
+    {
+        Unknown,
+        Denied,
+        Disabled,
+        Granted,
+        Restricted
+    }
+
+    public static class Permissions
+    {
+        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
+            => new TPermission().CheckStatusAsync();
+
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
+            => new TPermission().RequestAsync();
+
+        public static bool ShouldShowRationale<TPermission>() where TPermission : BasePermission, new()
+            => new TPermission().ShouldShowRationale();
+
+        public abstract class BasePermission
+        {
+            public virtual Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
+
+            public virtual Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
+
+            public virtual bool ShouldShowRationale() => false;
+        }
+
+        public class LocationWhenInUse : BasePermission
+        {
+        }
+    }
+
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message)
+        {
+        }
+    }
+
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException(string message) : base(message)
+        {
+        }
+    }
+
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+        public FeatureNotEnabledException(string message) : base(message)
+        {
+        }
+    }
+}
