@@ -1,9 +1,6 @@
 using FFImageLoading.Forms;
-using Plugin.InputKit.Shared.Controls;
-using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.ListView.XForms;
-using Syncfusion.ListView.XForms.Control.Helpers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,9 +11,7 @@ using System.Xml.Serialization;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CalraRen.Database;
 using CalraRen.Helper;
-using CalraRen.Helper.APICall;
 using CalraRen.Renderers;
 
 namespace CalraRen

@@ -4,7 +4,6 @@ using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
-using Stormlion.PhotoBrowser;
 using Syncfusion.ListView.XForms;
 using System;
 using System.Collections.Generic;
@@ -22,7 +21,6 @@ using XamForms.Controls;
 using CalraRen.DependencyServices;
 using CalraRen.Helper;
 using CalraRen.PopupPages;
-using CalraRen.XFcd;
 
 namespace CalraRen
 {

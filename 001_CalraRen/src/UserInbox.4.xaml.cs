@@ -1,7 +1,5 @@
 using FFImageLoading;
 using Newtonsoft.Json;
-using Plugin.InputKit.Shared.Controls;
-using Syncfusion.DataSource.Extensions;
 using Syncfusion.ListView.XForms;
 using System;
 using System.Collections.Generic;
@@ -12,9 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using XamForms.Controls;
-using CalraRen.AppUtility;
 using CalraRen.Helper;
-using CalraRen.RestAPI;
 
 namespace CalraRen
 {

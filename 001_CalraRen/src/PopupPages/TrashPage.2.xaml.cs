@@ -1,4 +1,3 @@
-using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
@@ -7,8 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalraRen.Helper;
 using CalraRen.Models;
-using CalraRen.NetWorks;
-using CalraRen.ViewModels;
 
 namespace CalraRen.PopupPages
 {

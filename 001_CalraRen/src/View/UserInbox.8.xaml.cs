@@ -1,16 +1,11 @@
 using System.Net.Http;
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;
-using Plugin.InputKit.Shared.Controls;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalraRen.Models;
-using CalraRen.Resources;
-using CalraRen.Resources.StaticStrings;
-using CalraRen.View.Directory_ad_pages.AdvertisementPage.Direction;
-using CalraRen.ViewModel;
 
 namespace CalraRen
 {

@@ -1,5 +1,4 @@
 using FFImageLoading;
-using FFImageLoading.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.FirebasePushNotification;
@@ -14,8 +13,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using CalraRen.Helper;
-using CalraRen.Helper.Custom;
-using CalraRen.Helper.Toast;
 using CalraRen.Models;
 
 using Console = System.Console;
