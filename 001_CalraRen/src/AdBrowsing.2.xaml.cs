@@ -1,9 +1,6 @@
 using FFImageLoading.Forms;
-using Plugin.InputKit.Shared.Controls;
-using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.ListView.XForms;
-using Syncfusion.ListView.XForms.Control.Helpers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -4,7 +4,6 @@ using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
-using Stormlion.PhotoBrowser;
 using Syncfusion.ListView.XForms;
 using System;
 using System.Collections.Generic;

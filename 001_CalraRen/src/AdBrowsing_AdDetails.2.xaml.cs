@@ -1,6 +1,5 @@
 using FFImageLoading.Transformations;
 using Newtonsoft.Json;
-using Stormlion.PhotoBrowser;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +11,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Analytics;
-using Syncfusion.XForms.ImageEditor;
 using FFImageLoading;
 using CalraRen.DependencyServices;
 using Settings = CalraRen.Settings;

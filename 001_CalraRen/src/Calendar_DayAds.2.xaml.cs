@@ -17,16 +17,13 @@ using FFImageLoading.Transformations;
 using FFImageLoading;
 
 using Plugin.FirebasePushNotification;
-using Plugin.InputKit.Shared.Controls;
 
 using CalraRen.Helper;
 using CalraRen.DependencyServices;
-using Plugin.MtAdmob;
 using Newtonsoft.Json;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using CalraRen.Strings.MessageStrings;
-using Syncfusion.SfListView.XForms;
 using PCLCrypto;
 
 

@@ -1,6 +1,5 @@
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
-using Plugin.InputKit.Shared.Controls;
 using Syncfusion.SfPullToRefresh.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;

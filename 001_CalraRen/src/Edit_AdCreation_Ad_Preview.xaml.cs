@@ -5,18 +5,15 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using CalraRen.Helper;
-using Stormlion.PhotoBrowser;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using Plugin.FirebasePushNotification;
 using CalraRen.Responses;
-using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.SfPullToRefresh.XForms;
 using CalraRen.Controls;
 using Newtonsoft.Json;
 using Plugin.Permissions;
-using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Services;
 
 namespace CalraRen

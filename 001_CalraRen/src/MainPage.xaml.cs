@@ -18,7 +18,6 @@ using Syncfusion.ListView.XForms;
 using CalraRen.Helper;
 using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Analytics;
-using Microsoft.AppCenter.Crashes;
 using CalraRen.DependencyServices;
 using CalraRen.View;
 using FFImageLoading.Forms;
@@ -26,9 +25,7 @@ using System.Runtime.CompilerServices;
 using Device = Xamarin.Forms.Device;
 using System.Threading;
 using Plugin.FirebasePushNotification;
-using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.SfPullToRefresh.XForms;
-using Plugin.ImageEdit;
 using LeoJHarris.FormsPlugin.Abstractions;
 
 namespace CalraRen

@@ -1,7 +1,5 @@
 using FFImageLoading;
 using Newtonsoft.Json;
-using Plugin.InputKit.Shared.Controls;
-using Syncfusion.DataSource.Extensions;
 using Syncfusion.ListView.XForms;
 using System;
 using System.Collections.Generic;

@@ -18,7 +18,7 @@ namespace FFImageLoading.Forms
 
         public static readonly BindableProperty DownsampleToViewSizeProperty = BindableProperty.Create(nameof(DownsampleToViewSize), typeof(bool), typeof(CachedImage), false);
 
-        public static readonly BindableProperty BitmapOptimizationsProperty = BindableProperty.Create(nameof(BitmapOptimizations), typeof(bool?), typeof(CachedImage));
+        public static readonly BindableProperty BitmapOptimizationsProperty = BindableProperty.Create(nameof(BitmapOptimizations), typeof(bool), typeof(CachedImage), true);
 
         public static readonly BindableProperty TransformationsProperty = BindableProperty.Create(nameof(Transformations), typeof(List<ITransformation>), typeof(CachedImage), null, defaultValueCreator: b => new List<ITransformation>());
 
@@ -55,9 +55,9 @@ namespace FFImageLoading.Forms
             set => SetValue(DownsampleToViewSizeProperty, value);
         }
 
-        public bool? BitmapOptimizations
+        public bool BitmapOptimizations
         {
-            get => (bool?)GetValue(BitmapOptimizationsProperty);
+            get => (bool)GetValue(BitmapOptimizationsProperty);
             set => SetValue(BitmapOptimizationsProperty, value);
         }
 

@@ -4,9 +4,7 @@ using Xamarin.Forms.Xaml;
 using Plugin.FirebasePushNotification;
 using Syncfusion.ListView.XForms;
 using CalraRen.Services;
-using Syncfusion.ListView.XForms.Control;
 using FFImageLoading.Forms;
-using Syncfusion.SfImageEditor.XForms;
 
 namespace CalraRen.View
 {

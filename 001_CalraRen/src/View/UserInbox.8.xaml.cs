@@ -1,7 +1,6 @@
 using System.Net.Http;
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;
-using Plugin.InputKit.Shared.Controls;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
-using Plugin.InputKit.Shared.Controls;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

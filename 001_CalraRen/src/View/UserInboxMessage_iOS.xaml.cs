@@ -1,5 +1,4 @@
 using FFImageLoading;
-using FFImageLoading.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.FirebasePushNotification;
