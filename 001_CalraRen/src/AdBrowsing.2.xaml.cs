@@ -14,9 +14,7 @@ using System.Xml.Serialization;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CalraRen.Database;
 using CalraRen.Helper;
-using CalraRen.Helper.APICall;
 using CalraRen.Renderers;
 
 namespace CalraRen

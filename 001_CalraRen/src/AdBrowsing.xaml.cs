@@ -22,7 +22,6 @@ using XamForms.Controls;
 using CalraRen.DependencyServices;
 using CalraRen.Helper;
 using CalraRen.PopupPages;
-using CalraRen.XFcd;
 
 namespace CalraRen
 {

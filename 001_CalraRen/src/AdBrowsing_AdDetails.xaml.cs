@@ -7,8 +7,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalraRen.Helper;
-using CalraRen.Json;
-using CalraRen.UserJourney;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;

@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Timers;
-using CalraRen.View.PopUps;
 using CalraRen.DependencyServices;
 using Plugin.Geolocator;
 using CalraRen.Helper.Converters;

@@ -6,7 +6,6 @@ using LeoJHarris.FormsPlugin.Abstractions;
 using CalraRen;
 using FFImageLoading.Transformations;
 using Plugin.Connectivity;
-using CalraRen.Code;
 
 namespace CalraRen
 {

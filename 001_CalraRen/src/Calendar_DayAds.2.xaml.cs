@@ -25,7 +25,6 @@ using Plugin.MtAdmob;
 using Newtonsoft.Json;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using CalraRen.Strings.MessageStrings;
 using Syncfusion.SfListView.XForms;
 using PCLCrypto;
 

@@ -9,7 +9,6 @@ using XamForms.Controls;
 using CalraRen.Helper;
 using CalraRen.DependencyServices;
 using System.Net.Http;
-using CalraRen.Server_Response;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Web;

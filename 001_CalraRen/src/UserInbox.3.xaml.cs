@@ -13,7 +13,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using CalraRen.DependencyServices;
-using static CalraRen.Views.SqlUserTasks;
 
 namespace CalraRen
 {

@@ -12,9 +12,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using XamForms.Controls;
-using CalraRen.AppUtility;
 using CalraRen.Helper;
-using CalraRen.RestAPI;
 
 namespace CalraRen
 {

@@ -5,8 +5,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
-using CalraRen.Services;
-using CalraRen.Utilities;
 
 namespace CalraRen.PopupPages
 {

@@ -7,8 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalraRen.Helper;
 using CalraRen.Models;
-using CalraRen.NetWorks;
-using CalraRen.ViewModels;
 
 namespace CalraRen.PopupPages
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CalraRen.Helper;
-using CalraRen.Views;
 using CalraRen.Renderers;
 using Xamarin.Forms;
 using Xamarin.Essentials;

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml; 
 using Plugin.FirebasePushNotification;
 using Syncfusion.ListView.XForms;
-using CalraRen.Services;
 using Syncfusion.ListView.XForms.Control;
 using FFImageLoading.Forms;
 using Syncfusion.SfImageEditor.XForms;

@@ -11,7 +11,6 @@ using Plugin.Permissions.Abstractions;
 using Plugin.Connectivity.Abstractions;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
-using CalraRen.Base;
 using Xamarin.Essentials;
 using XamForms.Controls;
 using FFImageLoading.Forms;

@@ -3,10 +3,8 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CalraRen.Custom;
 using CalraRen.Helper;
 using CalraRen.Helper.LVDataTemplates;
-using CalraRen.Model;
 using static MarcTron.Plugin.Controls.AdSize;
 namespace CalraRen.View
 {

@@ -1,10 +1,8 @@
 using Syncfusion.SfPullToRefresh.XForms;
 using Xamarin.Forms;
 using System.Runtime.Serialization.Json;
-using CalraRen.Services;
 using System.Net.Http;
 using Newtonsoft.Json;
-using CalraRen.Model;
 using Microsoft.AppCenter.Crashes;
 using Syncfusion.SfListView.XForms;
 using Syncfusion.SfSchedule.XForms;

@@ -10,9 +10,6 @@ using Syncfusion.SfPullToRefresh.XForms;
 using Newtonsoft.Json.Linq;
 using FFImageLoading.Forms;
 using CalraRen.Helper;
-using CalraRen.Helper.Models;
-using CalraRen.Model;
-using CalraRen.Model.Response;
 
 namespace CalraRen.View
 {

@@ -7,10 +7,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalraRen.Models;
-using CalraRen.Resources;
-using CalraRen.Resources.StaticStrings;
-using CalraRen.View.Directory_ad_pages.AdvertisementPage.Direction;
-using CalraRen.ViewModel;
 
 namespace CalraRen.View
 {

@@ -4,9 +4,6 @@ using Plugin.InputKit.Shared.Controls;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CalraRen.Core.APIAdapter;
-using CalraRen.Helpers;
-using CalraRen.TopTabbed_View;
 
 namespace CalraRen.View
 {

@@ -14,8 +14,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using CalraRen.Helper;
-using CalraRen.Helper.Custom;
-using CalraRen.Helper.Toast;
 using CalraRen.Models;
 
 using Console = System.Console;
