@@ -23,7 +23,6 @@ using CalraRen.DependencyServices;
 using Newtonsoft.Json;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using CalraRen.Strings.MessageStrings;
 using PCLCrypto;
 
 

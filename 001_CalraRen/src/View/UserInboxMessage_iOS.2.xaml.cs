@@ -3,9 +3,6 @@ using FFImageLoading.Transformations;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CalraRen.Core.APIAdapter;
-using CalraRen.Helpers;
-using CalraRen.TopTabbed_View;
 
 namespace CalraRen.View
 {
