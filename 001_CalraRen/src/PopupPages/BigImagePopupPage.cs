@@ -1,0 +1,17 @@
+using Rg.Plugins.Popup.Pages;
+
+namespace CalraRen.PopupPages
+{
+    /// <summary>
+    /// The big picture of an inbox row's ad.
+    /// </summary>
+    public class BigImagePopupPage : PopupPage
+    {
+        private readonly Models.InboxAdMessages adMessage;
+
+        public BigImagePopupPage(Models.InboxAdMessages adMessage)
+        {
+            this.adMessage = adMessage;
+        }
+    }
+}
