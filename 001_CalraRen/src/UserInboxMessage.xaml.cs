@@ -29,7 +29,7 @@ namespace CalraRen
         private void Bug(string msg) {
         }
 
-        async void PopulateListViewAsync (GetUserMsgJson Response)
+        async void PopulateListViewAsync (SearchUserMsgJson Response)
         {
             bool counter = true;
             msgList.Clear();
@@ -50,7 +50,7 @@ namespace CalraRen
                 return;
             }
 
-            foreach (MsgAdvert Ad in Response.Adverts)
+            foreach (Advert Ad in Response.Adverts)
             {
                 var AdID = Ad;
                 await FFImageLoading.ImageService.Instance.InvalidateCacheEntryAsync(AdID.ThumbUrl, FFImageLoading.Cache.CacheType.All, true);
@@ -125,7 +125,7 @@ namespace CalraRen
                             // Iterates a reversed copy rather than user.Messages, so the bubbles
                             // are built in the opposite order to the server list and the source
                             // list is not enumerated while anything else touches it.
-                            foreach (var SMessage in new ObservableCollection<MsgMessage>(user.Messages.ToList()).Reverse())
+                            foreach (var SMessage in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
                             {
                                 var message = SMessage;
                                 threadID = message.EncMessageGuid;
@@ -399,7 +399,7 @@ namespace CalraRen
                     {
                         try
                         {
-                            foreach (var SMessage in new ObservableCollection<MsgMessage>(user.Messages.ToList()).Reverse())
+                            foreach (var SMessage in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
                             {
                                 var message = SMessage;
                                 DateTime OldMessageDate = message.EntryDate;
@@ -785,7 +785,7 @@ namespace CalraRen
             Constants.OwnedAdsUnreadCount = 0;
             Constants.RepliedAdsUnreadCount = 0;
             var InboxAdMsg = new Models.InboxAdMessages();
-            foreach (MsgAdvert Ad in Response.Adverts)
+            foreach (Advert Ad in Response.Adverts)
             {
                 var hasImage = false;
                 var AdID = Ad;

@@ -122,7 +122,7 @@ namespace CalraRen
             Bug("Server Response: " + server_querye);
             try
             {
-                GetUserMsgJson jsonResponse = JsonConvert.DeserializeObject<GetUserMsgJson>(server_querye);
+                SearchUserMsgJson jsonResponse = JsonConvert.DeserializeObject<SearchUserMsgJson>(server_querye);
                 string statusResponse = jsonResponse.Status;
                 string procName = jsonResponse.ProcName;
 

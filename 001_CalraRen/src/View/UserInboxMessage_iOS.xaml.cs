@@ -580,7 +580,7 @@ namespace CalraRen
     /// Returns true only when the message was entered strictly after the deletion date. A message
     /// with the same timestamp counts as not new.
     /// </summary>
-    private bool CheckIfPermaDeletedHasNewMsg(DateTime DeletedDate, MsgMessage msg)
+    private bool CheckIfPermaDeletedHasNewMsg(DateTime DeletedDate, Message msg)
     {
       if (DeletedDate < msg.EntryDate)
         return true;
