@@ -1,3 +1,4 @@
+using ScaleHelper = CalraRen.Helper.ScaleHelper;
 using System;
 using Xamarin.Forms;
 using Newtonsoft.Json;

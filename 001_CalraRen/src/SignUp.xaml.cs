@@ -1,3 +1,4 @@
+using ScaleHelper = CalraRen.Helper.ScaleHelper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

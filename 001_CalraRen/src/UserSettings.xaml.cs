@@ -92,6 +92,89 @@ namespace CalraRen
             MainRoutine();
         }
 
+        private void ShowLoading(bool show)
+        {
+            if (Device.RuntimePlatform == "iOS")
+            {
+                if (show)
+                {
+                    mainGrid.Children.Add(iosLoadingSpinner);
+                }
+                else
+                {
+                    mainGrid.Children.Remove(iosLoadingSpinner);
+                }
+            }
+            else
+            {
+                loadingSpinner.IsRunning = show;
+            }
+        }
+
+        private void ShowBanners()
+        {
+            AdMobView.IsVisible = Settings.UseBanners;
+        }
+
+        private void SetScreenLock(bool keepAlive)
+        {
+            DeviceDisplay.KeepScreenOn = keepAlive;
+        }
+
+        /// <summary>
+        /// Fills the height picker in the unit the user chose: whole centimetres, or feet and
+        /// inches as ConvertToFT writes them.
+        /// </summary>
+        private void MakeHeightMetric()
+        {
+            HeightPicker = MakeMeasurePicker(HeightPicker, "Height");
+            if (selectedMeasurementUnit == "Metric")
+            {
+                for (int cm = 1; cm <= MaxHeightMetric; cm++)
+                {
+                    HeightPicker.Items.Add(cm + " cm");
+                }
+            }
+            else
+            {
+                for (int cm = 1; cm <= MaxHeightImperial * 30.48; cm++)
+                {
+                    if (!HeightPicker.Items.Contains(ConvertToFT(cm)))
+                    {
+                        HeightPicker.Items.Add(ConvertToFT(cm));
+                    }
+                }
+            }
+        }
+
+        private void MakeWeightMetric()
+        {
+            WeightPicker = MakeMeasurePicker(WeightPicker, "Weight");
+            bool metric = selectedMeasurementUnit == "Metric";
+            for (int w = 1; w <= (metric ? MaxWeightMetric : MaxWeightImperial); w++)
+            {
+                WeightPicker.Items.Add(w + (metric ? " kg" : " lb"));
+            }
+        }
+
+        private Picker MakeMeasurePicker(Picker picker, string labelText)
+        {
+            if (picker == null)
+            {
+                picker = new Picker { TextColor = Color.Gray, BackgroundColor = Color.Black, FontSize = 16, HorizontalOptions = LayoutOptions.FillAndExpand };
+                var grid = new Grid();
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.Children.Add(new Label { Text = labelText, TextColor = Color.Gray, FontSize = 16, VerticalOptions = LayoutOptions.Center }, 0, 0);
+                grid.Children.Add(picker, 1, 0);
+                UserSettingsStackView.Children.Add(grid);
+            }
+            picker.Items.Clear();
+            picker.Items.Add("No Response");
+            picker.SelectedIndex = 0;
+            return picker;
+        }
+
         /// <summary>
         /// Empties every stored draft field and removes the ad creation pages from the stack, so a
         /// new ad starts from a blank draft and cannot be resumed through Back.
