@@ -27,6 +27,8 @@ namespace Xamarin.Forms.Platform.Android
         // Pages drawn above the app's pages, e.g. the popup plugin's stack; set by that plugin's Init.
         public static Func<IEnumerable<Page>> OverlayPages { get; set; } = () => Enumerable.Empty<Page>();
 
+        public static Action<Page> CloseOverlay { get; set; }
+
         internal static void RegisterExportedRenderers()
         {
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
@@ -102,7 +104,9 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return;
             }
-            var now = VisibleChain();
+            var all = VisibleChain();
+            var overlays = OverlayPages().ToList();
+            var now = all.Where(p => !overlays.Contains(p)).ToList();
             var gone = shown.Where(p => !now.Contains(p)).Reverse().ToList();
             var come = now.Where(p => !shown.Contains(p)).ToList();
             shown = now;
@@ -117,7 +121,7 @@ namespace Xamarin.Forms.Platform.Android
                 page.Layout(new Rectangle(0, 0, size.Width, size.Height));
                 page.SendAppearing();
             }
-            foreach (var page in now)
+            foreach (var page in all)
             {
                 Render(page);
             }
