@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: ExportRenderer(typeof(CalraRen.CustomViews.CustomFrame), typeof(CalraRen.Droid.CustomFrameRenderer))]
 namespace CalraRen.Droid
 {
     /// <summary>

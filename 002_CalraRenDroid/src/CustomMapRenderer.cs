@@ -8,6 +8,9 @@ using Xamarin.Forms.Maps.Android;
 using Xamarin.Forms.Platform.Android;
 using Android.Graphics;
 
+[assembly: ExportRenderer(typeof(CalraRen.CustomMap), typeof(CalraRen.Droid.CustomMapRenderer))]
+[assembly: ExportRenderer(typeof(CalraRen.CustomMapStatic), typeof(CalraRen.Droid.CustomMapRendererStatic))]
+[assembly: ExportRenderer(typeof(CalraRen.CustomMapUnMove), typeof(CalraRen.Droid.CustomMapRendererUnMove))]
 namespace CalraRen.Droid
 { 
     /// <summary>

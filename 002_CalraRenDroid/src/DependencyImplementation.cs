@@ -3,6 +3,7 @@ using System.IO;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(CalraRen.Droid.DependencyImplementation))]
 namespace CalraRen.Droid
 {
     public class DependencyImplementation : IDependency

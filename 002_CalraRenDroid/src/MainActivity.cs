@@ -49,6 +49,7 @@ namespace CalraRen.Droid
             SetTheme(Resource.Style.MainTheme);
 
             base.OnCreate(savedInstanceState);
+            Xamarin.Forms.Forms.Init(this, savedInstanceState);
 
             float density = Resources.DisplayMetrics.Density;
 
@@ -85,7 +86,6 @@ namespace CalraRen.Droid
 
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
             CrossCurrentActivity.Current.Init(this, savedInstanceState);
-            Xamarin.Forms.Forms.Init(this, savedInstanceState);
             XamForms.Controls.Droid.Calendar.Init();
             EnhancedEntryRenderer.Init(this);
             CachedImageRenderer.Init(true);
