@@ -1,5 +1,4 @@
 using FFImageLoading;
-using FFImageLoading.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.FirebasePushNotification;
@@ -14,8 +13,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using CalraRen.Helper;
-using CalraRen.Helper.Custom;
-using CalraRen.Helper.Toast;
 using CalraRen.Models;
 
 using Console = System.Console;
@@ -583,7 +580,7 @@ namespace CalraRen
     /// Returns true only when the message was entered strictly after the deletion date. A message
     /// with the same timestamp counts as not new.
     /// </summary>
-    private bool CheckIfPermaDeletedHasNewMsg(DateTime DeletedDate, MsgMessage msg)
+    private bool CheckIfPermaDeletedHasNewMsg(DateTime DeletedDate, Message msg)
     {
       if (DeletedDate < msg.EntryDate)
         return true;
