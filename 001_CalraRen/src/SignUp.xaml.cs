@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Syncfusion.XForms.Pickers;
 using XamForms.Controls;
 using CalraRen.Helper;
 using CalraRen.DependencyServices;
