@@ -9,7 +9,6 @@ using Plugin.Connectivity;
 
 namespace CalraRen
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Calendar_Ad_Hide_Confirm : ContentPage
 	{
 		/// <summary>

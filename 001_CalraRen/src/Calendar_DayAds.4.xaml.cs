@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CalraRen
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Calendar_DayAds : ContentPage
     {
         /// <summary>

@@ -5,7 +5,7 @@ using Plugin.FirebasePushNotification;
 using Syncfusion.ListView.XForms;
 using FFImageLoading.Forms;
 
-namespace CalraRen.View
+namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {

@@ -7,7 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalraRen.Models;
 
-namespace CalraRen.View
+namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {

@@ -4,9 +4,9 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace CalraRen.View
+namespace CalraRen
 {
-    public partial class UserInboxMessage_iOS : ContentPage
+    public partial class UserInboxMessage : ContentPage
     {
         private bool evr ()
         {
