@@ -72,7 +72,7 @@ namespace CalraRen.Device
                 var text = Describe(shown.Element);
                 if (text != null)
                 {
-                    sb.Append(' ', 2 + 2 * shown.Depth).AppendLine((shown.Row >= 0 && shown.Cell == shown.Element ? "row " + shown.Row + ": " : "") + text);
+                    sb.Append(' ', 2 + 2 * shown.Depth).AppendLine(((shown.Row >= 0 && shown.Cell == shown.Element ? "row " + shown.Row + ": " : "") + text).TrimEnd());
                 }
             }
         }
