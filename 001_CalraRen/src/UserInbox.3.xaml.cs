@@ -1,4 +1,5 @@
 using FFImageLoading;
+using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -7,6 +7,8 @@ namespace CalraRen
     {
         private sealed partial class um
         {
+            public UserInbox root;
+
             /// <summary>
             /// Builds a fresh element tree for one inbox row each time the template is used. No
             /// views are shared between rows. Every tap handler is wired to the owning page through

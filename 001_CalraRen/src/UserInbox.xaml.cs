@@ -9,6 +9,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using CalraRen.Helper;
+using CalraRen.DependencyServices;
+using FFImageLoading.Forms;
+using Syncfusion.ListView.XForms;
 
 namespace CalraRen
 {
@@ -56,6 +59,13 @@ namespace CalraRen
         private int OwnedPageNo = 1;
         private int RepliedPageNo = 1;
         private string swipe_userID = "";
+        private bool hasShownEndToast;
+        private bool isAdding;
+        private int threadCount;
+        private bool loadingAdmobFailed;
+        private ObservableCollection<Advert> OwnedAds = new ObservableCollection<Advert>();
+        private ObservableCollection<Advert> RepliedAds = new ObservableCollection<Advert>();
+        private ObservableCollection<Models.InboxAdMessages> otherUsers = new ObservableCollection<Models.InboxAdMessages>();
 
         public static EventHandler<string> RemoveDeletedAd;
         public static EventHandler<string> ChangeVisibility;
@@ -460,6 +470,246 @@ namespace CalraRen
                     Application.Current.MainPage.Navigation.RemovePage(page);
                 }
             }
+        }
+
+        private void ShowLoading(bool show)
+        {
+            if (Device.RuntimePlatform == "iOS")
+            {
+                if (show)
+                {
+                    Grid.SetRowSpan(iosLoadingSpinner, 4);
+                    Grid.SetColumnSpan(iosLoadingSpinner, 3);
+                    mainGrid.Children.Add(iosLoadingSpinner);
+                }
+                else
+                {
+                    mainGrid.Children.Remove(iosLoadingSpinner);
+                }
+            }
+            else
+            {
+                loadingSpinner.IsVisible = show;
+                loadingSpinner.IsRunning = show;
+            }
+        }
+
+        private void WaitForRetry()
+        {
+            var future = DateTime.Now.AddSeconds(5);
+            while (DateTime.Now < future)
+            {
+            }
+        }
+
+        private void MakeToast(string msg)
+        {
+            DependencyService.Get<IToast>().Show(msg);
+        }
+
+        public Task<string> ServerGetAsync(string originalUrl, JObject oJson)
+        {
+            return HelperMethods.Instance.ServerGetAsync(originalUrl, oJson);
+        }
+
+        public Task<string> ServerPostAsync(string originalUrl, List<KeyValuePair<string, string>> keys)
+        {
+            return HelperMethods.Instance.ServerPostAsync(originalUrl, keys);
+        }
+
+        private void UpdateUnreadCount()
+        {
+            Bug("Update Unread Message Count: " + Settings.UnReadMessageCount.ToString());
+            if (Settings.UnReadMessageCount < 1)
+            {
+                LetterIcon.Source = "letter_menu";
+            }
+            else
+            {
+                LetterIcon.Source = "unread" + (Settings.UnReadMessageCount > 9 ? "10" : Settings.UnReadMessageCount.ToString());
+            }
+        }
+
+        private void SetTrashCount(int count)
+        {
+            TrashNumbersStackLayout.Children.Clear();
+            TrashNumbersStackLayout.Children.Add(new Label
+            {
+                Text = count.ToString(),
+                TextColor = Color.Black,
+                HorizontalTextAlignment = TextAlignment.Center
+            });
+        }
+
+        private string ConvertToFT(int centimetres)
+        {
+            double feetAndInches = centimetres / 30.48;
+            int feet = (int)Math.Floor(feetAndInches);
+            int inches = (int)Math.Round((feetAndInches - feet) * 12, 0);
+            if (inches == 12)
+            {
+                feet++;
+                inches = 0;
+            }
+            return feet.ToString() + "ft " + inches.ToString() + "in";
+        }
+
+        private string ConvertToLB(double kg)
+        {
+            return Math.Round(kg * 2.2046, 0).ToString();
+        }
+
+        private void ViewAdHistory(object sender, EventArgs e)
+        {
+            Application.Current.MainPage.Navigation.PushAsync(new Calendar_Simple());
+        }
+
+        private void LetterIcon_Tapped(object sender, EventArgs e)
+        {
+            PullToRefresh_Refreshing(sender, e);
+        }
+
+        private void TapGestureRecognizer_Tapped_Refresh(object sender, EventArgs e)
+        {
+            PullToRefresh_Refreshing(sender, e);
+        }
+
+        private void InboxSwitchToggle(object sender, EventArgs e)
+        {
+            Settings.UserInboxMode = !Settings.UserInboxMode;
+            PullToRefresh_Refreshing(sender, e);
+        }
+
+        private void MsgListView_OnSwipeStarted(object sender, Syncfusion.ListView.XForms.SwipeStartedEventArgs e)
+        {
+            ListView_SwipeStarted(sender, e);
+        }
+
+        private void MsgListView_OnSwipeEnded(object sender, Syncfusion.ListView.XForms.SwipeEndedEventArgs e)
+        {
+        }
+
+        private void MsgListView_BindingContextChanged(object sender, EventArgs e)
+        {
+        }
+
+        private void MsgListView_OnItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
+        {
+            MsgListView_Clicked(sender, e);
+        }
+
+        private void MsgListView_OnItemLoading(object sender, ItemLoadingEventArgs e)
+        {
+        }
+
+        private void PublishClicked(object sender, EventArgs e)
+        {
+            if (Settings.AdvertCount >= 3)
+            {
+                DisplayAlert(Constants.ThreeAdsTitle, Constants.ThreeAdsMessage, "Ok");
+            }
+            else
+            {
+                Application.Current.MainPage.Navigation.PushAsync(new AdCreation());
+            }
+        }
+
+        private void ReplyClicked(object sender, EventArgs e)
+        {
+            Application.Current.MainPage.Navigation.PopToRootAsync();
+        }
+
+        private void OnButtonClickedTrash(object sender, EventArgs e)
+        {
+            if (TrashOverlay.IsVisible)
+            {
+                OnBackProxy();
+            }
+            else
+            {
+                TrashListView.ItemsSource = trashList;
+                TrashOverlay.Scale = 1;
+                TrashOverlay.Opacity = 1;
+                TrashOverlay.IsVisible = true;
+                floatingTrashButton.IsVisible = false;
+                CurOverlay = "TrashOverlay";
+            }
+        }
+
+        private void OnButtonClickedDedicationOkay(object sender, EventArgs e)
+        {
+            dedicatedImageView.IsVisible = false;
+            dedicatedImageView.TranslationX = App.ScreenWidth;
+        }
+
+        private void SandboxChanged(object sender, ToggledEventArgs e)
+        {
+            CodeText.IsVisible = e.Value;
+        }
+
+        private void CodeText_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (!isClicked && e.NewTextValue != null && e.NewTextValue.Length == 8)
+            {
+                SwitchToSandbox(e.NewTextValue);
+            }
+        }
+
+        private void OnButtonClickedBigPic(object sender, EventArgs e)
+        {
+            if (sender == BigPhotoCallToAction)
+            {
+                BigPhotoCallToActionTapped(sender, e);
+            }
+            else
+            {
+                OnBackProxy();
+            }
+        }
+
+        private void OnButtonClickedLockBig(object sender, EventArgs e)
+        {
+            BigPhotoCallToActionTapped(sender, e);
+        }
+
+        private void BigPhoto_Success(object sender, CachedImageEvents.SuccessEventArgs e)
+        {
+            ShowLoading(false);
+        }
+
+        private void ShowOverlayStatView(object sender, EventArgs e)
+        {
+            CurOverlay = "Stat";
+            BigPicViewStatsButton.IsVisible = false;
+            StatsFrameLayout.IsVisible = true;
+        }
+
+        private void TapGestureRecognizer_OverlayStat_Tapped(object sender, EventArgs e)
+        {
+            OnBackProxy();
+        }
+
+        private void ClickedStatLabel(object sender, EventArgs e)
+        {
+            MapOverlayFramePreviewLayout.Opacity = 0;
+            MapOverlayFramePreviewLayout.IsVisible = true;
+            MapOverlayFramePreviewLayout.FadeTo(1, 100);
+        }
+
+        private async void CloseMapPreview(object sender, EventArgs e)
+        {
+            await MapOverlayFramePreviewLayout.FadeTo(0, 75);
+            MapOverlayFramePreviewLayout.IsVisible = false;
+        }
+
+        private void CloseMap(object sender, EventArgs e)
+        {
+            MapOverlayFrameLayout.IsVisible = false;
+        }
+
+        private void BlockUserImageTapped(object sender, EventArgs e)
+        {
+            BlockUser_Tapped(sender, e);
         }
     }
 }

@@ -24,6 +24,11 @@ namespace CalraRen.PopupPages
             InitializeComponent();
         }
 
+        public TrashPage(UserInboxVM userInboxVM) : this()
+        {
+            BindingContext = userInboxVM;
+        }
+
         #endregion
     }
 }

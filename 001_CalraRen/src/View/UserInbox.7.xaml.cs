@@ -38,7 +38,7 @@ namespace CalraRen
                 };
                 frame.SetBinding(Frame.CornerRadiusProperty, Scaled(scaleHelper, "height=4"));
                 frame.SetBinding(Xamarin.Forms.View.MarginProperty, Scaled(scaleHelper, "thickness=0,2,0,2"));
-                frame.SetBinding(Layout.PaddingProperty, Scaled(scaleHelper, "thickness=1,1,1,1"));
+                frame.SetBinding(Xamarin.Forms.Layout.PaddingProperty, Scaled(scaleHelper, "thickness=1,1,1,1"));
 
                 var grid = new Grid
                 {
@@ -48,7 +48,7 @@ namespace CalraRen
                 };
                 grid.SetBinding(VisualElement.HeightRequestProperty, Scaled(scaleHelper, "height=85"));
                 grid.SetBinding(Xamarin.Forms.View.MarginProperty, Scaled(scaleHelper, "thickness=4,0,4,0|0,0,0,0"));
-                grid.SetBinding(Layout.PaddingProperty, Scaled(scaleHelper, "thickness=0,0,0,0"));
+                grid.SetBinding(Xamarin.Forms.Layout.PaddingProperty, Scaled(scaleHelper, "thickness=0,0,0,0"));
 
                 var infoColumn = new ColumnDefinition();
                 infoColumn.SetBinding(ColumnDefinition.WidthProperty, Scaled(scaleHelper, "width=35"));

@@ -26,7 +26,7 @@ namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {
-        async Task DeleteMessage(string adID, string userID, InboxAdMessages user, string mid)
+        async Task DeleteMessage(string adID, string userID, Models.InboxAdMessages user, string mid)
         {
             ShowLoading(true);
             isClicked = true;
@@ -186,7 +186,7 @@ namespace CalraRen
         private void PopulateRepliedAds()
         {
             Settings.RepliedToUnreadCount = 0;
-            var users2 = new ObservableCollection<InboxAdMessages>();
+            var users2 = new ObservableCollection<Models.InboxAdMessages>();
 
             isAdding = true;
 
@@ -218,7 +218,7 @@ namespace CalraRen
                         s2 = "New Message Received";
                     }
 
-                    var users = new InboxAdMessages
+                    var users = new Models.InboxAdMessages
                     {
                         AdID = ad.EncAdvertGuid,
                         Headline = WebUtility.HtmlDecode(ad.Headline),
@@ -264,7 +264,7 @@ namespace CalraRen
                     }
                 }
             }
-            users2 = new ObservableCollection<InboxAdMessages>(users2);
+            users2 = new ObservableCollection<Models.InboxAdMessages>(users2);
 
             foreach (var user in users2)
             {
@@ -287,8 +287,8 @@ namespace CalraRen
         private void PopulateOwnedAds()
         {
             Settings.OwnerUnreadCount = 0;
-            otherUsers = new ObservableCollection<InboxAdMessages>();
-            var users2 = new ObservableCollection<InboxAdMessages>();
+            otherUsers = new ObservableCollection<Models.InboxAdMessages>();
+            var users2 = new ObservableCollection<Models.InboxAdMessages>();
             foreach (var ad in OwnedAds)
             {
                 foreach (var user in ad.Users)
@@ -319,7 +319,7 @@ namespace CalraRen
                         }
 
 
-                        var users = new InboxAdMessages
+                        var users = new Models.InboxAdMessages
                         {
                             AdID = ad.EncAdvertGuid,
                             Headline = WebUtility.HtmlDecode(ad.Headline),
@@ -367,7 +367,7 @@ namespace CalraRen
                 }
             }
 
-            users2 = new ObservableCollection<InboxAdMessages>(users2);
+            users2 = new ObservableCollection<Models.InboxAdMessages>(users2);
 
             foreach (var user in users2)
             {
@@ -631,10 +631,10 @@ namespace CalraRen
                         adMessages = message;
                     }
                 }
-                MessageListView.SelectedItem = adMessages;
+                MsgListView.SelectedItem = adMessages;
 
                 bool popAnswer = await DisplayAlert("", "This user has replied to your Ad: \n\n\"" + adMessages.Headline + "\"", "Report", "Dismiss");
-                MessageListView.SelectedItem = null;
+                MsgListView.SelectedItem = null;
                 if (popAnswer)
                 {
                     var preTextPage = new ReportUserPage(adMessages.AdID, adMessages.encThreadGUID);
@@ -663,6 +663,90 @@ namespace CalraRen
 
             }
         }
+        private void GetBadgeCount()
+        {
+            Settings.OwnerUnreadCount = OwnedAds.SelectMany(ad => ad.Users).SelectMany(user => user.Messages).Count(message => !message.WasRead);
+            Settings.RepliedToUnreadCount = RepliedAds.SelectMany(ad => ad.Users).SelectMany(user => user.Messages).Count(message => !message.WasRead);
+            Settings.UnReadMessageCount = Settings.OwnerUnreadCount + Settings.RepliedToUnreadCount;
+        }
+
+        private void GetTrashCount()
+        {
+            (BindingContext as UserInboxVM).trashList.Clear();
+            foreach (var ad in OwnedAds.Concat(RepliedAds))
+            {
+                foreach (var user in ad.Users.Where(u => !string.IsNullOrEmpty(u.UserDeleteHistoryDate)))
+                {
+                    (BindingContext as UserInboxVM).trashList.Add(new Models.InboxAdMessages
+                    {
+                        AdID = ad.EncAdvertGuid,
+                        Headline = WebUtility.HtmlDecode(ad.Headline),
+                        OwnerID = ad.OwnerGuid,
+                        ReplierID = user.EncUserGuid,
+                        ThumbUrl = ad.ThumbUrl
+                    });
+                }
+            }
+        }
+
+        private void UpdateBadges()
+        {
+            InboxSwitchUnreadOwnerImage.IsVisible = Settings.OwnerUnreadCount > 0;
+            InboxSwitchUnreadOwnerImage.Source = "inbox_Unread_" + (Settings.OwnerUnreadCount > 9 ? "10" : Settings.OwnerUnreadCount.ToString());
+            InboxSwitchUnreadReplyImage.IsVisible = Settings.RepliedToUnreadCount > 0;
+            InboxSwitchUnreadReplyImage.Source = "inbox_Unread_" + (Settings.RepliedToUnreadCount > 9 ? "10" : Settings.RepliedToUnreadCount.ToString());
+        }
+
+        private Task GetUserMessages()
+        {
+            return GetUserMessagesAsync();
+        }
+
+        private string ConvertToServerUTC(DateTime time)
+        {
+            return time.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        private async Task SaveCircularImage(string imageURL, bool IsHost)
+        {
+            string localPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "tempfirstpic" + new Random().Next().ToString() + ".png");
+            Settings.AdSearchTempFirstPic = localPath;
+            var mapTheme = new List<FFImageLoading.Work.ITransformation>
+            {
+                new FFImageLoading.Transformations.CircleTransformation(45, IsHost ? "#CC2326" : "#F8F8F8"),
+                new FFImageLoading.Transformations.CircleTransformation(1, IsHost ? "#ff0000" : "#FF0000")
+            };
+            byte[] picArray = Calendar_DayAds.ReadFully(await FFImageLoading.ImageService.Instance.LoadUrl(imageURL).Transform(mapTheme).AsPNGStreamAsync());
+            System.IO.File.WriteAllBytes(localPath, picArray);
+            Settings.UserAdFirstImageCircleNewFile = localPath;
+            Bug("Saved Circle Image To: " + localPath);
+        }
+
+        public Task SetUserBlocked(string uid, string uid2, Models.InboxAdMessages adMessage, bool block)
+        {
+            return SetUserBlocked(adMessage.AdID, uid, uid2, adMessage.encThreadGUID, block);
+        }
+
+        async void BlockUser_Tapped(object sender, EventArgs e)
+        {
+            if (isClicked)
+            {
+                DependencyService.Get<IToast>().Show(isClickedMessage);
+                return;
+            }
+            var image = sender as Xamarin.Forms.Image;
+            var item = (image.GestureRecognizers[0] as TapGestureRecognizer).CommandParameter?.ToString();
+            Models.InboxAdMessages adMessage = (BindingContext as UserInboxVM).messagesList.FirstOrDefault(message => item == message.AdID && image.ClassId == message.ReplierID);
+            if (adMessage != null && await DisplayAlert("Block User?", "Are you sure you want to block this user?", "Confirm", "Cancel"))
+            {
+                isClicked = true;
+                isClickedMessage = "Blocking now. Please wait…";
+                await SetUserBlocked(Settings.UserGuid, Settings.UserInboxMode ? adMessage.ReplierID : adMessage.OwnerID, adMessage, true);
+                isClicked = false;
+                isClickedMessage = "";
+            }
+        }
+
         public async Task<string> ServerPostAsync(string originalUrl, JObject oJson)
         {
             string url = MakeRequest(originalUrl);
