@@ -26,7 +26,197 @@ namespace CalraRen
 {
     public partial class UserInboxMessage : ContentPage
     {
+        public static EventHandler<string> ChangeVisibility;
+
+        private ObservableCollection<InboxUserMessages> msgList = new ObservableCollection<InboxUserMessages>();
+        private ToInboxMessage thisContact;
+        private string UserPermDelHistDate = "";
+        private string threadID = "";
+        private string advertID = "";
+        private string LastMsgGUID = "";
+        private string AdvertThumbImage = "";
+        private string AdToExpand = "";
+        private string ImageToSend = "";
+        private string InitialAdID = "";
+        private string LastImageAdID = "";
+        private string LastImageQueryIsAdMsgOwnerID = "";
+        private double thisLOCMsgLat;
+        private double thisLOCMsgLng;
+        private int PageNo = 1;
+        private bool IsAdImagesUnlocked;
+        private bool isAdding;
+        private bool isSendingMessage;
+        private bool HasMore;
+        private bool isSecondScroll = true;
+        private bool isThirdScroll = true;
+        private bool TempRequestUnlockNow;
+        private bool isFetching;
+        private bool IsOwner;
+        private bool FromInboxPage;
+        private bool isClicked;
+        private bool LastImageQueryIsAd;
+        private bool LastImageQueryIsAdMsg;
+        private bool willCheck;
+
+        public UserInboxMessage(ToInboxMessage msg, bool fromInboxPage)
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+            InitializeComponent();
+            BindingContext = new UserInboxMessageVM();
+            thisContact = msg;
+            FromInboxPage = fromInboxPage;
+            UserPermDelHistDate = msg.UserPermDelHistDate;
+            TempRequestUnlockNow = msg.RequestUnlockNow;
+            IsOwner = msg.OUGUID == Settings.UserGuid;
+            AdvertThumbImage = msg.MImageURL;
+            InitialAdID = fromInboxPage ? msg.AdID : msg.decAdID;
+            ChangeVisibility = (sender, adID) => RefreshAdDetails(adID);
+            GetUserMessagesAsync(true);
+        }
+
         private void Bug(string msg) {
+        }
+
+        private void ShowLoading(bool show)
+        {
+            loadingSpinner.IsVisible = show;
+            loadingSpinner.IsRunning = show;
+        }
+
+        private void WaitForRetry()
+        {
+            var future = DateTime.Now.AddSeconds(5);
+            while (DateTime.Now < future)
+            {
+            }
+        }
+
+        private string MakeHmac(string data)
+        {
+            return HelperMethods.Instance.MakeHmac(data);
+        }
+
+        private byte[] ReadFully(System.IO.Stream input)
+        {
+            return Calendar_DayAds.ReadFully(input);
+        }
+
+        public async Task GetUserMessagesAsync(bool showLoading)
+        {
+            isFetching = true;
+            if (showLoading)
+            {
+                ShowLoading(true);
+            }
+            JObject json = new JObject();
+            json.Add("encAdvertGUID", !FromInboxPage ? thisContact.decAdID : thisContact.AdID);
+            json.Add("encUserGUID", !FromInboxPage ? thisContact.UserGUID2 : Settings.UserGuid);
+            json.Add("encUserGUID2", !FromInboxPage ? thisContact.UserGUID : thisContact.FGUID);
+            Bug("Query Json: " + json.ToString());
+            string ret = "";
+            try
+            {
+                ret = await ServerGetAsync(APIs.SEARCH_MESSAGE, json);
+            }
+            catch (Exception e)
+            {
+                Bug("Get Messages Failed: " + e.ToString());
+                isFetching = false;
+                ShowLoading(false);
+                await DisplayAlert("Error", "There was an error getting your messages", "OK");
+                return;
+            }
+            Bug("Response: " + ret);
+            SearchUserMsgJson response = null;
+            try
+            {
+                response = JsonConvert.DeserializeObject<SearchUserMsgJson>(ret);
+            }
+            catch (Exception e)
+            {
+                Bug("Get Messages Parse Failed: " + e.ToString());
+            }
+            if (response == null || response.Status != "ACK")
+            {
+                isFetching = false;
+                ShowLoading(false);
+                await DisplayAlert("Error", "There was an error getting your messages", "OK");
+                return;
+            }
+            HasMore = response.HasMore;
+            ShowLoading(false);
+            PopulateListViewAsync(response);
+        }
+
+        private async Task RefreshAdDetails(string adID)
+        {
+            JObject json = new JObject();
+            json.Add("encUserGUID", Settings.UserGuid);
+            try
+            {
+                AdDetailsObject response = JsonConvert.DeserializeObject<AdDetailsObject>(await ServerGetAsync(APIs.GET_ADVERT + "&aid=" + adID, json));
+                if (response != null && response.Status == "ACK")
+                {
+                    IsAdImagesUnlocked = response.ImagesUnlocked;
+                    AdLockedImage.Source = IsAdImagesUnlocked ? "imageunlocked" : "imagelock";
+                    UnlockPicsStatusButtonText.Text = IsAdImagesUnlocked ? "Pictures Unlocked" : "Pictures Locked";
+                }
+            }
+            catch (Exception e)
+            {
+                Bug("Refresh Ad Details Failed: " + e.ToString());
+            }
+        }
+
+        public async Task MarkReadUserMessagesAsync(string aid, string uid)
+        {
+            JObject json = new JObject();
+            json.Add("encAdvertGUID", aid);
+            json.Add("encUserGUID", Settings.UserGuid);
+            json.Add("encUserGUID2", uid);
+            try
+            {
+                Bug("Mark Read Response: " + await ServerGetAsync(APIs.SEARCH_MESSAGE, json));
+            }
+            catch (Exception e)
+            {
+                Bug("Mark Messages As Read Failed: " + e.ToString());
+            }
+        }
+
+        private async void GetUnreadCount()
+        {
+            Settings.UnReadMessageCount = await HelperMethods.Instance.GetUnreadMessageCount(false);
+        }
+
+        private void SendUserUnlockRequestMessage()
+        {
+            Bug("Unlock Request: no server call");
+        }
+
+        private void UnlockAdImagesAsync()
+        {
+            Bug("Unlock Ad Images: no server call");
+        }
+
+        private void GetMessageDetailsAsync(string id)
+        {
+            Bug("Message Details: " + id);
+        }
+
+        private void CheckIfBlocked()
+        {
+            Bug("Check If Blocked: " + thisContact.AdID);
+        }
+
+        private void MsgListView_UserAd_Clicked(object sender, EventArgs e)
+        {
+            Bug("Ad Image Clicked");
+        }
+
+        private void MsgListView_UserPicMsg_Clicked(object sender, EventArgs e)
+        {
+            Bug("Picture Message Clicked");
         }
 
         async void PopulateListViewAsync (SearchUserMsgJson Response)

@@ -8,6 +8,9 @@ namespace CalraRen {
 
         private sealed partial class abx {
 
+            public UserInboxMessage root;
+            public object[] parentValues;
+
             /// <summary>
             /// Builds one inbox row as a ViewCell. Every value is bound by property name to the
             /// row's binding context, so a renamed model property silently leaves its element at

@@ -107,7 +107,7 @@ namespace CalraRen
           Settings.UserPassword = Settings.UserPassword;
           if (!Navigation.NavigationStack.Last().ToString().Contains("BannedUserPage"))
           {
-            await Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new BannedUserPage(Settings.UserEmail));
+            await Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new View.BannedUserPage(Settings.UserEmail));
           }
           return;
         }
@@ -122,7 +122,7 @@ namespace CalraRen
           // still treated as successful.
           try
           {
-            InboxAdMessages nInbox = new InboxAdMessages();
+            Models.InboxAdMessages nInbox = new Models.InboxAdMessages();
             nInbox.AdID = thisContact.AdID;
             nInbox.Description = msgBody;
             nInbox.IsOwner = IsOwner;
@@ -242,7 +242,7 @@ namespace CalraRen
           Settings.UserPassword = Settings.UserPassword;
           if (!Navigation.NavigationStack.Last().ToString().Contains("BannedUserPage"))
           {
-            await Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new BannedUserPage(Settings.UserEmail));
+            await Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new View.BannedUserPage(Settings.UserEmail));
           }
           return;
         }
@@ -254,7 +254,7 @@ namespace CalraRen
           ReplyText_Entry.Text = "";
           try
           {
-            InboxAdMessages nInbox = new InboxAdMessages();
+            Models.InboxAdMessages nInbox = new Models.InboxAdMessages();
             nInbox.AdID = thisContact.AdID;
             nInbox.ImageIconSrc = "imagecount.png";
             nInbox.IsOwner = IsOwner;
@@ -359,7 +359,7 @@ namespace CalraRen
           Settings.UserPassword = Settings.UserPassword;
           if (!Navigation.NavigationStack.Last().ToString().Contains("BannedUserPage"))
           {
-            await Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new BannedUserPage(Settings.UserEmail));
+            await Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new View.BannedUserPage(Settings.UserEmail));
           }
           return;
         }
@@ -371,7 +371,7 @@ namespace CalraRen
           ReplyText_Entry.Text = "";
           try
           {
-            InboxAdMessages nInbox = new InboxAdMessages();
+            Models.InboxAdMessages nInbox = new Models.InboxAdMessages();
             nInbox.AdID = thisContact.AdID;
             nInbox.IsOwner = IsOwner;
             nInbox.BigImageUrl = thisContact.MBigImageURL;
