@@ -98,8 +98,13 @@ namespace CalraRen
         public string EncMessageGuid { get; set; }
         public bool OwnerMessage { get; set; }
         public string Url { get; set; }
+        public string Url2 { get; set; }
         public string ThumbUrl { get; set; }
         public int ImageCnt { get; set; }
+        public double Lat { get; set; }
+        public double Lng { get; set; }
+        public bool Expired { get; set; }
+        public bool Flagged { get; set; }
         /// <summary>
         /// Starts as an empty string rather than null, so a binding reads "" until a value is set.
         /// </summary>
