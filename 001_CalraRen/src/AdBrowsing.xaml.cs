@@ -26,6 +26,116 @@ namespace CalraRen
 {
     public partial class AdBrowsing : ContentPage
     {
+        public static EventHandler<string> RemoveDeletedAd;
+
+        ActivityIndicator iosLoadingSpinner;
+        List<Person> people = new List<Person>();
+        List<Person> tempPeople = new List<Person>();
+        ObservableCollection<Person> adsLVSource = new ObservableCollection<Person>();
+        Position UserAdMapPreviewCurrentLocation;
+        int PageNo = 1;
+        int advertSort = 0;
+        int retrySendCount = 0;
+        string TempTimeSlotLabel = "";
+        string isClickedMessage = "";
+        string CurOverlay = "";
+        bool TimeWasSelected = false;
+        bool AdSearchHostSelected = true;
+        bool AdSearchTravelSelected = true;
+        bool isClicked = false;
+        bool didReachedEnd = false;
+        bool isLoading = false;
+
+        public AdBrowsing(bool fromAdCreation)
+        {
+            iosLoadingSpinner = new ActivityIndicator
+            {
+                Scale = 2.5,
+                Color = Color.FromHex("#C90707"),
+                IsEnabled = true,
+                IsRunning = true,
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center
+            };
+
+            NavigationPage.SetHasNavigationBar(this, false);
+            InitializeComponent();
+            AdListView.ItemTemplate = CreateAdItemTemplate();
+            RemoveDeletedAd = RemoveAdFromList;
+            SearchAdAsync();
+        }
+
+        private void RemoveAdFromList(object sender, string adID)
+        {
+            var deletedAd = adsLVSource.FirstOrDefault(p => p.AdID == adID);
+            if (deletedAd != null)
+            {
+                adsLVSource.Remove(deletedAd);
+            }
+        }
+
+        private async Task<Location> GetLocationAsync()
+        {
+            try
+            {
+                var location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Best));
+                if (location != null)
+                {
+                    Settings.LastPositionLatitude = location.Latitude.ToString();
+                    Settings.LastPositionLongitude = location.Longitude.ToString();
+                }
+                return location;
+            }
+            catch (Exception ex)
+            {
+                Bug("Get Location Failed: " + ex.ToString());
+                return null;
+            }
+        }
+
+        private void ShowNoAdSearchTravelHostSelected(bool show)
+        {
+            EmptyBrowsingTut.IsVisible = show;
+        }
+
+        private void ShowAdCreationPopAlert(bool show)
+        {
+        }
+
+        private void CheckCrash()
+        {
+        }
+
+        private void ShowBanners()
+        {
+            BannerSpace.Height = 50;
+        }
+
+        private void CloseAllOverlays()
+        {
+            CalendarOverlayFrameLayout.IsVisible = false;
+            MapOverlayFrameLayout.IsVisible = false;
+            MapOverlayFramePreviewLayout.IsVisible = false;
+            StatsOverlayFrameLayout.IsVisible = false;
+            CurOverlay = "";
+        }
+
+        private async void CustomLocationSet()
+        {
+            Settings.AdSearchUseCustomLoc = true;
+            PageNo = 1;
+            didReachedEnd = false;
+            await SearchAdAsync();
+        }
+
+        private async void CustomLocationClear()
+        {
+            Settings.AdSearchUseCustomLoc = false;
+            PageNo = 1;
+            didReachedEnd = false;
+            await SearchAdAsync();
+        }
+
         public async Task SearchAdAsync(bool isScrollingList = false)
         {
             if (isScrollingList)

@@ -11,11 +11,95 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;
 using FFImageLoading.Transformations;
+using CalraRen.DependencyServices;
 
 namespace CalraRen
 {
     public partial class AdBrowsing_AdDetails : ContentPage
     {
+        public static EventHandler RefreshDetails;
+
+        bool fromConversation;
+        bool fromInbox;
+        bool fromAdBrowsing;
+        string CurOverlay = "";
+        int CurrentRSVPImageSwipe = 0;
+        int MaxImages = 0;
+        int currentPage = 1;
+        bool IsAdImagesLockedBig = false;
+        bool IsAdHost = false;
+        bool IsAdOwner = false;
+        bool HasRSVP = false;
+        bool isClicked = false;
+        bool isShowingTut = false;
+        bool isAnimating = false;
+        bool MaskImageIsOn = false;
+        bool adAlreadyReported = false;
+        List<string> RSVPImageList = new List<string>();
+        DateTime? localAdTime;
+        int adHeight;
+        double adWeight;
+        string headline;
+        List<Label> statLabels = new List<Label>();
+
+        public AdBrowsing_AdDetails(bool fromCalendar, bool fromConversation, bool fromInbox, bool fromAdBrowsing, bool fromPush)
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+            InitializeComponent();
+            this.fromConversation = fromConversation;
+            this.fromInbox = fromInbox;
+            this.fromAdBrowsing = fromAdBrowsing;
+            RefreshDetails = (sender, e) => GetAdDetailsAsync();
+            GetAdDetailsAsync();
+        }
+
+        private Task<string> ServerGetAsync(string originalUrl, JObject oJson)
+        {
+            return HelperMethods.Instance.ServerGetAsync(originalUrl, oJson);
+        }
+
+        private Task<string> ServerGetRequestAsync(string originalUrl)
+        {
+            return HelperMethods.Instance.ServerGetRequestAsync(originalUrl);
+        }
+
+        private Task<string> LoginServerGetAsync(string originalUrl)
+        {
+            return HelperMethods.Instance.ServerGetRequestAsync(originalUrl);
+        }
+
+        private void WaitForRetry()
+        {
+            System.Threading.Thread.Sleep(5000);
+        }
+
+        private void ShowLoading(bool show)
+        {
+            loadingSpinner.IsRunning = show;
+        }
+
+        private void MakeToast(string msg)
+        {
+            DependencyService.Get<IToast>().Show(msg);
+        }
+
+        private string ConvertToFT(int centimetres)
+        {
+            int inches = (int)Math.Round(centimetres / 2.54);
+            return (inches / 12).ToString() + "ft " + (inches % 12).ToString() + "in";
+        }
+
+        private string ConvertToLB(double kg)
+        {
+            return Math.Round(kg * 2.2046, 0).ToString();
+        }
+
+        private async void ReportAd()
+        {
+            adAlreadyReported = await new PopupPages.ReportAdPage().Show(Settings.UserRequestedAdID);
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+        }
+
         /// <summary>
         /// Opens the full-screen viewer for the tapped thumbnail. The grid's ClassId picks the
         /// slot, and the slot sets CurrentRSVPImageSwipe (AddPhoto1 is 0, AddPhoto5 is 4), so later

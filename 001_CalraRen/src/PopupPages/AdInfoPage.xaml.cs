@@ -15,8 +15,8 @@ namespace CalraRen.PopupPages
 
         public static EventHandler AndroidHardwareBackHandler;
 
-        InboxAdMessages adMessages = new InboxAdMessages();
-        public AdInfoPage(InboxAdMessages adMessages)
+        Models.InboxAdMessages adMessages = new Models.InboxAdMessages();
+        public AdInfoPage(Models.InboxAdMessages adMessages)
         {
             InitializeComponent();
             BindingContext = adMessages;

@@ -88,7 +88,7 @@ namespace CalraRen.PopupPages {
             HarassmentEntry.IsVisible = false;
 
             for (var i = 20; i <= 26; i++) {
-                var checkBox = FindByName<Image>("CheckBox" + i);
+                var checkBox = this.FindByName<Image>("CheckBox" + i);
 
                 if (i == id)
                     continue;

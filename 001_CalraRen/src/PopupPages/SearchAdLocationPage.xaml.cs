@@ -1,9 +1,12 @@
 namespace CalraRen.PopupPages
 {
+    using System;
     using System.Collections.Generic;
+    using System.Threading.Tasks;
     using Xamarin.Forms;
     using Xamarin.Forms.Maps;
 
+    using Rg.Plugins.Popup.Extensions;
     using Rg.Plugins.Popup.Pages;
     using FFImageLoading.Forms;
     using LeoJHarris.FormsPlugin.Abstractions;
@@ -27,6 +30,31 @@ namespace CalraRen.PopupPages
         Image TutCheckBox;
         Button tutButton;
         BoxView bgBoxview3;
+        private TaskCompletionSource<bool> _tcs;
+
+        public SearchAdLocationPage()
+        {
+            InitializeComponent();
+        }
+
+        public async Task<bool> Show(double zoom)
+        {
+            _tcs = new TaskCompletionSource<bool>();
+            Settings.MapSearchMode = true;
+            if (Settings.AdSearchUseCustomLoc && zoom > 0)
+            {
+                customMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(Constants.currentLat, Constants.currentLong), Distance.FromMeters(zoom)));
+            }
+            else
+            {
+                tap_Tapped(this, EventArgs.Empty);
+            }
+            await Navigation.PushPopupAsync(this);
+            await MapOverlayFrameLayout.FadeTo(1, 250);
+            bool willSearch = await _tcs.Task;
+            Settings.MapSearchMode = false;
+            return willSearch;
+        }
 
         /// <summary>
         /// Children added later to the same grid cell draw on top, so the tutorial shade and
@@ -286,7 +314,7 @@ namespace CalraRen.PopupPages
 
             // Footer buttons
             var footerGrid = new Grid();
-            footerGrid.SetBinding(Layout.PaddingProperty, ScaleBinding(scaleHelper, "thickness=0,10,0,0|0,10,0,0"));
+            footerGrid.SetBinding(Xamarin.Forms.Layout.PaddingProperty, ScaleBinding(scaleHelper, "thickness=0,10,0,0|0,10,0,0"));
             footerGrid.SetBinding(VisualElement.MinimumHeightRequestProperty, ScaleBinding(scaleHelper, "height=50"));
             footerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             footerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -334,6 +362,55 @@ namespace CalraRen.PopupPages
             // Path "." passes the whole BindingContext to the converter, so these scaled values
             // apply only once a BindingContext is set.
             return new Binding(".", BindingMode.Default, scaleHelper, parameter);
+        }
+
+        private void GetAddressPredictionsProxy(object sender, TextChangedEventArgs e)
+        {
+        }
+
+        private void SearchText_Unfocused(object sender, FocusEventArgs e)
+        {
+            predictionsListView.IsVisible = false;
+        }
+
+        private void predictionsListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            predictionsListView.IsVisible = false;
+        }
+
+        private void ChooseLocation_MyLocation_Tapped(object sender, EventArgs e)
+        {
+            tap_Tapped(sender, e);
+        }
+
+        private void Checkbox_Tapped(object sender, EventArgs e)
+        {
+            TutCheckBox.Source = TutCheckBox.Source.ToString().Contains("uncheckwhite") ? "checkwhite" : "uncheckwhite";
+        }
+
+        private void TOS_Check_Tapped(object sender, EventArgs e)
+        {
+            Checkbox_Tapped(sender, e);
+        }
+
+        private void tutButton_Clicked(object sender, EventArgs e)
+        {
+            bgBoxview1.IsVisible = false;
+            bgBoxview2.IsVisible = false;
+            bgBoxview3.IsVisible = false;
+            tutMapImageLogo.IsVisible = false;
+            tutMapImage.IsVisible = false;
+            checkBoxStack.IsVisible = false;
+        }
+
+        private void ClearSearchLocationButton_Tapped(object sender, EventArgs e)
+        {
+            close_Tapped(sender, e);
+        }
+
+        private void SearchLocationButton_Tapped(object sender, EventArgs e)
+        {
+            _tcs?.TrySetResult(true);
         }
     }
 }
