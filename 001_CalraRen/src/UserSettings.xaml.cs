@@ -1,7 +1,6 @@
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Syncfusion.XForms.Pickers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
