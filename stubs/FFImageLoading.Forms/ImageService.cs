@@ -1,4 +1,4 @@
-// Stand-in for FFImageLoading's image service: loads the bytes of a file or URL; with no image codec here, transformations are recorded and not drawn.
+// Stand-in for FFImageLoading's image service: loads the bytes of a file or URL; with no image codec here, transformations are accepted and not drawn.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,7 +37,6 @@ namespace FFImageLoading.Work
 {
     public interface ITransformation
     {
-        string Key { get; }
     }
 
     public class TaskParameter
@@ -49,19 +48,9 @@ namespace FFImageLoading.Work
             this.load = load;
         }
 
-        public List<ITransformation> Transformations { get; } = new List<ITransformation>();
+        public TaskParameter Transform(ITransformation transformation) => this;
 
-        public TaskParameter Transform(ITransformation transformation)
-        {
-            Transformations.Add(transformation);
-            return this;
-        }
-
-        public TaskParameter Transform(IEnumerable<ITransformation> transformations)
-        {
-            Transformations.AddRange(transformations);
-            return this;
-        }
+        public TaskParameter Transform(IEnumerable<ITransformation> transformations) => this;
 
         public async Task<Stream> AsPNGStreamAsync() => new MemoryStream(await load().ConfigureAwait(false));
     }
@@ -73,26 +62,13 @@ namespace FFImageLoading.Transformations
     {
         public CircleTransformation(double borderSize, string borderHexColor)
         {
-            BorderSize = borderSize;
-            BorderHexColor = borderHexColor;
         }
-
-        public double BorderSize { get; }
-
-        public string BorderHexColor { get; }
-
-        public string Key => $"CircleTransformation,borderSize={BorderSize},borderHexColor={BorderHexColor}";
     }
 
     public class BlurredTransformation : ITransformation
     {
         public BlurredTransformation(double radius)
         {
-            Radius = radius;
         }
-
-        public double Radius { get; }
-
-        public string Key => $"BlurredTransformation,radius={Radius}";
     }
 }

@@ -47,7 +47,7 @@ namespace PCLCrypto
         public CryptographicHash CreateHash(byte[] keyMaterial) => new CryptographicHash(IncrementalHash.CreateHMAC(name, keyMaterial));
     }
 
-    public class CryptographicHash : IDisposable
+    public class CryptographicHash
     {
         readonly IncrementalHash hash;
 
@@ -62,11 +62,6 @@ namespace PCLCrypto
         }
 
         public byte[] GetValueAndReset() => hash.GetHashAndReset();
-
-        public void Dispose()
-        {
-            hash.Dispose();
-        }
     }
 
     public class HashAlgorithmProviderFactory

@@ -6,7 +6,6 @@ namespace MarcTron.Plugin.Controls
 {
     public enum AdSize
     {
-        Banner,
         SMART_BANNER
     }
 

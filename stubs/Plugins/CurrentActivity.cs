@@ -1,4 +1,4 @@
-// Stand-in for Plugin.CurrentActivity: keeps the activity the head hands in.
+// Stand-in for Plugin.CurrentActivity: accepts the activity the head hands in; nothing here asks for it.
 namespace Plugin.CurrentActivity
 {
     public static class CrossCurrentActivity
@@ -8,11 +8,8 @@ namespace Plugin.CurrentActivity
 
     public class CurrentActivityImplementation
     {
-        public object Activity { get; set; }
-
         public void Init(object activity, object bundle)
         {
-            Activity = activity;
         }
     }
 }

@@ -9,7 +9,6 @@ namespace Plugin.FirebasePushNotification.Abstractions
     {
         public FirebasePushNotificationTokenEventArgs(string token)
         {
-            Token = token;
         }
 
         public string Token { get; }
@@ -54,23 +53,6 @@ namespace Plugin.FirebasePushNotification
 
     public class PushNotificationImplementation
     {
-        readonly HashSet<string> topics = new HashSet<string>();
-
-        public string Token { get; private set; } = string.Empty;
-
-        public string[] SubscribedTopics
-        {
-            get
-            {
-                lock (topics)
-                {
-                    var copy = new string[topics.Count];
-                    topics.CopyTo(copy);
-                    return copy;
-                }
-            }
-        }
-
         public event FirebasePushNotificationTokenEventHandler OnTokenRefresh;
 
         public event FirebasePushNotificationDataEventHandler OnNotificationReceived;
@@ -87,23 +69,14 @@ namespace Plugin.FirebasePushNotification
 
         public void Subscribe(string topic)
         {
-            lock (topics)
-            {
-                topics.Add(topic);
-            }
         }
 
         public void Unsubscribe(string topic)
         {
-            lock (topics)
-            {
-                topics.Remove(topic);
-            }
         }
 
         public void RefreshToken(string token)
         {
-            Token = token;
             OnTokenRefresh?.Invoke(this, new FirebasePushNotificationTokenEventArgs(token));
         }
 

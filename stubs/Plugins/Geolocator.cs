@@ -8,10 +8,6 @@ namespace Plugin.Geolocator.Abstractions
 {
     public class Position
     {
-        public Position()
-        {
-        }
-
         public Position(double latitude, double longitude)
         {
             Latitude = latitude;
@@ -37,8 +33,6 @@ namespace Plugin.Geolocator.Abstractions
     {
         double DesiredAccuracy { get; set; }
 
-        bool IsListening { get; }
-
         bool IsGeolocationEnabled { get; }
 
         event EventHandler<PositionEventArgs> PositionChanged;
@@ -46,8 +40,6 @@ namespace Plugin.Geolocator.Abstractions
         Task<Position> GetPositionAsync(TimeSpan? timeout = null, CancellationToken? token = null, bool includeHeading = false);
 
         Task<bool> StartListeningAsync(TimeSpan minimumTime, double minimumDistance, bool includeHeading = false);
-
-        Task<bool> StopListeningAsync();
     }
 }
 
@@ -71,7 +63,7 @@ namespace Plugin.Geolocator
 
         public double DesiredAccuracy { get; set; } = 100;
 
-        public bool IsListening { get; private set; }
+        bool IsListening { get; set; }
 
         public bool IsGeolocationEnabled => true;
 
@@ -86,12 +78,6 @@ namespace Plugin.Geolocator
         public Task<bool> StartListeningAsync(TimeSpan minimumTime, double minimumDistance, bool includeHeading = false)
         {
             IsListening = true;
-            return Task.FromResult(true);
-        }
-
-        public Task<bool> StopListeningAsync()
-        {
-            IsListening = false;
             return Task.FromResult(true);
         }
 

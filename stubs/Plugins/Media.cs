@@ -16,8 +16,6 @@ namespace Plugin.Media.Abstractions
 
         public string Path { get; }
 
-        public string AlbumPath => Path;
-
         public Stream GetStream() => File.OpenRead(Path);
 
         public void Dispose()
@@ -49,12 +47,6 @@ namespace Plugin.Media
     public class MediaImplementation
     {
         internal readonly ConcurrentQueue<string> Queue = new ConcurrentQueue<string>();
-
-        public bool IsCameraAvailable => true;
-
-        public bool IsTakePhotoSupported => true;
-
-        public bool IsPickPhotoSupported => true;
 
         public Task<bool> Initialize() => Task.FromResult(true);
 

@@ -29,33 +29,18 @@ namespace Plugin.Permissions
 {
     public abstract class BasePermission
     {
-        protected BasePermission(Permission permission)
-        {
-            Permission = permission;
-        }
-
-        public Permission Permission { get; }
     }
 
     public class CameraPermission : BasePermission
     {
-        public CameraPermission() : base(Permission.Camera)
-        {
-        }
     }
 
     public class StoragePermission : BasePermission
     {
-        public StoragePermission() : base(Permission.Storage)
-        {
-        }
     }
 
     public class PhotosPermission : BasePermission
     {
-        public PhotosPermission() : base(Permission.Photos)
-        {
-        }
     }
 
     public static class CrossPermissions

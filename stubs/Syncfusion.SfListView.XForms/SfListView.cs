@@ -26,8 +26,6 @@ namespace Syncfusion.ListView.XForms
     public class ItemTappedEventArgs : EventArgs
     {
         public object ItemData { get; internal set; }
-
-        public Point Position { get; internal set; }
     }
 
     public class ItemAppearingEventArgs : EventArgs

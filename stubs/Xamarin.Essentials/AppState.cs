@@ -68,8 +68,6 @@ namespace Xamarin.Essentials
 
         public override int GetHashCode() => name == null ? 0 : name.GetHashCode();
 
-        public override string ToString() => name ?? string.Empty;
-
         public static bool operator ==(DevicePlatform left, DevicePlatform right) => left.Equals(right);
 
         public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);

@@ -17,10 +17,6 @@ namespace Xamarin.Essentials
 
     public class GeolocationRequest
     {
-        public GeolocationRequest()
-        {
-        }
-
         public GeolocationRequest(GeolocationAccuracy accuracy)
         {
             DesiredAccuracy = accuracy;
@@ -46,8 +42,6 @@ namespace Xamarin.Essentials
         public double Longitude { get; set; }
 
         public double? Altitude { get; set; }
-
-        public override string ToString() => $"Latitude: {Latitude}, Longitude: {Longitude}, Altitude: {Altitude}";
     }
 
     public static class Geolocation
@@ -62,8 +56,6 @@ namespace Xamarin.Essentials
         public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Copy());
 
         public static Task<Location> GetLocationAsync() => Task.FromResult(Copy());
-
-        public static Task<Location> GetLocationAsync(GeolocationRequest request) => Task.FromResult(Copy());
 
         public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken)
         {

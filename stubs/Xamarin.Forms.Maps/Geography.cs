@@ -26,7 +26,7 @@ namespace Xamarin.Forms.Maps
         public static bool operator !=(Position left, Position right) => !left.Equals(right);
     }
 
-    public struct Distance : IEquatable<Distance>
+    public struct Distance
     {
         const double MetersPerMile = 1609.344;
 
@@ -42,12 +42,6 @@ namespace Xamarin.Forms.Maps
         public static Distance FromMeters(double meters) => new Distance(meters);
 
         public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);
-
-        public bool Equals(Distance other) => Meters == other.Meters;
-
-        public override bool Equals(object obj) => obj is Distance other && Equals(other);
-
-        public override int GetHashCode() => Meters.GetHashCode();
     }
 
     public sealed class MapSpan

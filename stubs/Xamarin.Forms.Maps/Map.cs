@@ -25,16 +25,6 @@ namespace Xamarin.Forms.Maps
         readonly ObservableCollection<Pin> pins = new ObservableCollection<Pin>();
         MapSpan visibleRegion;
 
-        public Map()
-        {
-        }
-
-        public Map(MapSpan region)
-        {
-            LastMoveToRegion = region;
-            visibleRegion = region;
-        }
-
         public MapType MapType
         {
             get => (MapType)GetValue(MapTypeProperty);
