@@ -12,11 +12,99 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalraRen.DependencyServices;
+using CalraRen.Helper;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace CalraRen
 {
     public partial class AdCreation_Ad_Preview : ContentPage
     {
+        List<string> RSVPImageList = new List<string>();
+        int CurrentRSVPImageSwipe;
+        int MaxImages;
+        string CurOverlay = "";
+        bool isClicked;
+        string isClickedMessage = "Please wait...";
+        System.Timers.Timer TimeTillAd_Timer = new System.Timers.Timer();
+
+        public AdCreation_Ad_Preview()
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+            InitializeComponent();
+            LoadSavedPhotosAsync();
+        }
+
+        string MakeRequest(string url)
+        {
+            return HelperMethods.Instance.MakeRequest(url);
+        }
+
+        byte[] ReadFully(System.IO.Stream input)
+        {
+            using (var ms = new System.IO.MemoryStream())
+            {
+                input.CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Posts the ad held in Settings with its photos as base64 PNG data; on ACK the draft is
+        /// cleared and the user's ads are shown.
+        /// </summary>
+        async Task CreateAdAsync()
+        {
+            JObject json = new JObject
+            {
+                { "encUserGUID", Settings.UserGuid },
+                { "Headline", Settings.UserAdHeadline },
+                { "Description", Settings.UserAdDescription },
+                { "Category", Settings.UserAdCategory },
+                { "Host", Settings.UserHostOrTravel == "Host" },
+                { "Lat", Settings.UserAdLat },
+                { "Lng", Settings.UserAdLon },
+                { "Radius", Settings.AdSearchRadius },
+                { "OpenTime", Settings.OpenTime }
+            };
+            JArray images = new JArray();
+            try
+            {
+                if (!Settings.OpenTime)
+                {
+                    GetTimeTillAd();
+                    json.Add("MeetTime", DateTime.Parse(Settings.UserAdDateTime).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
+                }
+                for (int i = 1; i < 6; i++)
+                {
+                    string photo = GetPhotoSavedSlot(i);
+                    if (photo != "" && System.IO.File.Exists(photo))
+                    {
+                        images.Add(new JObject { { "ContentType", "image/png" }, { "ImageData", Convert.ToBase64String(System.IO.File.ReadAllBytes(photo)) } });
+                    }
+                }
+                json.Add("Images", images);
+
+                var result = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync("qr=createadvert", json));
+                Bug("Create Ad Response: " + result.Status);
+                if (result.Status == "ACK")
+                {
+                    Settings.AdvertCount++;
+                    ClearAdDetails();
+                    isClicked = false;
+                    await Application.Current.MainPage.Navigation.PushAsync(new CalendarProxy());
+                    return;
+                }
+                await DisplayAlert("Error", "There was an Error Creating this Ad.", "OK");
+            }
+            catch (Exception ex)
+            {
+                Bug("Create Ad Failed: " + ex.ToString());
+                await DisplayAlert("Error", "There was an Error Creating this Ad.", "OK");
+            }
+            isClicked = false;
+        }
+
         /// <summary>
         /// Steps back one photo in the full-size viewer. A single photo means there is nothing to
         /// move to.

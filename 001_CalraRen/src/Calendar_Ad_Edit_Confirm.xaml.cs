@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using CalraRen;
+using CalraRen.Helper;
+using Newtonsoft.Json;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using TapGestureRecognizer = Xamarin.Forms.TapGestureRecognizer;
@@ -17,6 +22,86 @@ using Command = Xamarin.Forms.Command;
 
 namespace CalraRen {
     public partial class Calendar_Ad_Edit_Confirm : ContentPage {
+        string adToEdit;
+        bool fromFirstFlag;
+        bool fromSecondFlag;
+
+        public Calendar_Ad_Edit_Confirm(string adId, bool firstFlag, bool secondFlag)
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+            InitializeComponent();
+            adToEdit = adId;
+            fromFirstFlag = firstFlag;
+            fromSecondFlag = secondFlag;
+            bwm(adId);
+        }
+
+        private void Bug(string msg)
+        {
+        }
+
+        private void ClearAdEditDetails()
+        {
+            Settings.Edit_Ad_GUID = "";
+            Settings.Edit_PhotoToAdd1 = "";
+            Settings.Edit_PhotoToAdd2 = "";
+            Settings.Edit_PhotoToAdd3 = "";
+            Settings.Edit_PhotoToAdd4 = "";
+            Settings.Edit_PhotoToAdd5 = "";
+            Settings.Edit_UserHostOrTravel = "";
+            Settings.Edit_UserAdHeadline = "";
+            Settings.Edit_UserAdDescription = "";
+            Settings.Edit_UserAdStartTime = "";
+            Settings.Edit_UserAdDate = "";
+            Settings.Edit_UserPublishedMeetTime = "";
+            Settings.Edit_AdNearPostalCode = "";
+            Settings.Edit_UserAdCategory = "";
+            Settings.Edit_AdSearchRadius = 0;
+            Settings.Edit_AdLat = "";
+            Settings.Edit_AdLon = "";
+            Settings.LastEditAdInfo = "";
+            List<string> pageNames = "CalraRen.Edit_AdCreation,CalraRen.Edit_AdCreation_Ad_Preview".Split(',').ToList();
+            foreach (Page page in Application.Current.MainPage.Navigation.NavigationStack.ToList())
+            {
+                if (pageNames.Contains(page.ToString()))
+                {
+                    Application.Current.MainPage.Navigation.RemovePage(page);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Builds one stats row per lookup field; the value labels carry the field name in ClassId.
+        /// </summary>
+        public async Task GetTableAsync()
+        {
+            loadingSpinner.IsRunning = true;
+            try
+            {
+                GetTablesObjects getTableObj = JsonConvert.DeserializeObject<GetTablesObjects>(await HelperMethods.Instance.ServerGetRequestAsync(APIs.GET_TABLES));
+                if (getTableObj.Status == "ACK")
+                {
+                    StatsOverylaySubStatsStacklayout.Children.Clear();
+                    foreach (var table in getTableObj.LookupTableListList)
+                    {
+                        StackLayout staticStack = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
+                        staticStack.Children.Add(new Label { HorizontalOptions = LayoutOptions.Start, TextColor = Color.Gray, Text = table.Description, FontSize = 14 });
+                        staticStack.Children.Add(new Label { HorizontalOptions = LayoutOptions.FillAndExpand, HorizontalTextAlignment = TextAlignment.End, TextColor = Color.Gray, Text = "", FontSize = 14, ClassId = table.FldName });
+                        StatsOverylaySubStatsStacklayout.Children.Add(new Frame { Margin = 0, Padding = 3, BackgroundColor = Color.FromHex("#2E2020"), BorderColor = Color.FromHex("#4D9C8888"), HorizontalOptions = LayoutOptions.FillAndExpand, Content = staticStack });
+                    }
+                }
+                else
+                {
+                    Bug("GetTable Did Not Return ACK");
+                }
+            }
+            catch (Exception ex)
+            {
+                Bug("GetTable Failed: " + ex.ToString());
+            }
+            loadingSpinner.IsRunning = false;
+        }
+
         /// <summary>
         /// Handler taking a string it never reads; clears the pending edit details, then reloads
         /// the listing data, in that order, so the reload does not pick up the stale edit.

@@ -425,7 +425,7 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
+                await WaitForRetry();
                 GetAdDetailsAsync();
                 return;
             }
@@ -881,6 +881,101 @@ namespace CalraRen
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Builds one stats row per lookup field, keeping the value labels in statLabels, then
+        /// loads the ad whose attributes fill them.
+        /// </summary>
+        public async Task GetTableAsync()
+        {
+            ShowLoading(true);
+            try
+            {
+                GetTablesObjects getTableObj = JsonConvert.DeserializeObject<GetTablesObjects>(await HelperMethods.Instance.ServerGetRequestAsync(APIs.GET_TABLES));
+                if (getTableObj.Status == "ACK")
+                {
+                    StatsOverylaySubStatsStacklayout.Children.Clear();
+                    statLabels.Clear();
+                    foreach (var table in getTableObj.LookupTableListList)
+                    {
+                        Label valueLabel = new Label { HorizontalOptions = LayoutOptions.FillAndExpand, HorizontalTextAlignment = TextAlignment.End, TextColor = Color.Gray, Text = "", FontSize = 14, ClassId = table.FldName };
+                        StackLayout staticStack = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
+                        staticStack.Children.Add(new Label { HorizontalOptions = LayoutOptions.Start, TextColor = Color.Gray, Text = table.Description, FontSize = 14 });
+                        staticStack.Children.Add(valueLabel);
+                        statLabels.Add(valueLabel);
+                        StatsOverylaySubStatsStacklayout.Children.Add(new Frame { Margin = 0, Padding = 3, BackgroundColor = Color.FromHex("#2E2020"), BorderColor = Color.FromHex("#4D9C8888"), HorizontalOptions = LayoutOptions.FillAndExpand, Content = staticStack });
+                    }
+                }
+                else
+                {
+                    Bug("GetTable Did Not Return ACK");
+                }
+            }
+            catch (Exception ex)
+            {
+                Bug("GetTable Failed: " + ex.ToString());
+            }
+            ShowLoading(false);
+            await GetAdDetailsAsync();
+        }
+
+        private void ShowLoading(bool show)
+        {
+            if (Device.RuntimePlatform == "iOS")
+            {
+                if (show)
+                {
+                    Grid.SetRow(iosLoadingSpinner, 4);
+                    mainGrid.Children.Add(iosLoadingSpinner);
+                }
+                else
+                {
+                    mainGrid.Children.Remove(iosLoadingSpinner);
+                }
+            }
+            else
+            {
+                loadingSpinner.IsRunning = show;
+            }
+        }
+
+        private Task<string> ServerGetAsync(string url, JObject json)
+        {
+            return HelperMethods.Instance.ServerGetAsync(url, json);
+        }
+
+        private Task WaitForRetry()
+        {
+            return Task.Delay(5000);
+        }
+
+        private string ConvertToFT(int centimetres)
+        {
+            double feetAndInches = centimetres / 30.48;
+            int feet = (int)Math.Floor(feetAndInches);
+            int inches = (int)Math.Round((feetAndInches - feet) * 12, 0);
+            if (inches == 12)
+            {
+                feet++;
+                inches = 0;
+            }
+            return feet.ToString() + "ft " + inches.ToString() + "in";
+        }
+
+        private string ConvertToLB(double kg)
+        {
+            return Math.Round(kg * 2.2046, 0).ToString();
+        }
+
+        private string GetTimeTillAd(DateTime adTime)
+        {
+            return "Meet Time: " + adTime.ToString("h:mmtt", System.Globalization.CultureInfo.InvariantCulture).ToLower();
+        }
+
+        private CachedImage GetImageControl(string PhotoIDSlot)
+        {
+            return this.FindByName<CachedImage>(PhotoIDSlot);
         }
 
 

@@ -341,6 +341,25 @@ namespace CalraRen
             }
         }
 
+        private async void PullToRefresh_Refreshing(object sender, EventArgs e)
+        {
+            await Main(mainAds);
+            pullToRefresh.IsRefreshing = false;
+        }
+
+        private void OnTapGestureRecognizerTapped(object sender, EventArgs e)
+        {
+            Bug("Loading Overlay Tapped");
+        }
+
+        private void ChooseLocation_MyLocation_Tapped(object sender, EventArgs e)
+        {
+            if (customMapPreview.Pins.Count > 0)
+            {
+                customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(customMapPreview.Pins[0].Position, Distance.FromMiles(Settings.UserAdRadius)));
+            }
+        }
+
         public async Task<Position> GetAdLocationAsync(string AdID)
         {
             ShowLoading(true);

@@ -56,7 +56,7 @@ namespace CalraRen
 
                 List<string> adlist = new List<string>();
 
-                foreach (View obj in stack.Children)
+                foreach (Xamarin.Forms.View obj in stack.Children)
                 {
                     Bug("Adding Item To Calendar Day View");
                     Bug("Calendar Item Tapped: " + obj.ClassId.ToString());

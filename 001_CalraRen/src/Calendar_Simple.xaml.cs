@@ -1,5 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 
@@ -9,12 +16,386 @@ using MarcTron.Plugin.Controls;
 
 using Syncfusion.SfPullToRefresh.XForms;
 
+using CalraRen.DependencyServices;
+using CalraRen.Helper;
 using CalraRen.Helper.Converters;
 
 namespace CalraRen
 {
     public partial class Calendar_Simple : ContentPage
 	{
+		public static EventHandler RefreshList;
+
+		RowDefinition BannerSpace;
+		Grid mainGrid;
+		CachedImage calendarIcon, LetterIcon, BannerImage, BigPhoto;
+		Label InboxLabel, ExpiryDayLabel, BigPicViewStatsButton, AgeLabel, HeightLabel, WeightLabel;
+		SfPullToRefresh pullToRefresh;
+		ListView AdListView;
+		StackLayout EmptyCalendartut, StatsOverylaySubStatsStacklayout;
+		MTAdView AdMobView;
+		Frame BigPicFrameLayout, MapOverlayFramePreviewLayout, StatsOverlayFrameLayout;
+		ImageZoom ZoomContent;
+		CustomMapUnMove customMapPreview;
+		ActivityIndicator loadingSpinner;
+
+		CalendarSimpleVM vm;
+		bool isClicked;
+		string isClickedMessage = "Please wait...";
+
+		public Calendar_Simple()
+		{
+			NavigationPage.SetHasNavigationBar(this, false);
+			InitializeComponent();
+			vm = new CalendarSimpleVM();
+			BindingContext = vm;
+			pullToRefresh.Refreshing += PullToRefresh_Refreshing;
+			RefreshList = (sender, e) => GetUserAdsAsync();
+			LoadAds(App.CalendarAdList);
+		}
+
+		private sealed class AdListViewItemTemplate
+		{
+			internal Calendar_Simple root;
+
+			internal object LoadDataTemplate()
+			{
+				return root.LoadAdTemplate();
+			}
+		}
+
+		private void LoadAds(List<Advert> adverts)
+		{
+			vm.adsListView.Clear();
+			foreach (Advert ad in adverts.Where(a => a.Owner))
+			{
+				string status = ad.Expired ? "Status: Expired" : ad.Flagged ? "Status: Flagged" : ad.Active ? "Status: Live" : "Status: Hidden";
+				vm.adsListView.Add(new Models.Person
+				{
+					AdID = ad.EncAdvertGuid,
+					MessageID = ad.EncAdvertGuid,
+					Headline = ad.Headline,
+					Description = ad.Description,
+					HeadlineTextColor = ad.Host ? "#C90707" : "White",
+					HostTravelImage = ad.Host ? "house.png" : "legs.png",
+					M4MBadge = (ad.Category ?? "").ToLower() + "badge.png",
+					AdImage = string.IsNullOrEmpty(ad.ThumbUrl) ? ad.Url : ad.ThumbUrl,
+					ImageLocked = "imagelock.png",
+					PhotoCount = ad.ImageCnt > 1 ? "+" + (ad.ImageCnt - 1).ToString() : "",
+					IsOnline = ad.IsOnline,
+					Owner = ad.Owner,
+					IsHidden = !ad.Active,
+					HideAdLabelText = !ad.Active,
+					HideAdButtonSource = ad.Active ? "cal_day_visibility" : "cal_day_visibility_hid",
+					Expired = ad.Expired,
+					Flagged = ad.Flagged,
+					ExpiryDate = "Expires: " + ad.ExpiryDate.ToLocalTime().ToString("d"),
+					FinalAdStatus = status,
+					EndOfAdSpacing = 10
+				});
+			}
+			EmptyCalendartut.IsVisible = vm.adsListView.Count == 0;
+		}
+
+		public async Task GetUserAdsAsync()
+		{
+			ShowLoading(true);
+			JObject json = new JObject { { "encUserGUID", Settings.UserGuid } };
+			try
+			{
+				var results = JsonConvert.DeserializeObject<SearchUserMsgJson>(await HelperMethods.Instance.ServerGetAsync(APIs.SEARCH_MESSAGE, json));
+				if (results.Status == "ACK")
+				{
+					App.CalendarAdList = results.Adverts;
+					LoadAds(App.CalendarAdList);
+				}
+				else
+				{
+					Bug("searchmessage Did Not Return ACK");
+				}
+			}
+			catch (Exception ex)
+			{
+				Bug("searchmessage Failed: " + ex.ToString());
+			}
+			ShowLoading(false);
+		}
+
+		private async Task<bool> ChangeAdAsync(string query, string adId)
+		{
+			ShowLoading(true);
+			isClicked = true;
+			JObject json = new JObject { { "encUserGUID", Settings.UserGuid }, { "aid", adId } };
+			bool ok = false;
+			try
+			{
+				var result = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync(query + "&aid=" + adId, json));
+				ok = result.Status == "ACK";
+			}
+			catch (Exception ex)
+			{
+				Bug("Change Ad Failed: " + ex.ToString());
+			}
+			isClicked = false;
+			ShowLoading(false);
+			if (ok)
+			{
+				await GetUserAdsAsync();
+			}
+			return ok;
+		}
+
+		private void ShowLoading(bool show)
+		{
+			loadingSpinner.IsRunning = show;
+		}
+
+		private void Bug(string msg)
+		{
+		}
+
+		private async Task<bool> OfferEdit(string status, string adId)
+		{
+			if (status != "Status: Expired")
+			{
+				return false;
+			}
+			if (await DisplayAlert("This Ad is Expired", "Edit & Repost your Ad for it to become Live again.", "Edit & Repost", "Cancel"))
+			{
+				await Application.Current.MainPage.Navigation.PushAsync(new Calendar_Ad_Edit_Confirm(adId, false, false));
+			}
+			return true;
+		}
+
+		private async void OpenAd(string status, string adId)
+		{
+			if (isClicked)
+			{
+				DependencyService.Get<IToast>().Show(isClickedMessage);
+				return;
+			}
+			if (!await OfferEdit(status, adId))
+			{
+				isClicked = true;
+				Settings.UserRequestedAdID = adId;
+				await Application.Current.MainPage.Navigation.PushAsync(new AdBrowsing_AdDetails(true, false, false, false, false));
+				await Task.Delay(1500);
+				isClicked = false;
+			}
+		}
+
+		private static string TapStatus(object sender)
+		{
+			return ((TapGestureRecognizer)((Xamarin.Forms.View)sender).GestureRecognizers[0]).CommandParameter as string;
+		}
+
+		private void PullToRefresh_Refreshing(object sender, EventArgs e)
+		{
+			pullToRefresh.IsRefreshing = false;
+			GetUserAdsAsync();
+		}
+
+		private void AdListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+		{
+			if (e.SelectedItem is Models.Person item)
+			{
+				AdListView.SelectedItem = null;
+				OpenAd(item.FinalAdStatus, item.AdID);
+			}
+		}
+
+		private void AdListView_ItemAppearing(object sender, ItemVisibilityEventArgs e)
+		{
+			Bug("Ad Row Appearing: " + e.ItemIndex);
+		}
+
+		private void MsgListView_UserAd_Clicked(object sender, EventArgs e)
+		{
+			OpenAd(TapStatus(sender), ((CachedImage)sender).ClassId);
+		}
+
+		private async void TravelHostImage_Tapped(object sender, EventArgs e)
+		{
+			string adId = ((CachedImage)sender).ClassId;
+			if (await OfferEdit(TapStatus(sender), adId))
+			{
+				return;
+			}
+			Advert ad = App.CalendarAdList.FirstOrDefault(a => a.EncAdvertGuid == adId);
+			if (ad == null)
+			{
+				return;
+			}
+			Settings.UserAdLat = ad.Lat.ToString();
+			Settings.UserAdLon = ad.Lng.ToString();
+			var position = new Position(ad.Lat, ad.Lng);
+			customMapPreview.Pins.Clear();
+			customMapPreview.Pins.Add(new Pin { Type = PinType.Place, Position = position, Label = ad.Headline, Address = "" });
+			customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMiles(Settings.UserAdRadius)));
+			MapOverlayFramePreviewLayout.Opacity = 0;
+			MapOverlayFramePreviewLayout.IsVisible = true;
+			await MapOverlayFramePreviewLayout.FadeTo(1, 75);
+		}
+
+		private void ChooseLocation_MyLocation_Tapped(object sender, EventArgs e)
+		{
+			if (customMapPreview.Pins.Count > 0)
+			{
+				customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(customMapPreview.Pins[0].Position, Distance.FromMiles(Settings.UserAdRadius)));
+			}
+		}
+
+		private async void MapOverlayFramePreview_Tapped(object sender, EventArgs e)
+		{
+			await MapOverlayFramePreviewLayout.FadeTo(0, 75);
+			MapOverlayFramePreviewLayout.IsVisible = false;
+		}
+
+		private async void DeleteLabel_Clicked(object sender, EventArgs e)
+		{
+			if (isClicked)
+			{
+				DependencyService.Get<IToast>().Show(isClickedMessage);
+				return;
+			}
+			if (await DisplayAlert("Delete this Ad?", "Deleting this Ad will also Delete all accompanying Conversations and can not be Undone.", "Yes", "No"))
+			{
+				isClickedMessage = "Deleting Ad. Please wait...";
+				if (!await ChangeAdAsync(APIs.DELETE_ADVERT, ((CachedImage)sender).ClassId))
+				{
+					await DisplayAlert("Error", "There was an Error Deleting this Ad.", "OK");
+				}
+			}
+		}
+
+		private async void AddHide_Clicked(object sender, EventArgs e)
+		{
+			if (isClicked)
+			{
+				DependencyService.Get<IToast>().Show(isClickedMessage);
+				return;
+			}
+			var hideButton = (CachedImage)sender;
+			Models.Person item = vm.adsListView.FirstOrDefault(p => p.AdID == hideButton.ClassId);
+			if (item == null || await OfferEdit(item.FinalAdStatus, item.AdID))
+			{
+				return;
+			}
+			string message = item.IsHidden ? "*This will Unhide your Ad. Other people will be able to see it again on the Looking Screen." : "*This will Hide your Ad. No one new will be able to see it until you Unhide it again.";
+			if (await DisplayAlert("Change Visibility of this Ad?", message, "Yes", "No"))
+			{
+				isClickedMessage = "Changing visibility of the Ad. Please wait...";
+				await ChangeAdAsync(item.IsHidden ? APIs.ACTIVATE_ADVERT : APIs.DEACTIVATE_ADVERT, item.AdID);
+			}
+		}
+
+		private async void AddEdit_Clicked(object sender, EventArgs e)
+		{
+			if (!isClicked)
+			{
+				isClicked = true;
+				await Application.Current.MainPage.Navigation.PushAsync(new Calendar_Ad_Edit_Confirm(((CachedImage)sender).ClassId, false, false));
+				await Task.Delay(1500);
+				isClicked = false;
+			}
+		}
+
+		private void StatsFrame_Tapped(object sender, EventArgs e)
+		{
+			StatsOverlayFrameLayout.TranslationY = mainGrid.Height;
+			StatsOverlayFrameLayout.IsVisible = true;
+			StatsOverlayFrameLayout.TranslateTo(0, 0, 200);
+			BigPicViewStatsButton.IsVisible = false;
+		}
+
+		private async void StatsOverlayFrame_Tapped(object sender, EventArgs e)
+		{
+			await StatsOverlayFrameLayout.TranslateTo(0, mainGrid.Height, 200);
+			StatsOverlayFrameLayout.IsVisible = false;
+			BigPicViewStatsButton.IsVisible = true;
+		}
+
+		private async void BigPhotoTapped(object sender, EventArgs e)
+		{
+			ImageZoom.ResetScaleDetailsPage?.Invoke(this, EventArgs.Empty);
+			StatsOverlayFrameLayout.IsVisible = false;
+			await BigPicFrameLayout.FadeTo(0, 100);
+			BigPicFrameLayout.IsVisible = false;
+			BigPicFrameLayout.Opacity = 1;
+			BigPhoto.Source = null;
+		}
+
+		private void BannerGoToURL(object sender, EventArgs e)
+		{
+			if (Settings.BannerCurrentURL == "createAd")
+			{
+				AdCreationButton_Tapped(sender, e);
+			}
+			else if (Settings.BannerCurrentURL.Length > 0)
+			{
+				Launcher.OpenAsync(new Uri(Settings.BannerCurrentURL));
+			}
+		}
+
+		private void AdMobView_AdsLoaded(object sender, EventArgs e)
+		{
+			BannerImage.IsVisible = false;
+			AdMobView.IsVisible = true;
+		}
+
+		private void AdMobView_AdsFailedToLoad(object sender, EventArgs e)
+		{
+			AdMobView.IsVisible = false;
+			BannerImage.IsVisible = true;
+		}
+
+		private void AdCreationButton_Tapped(object sender, EventArgs e)
+		{
+			if (Settings.AdvertCount >= 3)
+			{
+				DisplayAlert(Constants.ThreeAdsTitle, Constants.ThreeAdsMessage, "Ok");
+			}
+			else
+			{
+				Application.Current.MainPage.Navigation.PushAsync(new AdCreation());
+			}
+		}
+
+		private void TutPostAdShortcut_Tapped(object sender, EventArgs e)
+		{
+			AdCreationButton_Tapped(sender, e);
+		}
+
+		private void TutSearchAdShortcut_Tapped(object sender, EventArgs e)
+		{
+			LookingLogo_Tapped(sender, e);
+		}
+
+		private void CalendarScreenButtonImage_Tapped(object sender, EventArgs e)
+		{
+			GetUserAdsAsync();
+		}
+
+		private void UserInbox_Tapped(object sender, EventArgs e)
+		{
+			Application.Current.MainPage.Navigation.PushAsync(new UserInbox());
+		}
+
+		private void LookingLogo_Tapped(object sender, EventArgs e)
+		{
+			Application.Current.MainPage.Navigation.PushAsync(new AdBrowsing(false));
+		}
+
+		private void SettingsButton_Tapped(object sender, EventArgs e)
+		{
+			Application.Current.MainPage.Navigation.PushAsync(new UserSettings());
+		}
+
+		private void Discard_Button_Clicked(object sender, EventArgs e)
+		{
+			Application.Current.MainPage.Navigation.PopAsync();
+		}
+
 		#region Page layout
 		/// <summary>
 		/// Builds the whole page in code; overlays are added last so they draw above the list.
@@ -41,7 +422,7 @@ namespace CalraRen
 				return tap;
 			}
 
-			void Place(View view, int row, int column, int rowSpan = 1, int columnSpan = 1)
+			void Place(Xamarin.Forms.View view, int row, int column, int rowSpan = 1, int columnSpan = 1)
 			{
 				Grid.SetRow(view, row);
 				Grid.SetColumn(view, column);

@@ -18,6 +18,50 @@ namespace CalraRen
 {
     public partial class Edit_AdCreation_Ad_Preview : ContentPage
     {
+        List<string> RSVPImageList = new List<string>();
+        int CurrentRSVPImageSwipe;
+        int MaxImages;
+        string CurOverlay = "";
+        bool isClicked;
+        string isClickedMessage = "Please wait...";
+        List<Label> statLabels = new List<Label>();
+
+        public Edit_AdCreation_Ad_Preview()
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+            InitializeComponent();
+            GetTableAsync();
+        }
+
+        private void Bug(string msg)
+        {
+        }
+
+        string MakeRequest(string url)
+        {
+            return HelperMethods.Instance.MakeRequest(url);
+        }
+
+        private void ShowLoading(bool show)
+        {
+            loadingSpinner.IsRunning = show;
+        }
+
+        private Task WaitForRetry()
+        {
+            return Task.Delay(5000);
+        }
+
+        /// <summary>
+        /// An empty Edit_PhotoToAddN marks an empty slot. An unknown slot name counts as not set.
+        /// </summary>
+        bool CheckIfPhotoIsSet(string PhotoIDSlot)
+        {
+            string[] photos = { Settings.Edit_PhotoToAdd1, Settings.Edit_PhotoToAdd2, Settings.Edit_PhotoToAdd3, Settings.Edit_PhotoToAdd4, Settings.Edit_PhotoToAdd5 };
+            int slot = Array.IndexOf(new[] { "AddPhoto1", "AddPhoto2", "AddPhoto3", "AddPhoto4", "AddPhoto5" }, PhotoIDSlot);
+            return slot >= 0 && photos[slot] != "";
+        }
+
         #region Methods
         public async Task GetTableAsync()
         {
@@ -39,7 +83,7 @@ namespace CalraRen
                 // returns without touching the UI.
                 Bug("Create User Failed, Retrying: " + ex.ToString());
 
-                WaitForRetry();
+                await WaitForRetry();
                 GetTableAsync();
                 return;
             }
