@@ -23,16 +23,12 @@ using Command = Xamarin.Forms.Command;
 namespace CalraRen {
     public partial class Calendar_Ad_Edit_Confirm : ContentPage {
         string adToEdit;
-        bool fromFirstFlag;
-        bool fromSecondFlag;
 
         public Calendar_Ad_Edit_Confirm(string adId, bool firstFlag, bool secondFlag)
         {
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
             adToEdit = adId;
-            fromFirstFlag = firstFlag;
-            fromSecondFlag = secondFlag;
             bwm(adId);
         }
 
