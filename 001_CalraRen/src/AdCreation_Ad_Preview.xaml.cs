@@ -85,7 +85,7 @@ namespace CalraRen
                 }
                 json.Add("Images", images);
 
-                var result = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync("qr=createadvert", json));
+                var result = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync(APIs.CREATE_ADVERT, json));
                 Bug("Create Ad Response: " + result.Status);
                 if (result.Status == "ACK")
                 {

@@ -23,14 +23,38 @@ namespace CalraRen.Device
             return Screen.Walk(page);
         }
 
-        static Shown Find(string target)
+        // Of several elements with the same name or text, a finger reaches the one that takes the touch.
+        static Shown Find(string target, Func<Shown, bool> prefer = null)
         {
             var shown = Touchable();
-            return shown.FirstOrDefault(s => s.Element.StyleId == target)
-                ?? shown.FirstOrDefault(s => Text(s.Element) == target)
-                ?? shown.FirstOrDefault(s => string.Equals(Text(s.Element), target, StringComparison.OrdinalIgnoreCase))
-                ?? shown.FirstOrDefault(s => s.Element is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(sp => sp.Text == target))
+            var matches = shown.Where(s => s.Element.StyleId == target).ToList();
+            if (matches.Count == 0)
+            {
+                matches = shown.Where(s => Text(s.Element) == target).ToList();
+            }
+            if (matches.Count == 0)
+            {
+                matches = shown.Where(s => string.Equals(Text(s.Element), target, StringComparison.OrdinalIgnoreCase)).ToList();
+            }
+            if (matches.Count == 0)
+            {
+                matches = shown.Where(s => s.Element is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(sp => sp.Text == target)).ToList();
+            }
+            return matches.FirstOrDefault(s => prefer != null && prefer(s)) ?? matches.FirstOrDefault()
                 ?? throw new InvalidOperationException("nothing named or labelled '" + target + "' on screen");
+        }
+
+        static bool TakesTaps(Shown shown)
+        {
+            for (Element element = shown.Element; element != null && !(element is Page); element = element.Parent)
+            {
+                if (element is Button || element is ImageButton || element is CheckBox || element is Switch || element is RadioButton || (element is Cell && shown.List != null)
+                    || (element is Xamarin.Forms.View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))
+                {
+                    return true;
+                }
+            }
+            return shown.Element is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(s => s.GestureRecognizers.Count > 0);
         }
 
         static string Text(Element element)
@@ -72,7 +96,7 @@ namespace CalraRen.Device
                 ((IMenuItemController)toolbarItem).Activate();
                 return;
             }
-            var shown = Find(target);
+            var shown = Find(target, TakesTaps);
             if (shown.Element is Label spanned && spanned.FormattedText != null)
             {
                 var span = spanned.FormattedText.Spans.FirstOrDefault(s => s.Text == target && s.GestureRecognizers.Count > 0);
@@ -112,7 +136,7 @@ namespace CalraRen.Device
                         shown.List.NotifyRowTapped(shown.Row, cell);
                         return;
                 }
-                if (element is View view)
+                if (element is Xamarin.Forms.View view)
                 {
                     var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList();
                     if (taps.Count > 0)
@@ -192,7 +216,7 @@ namespace CalraRen.Device
             var shown = Find(target);
             for (Element element = shown.Element; element != null && !(element is Page); element = element.Parent)
             {
-                if (element is View view)
+                if (element is Xamarin.Forms.View view)
                 {
                     var swipes = view.GestureRecognizers.OfType<SwipeGestureRecognizer>().Where(g => g.Direction.HasFlag(direction)).ToList();
                     if (swipes.Count > 0)
@@ -216,7 +240,7 @@ namespace CalraRen.Device
             throw new InvalidOperationException("'" + target + "' does not swipe " + way);
         }
 
-        static int IndexIn(SfListView list, View row)
+        static int IndexIn(SfListView list, Xamarin.Forms.View row)
         {
             var items = list.Items;
             for (int i = 0; i < items.Count; i++)

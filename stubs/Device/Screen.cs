@@ -181,7 +181,7 @@ namespace CalraRen.Device
             {
                 return type + name + " source " + Source(source) + (Tappable(element) ? " (tap)" : "");
             }
-            if (text != null || (element is View view && Tappable(view)) || (name != "" && !(element is Layout)))
+            if (text != null || (element is Xamarin.Forms.View view && Tappable(view)) || (name != "" && !(element is Layout)))
             {
                 return type + name + (text != null ? Quote(text) : "") + (Tappable(element) ? " (tap)" : "");
             }
@@ -199,7 +199,7 @@ namespace CalraRen.Device
 
         public static bool Tappable(Element element)
         {
-            return element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            return element is Xamarin.Forms.View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
         }
 
         static string Source(ImageSource source)

@@ -22,6 +22,7 @@ namespace CalraRen.Helper
         public const string GET_TABLES = "qr=gettables";
 
         public const string SEARCH_ADVERT = "qr=searchadvert";
+        public const string CREATE_ADVERT = "qr=createadvert";
         public const string GET_ADVERT = "qr=getadvert";
         public const string GET_ADVERT_COUNT = "qr=getadvertcount";
         public const string GET_ADVERT_STATUS = "qr=getadvertstatus";
