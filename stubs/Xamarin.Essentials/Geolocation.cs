@@ -57,6 +57,8 @@ namespace Xamarin.Essentials
 
         public static Task<Location> GetLocationAsync() => Task.FromResult(Copy());
 
+        public static Task<Location> GetLocationAsync(GeolocationRequest request) => Task.FromResult(Copy());
+
         public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken)
         {
             cancelToken.ThrowIfCancellationRequested();
