@@ -54,7 +54,7 @@ namespace CalraRen
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
                 WaitForRetry();
-                SetUserBlocked(aid, uid, uid2, mid, block);
+                SetUserBlocked(aid, uid, uid2, mid, block, IsFromTrash);
                 return;
             }
 
@@ -539,7 +539,7 @@ namespace CalraRen
                    });
                     trashList.Clear(); SavedResponse = null;
 
-                    msgList.Clear();
+                    (BindingContext as UserInboxVM).messagesList.Clear();
 
                     MsgListView.ListViewCachingStrategy = Syncfusion.ListView.XForms.ListViewCachingStrategy.RecycleTemplate;
                     TrashListView.ListViewCachingStrategy = Syncfusion.ListView.XForms.ListViewCachingStrategy.RecycleTemplate;

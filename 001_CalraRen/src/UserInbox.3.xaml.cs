@@ -765,122 +765,49 @@ namespace CalraRen
                 isClicked = true;
                 isClickedMessage = "Loading conversation. Please wait...";
 
-                InboxAdMessages selectedUsr = (InboxAdMessages)e.ItemData;
-                
+                Models.InboxAdMessages selectedUsr = (Models.InboxAdMessages)e.ItemData;
+
                 if (InboxMode)
                 {
-                    // The "more replies" row toggles: it sends the opposite of whether extra
-                    // replies are currently shown.
-                    if (selectedUsr.ShowMoreReplies)
+                    if (selectedUsr.Classification == Models.InboxClassification.ShowHideReply)
                     {
-                        if (selectedUsr.ExtraRepliesBeingShow)
-                        {
-                            ShowMoreRepliesAsync(selectedUsr.AdID, false);
-                        }
-                        else
-                        {
-                            ShowMoreRepliesAsync(selectedUsr.AdID, true);
-                        }
-
+                        await ShowMoreRepliesAsync(selectedUsr.AdID, !selectedUsr.SetMoreReplies);
                         Bug("More Reply Item");
                     }
-                    else if (selectedUsr.IsAd)
+                    else if (selectedUsr.Classification == Models.InboxClassification.User || selectedUsr.Classification == Models.InboxClassification.Advert)
                     {
-
-                        // Both ad id settings are written before the details page is pushed.
-                        Settings.UserRequestedAdID = selectedUsr.AdID;
-                        Settings.UserRequestedAdIDHolder = selectedUsr.AdID;
-
-                        // Flagged, then expired, then hidden are checked in that order. Only an ad
-                        // that is none of these opens its details page.
-                        if (selectedUsr.Flagged)
+                        string otherID = Settings.UserInboxMode ? selectedUsr.ReplierID : selectedUsr.OwnerID;
+                        if (selectedUsr.MessageIconSrc == "letter")
                         {
-                            await DisplayAlert("This Ad has been Flagged.", "If you want to Update this Ad so it no longer Violates our Terms of Service go to the Calendar Ad Management Screen to Edit & Repost it.", "Ok");
-                            isClicked = false;
-                        }
-                        else if (selectedUsr.Expired)
-                        {
-                            await DisplayAlert("This Ad is Expired.", "If you want your Ad to show on the Looking Screen again you can Edit & Repost it on your Calendar.", "Ok");
-                            isClicked = false;
-                        }
-                        else if (selectedUsr.IsHidden)
-                        {
-                            await DisplayAlert("This Ad is Hidden.", "If you want your Ad to show on the Looking Screen you can Unhide it on your Calendar.", "Ok");
-                        }
-                        else
-                        {
-                            isClickedMessage = "Fethcing Ad Details. Please wait...";
-                            await Application.Current.MainPage.Navigation.PushAsync(new AdBrowsing_AdDetails(false, false, true, false, false));
-                        }
-                        
-                    }
-                    else if (selectedUsr.IsUser)
-                    {
-                        bool isHidden = false;
-
-                        // The hidden state comes from the first entry in msgList with the same
-                        // AdID, not from the tapped row.
-                        foreach (var msg in (BindingContext as UserInboxVM).msgList.ToList<InboxAdMessages>( ))
-                        {
-                            if (selectedUsr.AdID == msg.AdID)
-                            {
-                                isHidden = msg.IsHidden;
-                                break;
-                            }
-
+                            await MarkReadUserMessagesAsync(selectedUsr.AdID, otherID);
+                            selectedUsr.MessageIconSrc = "letter_read";
+                            UpdateBadges();
+                            UpdateUnreadCount();
                         }
 
-                        // UserPermDelHistDate carries the deleted date, as noted below, and
-                        // IsHidden uses the value looked up above.
                         ToInboxMessage msg1 = new ToInboxMessage()
                         {
                             //Form Elements
                             UserAdHeadline = selectedUsr.Headline,
                             AdID = selectedUsr.AdID,
-                            UserID = selectedUsr.UserID,
-                            OUGUID = selectedUsr.OUGUID,
-                            FGUID = selectedUsr.FGUID,
-                            MImageURL = selectedUsr.MImageURL,
-                            MBigImageURL = selectedUsr.AdBigImage,
-                            WasAReply = selectedUsr.WasAReply,
+                            decAdID = selectedUsr.AdID,
+                            UserID = otherID,
+                            UserGUID = otherID,
+                            UserGUID2 = Settings.UserGuid,
+                            OUGUID = selectedUsr.OwnerID,
+                            FGUID = otherID,
+                            MImageURL = selectedUsr.ThumbUrl,
+                            MBigImageURL = selectedUsr.BigImageUrl,
+                            WasAReply = !Settings.UserInboxMode,
                             RequestUnlockNow = false,
-                            UserPermDelHistDate = selectedUsr.UserPermDelHistDate,//being used to store DeletedDate from getAdArchivedConvo
-                            Expired = selectedUsr.Expired,
-                            IsHidden = isHidden,
-                            Flagged = selectedUsr.Flagged
+                            Expired = selectedUsr.IsExpired,
+                            IsHidden = selectedUsr.IsHidden,
+                            Flagged = selectedUsr.IsFlagged
                         };
 
                         Settings.UserRequestedAdIDHolder = selectedUsr.AdID;
-                        await Application.Current.MainPage.Navigation.PushAsync(new UserInboxMessage(msg1, true));
-
+                        await Application.Current.MainPage.Navigation.PushAsync(new UserInboxMessage(msg1, false));
                     }
-                }
-
-                else //OtherBox
-                {
-                    Bug("OtherBox");
-
-                    // In OtherBox mode no expired or flagged state is passed. IsHidden comes
-                    // straight from the tapped row.
-                    ToInboxMessage msg1 = new ToInboxMessage()
-                    {
-                        //Form Elements
-                        UserAdHeadline = selectedUsr.Headline,
-                        AdID = selectedUsr.AdID,
-                        UserID = selectedUsr.UserID,
-                        OUGUID = selectedUsr.OUGUID,
-                        FGUID = selectedUsr.FGUID,
-                        MImageURL = selectedUsr.MImageURL,
-                        MBigImageURL = selectedUsr.AdBigImage,
-                        WasAReply = selectedUsr.WasAReply,
-                        RequestUnlockNow = false,
-                        UserPermDelHistDate = selectedUsr.UserPermDelHistDate, //being used to store DeletedDate from getAdArchivedConvo
-                        IsHidden = selectedUsr.IsHidden
-                    };
-
-                    Settings.UserRequestedAdIDHolder = selectedUsr.AdID;
-                    await Application.Current.MainPage.Navigation.PushAsync(new UserInboxMessage(msg1, true));
-
                 }
 
                 // Clearing the selection lets the same row be tapped again. isClicked is then
@@ -905,7 +832,7 @@ namespace CalraRen
             // RequestUnlockNow set. The row is found through LastAdIndexBigPhotoClicked.
             if (IsAdImagesLockedBig)
             {
-                InboxAdMessages selectedUsr = msgList[LastAdIndexBigPhotoClicked];
+                InboxAdMessages selectedUsr = ((UserInboxVM)BindingContext).msgList[LastAdIndexBigPhotoClicked];
                 Bug("OtherBox");
 
                 ToInboxMessage msg1 = new ToInboxMessage()

@@ -413,7 +413,7 @@ namespace CalraRen
                 locationImage.SetValue(Grid.ColumnProperty, 0);
                 locationImage.Aspect = Aspect.AspectFit;
                 locationImage.HorizontalOptions = LayoutOptions.Center;
-                locationImage.SetBinding(VisualElement.IsVisibleProperty, new Binding("LocationPic"));
+                locationImage.SetBinding(VisualElement.IsVisibleProperty, new Binding("LocationMessageIsVisible"));
                 locationImage.SetBinding(Image.SourceProperty, new Binding("LocationPicSource"));
                 locationImage.VerticalOptions = LayoutOptions.End;
                 statusGrid.Children.Add(locationImage);

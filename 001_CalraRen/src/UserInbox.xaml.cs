@@ -12,6 +12,7 @@ using CalraRen.Helper;
 using CalraRen.DependencyServices;
 using FFImageLoading.Forms;
 using Syncfusion.ListView.XForms;
+using CalraRen.Helper.LVDataTemplates;
 
 namespace CalraRen
 {
@@ -169,9 +170,15 @@ namespace CalraRen
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
             BindingContext = new UserInboxVM();
-            // The list binds to the view model's collection, not to the page field msgList, so any
-            // updates must go to the view model's collection to show up.
-            MsgListView.ItemsSource = (BindingContext as UserInboxVM).msgList;
+            MsgListView.ItemsSource = (BindingContext as UserInboxVM).messagesList;
+            MsgListView.ItemTemplate = new InboxDataTemplate
+            {
+                AdHeaderTemplate = CreateInboxItemTemplate(),
+                ReplyHeaderTemplate = CreateInboxItemTemplate(),
+                NoReplyHeaderTemplate = (DataTemplate)LoadNoRepliesDataTemplate()
+            };
+            MsgListView.LeftSwipeTemplate = ProceedLoadDataTemplate();
+            MsgListView.RightSwipeTemplate = ProceedLoadDataTemplateTwo();
             // Starts off screen to the right; ShowDedicationPic slides it to X = 0.
             dedicatedImageView.TranslationX = App.ScreenWidth;
             pullToRefresh.Refreshing += PullToRefresh_Refreshing;
@@ -627,12 +634,32 @@ namespace CalraRen
             }
             else
             {
-                TrashListView.ItemsSource = trashList;
+                TrashListView.ItemsSource = (BindingContext as UserInboxVM).trashList;
                 TrashOverlay.Scale = 1;
                 TrashOverlay.Opacity = 1;
                 TrashOverlay.IsVisible = true;
                 floatingTrashButton.IsVisible = false;
                 CurOverlay = "TrashOverlay";
+            }
+        }
+
+        private async void OnButtonClickedRestore(object sender, EventArgs e)
+        {
+            if (TrashListView.SelectedItem is Models.InboxAdMessages trashed)
+            {
+                await SetUserDeleteHistoryDate(trashed.AdID, trashed.ReplierID, "", true, trashed.OwnerID);
+                OnBackProxy();
+                await GetUserMessagesAsync();
+            }
+        }
+
+        private async void OnButtonClickedErase(object sender, EventArgs e)
+        {
+            if (TrashListView.SelectedItem is Models.InboxAdMessages trashed)
+            {
+                await SetUserPermDeleteHistoryDate(trashed.AdID, trashed.ReplierID, ConvertToServerUTC(DateTime.UtcNow), true);
+                OnBackProxy();
+                await GetUserMessagesAsync();
             }
         }
 

@@ -126,6 +126,8 @@ namespace CalraRen
             }
         }
 
+        private static System.EventHandler<ConnectivityChangedEventArgs> connectivityChanged;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
@@ -167,9 +169,10 @@ namespace CalraRen
 
         public void CheckWifiContinuously()
         {
-            // This subscribes to the shared CrossConnectivity.Current, which keeps this view-model
-            // reachable. The text goes both to Conn and to a platform toast.
-            CrossConnectivity.Current.ConnectivityChanged += (sender, args) =>
+            // Only the newest view-model stays subscribed, so each change gives one toast. The text
+            // goes both to Conn and to a platform toast.
+            CrossConnectivity.Current.ConnectivityChanged -= connectivityChanged;
+            connectivityChanged = (sender, args) =>
             {
                 if (args.IsConnected)
                 {
@@ -187,8 +190,7 @@ namespace CalraRen
                 }
 
             };
-
-
+            CrossConnectivity.Current.ConnectivityChanged += connectivityChanged;
         }
     }
 }

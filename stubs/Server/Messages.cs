@@ -26,7 +26,7 @@ namespace CalraRen.Server
                 OwnerMessage = m.From == me.Id,
                 MessageType = m.Type,
                 Body = m.Body,
-                WasRead = m.Read,
+                WasRead = m.Read || m.From == me.Id,
                 EntryDate = m.Entry,
                 LastMessageDate = t.Last,
                 Url = m.Images.FirstOrDefault() ?? threadUrl,

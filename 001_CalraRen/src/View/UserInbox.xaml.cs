@@ -60,6 +60,8 @@ namespace CalraRen
                    
                     GetBadgeCount();
                     GetTrashCount();
+                    (BindingContext as UserInboxVM).trashList.Add(user);
+                    SetTrashCount((BindingContext as UserInboxVM).trashList.Count);
 
                     (BindingContext as UserInboxVM).messagesList.Remove(user);
                     try
@@ -72,8 +74,8 @@ namespace CalraRen
 
                     if ((BindingContext as UserInboxVM).messagesList.Count == 0)
                     {
-                        EmptyInboxAdsYouOwn.IsVisible = Settings.UserInboxMode ? EmptyInboxAdsYouOwn.IsVisible : true;
-                        EmptyInboxAdsYouRSVP.IsVisible = Settings.UserInboxMode ? true : EmptyInboxAdsYouRSVP.IsVisible;
+                        EmptyInboxAdsYouOwn.IsVisible = Settings.UserInboxMode;
+                        EmptyInboxAdsYouRSVP.IsVisible = !Settings.UserInboxMode;
                     }
 
                     isClicked = false;
@@ -192,7 +194,7 @@ namespace CalraRen
 
             foreach (var ad in RepliedAds)
             {
-                foreach (var user in ad.Users)
+                foreach (var user in ad.Users.Where(u => !IsInTrash(u)))
                 {
                     threadCount++;
                     DateTime temp = DateTime.Now;
@@ -277,11 +279,8 @@ namespace CalraRen
             isAdding = false;
 
             UpdateBadges();
-            if ((BindingContext as UserInboxVM).messagesList.Count > 0)
-            {
-                EmptyInboxAdsYouOwn.IsVisible = false;
-                EmptyInboxAdsYouRSVP.IsVisible = false;
-            }
+            EmptyInboxAdsYouOwn.IsVisible = (BindingContext as UserInboxVM).messagesList.Count == 0 && Settings.UserInboxMode;
+            EmptyInboxAdsYouRSVP.IsVisible = (BindingContext as UserInboxVM).messagesList.Count == 0 && !Settings.UserInboxMode;
         }
 
         private void PopulateOwnedAds()
@@ -291,7 +290,7 @@ namespace CalraRen
             var users2 = new ObservableCollection<Models.InboxAdMessages>();
             foreach (var ad in OwnedAds)
             {
-                foreach (var user in ad.Users)
+                foreach (var user in ad.Users.Where(u => !IsInTrash(u)))
                 {
                     if (!string.IsNullOrEmpty(user.EncUserGuid))
                     {
@@ -380,11 +379,8 @@ namespace CalraRen
             isAdding = false;
 
             UpdateBadges();
-            if ((BindingContext as UserInboxVM).messagesList.Count > 0)
-            {
-                EmptyInboxAdsYouOwn.IsVisible = false;
-                EmptyInboxAdsYouRSVP.IsVisible = false;
-            }
+            EmptyInboxAdsYouOwn.IsVisible = (BindingContext as UserInboxVM).messagesList.Count == 0 && Settings.UserInboxMode;
+            EmptyInboxAdsYouRSVP.IsVisible = (BindingContext as UserInboxVM).messagesList.Count == 0 && !Settings.UserInboxMode;
         }
 
         private async void pullToRefresh_Refreshing(object sender, EventArgs e)
@@ -675,18 +671,24 @@ namespace CalraRen
             (BindingContext as UserInboxVM).trashList.Clear();
             foreach (var ad in OwnedAds.Concat(RepliedAds))
             {
-                foreach (var user in ad.Users.Where(u => !string.IsNullOrEmpty(u.UserDeleteHistoryDate)))
+                foreach (var user in ad.Users.Where(IsInTrash))
                 {
                     (BindingContext as UserInboxVM).trashList.Add(new Models.InboxAdMessages
                     {
                         AdID = ad.EncAdvertGuid,
                         Headline = WebUtility.HtmlDecode(ad.Headline),
+                        Description = "\"" + WebUtility.HtmlDecode(user.Messages[0].Body) + "\"",
                         OwnerID = ad.OwnerGuid,
                         ReplierID = user.EncUserGuid,
                         ThumbUrl = ad.ThumbUrl
                     });
                 }
             }
+        }
+
+        private bool IsInTrash(User user)
+        {
+            return !string.IsNullOrEmpty(user.UserDeleteHistoryDate) && !CheckIfDeletedHasNewMsg(DateTime.Parse(user.UserDeleteHistoryDate, System.Globalization.CultureInfo.InvariantCulture), user);
         }
 
         private void UpdateBadges()
