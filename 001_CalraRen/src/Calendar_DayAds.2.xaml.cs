@@ -345,7 +345,7 @@ namespace CalraRen
                     }
                     // Recomputes the calendar icon, because deleting an ad can change whether any
                     // expired ads remain.
-                    calendarIcon.Source = await HelperMethods.Instance.GetExpiredAds(false);
+                    calendarIcon.Source = await HelperMethods.Instance.GetExpiredAds(true);
                     ShowLoading(false);
                     // Setting ItemsSource to null before reassigning the same collection makes the
                     // list rebind, so the removed row disappears.
@@ -836,7 +836,7 @@ namespace CalraRen
             if (!isClicked)
             {
                 CachedImage ci = sender as CachedImage;
-
+                isClicked = true;
                 await Application.Current.MainPage.Navigation.PushAsync(new Calendar_Ad_Edit_Confirm(ci.ClassId, false, false));
                 await Task.Delay(1500);
                 isClicked = false;

@@ -126,11 +126,14 @@ namespace CalraRen
             ClearDupeNavStack();
             pullToRefresh.Refreshing += PullToRefresh_Refreshing;
 
-            Bug("Calendar Day Ads: " + ads[0].ToString());
+            Bug("Calendar Day Ads: " + ads.Count.ToString());
 
-            // This requires a non-null date; .Value throws on null. ads must hold at least one
-            // entry because ads[0] is logged above.
-            selectedDate = selectedDate.Value.ToLocalTime();
+            // This requires a non-null date; .Value throws on null. A date that is already local
+            // (Unspecified, from the month cells) keeps its day.
+            if (selectedDate.Value.Kind == DateTimeKind.Utc)
+            {
+                selectedDate = selectedDate.Value.ToLocalTime();
+            }
 
             mainAds = ads;
 
@@ -215,9 +218,9 @@ namespace CalraRen
             if (Constants.expired_ads_ids.Count <= 9)
             {
                 if (Constants.expired_ads_ids.Count == 0)
-                    calendarIcon.Source = "calendaricon";
+                    calendarIcon.Source = "calendaricon_on";
                 else
-                    calendarIcon.Source = "calendaricon_" + Constants.expired_ads_ids.Count.ToString();
+                    calendarIcon.Source = "calendaricon_on_" + Constants.expired_ads_ids.Count.ToString();
             }
             else
             {
@@ -360,7 +363,7 @@ namespace CalraRen
             }
         }
 
-        public async Task<Position> GetAdLocationAsync(string AdID)
+        public async Task<Position?> GetAdLocationAsync(string AdID)
         {
             ShowLoading(true);
             string responseContent = "";
@@ -377,10 +380,7 @@ namespace CalraRen
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
                 this.WaitForRetry();
-                GetAdLocationAsync(AdID);
-                // On a transport failure the retry is started without being awaited, and (0, 0) is
-                // returned at once, so ShowMap centres on (0, 0) while the retry runs separately.
-                return new Position(0, 0);
+                return await GetAdLocationAsync(AdID);
             }
             Bug(" Response: " + responseContent);
             try
@@ -408,14 +408,14 @@ namespace CalraRen
                     Bug(" Did Not Return ACK");
                     await this.DisplayAlert("Error", "There was an Error viewing this Map.", "OK");
                     ShowLoading(false);
-                    return new Position(0, 0);
+                    return null;
                 }
             }
             catch (Exception e)
             {
                 await this.DisplayAlert("Error", "There was an Error viewing this Map.", "OK");
                 ShowLoading(false);
-                return new Position(0, 0);
+                return null;
             }
         }
 
@@ -423,10 +423,14 @@ namespace CalraRen
         {
            
 
-            Position curLoc = await GetAdLocationAsync(AdID);
+            Position? curLoc = await GetAdLocationAsync(AdID);
+            if (curLoc == null)
+            {
+                return;
+            }
 
             // This local hides the field of the same name, so the field is never set here.
-            Position UserAdMapPreviewCurrentLocation = curLoc;
+            Position UserAdMapPreviewCurrentLocation = curLoc.Value;
 
             CustomPinUnMove pinUserAd = new CustomPinUnMove
             {
@@ -441,10 +445,11 @@ namespace CalraRen
             customMapPreview.Circle = new CustomCircleStatic
             {
                 Position = UserAdMapPreviewCurrentLocation,
-                Radius = Settings.AdSearchRadius
+                Radius = Settings.UserAdRadius
             };
 
             customMapPreview.Pins.Clear();
+            Settings.MapStaticPreviewMode = true;
 
             customMapPreview.CustomPins = new List<CustomPinUnMove>
             {
@@ -452,31 +457,31 @@ namespace CalraRen
             };
 
             customMapPreview.Pins.Add(pinUserAd);
-            Bug("AdSearchRadius: " + Settings.AdSearchRadius.ToString());
+            Bug("AdSearchRadius: " + Settings.UserAdRadius.ToString());
             double ChangeZoomLevel = 0;
             // The zoom radius has a lower limit on each platform: at least 50 m on Android and 200
-            // m elsewhere. For example, an AdSearchRadius of 30 zooms to 50 m on Android and to
+            // m elsewhere. For example, a UserAdRadius of 30 zooms to 50 m on Android and to
             // 200 m on iOS.
             if (Device.RuntimePlatform == "Android")
             {
-                if (Settings.AdSearchRadius < 50)
+                if (Settings.UserAdRadius < 50)
                 {
                     ChangeZoomLevel = 50;
                 }
                 else
                 {
-                    ChangeZoomLevel = Settings.AdSearchRadius;
+                    ChangeZoomLevel = Settings.UserAdRadius;
                 }
             }
             else
             {
-                if (Settings.AdSearchRadius < 200)
+                if (Settings.UserAdRadius < 200)
                 {
                     ChangeZoomLevel = 200;
                 }
                 else
                 {
-                    ChangeZoomLevel = Settings.AdSearchRadius;
+                    ChangeZoomLevel = Settings.UserAdRadius;
                 }
             }
             customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(UserAdMapPreviewCurrentLocation, Distance.FromMeters(ChangeZoomLevel)));
@@ -806,12 +811,14 @@ namespace CalraRen
                 {
                     Bug("Did Not Return ACK");
                     await this.DisplayAlert("Error", "There was an Error Hiding this Ad.", "OK");
+                    isClicked = false;
                     ShowLoading(false);
                 }
             }
             catch (Exception e)
             {
                 await this.DisplayAlert("Error", "There was an Error Hiding this Ad.", "OK");
+                isClicked = false;
                 ShowLoading(false);
             }
         }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace CalraRen
 {
@@ -78,6 +79,26 @@ namespace CalraRen
             {
                 Bug("Calendar tap error");
             }
+        }
+    }
+
+    public class Calendar_Month : ContentPage
+    {
+        public Calendar_Month()
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+            BackgroundColor = Color.Black;
+            SfSchedule schedule = new SfSchedule
+            {
+                StyleId = "schedule",
+                AppointmentMapping = new ScheduleAppointmentMapping { StartTimeMapping = "From" },
+                MonthCellTemplate = new MonthCellTemplateSelector(),
+                DataSource = new ViewModel().Appointments
+            };
+            NameScope.SetNameScope(this, new NameScope());
+            ((INameScope)NameScope.GetNameScope(this)).RegisterName("schedule", schedule);
+            Content = schedule;
+            Behaviors.Add(new ScheduleBehavior());
         }
     }
 

@@ -373,7 +373,7 @@ namespace CalraRen
 
 		private void CalendarScreenButtonImage_Tapped(object sender, EventArgs e)
 		{
-			GetUserAdsAsync();
+			Application.Current.MainPage.Navigation.PushAsync(new Calendar_Month());
 		}
 
 		private void UserInbox_Tapped(object sender, EventArgs e)

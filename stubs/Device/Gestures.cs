@@ -40,6 +40,10 @@ namespace CalraRen.Device
             {
                 matches = shown.Where(s => s.Element is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(sp => sp.Text == target)).ToList();
             }
+            if (matches.Count == 0)
+            {
+                matches = shown.Where(s => s.Element is Image image && image.Source is FileImageSource file && file.File == target).ToList();
+            }
             return matches.FirstOrDefault(s => prefer != null && prefer(s)) ?? matches.FirstOrDefault()
                 ?? throw new InvalidOperationException("nothing named or labelled '" + target + "' on screen");
         }
