@@ -93,6 +93,21 @@ namespace CalraRen
             }
         }
 
+        private void SettingsButton_Tapped(object sender, EventArgs e)
+        {
+            Application.Current.MainPage.Navigation.PushAsync(new UserSettings());
+        }
+
+        private void CalendarScreenButtonImage_Tapped(object sender, EventArgs e)
+        {
+            Application.Current.MainPage.Navigation.PushAsync(new CalendarProxy());
+        }
+
+        private void UserInbox_Tapped(object sender, EventArgs e)
+        {
+            Application.Current.MainPage.Navigation.PushAsync(new UserInbox());
+        }
+
         private void ShowNoAdSearchTravelHostSelected(bool show)
         {
             EmptyBrowsingTut.IsVisible = show;
