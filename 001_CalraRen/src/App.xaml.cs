@@ -362,7 +362,7 @@ namespace CalraRen
             string message = "";
             // Only the email and password are URL-encoded. This login is used here only to refresh
             // the unread-message count.
-            message = "qr=loginuser&email=" + WebUtility.UrlEncode(Email) + "&passwd=" + WebUtility.UrlEncode(Pass) + "&AppCenterGUID=" + Settings.AppCenterInstallID + "&version=" + appVersionNumber;
+            message = "qr=loginuser&email=" + WebUtility.UrlEncode(Email) + "&passwd=" + WebUtility.UrlEncode(Pass) + "&AppCenterGUID=" + Settings.DeviceToken + "&version=" + appVersionNumber;
             Bug(queryName + " Query for: " + Email);
 
             JObject messageJson = new JObject();
@@ -479,11 +479,12 @@ namespace CalraRen
                 // same handlers as direct pushes.
                 CrossFirebasePushNotification.Current.Subscribe("general");
 
-                CrossFirebasePushNotification.Current.OnTokenRefresh += (s, p) =>
+                CrossFirebasePushNotification.Current.OnTokenRefresh += async (s, p) =>
                 {
                     // The latest device token is kept in settings. It replaces any earlier value
                     // on every refresh.
                     Settings.DeviceToken = p.Token;
+                    await HelperMethods.Instance.UpdateDeviceToken();
                 };
 
                 CrossFirebasePushNotification.Current.OnNotificationReceived += (s, p) =>
@@ -620,6 +621,7 @@ namespace CalraRen
                     {
                         Constants.DidNavigate = true;
                         Constants.PushNotifInfo = info;
+                        ToLoginRouting();
                     }
 
                     if (Device.RuntimePlatform == "iOS")
@@ -703,6 +705,21 @@ namespace CalraRen
             }
         }
 
+        /// <summary>
+        /// On Android the login page routes to the pushed page once its auto-login succeeds. A
+        /// running app past the login page starts over on a new one, as a cold start does.
+        /// </summary>
+        static void ToLoginRouting()
+        {
+            if (Device.RuntimePlatform == "Android" && !(Current.MainPage.Navigation.NavigationStack.LastOrDefault() is MainPage))
+            {
+                Current.MainPage = new NavigationPage(new MainPage())
+                {
+                    BarTextColor = Xamarin.Forms.Color.White
+                };
+            }
+        }
+
         static void ToInbox(JObject messageInfo)
         {
             try
@@ -768,6 +785,7 @@ namespace CalraRen
                 if (!string.IsNullOrEmpty(Settings.UserEmail) && !string.IsNullOrEmpty(Settings.UserPassword))
                 {
                     Constants.DidNavigate = true;
+                    ToLoginRouting();
                 }
 
                 if (Device.RuntimePlatform == "iOS")

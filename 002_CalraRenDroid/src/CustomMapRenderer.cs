@@ -173,7 +173,7 @@ namespace CalraRen.Droid
                     {
                         circleOptions.InvokeCenter(latlng);
                         circleOptions.InvokeRadius(finalradius / 2);
-                        Settings.AdSearchAdsInRadius = maxradius / 1000;
+                        Settings.AdSearchAdsInRadius = (finalradius / 2) / 1000;
                     }
                 }
                 else
@@ -184,6 +184,7 @@ namespace CalraRen.Droid
                     circleOptions.InvokeRadius(finalradius/2);
                     Settings.UserAdRadius = finalradius/2;
                 }               
+                NativeMap.AddCircle(circleOptions);
             }
             catch(Java.Lang.Exception exc)
             {                     
@@ -266,6 +267,7 @@ namespace CalraRen.Droid
                     rad = Settings.AdSearchRadius;
                 }
 
+                circle = new CustomCircleStatic { Position = new Position(lat, lon), Radius = rad };
                 var circleOptions = new CircleOptions();
                 circleOptions.InvokeCenter(new Android.Gms.Maps.Model.LatLng(circle.Position.Latitude, circle.Position.Longitude));
                 circleOptions.InvokeRadius(rad);
@@ -343,7 +345,7 @@ namespace CalraRen.Droid
                 circleOptions.InvokeStrokeColor(0x66C90707);
                 circleOptions.InvokeStrokeWidth(1);
             }          
-
+            NativeMap.AddCircle(circleOptions);
         }
 
         void Bug(string msg)
@@ -366,6 +368,7 @@ namespace CalraRen.Droid
     public class CustomMapRendererUnMove : MapRenderer
     {
         List<CustomPinUnMove> customPins;
+        Android.Gms.Maps.Model.Circle drawnCircle;
 
         public CustomMapRendererUnMove(Context context) : base(context)
        {
@@ -390,6 +393,11 @@ namespace CalraRen.Droid
         {
             base.OnMapReady(map);
             NativeMap.SetMaxZoomPreference(18f);
+            var formsCircle = ((CustomMapUnMove)Element).Circle;
+            if (drawnCircle == null && formsCircle != null && formsCircle.Radius > 0)
+            {
+                drawnCircle = NativeMap.AddCircle(new CircleOptions().InvokeCenter(new LatLng(formsCircle.Position.Latitude, formsCircle.Position.Longitude)).InvokeRadius(formsCircle.Radius).InvokeFillColor((Settings.MapStaticPreviewMode ? Settings.UserHostOrTravel : Settings.AdSearchHostTravel) == "Host" ? 0x66FF0000 : 0x66FFFFFF).InvokeStrokeColor(0x66C90707).InvokeStrokeWidth(1));
+            }
         }
 
         /// <summary>

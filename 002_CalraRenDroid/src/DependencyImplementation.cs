@@ -21,6 +21,7 @@ namespace CalraRen.Droid
             {
                 await fileStream.CopyToAsync(memoryStream);
             }
+            memoryStream.Position = 0;
             image.Source = ImageSource.FromStream(() => memoryStream);
         }
         #endregion

@@ -33,6 +33,7 @@ namespace CalraRen.Droid
             // Forwards the results to Plugin.Permissions so its pending permission requests
             // complete.
             PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);                  
         }
 

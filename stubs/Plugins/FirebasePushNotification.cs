@@ -9,6 +9,7 @@ namespace Plugin.FirebasePushNotification.Abstractions
     {
         public FirebasePushNotificationTokenEventArgs(string token)
         {
+            Token = token;
         }
 
         public string Token { get; }
@@ -63,8 +64,15 @@ namespace Plugin.FirebasePushNotification
 
         public event FirebasePushNotificationDataEventHandler OnNotificationDeleted;
 
+        public string Token { get; private set; }
+
+        // Registering issues this install's token once, as the push service does on first registration.
         public void RegisterForPushNotifications()
         {
+            if (Token == null)
+            {
+                RefreshToken(Guid.NewGuid().ToString("N"));
+            }
         }
 
         public void Subscribe(string topic)
@@ -77,6 +85,7 @@ namespace Plugin.FirebasePushNotification
 
         public void RefreshToken(string token)
         {
+            Token = token;
             OnTokenRefresh?.Invoke(this, new FirebasePushNotificationTokenEventArgs(token));
         }
 

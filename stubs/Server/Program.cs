@@ -534,7 +534,8 @@ namespace CalraRen.Server
                     ad.ForcedFlagged = true;
                 }
             }
-            return Ok(new { Banned = db.Banned.ToArray(), RefusedVersions = db.RefusedVersions.ToArray(), Users = db.Users.Count, Adverts = db.Ads.Count });
+            var who = Has("user") ? db.UserByEmail(P("user")) : null;
+            return Ok(new { Banned = db.Banned.ToArray(), RefusedVersions = db.RefusedVersions.ToArray(), Users = db.Users.Count, Adverts = db.Ads.Count, DeviceToken = who?.DeviceToken, Lat = who?.Lat, Lng = who?.Lng });
         }
     }
 }

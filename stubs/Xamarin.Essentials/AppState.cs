@@ -9,6 +9,10 @@ namespace Xamarin.Essentials
         public static void Init(object activity, object bundle)
         {
         }
+
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Array grantResults)
+        {
+        }
     }
 
     public static class VersionTracking

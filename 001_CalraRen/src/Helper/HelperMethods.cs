@@ -366,6 +366,7 @@ namespace CalraRen.Helper
             try
             {
                 var result = await ServerPostAsync(getCallUrl, nvc);
+                wasUpdated = JsonConvert.DeserializeObject<UnknownResponse>(result).Status == "ACK";
             }
             catch (Exception)
             {
@@ -387,6 +388,7 @@ namespace CalraRen.Helper
             try
             {
                 var result = await ServerPostAsync(getCallUrl, nvc);
+                wasUpdated = JsonConvert.DeserializeObject<UnknownResponse>(result).Status == "ACK";
             }
             catch (Exception)
             {

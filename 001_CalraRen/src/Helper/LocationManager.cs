@@ -30,15 +30,17 @@ namespace CalraRen.Helper
                     {
                         Settings.LastPositionLatitude = position.Latitude.ToString();
                         Settings.LastPositionLongitude = position.Longitude.ToString();
+                        await HelperMethods.Instance.UpdateLocation();
                     }
-                    Plugin.Geolocator.CrossGeolocator.Current.PositionChanged += (sender, e) =>
+                    Plugin.Geolocator.CrossGeolocator.Current.PositionChanged += async (sender, e) =>
                     {
                         // Settings are written on the main thread.
-                        var result = Device.InvokeOnMainThreadAsync(() =>
+                        await Device.InvokeOnMainThreadAsync(() =>
                         {
                             Settings.LastPositionLatitude = e.Position.Latitude.ToString();
                             Settings.LastPositionLongitude = e.Position.Longitude.ToString();
                         });
+                        await HelperMethods.Instance.UpdateLocation();
                     };
                 }
 
