@@ -58,6 +58,7 @@ namespace CalraRen.Device
                 {
                     old.Answer(null);
                 }
+                Plugin.FirebasePushNotification.CrossFirebasePushNotification.Current = new Plugin.FirebasePushNotification.PushNotificationImplementation();
                 activity = (Activity)System.Activator.CreateInstance(launcher);
                 activity.Intent = new Intent();
                 instrumentation.CallActivityOnCreate(activity, null);

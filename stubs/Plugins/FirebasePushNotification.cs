@@ -49,7 +49,8 @@ namespace Plugin.FirebasePushNotification
 
     public static class CrossFirebasePushNotification
     {
-        public static PushNotificationImplementation Current { get; } = new PushNotificationImplementation();
+        // The phone starts each app process with a fresh one.
+        public static PushNotificationImplementation Current { get; set; } = new PushNotificationImplementation();
     }
 
     public class PushNotificationImplementation

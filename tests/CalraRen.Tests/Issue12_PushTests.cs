@@ -1,0 +1,94 @@
+using System.Net.Http;
+using System.Text.Json;
+using Xunit;
+
+namespace CalraRen.Tests
+{
+    public class Issue12_PushTests
+    {
+        static readonly HttpClient http = new HttpClient();
+
+        static string Get(TestServer server, string query) => http.GetStringAsync(server.Url + query).GetAwaiter().GetResult();
+
+        static string SignUp(TestServer server, string email) => JsonDocument.Parse(Get(server, "qr=createuser&Email=" + email + "&Passwd=secret123&dob=1990-01-01")).RootElement.GetProperty("encUserGUID").GetString();
+
+        static JsonElement Admin(TestServer server, string email) => JsonDocument.Parse(Get(server, "qr=admin&user=" + email)).RootElement;
+
+        static void LogIn(Device.Phone phone, string email)
+        {
+            phone.Run("type EmailText " + email);
+            phone.Run("type PasswordText secret123");
+            phone.Run("tap Login");
+            phone.Run("wait 500");
+        }
+
+        static string MessagePush(string owner, string other, string title, string body) =>
+            "push {\"PushType\":\"Message\",\"title\":\"" + title + "\",\"body\":\"" + body + "\",\"UserAdHeadline\":\"Coffee\",\"AdID\":\"A1\",\"OwnerGuid\":\"" + owner + "\",\"fguid\":\"" + other + "\",\"ImageURL\":\"\",\"ImageURL2\":\"\",\"RequestUnlockNow\":false,\"Expired\":false,\"UserGUID\":\"" + other + "\",\"UserGUID2\":\"" + owner + "\",\"IsRSVP\":false,\"WasAReply\":false}";
+
+        [Fact]
+        public void A_tapped_message_push_opens_the_conversation_over_the_inbox_and_browsing()
+        {
+            using var server = new TestServer();
+            var owner = SignUp(server, "ann@example.com");
+            var other = SignUp(server, "bob@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            LogIn(phone, "ann@example.com");
+            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+
+            phone.Run(MessagePush(owner, other, "You have received a new message", "Hi"));
+            phone.Run("tap notification");
+            phone.Run("wait 500");
+            Assert.Contains("page UserInboxMessage", phone.Run("screen"));
+            phone.Run("answer OK");
+            phone.Run("back");
+            Assert.Contains("page UserInbox", phone.Run("screen"));
+        }
+
+        [Theory]
+        [InlineData("{\"PushType\":\"Advert\",\"UserAdHeadline\":\"Coffee\"}", "page Calendar_Simple")]
+        [InlineData("{\"PushType\":\"Flagged\",\"UserAdHeadline\":\"Coffee\"}", "page Calendar_Simple")]
+        [InlineData("{\"PushType\":\"Broadcast\",\"Message\":\"Hello\"}", "page AdBrowsing")]
+        public void Tapped_pushes_route_by_their_type(string payload, string page)
+        {
+            using var server = new TestServer();
+            SignUp(server, "ann@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            LogIn(phone, "ann@example.com");
+
+            phone.Run("push " + payload);
+            phone.Run("tap notification");
+            phone.Run("wait 1500");
+            Assert.Contains(page, phone.Run("screen"));
+        }
+
+        [Fact]
+        public void A_push_without_a_login_leaves_the_login_page()
+        {
+            using var server = new TestServer();
+            using var phone = TestPhone.Start(server.Url);
+
+            phone.Run(MessagePush("o", "u", "You have received a new message", "Hi"));
+            phone.Run("tap notification");
+            Assert.Contains("page MainPage", phone.Run("screen"));
+        }
+
+        [Fact]
+        public void The_token_and_the_location_reach_the_server_for_the_logged_in_user()
+        {
+            using var server = new TestServer();
+            SignUp(server, "ann@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            Assert.Equal("", Admin(server, "ann@example.com").GetProperty("DeviceToken").GetString());
+            LogIn(phone, "ann@example.com");
+            phone.Run("gps 51.5 0.25");
+            phone.Run("sleep");
+            phone.Run("resume");
+            phone.Run("wait 500");
+
+            var user = Admin(server, "ann@example.com");
+            Assert.Equal(32, user.GetProperty("DeviceToken").GetString().Length);
+            Assert.Equal(51.5, user.GetProperty("Lat").GetDouble());
+            Assert.Equal(0.25, user.GetProperty("Lng").GetDouble());
+        }
+    }
+}
