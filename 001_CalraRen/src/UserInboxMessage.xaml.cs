@@ -72,6 +72,19 @@ namespace CalraRen
             InitialAdID = fromInboxPage ? msg.AdID : msg.decAdID;
             ChangeVisibility = (sender, adID) => RefreshAdDetails(adID);
             GetUserMessagesAsync(true);
+            Device.StartTimer(TimeSpan.FromSeconds(5), evr);
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            willCheck = true;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            willCheck = false;
         }
 
         private void Bug(string msg) {
@@ -189,24 +202,96 @@ namespace CalraRen
             Settings.UnReadMessageCount = await HelperMethods.Instance.GetUnreadMessageCount(false);
         }
 
-        private void SendUserUnlockRequestMessage()
+        private async void SendUserUnlockRequestMessage()
         {
-            Bug("Unlock Request: no server call");
+            await SendUnlockMessageAsync(4, "Picture Unlock Requested");
         }
 
-        private void UnlockAdImagesAsync()
+        private async void UnlockAdImagesAsync()
         {
-            Bug("Unlock Ad Images: no server call");
+            await SendUnlockMessageAsync(5, "Pictures Unlocked");
         }
 
-        private void GetMessageDetailsAsync(string id)
+        private async Task SendUnlockMessageAsync(int messageType, string body)
         {
-            Bug("Message Details: " + id);
+            JObject json = new JObject();
+            json.Add("encAdvertGUID", !FromInboxPage ? thisContact.decAdID : thisContact.AdID);
+            json.Add("encUserGUID", !FromInboxPage ? thisContact.UserGUID2 : Settings.UserGuid);
+            json.Add("encUserGUID2", !FromInboxPage ? thisContact.UserGUID : thisContact.FGUID);
+            json.Add("encLastMessageGUID", LastMsgGUID);
+            json.Add("MessageType", messageType);
+            json.Add("Body", body);
+            try
+            {
+                UnknownResponse response = JsonConvert.DeserializeObject<UnknownResponse>(await ServerGetAsync(APIs.CREATE_MESSAGE, json));
+                if (response.Status == "ACK")
+                {
+                    PageNo = 1;
+                    isSendingMessage = true;
+                    await GetUserMessagesAsync(false);
+                    return;
+                }
+            }
+            catch (Exception e)
+            {
+                Bug("Send Unlock Message Failed: " + e.ToString());
+            }
+            await DisplayAlert("Error", "There was an Error sending this Message.", "OK");
         }
 
-        private void CheckIfBlocked()
+        private async void GetMessageDetailsAsync(string id)
         {
-            Bug("Check If Blocked: " + thisContact.AdID);
+            Settings.UserRequestedAdID = id;
+            await Navigation.PushAsync(new AdBrowsing_AdDetails(false, true, false, false, false));
+        }
+
+        private async void CheckIfBlocked()
+        {
+            JObject json = new JObject();
+            json.Add("encAdvertGUID", !FromInboxPage ? thisContact.decAdID : thisContact.AdID);
+            json.Add("encUserGUID", !FromInboxPage ? thisContact.UserGUID2 : Settings.UserGuid);
+            json.Add("encUserGUID2", !FromInboxPage ? thisContact.UserGUID : thisContact.FGUID);
+            try
+            {
+                SearchUserMsgJson response = JsonConvert.DeserializeObject<SearchUserMsgJson>(await ServerGetAsync(APIs.SEARCH_MESSAGE, json));
+                if (willCheck && response.Status == "ACK" && response.Adverts[0].Users[0].UserBlocked)
+                {
+                    willCheck = false;
+                    DisplayAlert("Thread Blocked", "You have been Blocked on this Thread.", "Okay");
+                    await Navigation.PopAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                Bug("Check If Blocked Failed: " + e.ToString());
+            }
+        }
+
+        private async void SendMessageClicked(object sender, EventArgs e)
+        {
+            await SendUserMessagesAsync(ReplyText_Entry.Text);
+        }
+
+        private async void SendPictureClicked(object sender, EventArgs e)
+        {
+            await CrossMedia.Current.Initialize();
+            MediaFile file = await CrossMedia.Current.PickPhotoAsync();
+            if (file == null)
+            {
+                return;
+            }
+            ImageToSend = file.Path;
+            await SendUserImageAsync();
+        }
+
+        private void SendLocationClicked(object sender, EventArgs e)
+        {
+            DownloadStaticMapAsync();
+        }
+
+        private void BigPicViewTapped(object sender, EventArgs e)
+        {
+            BigPicView.IsVisible = false;
         }
 
         private void MsgListView_UserAd_Clicked(object sender, EventArgs e)
@@ -216,7 +301,8 @@ namespace CalraRen
 
         private void MsgListView_UserPicMsg_Clicked(object sender, EventArgs e)
         {
-            Bug("Picture Message Clicked");
+            BigPhoto.Source = (sender as FFImageLoading.Forms.CachedImage).Source;
+            BigPicView.IsVisible = true;
         }
 
         async void PopulateListViewAsync (SearchUserMsgJson Response)
@@ -323,11 +409,9 @@ namespace CalraRen
                                 DateTime OldMessageDate = message.EntryDate;
                                 OldMessageDate = OldMessageDate.ToLocalTime();
                                 // A day header is shown only when the local day of year differs
-                                // from the previous message's day. Only the day of year is
-                                // compared, so the same calendar day in two different years counts
-                                // as the same day. ReferDate starts as the default DateTime, so
-                                // the first message normally gets a header.
-                                if (OldMessageDate.DayOfYear == ReferDate.ToLocalTime().DayOfYear)
+                                // from the previous message's day. ReferDate starts as the default
+                                // DateTime, so the first message gets a header.
+                                if (OldMessageDate.Date == ReferDate.ToLocalTime().Date)
                                 {
                                     ShowHeaderUIFlag = false;
                                     _message = "";
@@ -594,7 +678,7 @@ namespace CalraRen
                                 var message = SMessage;
                                 DateTime OldMessageDate = message.EntryDate;
                                 OldMessageDate = OldMessageDate.ToLocalTime();
-                                if (OldMessageDate.DayOfYear == ReferDate.ToLocalTime().DayOfYear)
+                                if (OldMessageDate.Date == ReferDate.ToLocalTime().Date)
                                 {
                                     ShowHeaderUIFlag = false;
                                     _message = "";
@@ -816,6 +900,25 @@ namespace CalraRen
                 }
             }
 
+            msgList.Insert(0, new InboxUserMessages
+            {
+                IsAd = true,
+                AdID = Response.Adverts[0].EncAdvertGuid,
+                Description = WebUtility.HtmlDecode(Response.Adverts[0].Headline),
+                HideBody = true,
+                MaxLines = 1,
+                HeadlineTextColor = "Transparent",
+                AdImage = Response.Adverts[0].ThumbUrl,
+                BigAdImage = Response.Adverts[0].Url,
+                ShowUI = true,
+                BackgroundColor = "Transparent",
+                AdImageCol = "1",
+                AdImageColWidth = new GridLength(100, GridUnitType.Absolute),
+                BodyCol = "2",
+                BodyColWidth = new GridLength(1, GridUnitType.Star),
+                ReplyMsgColWidth = new GridLength(0, GridUnitType.Absolute),
+                ShowDividerLine = true
+            });
             _ = new InboxUserMessages();
             try
             {
@@ -860,12 +963,7 @@ namespace CalraRen
                                 counter = false;
                             }
 
-                            // Each add finishes before the next item is processed, which keeps the
-                            // insertion order.
-                            Task.Run(() =>
-                            {
-                                (BindingContext as UserInboxMessageVM).messagesList.Add(item);
-                            }).Wait();
+                            (BindingContext as UserInboxMessageVM).messagesList.Add(item);
                         }
                         else
                         {
@@ -991,7 +1089,7 @@ namespace CalraRen
                     // requests.
                     if (!message.WasRead && !message.OwnerMessage)
                     {
-                        await MarkReadUserMessagesAsync(AdID.EncAdvertGuid, Settings.UserGuid);
+                        await MarkReadUserMessagesAsync(AdID.EncAdvertGuid, !FromInboxPage ? thisContact.UserGUID : thisContact.FGUID);
                         hasUnread = true;
                         InboxAdMsg = new Models.InboxAdMessages
                         {

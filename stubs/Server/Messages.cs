@@ -109,6 +109,7 @@ namespace CalraRen.Server
                 }
                 string other = P("encUserGUID2");
                 var t = db.Thread(ad, me.Id, string.IsNullOrEmpty(other) ? ad.OwnerId : other);
+                var thread = Ok(new { Version = db.Version, HasMore = false, Adverts = new[] { AdvertJson(ad, t == null ? new ThreadRec[0] : new[] { t }) } });
                 if (t != null)
                 {
                     foreach (var m in db.Visible(me, t).Where(m => m.To == me.Id))
@@ -116,7 +117,7 @@ namespace CalraRen.Server
                         m.Read = true;
                     }
                 }
-                return Ok(new { Version = db.Version, HasMore = false, Adverts = new[] { AdvertJson(ad, t == null ? new ThreadRec[0] : new[] { t }) } });
+                return thread;
             }
             var owned = db.Ads.Where(a => a.OwnerId == me.Id && !a.Deleted).Select(a => (Ad: a, Threads: db.Threads.Where(t => t.AdId == a.Id).ToList()));
             var replied = db.Threads.Where(t => t.ReplierId == me.Id).Select(t => (Ad: db.AdById(t.AdId), Threads: new List<ThreadRec> { t })).Where(x => x.Ad != null && !x.Ad.Deleted && db.Visible(me, x.Threads[0]).Any());

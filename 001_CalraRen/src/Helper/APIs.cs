@@ -9,6 +9,7 @@ namespace CalraRen.Helper
     public static class APIs
     {
         public static readonly string MAIN_URL = Environment.GetEnvironmentVariable("CALRAREN_SERVER") ?? "https://appapi.example/appserver?";
+        public static readonly string STATIC_MAP_URL = Environment.GetEnvironmentVariable("CALRAREN_SERVER") == null ? "https://maps.googleapis.com/maps/api/staticmap?" : new Uri(new Uri(MAIN_URL), "/maps/api/staticmap?").ToString();
         public const string VERSION = "1";
 
         public const string LOGIN_USER = "qr=loginuser";

@@ -5,6 +5,7 @@ using Plugin.FirebasePushNotification;
 using Syncfusion.ListView.XForms;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -85,6 +86,8 @@ namespace CalraRen
         Bug("Send Message Failed, Retrying: " + ex.ToString());
         WaitForRetry();
         isClicked = false;
+        ShowLoading(false);
+        await DisplayAlert("Error", "There was an Error sending this Message.", "OK");
         return;
       }
       Bug("Response: " + ret);
@@ -392,7 +395,7 @@ namespace CalraRen
         else
         {
           Bug("Did Not Return ACK");
-          await DisplayAlert("Error", "There was an error sending this picture", "OK");
+          await DisplayAlert("Error", "There was an error sending this location", "OK");
           ShowLoading(false);
           Application.Current.MainPage.Navigation.PopAsync();
         }
@@ -445,16 +448,19 @@ namespace CalraRen
             else
             {
               Bug("Failed To Get Location");
+              ShowLoading(false);
+              await DisplayAlert("Error", "Your location could not be found.", "OK");
+              return;
             }
           }
         }
 
-        string url = "https://maps.googleapis.com/maps/api/staticmap?";
+        string url = APIs.STATIC_MAP_URL;
         // The map is centred on the fix and a red marker is placed on the same point.
-        url = url + "&center=" + location.Latitude.ToString() + "," + location.Longitude.ToString();
+        url = url + "&center=" + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture);
         url += "&markers=color:red";
         // %7C is the URL-encoded "|" that separates the marker style from its coordinates.
-        url = url + "%7C" + location.Latitude.ToString() + "," + location.Longitude.ToString();
+        url = url + "%7C" + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture);
         // This requests a 300x180 roadmap at zoom 17, which is close enough to show individual
         // streets.
         url += "&zoom=17&size=300x180&maptype=roadmap&key=YOUR_GOOGLE_MAPS_API_KEY";
@@ -467,6 +473,12 @@ namespace CalraRen
         WebClient client = new WebClient();
         client.DownloadDataCompleted += new DownloadDataCompletedEventHandler(async (s, e) =>
         {
+          if (e.Error != null || e.Cancelled)
+          {
+            ShowLoading(false);
+            await DisplayAlert("Error", "There was an error sending this location", "OK");
+            return;
+          }
           byte[] bytes = e.Result;
           string folder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
           Random rand = new Random();
@@ -527,7 +539,8 @@ namespace CalraRen
 
     /// <summary>
     /// ClassId on the tapped label picks the action. "owner" unlocks the pictures. "ownerUnlocked"
-    /// and "noUnlocked" show the pictures of InitialAdID. "no" shows the request-sent notice.
+    /// and "noUnlocked" show the pictures of InitialAdID. "no" asks the owner to unlock and shows the
+    /// request-sent notice.
     /// </summary>
     private void UnlockRequestMessageClicked(object sender, EventArgs e)
     {
@@ -573,6 +586,7 @@ namespace CalraRen
           DisplayAlert("Already Unlocked", "The Pictures for this Ad are already Unlocked.", "OK");
           return;
         }
+        SendUserUnlockRequestMessage();
         DisplayAlert("Unlock Request Sent.", "Your Unlock Request has been Sent. Please wait until the Poster of this Ad Unlocks.", "OK");
       }
     }
