@@ -161,7 +161,7 @@ namespace CalraRen
                             try
                             {
                                 var splitString = savedUserDetailFields[s].Split('+');
-                                if (splitString[1] != "No Response")
+                                if (splitString[0] == iD && splitString[1] != "No Response")
                                 {
                                     if (newPicker.Items.IndexOf(splitString[1]) != -1)
                                     {
@@ -263,7 +263,10 @@ namespace CalraRen
                 DisplayAlert("Error", "There was an Error getting your Settings.", "OK");
                 ShowLoading(false);
             }
-            ShowLoading(false);
+            if (!isFetchingUser)
+            {
+                ShowLoading(false);
+            }
         }
 
         #endregion
@@ -297,9 +300,8 @@ namespace CalraRen
             try
             {
                 double feet = ((double)centimetres / 30.48);
-                int ft = int.Parse(feet.ToString().Split('.')[0]);
-                double remainder = (Math.Round((double.Parse("." + feet.ToString().Split('.')[1])* 12), 0));
-                int inches = int.Parse(remainder.ToString());
+                int ft = (int)Math.Floor(feet);
+                int inches = (int)Math.Round((feet - ft) * 12);
                 if (inches == 12)
                 {
                     ft++;
@@ -474,6 +476,11 @@ namespace CalraRen
             catch (Exception)
             {
 
+            }
+            isFetchingUser = false;
+            if (!isFetching)
+            {
+                ShowLoading(false);
             }
         }
 

@@ -52,6 +52,7 @@ namespace CalraRen
         int retrySendCount = 0;
         private bool notifOn = false;
         private bool isFetching = true;
+        private bool isFetchingUser = true;
         private bool M4MnotifHolder;
         private bool M4WnotifHolder;
         private bool M4TnotifHolder;
@@ -158,9 +159,9 @@ namespace CalraRen
 
         private Picker MakeMeasurePicker(Picker picker, string labelText)
         {
-            if (picker == null)
+            if (picker?.Parent?.Parent != UserSettingsStackView)
             {
-                picker = new Picker { TextColor = Color.Gray, BackgroundColor = Color.Black, FontSize = 16, HorizontalOptions = LayoutOptions.FillAndExpand };
+                picker = new Picker { ClassId = labelText, TextColor = Color.Gray, BackgroundColor = Color.Black, FontSize = 16, HorizontalOptions = LayoutOptions.FillAndExpand };
                 var grid = new Grid();
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
@@ -172,6 +173,66 @@ namespace CalraRen
             picker.Items.Add("No Response");
             picker.SelectedIndex = 0;
             return picker;
+        }
+
+        private void Metric_Button_Clicked(object sender, EventArgs e)
+        {
+            ChangeMeasurementUnit("Metric");
+        }
+
+        private void Imperial_Button_Clicked(object sender, EventArgs e)
+        {
+            ChangeMeasurementUnit("Imperial");
+        }
+
+        /// <summary>
+        /// Rebuilds the height and weight pickers in the new unit, keeping the chosen values
+        /// through centimetres and kilograms.
+        /// </summary>
+        private void ChangeMeasurementUnit(string unit)
+        {
+            if (isFetching || isChanging || HeightPicker == null || selectedMeasurementUnit == unit)
+            {
+                return;
+            }
+            isChanging = true;
+            bool wasMetric = selectedMeasurementUnit == "Metric";
+            tempUserHeight = HeightPicker.SelectedIndex <= 0 ? "" : wasMetric ? HeightPicker.SelectedItem.ToString().Split(' ')[0] : ConvertToCM(HeightPicker.SelectedItem.ToString()).ToString();
+            tempUserWeight = WeightPicker.SelectedIndex <= 0 ? "" : wasMetric ? WeightPicker.SelectedItem.ToString().Split(' ')[0] : ConvertToKG(double.Parse(WeightPicker.SelectedItem.ToString().Split(' ')[0]));
+            selectedMeasurementUnit = unit;
+            Metric_Button.BorderColor = Color.FromHex(unit == "Metric" ? "#C90707" : "#291C1C");
+            Imperial_Button.BorderColor = Color.FromHex(unit == "Metric" ? "#291C1C" : "#C90707");
+            MakeHeightMetric();
+            MakeWeightMetric();
+            if (tempUserHeight != "")
+            {
+                int cm = int.Parse(tempUserHeight);
+                HeightPicker.SelectedIndex = Math.Max(0, HeightPicker.Items.IndexOf(unit == "Metric" ? cm + " cm" : ConvertToFT(cm)));
+            }
+            if (tempUserWeight != "")
+            {
+                double kg = double.Parse(tempUserWeight);
+                WeightPicker.SelectedIndex = Math.Max(0, WeightPicker.Items.IndexOf(unit == "Metric" ? Math.Round(kg) + " kg" : ConvertToLB(kg) + " lb"));
+            }
+            isChanging = false;
+        }
+
+        private void DOB_Date_Picker_DateSelected(object sender, DateChangedEventArgs e)
+        {
+            DOB_Label.Text = e.NewDate.ToLongDateString();
+        }
+
+        private async void Save_Clicked(object sender, EventArgs e)
+        {
+            if (!isClicked && !isFetching && HeightPicker != null)
+            {
+                await EditUserAsync();
+            }
+        }
+
+        private async void Delete_Clicked(object sender, EventArgs e)
+        {
+            await DeleteUserAsync();
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace CalraRen.Device
         static Shown Find(string target, Func<Shown, bool> prefer = null)
         {
             var shown = Touchable();
-            var matches = shown.Where(s => s.Element.StyleId == target).ToList();
+            var matches = shown.Where(s => s.Element.StyleId == target || (s.Element is Picker && string.IsNullOrEmpty(s.Element.StyleId) && s.Element.ClassId == target)).ToList();
             if (matches.Count == 0)
             {
                 matches = shown.Where(s => Text(s.Element) == target).ToList();
@@ -39,6 +39,10 @@ namespace CalraRen.Device
             if (matches.Count == 0)
             {
                 matches = shown.Where(s => s.Element is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(sp => sp.Text == target)).ToList();
+            }
+            if (matches.Count == 0)
+            {
+                matches = shown.Where(s => (Screen.Describe(s.Element) ?? "").Contains(" source " + target)).ToList();
             }
             return matches.FirstOrDefault(s => prefer != null && prefer(s)) ?? matches.FirstOrDefault()
                 ?? throw new InvalidOperationException("nothing named or labelled '" + target + "' on screen");

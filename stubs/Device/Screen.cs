@@ -151,6 +151,7 @@ namespace CalraRen.Device
                 case RadioButton radio:
                     return type + name + Quote(radio.Content?.ToString()) + (radio.IsChecked ? " checked" : " unchecked");
                 case Picker picker:
+                    name = string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(picker.ClassId) ? " #" + picker.ClassId : name;
                     return type + name + Quote(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + (string.IsNullOrEmpty(picker.Title) ? "" : " title" + Quote(picker.Title)) + " [" + string.Join("|", picker.Items.Take(12)) + (picker.Items.Count > 12 ? "|…" : "") + "]";
                 case DatePicker date:
                     return type + name + Quote(date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "d" : date.Format, CultureInfo.InvariantCulture));
