@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using CalraRen.Device;
 using Plugin.Settings;
 
@@ -15,9 +16,34 @@ namespace CalraRen.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
             Environment.SetEnvironmentVariable("CALRAREN_SERVER", serverUrl);
             CrossSettings.Current.Clear();
+            ResetAppStatics();
             var phone = new Phone();
             phone.Start();
             return phone;
+        }
+
+        // A phone starts its app in a new process; in one test process the app's static fields are set back as a new process has them.
+        static void ResetAppStatics()
+        {
+            foreach (var name in new[] { "CalraRen", "CalraRen.Droid" })
+            {
+                foreach (var type in Assembly.Load(name).GetTypes())
+                {
+                    if (type.IsGenericTypeDefinition)
+                    {
+                        continue;
+                    }
+                    foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!field.IsLiteral && !field.IsInitOnly)
+                        {
+                            field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                        }
+                    }
+                    type.TypeInitializer?.Invoke(null, null);
+                    if (type.Name == "App") Console.Error.WriteLine("DBG App init " + (type.TypeInitializer != null) + " " + (type.GetField("BannerList").GetValue(null) != null));
+                }
+            }
         }
     }
 }
