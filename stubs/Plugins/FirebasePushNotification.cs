@@ -67,12 +67,14 @@ namespace Plugin.FirebasePushNotification
 
         public string Token { get; private set; }
 
-        // Registering issues this install's token once, as the push service does on first registration.
+        // Registering issues this install's token once, as the push service does on first registration: the token
+        // arrives afterwards, on the main thread, not inside the registering call.
         public void RegisterForPushNotifications()
         {
             if (Token == null)
             {
-                RefreshToken(Guid.NewGuid().ToString("N"));
+                Token = Guid.NewGuid().ToString("N");
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => RefreshToken(Token));
             }
         }
 

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
-using CalraRen.Device;
 using Xunit;
 
 namespace CalraRen.Tests
@@ -37,7 +36,7 @@ namespace CalraRen.Tests
             Post(server.Url + q + "&hmac=" + sig, new StringContent(profile, Encoding.UTF8, "application/json"));
         }
 
-        static Phone OpenSettings(TestServer server, string email)
+        static TestPhone OpenSettings(TestServer server, string email)
         {
             var phone = TestPhone.Start(server.Url);
             phone.Run("type EmailText " + email);
@@ -46,9 +45,7 @@ namespace CalraRen.Tests
             phone.Run("wait 3000");
             var shown = phone.Run("screen");
             Assert.True(shown.Contains("page AdBrowsing"), shown);
-            // The gear sits on pages that need ads and the calendar; the page is opened as its gear handlers do.
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new UserSettings()));
-            phone.Run("wait 500");
+            phone.Run("tap gearicon.png");
             return phone;
         }
 
@@ -138,13 +135,12 @@ namespace CalraRen.Tests
             using var server = new TestServer();
             MakeUser(server, "ann@example.com", Profile);
             using var phone = OpenSettings(server, "ann@example.com");
-            Settings.UserAdHeadline = "half written";
-            Settings.Edit_UserAdHeadline = "half edited";
+            phone.SetSetting("UserAdHeadline", "half written");
+            phone.SetSetting("Edit_UserAdHeadline", "half edited");
             phone.Run("back");
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new UserSettings()));
-            phone.Run("wait 500");
-            Assert.Equal("", Settings.UserAdHeadline);
-            Assert.Equal("", Settings.Edit_UserAdHeadline);
+            phone.Run("tap gearicon.png");
+            Assert.Equal("", phone.Setting("UserAdHeadline"));
+            Assert.Equal("", phone.Setting("Edit_UserAdHeadline"));
             phone.Run("back");
             Assert.Contains("page AdBrowsing", phone.Run("screen"));
         }

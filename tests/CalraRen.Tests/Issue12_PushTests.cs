@@ -14,7 +14,7 @@ namespace CalraRen.Tests
 
         static JsonElement Admin(TestServer server, string email) => JsonDocument.Parse(Get(server, "qr=admin&user=" + email)).RootElement;
 
-        static void LogIn(Device.Phone phone, string email)
+        static void LogIn(TestPhone phone, string email)
         {
             phone.Run("type EmailText " + email);
             phone.Run("type PasswordText secret123");

@@ -1,48 +1,68 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using CalraRen.Device;
-using Plugin.Settings;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
 
 namespace CalraRen.Tests
 {
-    // A fresh phone for each test: its own application-data folders and empty settings, pointed at the given server.
-    static class TestPhone
+    // A fresh phone for each test, as if the app started in a new process: the phone, the app and the stand-ins are
+    // loaded anew beside the test, with their own application-data folders, pointed at the given server.
+    sealed class TestPhone : IDisposable
     {
-        public static Phone Start(string serverUrl = "http://127.0.0.1:9/appserver?")
+        readonly object phone;
+
+        TestPhone(object phone)
+        {
+            this.phone = phone;
+        }
+
+        public static TestPhone Start(string serverUrl = "http://127.0.0.1:9/appserver?")
         {
             var home = Path.Combine(Path.GetTempPath(), "calraren-tests", Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
             Environment.SetEnvironmentVariable("CALRAREN_SERVER", serverUrl);
-            CrossSettings.Current.Clear();
-            ResetAppStatics();
-            var phone = new Phone();
-            phone.Start();
-            return phone;
+            var device = new AppProcess().LoadFromAssemblyName(new AssemblyName("Device"));
+            var testPhone = new TestPhone(Activator.CreateInstance(device.GetType("CalraRen.Device.Phone"), "CalraRen.Droid"));
+            testPhone.Call("Start");
+            return testPhone;
         }
 
-        // A phone starts its app in a new process; in one test process the app's static fields are set back as a new process has them.
-        static void ResetAppStatics()
+        public string Run(string command) => (string)Call("Run", command);
+
+        // Errors the app threw on its main thread.
+        public IReadOnlyList<string> Errors => (IReadOnlyList<string>)phone.GetType().GetProperty("Errors").GetValue(phone);
+
+        // A value the app keeps in its settings, read or written as the app's own Settings class does.
+        public object Setting(string name) => SettingProperty(name).GetValue(null);
+
+        public void SetSetting(string name, object value) => SettingProperty(name).SetValue(null, value);
+
+        PropertyInfo SettingProperty(string name) => AssemblyLoadContext.GetLoadContext(phone.GetType().Assembly).LoadFromAssemblyName(new AssemblyName("CalraRen")).GetType("CalraRen.Settings").GetProperty(name);
+
+        public void Dispose() => ((IDisposable)phone).Dispose();
+
+        object Call(string method, params object[] args)
         {
-            foreach (var name in new[] { "CalraRen", "CalraRen.Droid" })
+            try
             {
-                foreach (var type in Assembly.Load(name).GetTypes())
-                {
-                    if (type.IsGenericTypeDefinition)
-                    {
-                        continue;
-                    }
-                    foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (!field.IsLiteral && !field.IsInitOnly)
-                        {
-                            field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-                        }
-                    }
-                    type.TypeInitializer?.Invoke(null, null);
-                    if (type.Name == "App") Console.Error.WriteLine("DBG App init " + (type.TypeInitializer != null) + " " + (type.GetField("BannerList").GetValue(null) != null));
-                }
+                return phone.GetType().GetMethod(method).Invoke(phone, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
+
+        sealed class AppProcess : AssemblyLoadContext
+        {
+            protected override Assembly Load(AssemblyName name)
+            {
+                var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
             }
         }
     }
