@@ -192,6 +192,7 @@ namespace CalraRen
                 }
                 else
                 {
+                    ShowLoading(false);
                     return;
                 }
             }
@@ -337,8 +338,7 @@ namespace CalraRen
             {
                 // Failed requests are retried by starting a new search after a 5 second pause.
                 // After three retries the counter reaches 3, and the next failure waits 3 seconds,
-                // shows a toast and resets the state. The retry call passes no isScrollingList
-                // flag and keeps the current PageNo.
+                // shows a toast and resets the state.
                 if(retrySendCount == 3)
                 {
                     await Task.Delay(3000);
@@ -354,7 +354,7 @@ namespace CalraRen
 
                     await Task.Delay(5000);
                     DependencyService.Get<IToast>().Show(retrySendCount == 1 ? "Attempting to fetch Ads..." : "Fetching Ads...");
-                    SearchAdAsync();
+                    SearchAdAsync(isScrollingList);
                 }
 
                 return;

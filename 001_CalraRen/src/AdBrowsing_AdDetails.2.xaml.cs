@@ -276,10 +276,7 @@ namespace CalraRen
                     AdDescriptionLabel.Text = WebUtility.HtmlDecode(GetAdDetailsResponse.Description);
                     AdNearPostalCodeLabel.Text = GetTimeTillAd(localAdTime);
 
-                    // The server sends the image list with one more entry than the number passed
-                    // here. With 5 images calcImageCount is 4, so DisableEmptyImages turns off
-                    // AddPhoto5 even though five URLs exist.
-                    int calcImageCount = GetAdDetailsResponse.Images.Count - 1;
+                    int calcImageCount = GetAdDetailsResponse.Images.Count;
 
                     DisableEmptyImages(calcImageCount);
 
@@ -863,7 +860,7 @@ namespace CalraRen
 
         /// <summary>
         /// Formats the meet time as a 12-hour clock with am or pm. Example: 13:05 gives "Meet Time:
-        /// 1:5pm", because minutes are not zero-padded unless they are 0. Noon gives "12:00pm" and
+        /// 1:05pm". Noon gives "12:00pm" and
         /// midnight gives "12:00am". When OpenTime is false, a null adTime throws at adTime.Value.
         /// </summary>
         private string GetTimeTillAd(DateTime? adTime)
@@ -886,7 +883,7 @@ namespace CalraRen
                 Bug("Today Date: " + dt.ToString() + ", Ad Date: " + d.Date.ToString());
 
                 var hours = ad.TimeOfDay.Hours;
-                var minutes = ad.Minute.ToString();
+                var minutes = ad.Minute.ToString("00");
 
                 var hourResult = "";
 

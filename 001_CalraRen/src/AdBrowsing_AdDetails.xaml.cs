@@ -46,6 +46,7 @@ namespace CalraRen
         {
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
+            HostOrTravelImage.IsEnabled = false;
             this.fromConversation = fromConversation;
             this.fromInbox = fromInbox;
             this.fromAdBrowsing = fromAdBrowsing;
@@ -620,6 +621,11 @@ namespace CalraRen
             ShowLoading(false);
         }
 
+        private async void HostOrTravelImage_Tapped(object sender, EventArgs e)
+        {
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new PopupPages.AdMapPage(Settings.AdSearchLat, Settings.AdSearchLon, Settings.AdSearchTempFirstPic), true);
+        }
+
         private void Discard_Button_Clicked(object sender, EventArgs e)
         {
             // Clears the selected listing before leaving the page.
@@ -637,7 +643,7 @@ namespace CalraRen
 
         void ShowAdShortcuts(bool Show)
         {
-
+            AdShortcutsLayout.IsVisible = Show;
         }
 
         /// <summary>
@@ -832,12 +838,12 @@ namespace CalraRen
                     {
                         // These pages show the hidden state too, so they are told about the change
                         // using UserRequestedAdIDHolder.
-                        UserInbox.ChangeVisibility(this, (Settings.UserRequestedAdIDHolder));
+                        UserInbox.ChangeVisibility?.Invoke(this, (Settings.UserRequestedAdIDHolder));
                     }
                     if(fromConversation)
                     {
-                        UserInbox.ChangeVisibility(this, (Settings.UserRequestedAdIDHolder));
-                        UserInboxMessage.ChangeVisibility(this, (Settings.UserRequestedAdIDHolder));
+                        UserInbox.ChangeVisibility?.Invoke(this, (Settings.UserRequestedAdIDHolder));
+                        UserInboxMessage.ChangeVisibility?.Invoke(this, (Settings.UserRequestedAdIDHolder));
                     }
                     ShowLoading(false);
                 }
@@ -900,12 +906,12 @@ namespace CalraRen
                     AddPhotoAdHidden.IsVisible = true;
                     if (fromInbox)
                     {
-                        UserInbox.ChangeVisibility(this, Settings.UserRequestedAdIDHolder);
+                        UserInbox.ChangeVisibility?.Invoke(this, Settings.UserRequestedAdIDHolder);
                     }
                     if (fromConversation)
                     {
-                        UserInbox.ChangeVisibility(this, Settings.UserRequestedAdIDHolder);
-                        UserInboxMessage.ChangeVisibility(this, (Settings.UserRequestedAdIDHolder));
+                        UserInbox.ChangeVisibility?.Invoke(this, Settings.UserRequestedAdIDHolder);
+                        UserInboxMessage.ChangeVisibility?.Invoke(this, (Settings.UserRequestedAdIDHolder));
                     }
                     ShowLoading(false);
                 }
@@ -971,12 +977,12 @@ namespace CalraRen
                     // Pages that list this listing remove it, so they do not show a deleted entry.
                     if (fromInbox)
                     {
-                        UserInbox.RemoveDeletedAd(this, Settings.UserRequestedAdIDHolder);
+                        UserInbox.RemoveDeletedAd?.Invoke(this, Settings.UserRequestedAdIDHolder);
                     }
 
                     if(fromAdBrowsing)
                     {
-                        AdBrowsing.RemoveDeletedAd(this, Settings.UserRequestedAdIDHolder);
+                        AdBrowsing.RemoveDeletedAd?.Invoke(this, Settings.UserRequestedAdIDHolder);
                     }
 
                     // Coming from a conversation, the page under this one is taken off the stack
@@ -989,7 +995,7 @@ namespace CalraRen
                             Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                         }
 
-                        AdBrowsing.RemoveDeletedAd(this, Settings.UserRequestedAdIDHolder);
+                        AdBrowsing.RemoveDeletedAd?.Invoke(this, Settings.UserRequestedAdIDHolder);
                         await Navigation.PopAsync();
                     }
                     else

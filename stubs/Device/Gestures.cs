@@ -197,6 +197,9 @@ namespace CalraRen.Device
                     var day = DateTime.Parse(value, CultureInfo.InvariantCulture);
                     date.Date = day < date.MinimumDate ? date.MinimumDate : day > date.MaximumDate ? date.MaximumDate : day;
                     return;
+                case XamForms.Controls.Calendar calendar:
+                    calendar.SelectedDate = DateTime.Parse(value, CultureInfo.InvariantCulture);
+                    return;
                 case TimePicker time:
                     time.Time = TimeSpan.Parse(value, CultureInfo.InvariantCulture);
                     return;

@@ -46,7 +46,7 @@ namespace CalraRen.PopupPages
 
         private void cancelButton_Clicked(object sender, EventArgs e)
         {
-            _tcs?.SetResult(false);
+            _tcs?.TrySetResult(false);
         }
 
         private async void reportButton_Clicked(object sender, EventArgs e)
@@ -58,7 +58,7 @@ namespace CalraRen.PopupPages
             else
             {
                 var res = await HelperMethods.Instance.ReportAdvert(adID, code, "");
-                _tcs?.SetResult(res);
+                _tcs?.TrySetResult(res);
             }
         }
 
@@ -68,7 +68,7 @@ namespace CalraRen.PopupPages
             {
                 code = code == 3 ? 98 : 99;
                 await HelperMethods.Instance.ReportAdvert(adID, code, "");
-                _tcs?.SetResult(true);
+                _tcs?.TrySetResult(true);
             }
             else
             {
@@ -85,7 +85,7 @@ namespace CalraRen.PopupPages
 
             if(e.Status == GestureStatus.Running)
             {
-                if(scale > 1)
+                if(e.Scale > 1)
                 {
                     ShowEntry();
                 }

@@ -41,7 +41,7 @@ namespace CalraRen.PopupPages {
         }
 
         private void cancelButton_Clicked(object sender, EventArgs e) {
-            _tcs?.SetResult(false);
+            _tcs?.TrySetResult(false);
         }
 
         private async void reportButton_Clicked(object sender, EventArgs e) {
@@ -51,15 +51,15 @@ namespace CalraRen.PopupPages {
             }
 
             var a = await HelperMethods.Instance.ReportAdvert(adID, code, tid);
-            _tcs?.SetResult(a);
+            _tcs?.TrySetResult(a);
         }
 
         private async void CustomEntry_Completed(object sender, EventArgs e) {
             if ((sender as Entry).Text == "327680") {
-                code = code == 3 ? 98 : 99;
+                code = code == 22 ? 98 : 99;
                 await HelperMethods.Instance.ReportAdvert(adID, code, tid);
 
-                _tcs?.SetResult(true);
+                _tcs?.TrySetResult(true);
             } else {
                 DependencyService.Get<IToast>().Show("Invalid Code");
             }
@@ -70,15 +70,15 @@ namespace CalraRen.PopupPages {
                 scale = e.Scale;
             }
 
-            if (e.Status == GestureStatus.Running && scale > 1) {
+            if (e.Status == GestureStatus.Running && e.Scale > 1) {
                 ShowEntry();
             }
         }
 
         private void ShowEntry() {
-            if (code == 3) {
+            if (code == 22) {
                 SpamEntry.IsVisible = true;
-            } else if (code == 4) {
+            } else if (code == 23) {
                 HarassmentEntry.IsVisible = true;
             }
         }
