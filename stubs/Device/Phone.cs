@@ -332,9 +332,11 @@ namespace CalraRen.Device
         }
 
         // The main thread stays for the next phone of this process, as Forms' state is process-wide.
+        // Switching the phone off: the app's main thread stops.
         public void Dispose()
         {
             Closed = true;
+            loop.Stop();
         }
     }
 }

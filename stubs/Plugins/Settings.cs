@@ -48,9 +48,11 @@ namespace Plugin.Settings
         readonly object gate = new object();
         readonly Dictionary<string, Dictionary<string, string>> files = new Dictionary<string, Dictionary<string, string>>();
 
-        static string PathOf(string fileName)
+        // The app's data folder is fixed for the life of the app, as on a device.
+        readonly string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Plugin.Settings");
+
+        string PathOf(string fileName)
         {
-            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Plugin.Settings");
             return Path.Combine(folder, (string.IsNullOrEmpty(fileName) ? "Settings" : fileName) + ".xml");
         }
 
