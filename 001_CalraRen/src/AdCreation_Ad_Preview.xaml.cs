@@ -32,7 +32,18 @@ namespace CalraRen
         {
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
+            AdHeadlineLabel.Text = "\"" + Settings.UserAdHeadline + "\"";
+            AdHostTravelLabel.Text = "Looking To: " + Settings.UserHostOrTravel;
+            HostOrTravelImage.Source = Settings.UserHostOrTravel == "Host" ? "house.png" : "legs.png";
+            AdDescriptionLabel.Text = Settings.UserAdDescription;
+            GetAdTime();
+            AdNearPostalCodeLabel.Text = GetTimeTillAd();
             LoadSavedPhotosAsync();
+        }
+
+        private void CurrentRSVPImageSwipeRight(object sender, SwipedEventArgs e)
+        {
+            RightSwipe();
         }
 
         string MakeRequest(string url)
@@ -92,7 +103,7 @@ namespace CalraRen
                     Settings.AdvertCount++;
                     ClearAdDetails();
                     isClicked = false;
-                    await Application.Current.MainPage.Navigation.PushAsync(new CalendarProxy());
+                    await Application.Current.MainPage.Navigation.PushAsync(new AdBrowsing(true));
                     return;
                 }
                 await DisplayAlert("Error", "There was an Error Creating this Ad.", "OK");
@@ -849,6 +860,8 @@ namespace CalraRen
                         {
                             Bug("Checking Photo: " + savedPhotoToAdd);
                             GetImageControl(PhotoSlotToFill).Source = ImageSource.FromFile(savedPhotoToAdd);
+                            RSVPImageList.Add(savedPhotoToAdd);
+                            MaxImages = RSVPImageList.Count - 1;
                         }
                         else
                         {

@@ -36,6 +36,57 @@ namespace CalraRen {
         {
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            GetAdDetailsAsync();
+        }
+
+        async void GetAdDetailsAsync()
+        {
+            loadingSpinner.IsRunning = true;
+            try
+            {
+                var ad = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync(APIs.GET_ADVERT + "&aid=" + adToEdit, new Newtonsoft.Json.Linq.JObject { { "encUserGUID", Settings.UserGuid } }));
+                if (ad.Status == "ACK")
+                {
+                    AdHeadlineLabel.Text = "\"" + ad.Headline + "\"";
+                    AdHostTravelLabel.Text = "Looking To: " + (ad.Host ? "Host" : "Travel");
+                    HostOrTravelImage.Source = ad.Host ? "house.png" : "legs.png";
+                    AdTimeLabel.Text = "Meet Date: " + (ad.OpenTime || ad.MeetTime == null ? "Open" : ad.MeetTime.Value.ToLocalTime().ToString("dd-MMM-yyyy h:mmtt"));
+                    AdDescriptionLabel.Text = ad.Description;
+                    catpreviewbadge.Source = (ad.Category ?? "").ToLower().Replace(" ", "") + "previewbadge.png";
+                    ExpiredIcon.IsVisible = ad.Expired;
+                    FlaggedIcon.IsVisible = ad.Flagged;
+                    AddPhotoAdHidden.IsVisible = !ad.Active && !ad.Expired;
+                    for (int i = 0; i < 5; i++)
+                    {
+                        ((FFImageLoading.Forms.CachedImage)FindByName("AddPhoto" + (i + 1))).Source = i < ad.Images.Count ? ImageSource.FromUri(new Uri(ad.Images[i].Url)) : "addphoto.png";
+                    }
+                }
+                else
+                {
+                    await DisplayAlert("Error", "There was an Error viewing this Ad.", "OK");
+                }
+            }
+            catch (Exception ex)
+            {
+                Bug("Get Ad Failed: " + ex.ToString());
+                await DisplayAlert("Error", "There was an Error viewing this Ad.", "OK");
+            }
+            loadingSpinner.IsRunning = false;
+        }
+
+        private async void Back_Button_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PopAsync();
+        }
+
+        private async void Edit_Button_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new Edit_AdCreation(adToEdit));
+        }
+
         private void ClearAdEditDetails()
         {
             Settings.Edit_Ad_GUID = "";

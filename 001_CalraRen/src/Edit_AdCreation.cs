@@ -1,17 +1,12 @@
-using Xamarin.Forms;
-
 namespace CalraRen
 {
     /// <summary>
     /// Edits the user's ad with the given id.
     /// </summary>
-    public class Edit_AdCreation : ContentPage
+    public class Edit_AdCreation : AdCreation
     {
-        private readonly string adID;
-
-        public Edit_AdCreation(string adID)
+        public Edit_AdCreation(string adID) : base(adID)
         {
-            this.adID = adID;
         }
     }
 }

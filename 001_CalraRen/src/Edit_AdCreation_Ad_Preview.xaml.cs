@@ -11,6 +11,7 @@ using Xamarin.Forms.Xaml;
 using Plugin.FirebasePushNotification;
 using Syncfusion.SfPullToRefresh.XForms;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Plugin.Permissions;
 using Rg.Plugins.Popup.Services;
 
@@ -30,7 +31,97 @@ namespace CalraRen
         {
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
+            AdHeadlineLabel.Text = "\"" + Settings.Edit_UserAdHeadline + "\"";
+            AdHostTravelLabel.Text = "Looking To: " + Settings.Edit_UserHostOrTravel;
+            HostOrTravelImage.Source = Settings.Edit_UserHostOrTravel == "Host" ? "house.png" : "legs.png";
+            AdDescriptionLabel.Text = Settings.Edit_UserAdDescription;
+            GetAdTime();
+            AdNearPostalCodeLabel.Text = GetTimeTillAd();
+            string[] photos = { Settings.Edit_PhotoToAdd1, Settings.Edit_PhotoToAdd2, Settings.Edit_PhotoToAdd3, Settings.Edit_PhotoToAdd4, Settings.Edit_PhotoToAdd5 };
+            for (int i = 0; i < 5; i++)
+            {
+                if (photos[i] != "")
+                {
+                    ((FFImageLoading.Forms.CachedImage)FindByName("AddPhoto" + (i + 1))).Source = photos[i].StartsWith("http") ? ImageSource.FromUri(new Uri(photos[i])) : ImageSource.FromFile(photos[i]);
+                }
+            }
             GetTableAsync();
+        }
+
+        /// <summary>
+        /// Posts the edited ad: kept photos go back by URL, new ones as base64 PNG data. On ACK the
+        /// edit pages close and the page below shows the ad again.
+        /// </summary>
+        async Task EditAdAsync()
+        {
+            JObject json = new JObject
+            {
+                { "encUserGUID", Settings.UserGuid },
+                { "Headline", Settings.Edit_UserAdHeadline },
+                { "Description", Settings.Edit_UserAdDescription },
+                { "Category", Settings.Edit_UserAdCategory },
+                { "Host", Settings.Edit_UserHostOrTravel == "Host" },
+                { "Lat", Settings.Edit_AdLat },
+                { "Lng", Settings.Edit_AdLon },
+                { "Radius", Settings.Edit_AdSearchRadius },
+                { "OpenTime", Settings.OpenTime }
+            };
+            try
+            {
+                if (!Settings.OpenTime)
+                {
+                    json.Add("MeetTime", DateTime.Parse(Settings.Edit_UserAdDate + " " + Settings.Edit_UserAdStartTime).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
+                }
+                JArray images = new JArray();
+                foreach (string photo in new[] { Settings.Edit_PhotoToAdd1, Settings.Edit_PhotoToAdd2, Settings.Edit_PhotoToAdd3, Settings.Edit_PhotoToAdd4, Settings.Edit_PhotoToAdd5 })
+                {
+                    if (photo.StartsWith("http"))
+                    {
+                        images.Add(new JObject { { "Url", photo } });
+                    }
+                    else if (photo != "" && System.IO.File.Exists(photo))
+                    {
+                        images.Add(new JObject { { "ContentType", "image/png" }, { "ImageData", Convert.ToBase64String(System.IO.File.ReadAllBytes(photo)) } });
+                    }
+                }
+                json.Add("Images", images);
+
+                var result = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync("qr=editadvert&aid=" + Settings.Edit_Ad_GUID, json));
+                if (result.Status == "ACK")
+                {
+                    foreach (var page in Application.Current.MainPage.Navigation.NavigationStack.ToList())
+                    {
+                        if (page.ToString() == "CalraRen.Edit_AdCreation")
+                        {
+                            Application.Current.MainPage.Navigation.RemovePage(page);
+                        }
+                    }
+                    isClicked = false;
+                    await Application.Current.MainPage.Navigation.PopAsync();
+                    return;
+                }
+                await DisplayAlert("Error", "There was an Error Saving this Ad.", "OK");
+            }
+            catch (Exception ex)
+            {
+                Bug("Edit Ad Failed: " + ex.ToString());
+                await DisplayAlert("Error", "There was an Error Saving this Ad.", "OK");
+            }
+            isClicked = false;
+        }
+
+        private async void Next_Button_Clicked(object sender, EventArgs e)
+        {
+            if (!isClicked)
+            {
+                isClicked = true;
+                isClickedMessage = "Saving Ad. Please wait...";
+                await EditAdAsync();
+            }
+            else
+            {
+                DependencyService.Get<DependencyServices.IToast>().Show(isClickedMessage);
+            }
         }
 
         private void Bug(string msg)

@@ -1,0 +1,154 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+using CalraRen.Device;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CalraRen.Tests
+{
+    public class Issue7_AdCreationTests
+    {
+        static readonly HttpClient http = new HttpClient();
+
+        static JsonObject Post(string url, HttpContent body) => JsonNode.Parse(http.PostAsync(url, body).Result.Content.ReadAsStringAsync().Result).AsObject();
+
+        // Signs up and logs in a user over HTTP; returns its id and secret.
+        static (string Id, string Secret) User(TestServer server, string email)
+        {
+            Post(server.Url + "qr=createuser", new StringContent("Email=" + email + "&Passwd=secret12345&dob=1990-01-01", Encoding.UTF8, "application/x-www-form-urlencoded"));
+            var r = Post(server.Url + "qr=loginuser", new StringContent("email=" + email + "&passwd=secret12345&version=1.0", Encoding.UTF8, "application/x-www-form-urlencoded"));
+            return (r["encUserGUID"].ToString(), r["GuidSecret"].ToString());
+        }
+
+        static JsonObject Signed(TestServer server, (string Id, string Secret) user, string query, string json)
+        {
+            string q = query + "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + user.Id;
+            string hmac = Convert.ToHexString(new HMACSHA256(Encoding.UTF8.GetBytes(user.Secret)).ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant();
+            return Post(server.Url + q + "&hmac=" + hmac, new StringContent(json, Encoding.UTF8, "application/json"));
+        }
+
+        static string Photo(byte shade)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "issue7-" + shade + ".png");
+            File.WriteAllBytes(path, new byte[] { 0x89, 0x50, 0x4E, 0x47, shade });
+            return path;
+        }
+
+        static Phone LoggedIn(TestServer server, string email)
+        {
+            var phone = TestPhone.Start(server.Url);
+            phone.Run("gps 40.7 -74.0");
+            phone.Run("type EmailText " + email);
+            phone.Run("type PasswordText secret12345");
+            phone.Run("tap Login");
+            phone.Run("wait 1500");
+            return phone;
+        }
+
+        // The create-ad icons live on the calendar and inbox pages; the test opens the page as they do.
+        static void Open(Phone phone, Func<Page> page)
+        {
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PushAsync(page()));
+            phone.Run("wait 500");
+        }
+
+        static void FillForm(Phone phone, string headline)
+        {
+            phone.Run("pick HostTravelPicker Host");
+            phone.Run("pick CategoryPicker Day Trip");
+            phone.Run("type HeadlineEntry " + headline);
+            phone.Run("type DescriptionEditor Lunch by the river");
+            phone.Run("pick MeetDatePicker " + DateTime.Now.AddDays(2).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            phone.Run("pick MeetTimePicker 18:30");
+            phone.Run("tap Use My Location");
+        }
+
+        [Fact]
+        public void A_user_creates_an_ad_with_two_photos_and_another_user_finds_it()
+        {
+            using var server = new TestServer();
+            var bob = User(server, "bob7@example.com");
+            User(server, "ann7@example.com");
+            using var phone = LoggedIn(server, "ann7@example.com");
+            Open(phone, () => new AdCreation());
+            FillForm(phone, "Picnic in the park");
+            phone.Run("photo " + Photo(1));
+            phone.Run("tap AddPhoto1");
+            phone.Run("photo " + Photo(2));
+            phone.Run("tap AddPhoto2");
+            phone.Run("tap Next");
+            var preview = phone.Run("screen");
+            Assert.Contains("page AdCreation_Ad_Preview", preview);
+            Assert.Contains("\"\"Picnic in the park\"\"", preview);
+            Assert.Contains("Meet Time: 6:30pm", preview);
+
+            phone.Run("tap Post");
+            phone.Run("wait 1500");
+            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+
+            var found = Signed(server, bob, "qr=searchadvert", "{\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":50}");
+            var ad = found["Results"][0];
+            Assert.Equal("Picnic in the park", ad["Headline"].ToString());
+            Assert.Equal(2, (int)ad["Cnt"]);
+        }
+
+        [Fact]
+        public void The_owner_edits_the_headline_and_others_see_the_new_one()
+        {
+            using var server = new TestServer();
+            var bob = User(server, "bob7@example.com");
+            var ann = User(server, "ann7@example.com");
+            string id = Signed(server, ann, "qr=createadvert", "{\"Headline\":\"Old headline\",\"Category\":\"Day Trip\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":1000,\"MeetTime\":\"" + DateTime.UtcNow.AddDays(3).ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"}")["encAdvertGUID"].ToString();
+            using var phone = LoggedIn(server, "ann7@example.com");
+            Open(phone, () => new Calendar_Ad_Edit_Confirm(id, false, false));
+            Assert.Contains("Old headline", phone.Run("screen"));
+
+            phone.Run("tap Edit & Repost");
+            phone.Run("wait 500");
+            Assert.Contains("#HeadlineEntry \"Old headline\"", phone.Run("screen"));
+            phone.Run("type HeadlineEntry New headline");
+            phone.Run("photo " + Photo(4));
+            phone.Run("tap AddPhoto1");
+            phone.Run("tap Next");
+            Assert.Contains("page Edit_AdCreation_Ad_Preview", phone.Run("screen"));
+            phone.Run("tap Post");
+            phone.Run("wait 1000");
+            var screen = phone.Run("screen");
+            Assert.Contains("page Calendar_Ad_Edit_Confirm", screen);
+            Assert.Contains("New headline", screen);
+            Assert.Equal("New headline", Signed(server, bob, "qr=getadvert&aid=" + id, "{}")["Headline"].ToString());
+            Assert.Single(Signed(server, bob, "qr=getadvert&aid=" + id, "{}")["Images"].AsArray());
+        }
+
+        [Fact]
+        public void Next_refuses_a_missing_headline_no_photo_and_a_past_date()
+        {
+            using var server = new TestServer();
+            User(server, "ann7@example.com");
+            using var phone = LoggedIn(server, "ann7@example.com");
+            Open(phone, () => new AdCreation());
+            FillForm(phone, " ");
+            phone.Run("tap Next");
+            Assert.Contains("Please enter a Headline.", phone.Run("screen"));
+            phone.Run("answer OK");
+
+            phone.Run("type HeadlineEntry Picnic");
+            phone.Run("tap Next");
+            Assert.Contains("Please add at least one Photo.", phone.Run("screen"));
+            phone.Run("answer OK");
+
+            phone.Run("photo " + Photo(3));
+            phone.Run("tap AddPhoto1");
+            phone.Run("pick MeetDatePicker " + DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            phone.Run("tap Next");
+            Assert.Contains("can not be in the Past", phone.Run("screen"));
+            phone.Run("answer OK");
+            Assert.Contains("page AdCreation", phone.Run("screen"));
+        }
+    }
+}
