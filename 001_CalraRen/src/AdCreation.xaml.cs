@@ -104,7 +104,7 @@ namespace CalraRen
             await Navigation.PopAsync();
         }
 
-        private async void AddPhoto_Tapped(object sender, EventArgs e)
+        protected async void AddPhoto_Tapped(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
             var file = await CrossMedia.Current.PickPhotoAsync();
@@ -117,7 +117,7 @@ namespace CalraRen
             ShowPhoto(slot);
         }
 
-        private async void MyLocation_Clicked(object sender, EventArgs e)
+        protected async void MyLocation_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -135,7 +135,7 @@ namespace CalraRen
             }
         }
 
-        private void RadiusSlider_ValueChanged(object sender, ValueChangedEventArgs e)
+        protected void RadiusSlider_ValueChanged(object sender, ValueChangedEventArgs e)
         {
             RadiusLabel.Text = "Radius: " + Math.Round(e.NewValue) + " m";
         }
@@ -172,7 +172,7 @@ namespace CalraRen
             return null;
         }
 
-        private async void Next_Button_Clicked(object sender, EventArgs e)
+        protected async void Next_Button_Clicked(object sender, EventArgs e)
         {
             string problem = CheckFields();
             if (problem != null)
@@ -222,12 +222,12 @@ namespace CalraRen
             }
         }
 
-        private async void Back_Button_Clicked(object sender, EventArgs e)
+        protected async void Back_Button_Clicked(object sender, EventArgs e)
         {
             await Navigation.PopAsync();
         }
 
-        private async void Discard_Button_Clicked(object sender, EventArgs e)
+        protected async void Discard_Button_Clicked(object sender, EventArgs e)
         {
             if (await DisplayAlert("Discard this Ad?", "If you Discard this Ad all information entered will be Lost.", "Discard", "Cancel"))
             {
@@ -236,7 +236,7 @@ namespace CalraRen
             }
         }
 
-        private async void SettingsButton_Tapped(object sender, EventArgs e)
+        protected async void SettingsButton_Tapped(object sender, EventArgs e)
         {
             if (await DisplayAlert("Discard this Ad?", "If you Discard this Ad all information entered will be Lost.", "Discard", "Cancel"))
             {

@@ -731,6 +731,7 @@ namespace CalraRen
 
                     isClicked = true;
                     isClickedMessage = "Discarding Ad. Please wait...";
+                    ClearAdDetails();
                     // Passes true to AdBrowsing when the ad is being discarded.
                     await App.Current.MainPage.Navigation.PushAsync(new AdBrowsing(true));
                     await Task.Delay(500);

@@ -52,6 +52,16 @@ namespace CalraRen
 			pullToRefresh.Refreshing += PullToRefresh_Refreshing;
 			RefreshList = (sender, e) => GetUserAdsAsync();
 			LoadAds(App.CalendarAdList);
+			ShowBanner("Update");
+			//MessagingCenter.Subscribe<App, string>(this, "Banner", (sender, arg) => ShowBanner(arg));
+		}
+
+		private void ShowBanner(string arg)
+		{
+			if (arg == "Update" && Settings.BannerCurrent != "")
+			{
+				BannerImage.Source = Settings.BannerCurrent;
+			}
 		}
 
 		private sealed class AdListViewItemTemplate

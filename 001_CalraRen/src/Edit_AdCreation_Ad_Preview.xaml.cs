@@ -86,7 +86,7 @@ namespace CalraRen
                 }
                 json.Add("Images", images);
 
-                var result = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync("qr=editadvert&aid=" + Settings.Edit_Ad_GUID, json));
+                var result = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync(APIs.EDIT_ADVERT + "&aid=" + Settings.Edit_Ad_GUID, json));
                 if (result.Status == "ACK")
                 {
                     foreach (var page in Application.Current.MainPage.Navigation.NavigationStack.ToList())

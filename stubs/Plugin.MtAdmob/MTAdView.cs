@@ -1,4 +1,4 @@
-// Stand-in for MarcTron's AdMob banner: ads are a service not rebuilt here, so the banner takes its settings and never loads an ad.
+// Stand-in for MarcTron's AdMob banner: ads are a service not rebuilt here, so the banner takes its settings and fails to load once it is placed.
 using System;
 using Xamarin.Forms;
 
@@ -20,5 +20,14 @@ namespace MarcTron.Plugin.Controls
         public event EventHandler AdsLoaded;
 
         public event EventHandler AdsFailedToLoad;
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent != null)
+            {
+                Device.BeginInvokeOnMainThread(() => AdsFailedToLoad?.Invoke(this, EventArgs.Empty));
+            }
+        }
     }
 }

@@ -50,11 +50,11 @@ namespace CalraRen.Tests
             return phone;
         }
 
-        // The create-ad icons live on the calendar and inbox pages; the test opens the page as they do.
-        static void Open(Phone phone, Func<Page> page)
+        // The own-ads page (header calendar icon) and its post shortcut, as a user goes.
+        static void OpenCreation(Phone phone)
         {
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PushAsync(page()));
-            phone.Run("wait 500");
+            phone.Run("tap calendarIcon");
+            phone.Run("tap simCalTut2.png");
         }
 
         static void FillForm(Phone phone, string headline)
@@ -75,7 +75,7 @@ namespace CalraRen.Tests
             var bob = User(server, "bob7@example.com");
             User(server, "ann7@example.com");
             using var phone = LoggedIn(server, "ann7@example.com");
-            Open(phone, () => new AdCreation());
+            OpenCreation(phone);
             FillForm(phone, "Picnic in the park");
             phone.Run("photo " + Photo(1));
             phone.Run("tap AddPhoto1");
@@ -105,7 +105,8 @@ namespace CalraRen.Tests
             var ann = User(server, "ann7@example.com");
             string id = Signed(server, ann, "qr=createadvert", "{\"Headline\":\"Old headline\",\"Category\":\"Day Trip\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":1000,\"MeetTime\":\"" + DateTime.UtcNow.AddDays(3).ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"}")["encAdvertGUID"].ToString();
             using var phone = LoggedIn(server, "ann7@example.com");
-            Open(phone, () => new Calendar_Ad_Edit_Confirm(id, false, false));
+            phone.Run("tap calendarIcon");
+            phone.Run("tap EditAdLabel");
             Assert.Contains("Old headline", phone.Run("screen"));
 
             phone.Run("tap Edit & Repost");
@@ -126,12 +127,51 @@ namespace CalraRen.Tests
         }
 
         [Fact]
+        public void The_banners_create_ad_target_opens_the_ad_creation()
+        {
+            using var server = new TestServer();
+            User(server, "ann7@example.com");
+            using var phone = LoggedIn(server, "ann7@example.com");
+            App.BannerList.RemoveAll(b => !b.EndsWith("_createAd"));
+            phone.Run("tap calendarIcon");
+            for (int i = 0; i < 40 && !phone.Run("screen").Contains("source creation (tap)"); i++)
+            {
+                phone.Run("wait 500");
+            }
+            phone.Run("tap creation");
+            Assert.Contains("page AdCreation", phone.Run("screen"));
+        }
+
+        [Fact]
+        public void Back_keeps_the_draft_and_discard_clears_it()
+        {
+            using var server = new TestServer();
+            User(server, "ann7@example.com");
+            using var phone = LoggedIn(server, "ann7@example.com");
+            OpenCreation(phone);
+            FillForm(phone, "Picnic");
+            phone.Run("photo " + Photo(5));
+            phone.Run("tap AddPhoto1");
+            phone.Run("tap Next");
+            phone.Run("tap backarrow.png");
+            Assert.Contains("#HeadlineEntry \"Picnic\"", phone.Run("screen"));
+            phone.Run("tap Next");
+            phone.Run("tap Discard");
+            phone.Run("answer Discard");
+            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+
+            OpenCreation(phone);
+            Assert.Contains("#HeadlineEntry \"\"", phone.Run("screen"));
+            Assert.Contains("#AddPhoto1 source addphoto.png", phone.Run("screen"));
+        }
+
+        [Fact]
         public void Next_refuses_a_missing_headline_no_photo_and_a_past_date()
         {
             using var server = new TestServer();
             User(server, "ann7@example.com");
             using var phone = LoggedIn(server, "ann7@example.com");
-            Open(phone, () => new AdCreation());
+            OpenCreation(phone);
             FillForm(phone, " ");
             phone.Run("tap Next");
             Assert.Contains("Please enter a Headline.", phone.Run("screen"));

@@ -23,6 +23,7 @@ namespace CalraRen.Helper
 
         public const string SEARCH_ADVERT = "qr=searchadvert";
         public const string CREATE_ADVERT = "qr=createadvert";
+        public const string EDIT_ADVERT = "qr=editadvert";
         public const string GET_ADVERT = "qr=getadvert";
         public const string GET_ADVERT_COUNT = "qr=getadvertcount";
         public const string GET_ADVERT_STATUS = "qr=getadvertstatus";
