@@ -27,7 +27,7 @@ namespace CalraRen.Device
         static Shown Find(string target, Func<Shown, bool> prefer = null)
         {
             var shown = Touchable();
-            var matches = shown.Where(s => s.Element.StyleId == target).ToList();
+            var matches = shown.Where(s => s.Element.StyleId == target || (s.Element is Picker && string.IsNullOrEmpty(s.Element.StyleId) && s.Element.ClassId == target)).ToList();
             if (matches.Count == 0)
             {
                 matches = shown.Where(s => Text(s.Element) == target).ToList();
@@ -196,6 +196,9 @@ namespace CalraRen.Device
                 case DatePicker date:
                     var day = DateTime.Parse(value, CultureInfo.InvariantCulture);
                     date.Date = day < date.MinimumDate ? date.MinimumDate : day > date.MaximumDate ? date.MaximumDate : day;
+                    return;
+                case XamForms.Controls.Calendar calendar:
+                    calendar.SelectedDate = DateTime.Parse(value, CultureInfo.InvariantCulture);
                     return;
                 case TimePicker time:
                     time.Time = TimeSpan.Parse(value, CultureInfo.InvariantCulture);

@@ -98,7 +98,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (error != null)
             {
-                throw error;
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
             }
         }
 
