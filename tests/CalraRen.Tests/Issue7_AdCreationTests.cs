@@ -5,8 +5,8 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
-using CalraRen.Device;
-using Xamarin.Forms;
+using System.Reflection;
+using System.Runtime.Loader;
 using Xunit;
 
 namespace CalraRen.Tests
@@ -39,7 +39,7 @@ namespace CalraRen.Tests
             return path;
         }
 
-        static Phone LoggedIn(TestServer server, string email)
+        static TestPhone LoggedIn(TestServer server, string email)
         {
             var phone = TestPhone.Start(server.Url);
             phone.Run("gps 40.7 -74.0");
@@ -51,13 +51,13 @@ namespace CalraRen.Tests
         }
 
         // The own-ads page (header calendar icon) and its post shortcut, as a user goes.
-        static void OpenCreation(Phone phone)
+        static void OpenCreation(TestPhone phone)
         {
             phone.Run("tap calendarIcon");
             phone.Run("tap simCalTut2.png");
         }
 
-        static void FillForm(Phone phone, string headline)
+        static void FillForm(TestPhone phone, string headline)
         {
             phone.Run("pick HostTravelPicker Host");
             phone.Run("pick CategoryPicker Day Trip");
@@ -132,12 +132,13 @@ namespace CalraRen.Tests
             using var server = new TestServer();
             User(server, "ann7@example.com");
             using var phone = LoggedIn(server, "ann7@example.com");
-            App.BannerList.RemoveAll(b => !b.EndsWith("_createAd"));
+            // The banner rotates at random: leave only the create-ad one in the phone's app.
+            var device = typeof(TestPhone).GetField("phone", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone).GetType().Assembly;
+            var app = AssemblyLoadContext.GetLoadContext(device).LoadFromAssemblyName(new AssemblyName("CalraRen")).GetType("CalraRen.App");
+            ((System.Collections.Generic.List<string>)app.GetField("BannerList").GetValue(null)).RemoveAll(b => !b.EndsWith("_createAd"));
+            phone.SetSetting("BannerCurrent", "creation");
+            phone.SetSetting("BannerCurrentURL", "createAd");
             phone.Run("tap calendarIcon");
-            for (int i = 0; i < 40 && !phone.Run("screen").Contains("source creation (tap)"); i++)
-            {
-                phone.Run("wait 500");
-            }
             phone.Run("tap creation");
             Assert.Contains("page AdCreation", phone.Run("screen"));
         }
