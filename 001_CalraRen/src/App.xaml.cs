@@ -190,6 +190,7 @@ namespace CalraRen
             if (Settings.UseBanners)
             {
                 TimeTillAd_Timer.Start();
+                HouseAdsTimer.Start();
             }
 
             LocationControl();
@@ -362,7 +363,7 @@ namespace CalraRen
             string message = "";
             // Only the email and password are URL-encoded. This login is used here only to refresh
             // the unread-message count.
-            message = "qr=loginuser&email=" + WebUtility.UrlEncode(Email) + "&passwd=" + WebUtility.UrlEncode(Pass) + "&AppCenterGUID=" + Settings.AppCenterInstallID + "&version=" + appVersionNumber;
+            message = "qr=loginuser&email=" + WebUtility.UrlEncode(Email) + "&passwd=" + WebUtility.UrlEncode(Pass) + "&AppCenterGUID=" + Settings.DeviceToken + "&version=" + appVersionNumber;
             Bug(queryName + " Query for: " + Email);
 
             JObject messageJson = new JObject();

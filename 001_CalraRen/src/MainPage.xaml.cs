@@ -637,7 +637,7 @@ namespace CalraRen
             ShowLoading(true);
             String getCallResponse = "";
 
-            var url = APIs.FORGOT_PASSWORD + "&email=" + Email;
+            var url = APIs.FORGOT_PASSWORD + "&email=" + System.Net.WebUtility.UrlEncode(Email);
 
             #region ClearPrevSettings
             String responseStatusGetCall = "";

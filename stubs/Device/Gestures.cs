@@ -38,7 +38,7 @@ namespace CalraRen.Device
             }
             if (matches.Count == 0)
             {
-                matches = shown.Where(s => s.Element is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(sp => sp.Text == target)).ToList();
+                matches = shown.Where(s => s.Element is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(sp => sp.Text?.Trim() == target)).ToList();
             }
             return matches.FirstOrDefault(s => prefer != null && prefer(s)) ?? matches.FirstOrDefault()
                 ?? throw new InvalidOperationException("nothing named or labelled '" + target + "' on screen");
@@ -99,7 +99,7 @@ namespace CalraRen.Device
             var shown = Find(target, TakesTaps);
             if (shown.Element is Label spanned && spanned.FormattedText != null)
             {
-                var span = spanned.FormattedText.Spans.FirstOrDefault(s => s.Text == target && s.GestureRecognizers.Count > 0);
+                var span = spanned.FormattedText.Spans.FirstOrDefault(s => s.Text?.Trim() == target && s.GestureRecognizers.Count > 0);
                 if (span != null)
                 {
                     foreach (var tap in span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
