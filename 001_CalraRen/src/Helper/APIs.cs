@@ -8,7 +8,7 @@ namespace CalraRen.Helper
     /// </summary>
     public static class APIs
     {
-        public static readonly string MAIN_URL = Environment.GetEnvironmentVariable("CALRAREN_SERVER") ?? "https://appapi.example/appserver?";
+        public static string MAIN_URL => Environment.GetEnvironmentVariable("CALRAREN_SERVER") ?? "https://appapi.example/appserver?";
         public const string VERSION = "1";
 
         public const string LOGIN_USER = "qr=loginuser";

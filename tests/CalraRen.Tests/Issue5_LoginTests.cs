@@ -1,0 +1,222 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Reflection;
+using CalraRen.Device;
+using Xunit;
+
+namespace CalraRen.Tests
+{
+    public class Issue5_LoginTests
+    {
+        static void CreateUser(TestServer server, string email, string passwd = "password1")
+        {
+            using var client = new HttpClient();
+            var body = new StringContent("{\"dob\":\"1990-01-01T00:00:00+00:00\",\"Email\":\"" + email + "\",\"Passwd\":\"" + passwd + "\",\"ActiveNews\":false}", System.Text.Encoding.UTF8, "application/json");
+            Assert.Contains("\"ACK\"", client.PostAsync(server.Url + "qr=createuser", body).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        static void Admin(TestServer server, string query)
+        {
+            using var client = new HttpClient();
+            Assert.Contains("\"ACK\"", client.GetStringAsync(server.Url + "qr=admin&" + query).Result);
+        }
+
+        // Waits on the phone until the screen shows the text, as a person looks again.
+        static string WaitFor(Phone phone, string text)
+        {
+            var screen = phone.Run("screen");
+            for (int i = 0; i < 60 && !screen.Contains(text); i++)
+            {
+                phone.Run("wait 250");
+                screen = phone.Run("screen");
+            }
+            Assert.Contains(text, screen);
+            return screen;
+        }
+
+        static Phone LogIn(TestServer server, string email, string passwd = "password1")
+        {
+            var phone = TestPhone.Start(server.Url);
+            phone.Run("type EmailText " + email);
+            phone.Run("type PasswordText " + passwd);
+            phone.Run("tap Login");
+            return phone;
+        }
+
+        static Phone Restart()
+        {
+            var phone = new Phone();
+            phone.Start();
+            return phone;
+        }
+
+        [Fact]
+        public void Sign_up_logs_the_new_user_in_and_opens_ad_browsing()
+        {
+            using var server = new TestServer();
+            using var phone = TestPhone.Start(server.Url);
+            phone.Run("tap Sign Up");
+            phone.Run("type EmailText new@example.com");
+            phone.Run("type PasswordText password1");
+            phone.Run("type ConfirmPasswordText password1");
+            phone.Run("tap TOSCheckBox");
+            phone.Run("tap Sign Up");
+
+            WaitFor(phone, "page AdBrowsing");
+            Assert.Equal("new@example.com", Settings.UserEmail);
+            Assert.NotEqual("", Settings.UserGuid);
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void Log_in_stores_the_user_and_a_restart_logs_in_by_itself()
+        {
+            using var server = new TestServer();
+            CreateUser(server, "ann@example.com");
+            using (var phone = LogIn(server, "ann@example.com"))
+            {
+                WaitFor(phone, "page AdBrowsing");
+            }
+            Assert.Equal("password1", Settings.UserPassword);
+            Assert.Equal(32, Settings.UserGuid.Length);
+            Assert.Equal(32, Settings.UserSecret.Length);
+            Assert.Equal(new DateTime(1990, 1, 1), Settings.UserDateOfBirth.Date);
+            Assert.Contains("+No Response", Settings.SavedUserDetails);
+
+            using var again = Restart();
+            WaitFor(again, "page AdBrowsing");
+            Assert.Empty(again.Errors);
+        }
+
+        [Fact]
+        public void Forgot_password_answers_for_a_known_and_an_unknown_address()
+        {
+            using var server = new TestServer();
+            CreateUser(server, "a+b@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            phone.Run("type EmailText a+b@example.com");
+            phone.Run("tap Forgot Password?");
+            WaitFor(phone, "alert \"Success\" \"Password Sent.");
+            phone.Run("answer OK");
+            phone.Run("type EmailText nobody@example.com");
+            phone.Run("tap Forgot Password?");
+            WaitFor(phone, "alert \"Error\" \"That Email Address was not found.\"");
+        }
+
+        [Fact]
+        public void A_banned_user_sees_the_banned_page_whose_links_open_and_logout_clears_the_login()
+        {
+            using var server = new TestServer("--Ban", "bad@example.com");
+            CreateUser(server, "bad@example.com");
+            using var phone = LogIn(server, "bad@example.com");
+            Assert.Contains("#EmailLabel \"bad@example.com\"", WaitFor(phone, "page BannedUserPage"));
+
+            var stdout = Console.Out;
+            var opened = new StringWriter();
+            Console.SetOut(opened);
+            try
+            {
+                phone.Run("tap Guidelines");
+                phone.Run("tap Terms of Service.");
+                phone.Run("tap here.");
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+            }
+            Assert.Contains("open: https://datingapp.example/Guidelines.html", opened.ToString());
+            Assert.Contains("open: https://datingapp.example/TermsService.html", opened.ToString());
+            Assert.Contains("open: https://datingapp.example/CONTACT.html", opened.ToString());
+
+            phone.Run("back");
+            Assert.Contains("#EmailText \"\"", WaitFor(phone, "page MainPage"));
+            Assert.Equal("", Settings.UserEmail);
+            Assert.Equal("", Settings.UserPassword);
+        }
+
+        [Fact]
+        public void The_pages_report_when_the_connection_goes_and_comes_back()
+        {
+            using var phone = TestPhone.Start();
+            Assert.Equal("online.png", ((GetConnectivityVM)Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack[0].BindingContext).Conn);
+            phone.Run("network off");
+            WaitFor(phone, "toast \"Something went wrong. Please check your internet connection.\"");
+            phone.Run("network on");
+            WaitFor(phone, "toast \"Awesome. Your internet connection was restored.\"");
+        }
+
+        [Fact]
+        public void Sleep_stops_the_banner_timers_and_resume_restarts_both_and_rereads_the_location()
+        {
+            using var phone = TestPhone.Start();
+            Func<string, bool> running = name => ((System.Timers.Timer)typeof(App).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Xamarin.Forms.Application.Current)).Enabled;
+            Assert.True(running("TimeTillAd_Timer") && running("HouseAdsTimer"));
+            phone.Run("sleep");
+            Assert.False(running("TimeTillAd_Timer") || running("HouseAdsTimer"));
+            phone.Run("gps 51.5 -0.12");
+            Settings.LastPositionLatitude = "";
+            phone.Run("resume");
+            phone.Run("wait 300");
+            Assert.True(running("TimeTillAd_Timer") && running("HouseAdsTimer"));
+            Assert.Equal(51.5, double.Parse(Settings.LastPositionLatitude));
+        }
+
+        [Fact]
+        public void Sign_up_checks_answer_with_their_messages_and_a_taken_email_is_refused()
+        {
+            using var server = new TestServer();
+            CreateUser(server, "taken@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            phone.Run("tap Sign Up");
+            string Tap() { phone.Run("tap Sign Up"); return phone.Run("screen"); }
+
+            Assert.Contains("toast \"Please Enter Your Email Address.\"", Tap());
+            phone.Run("type EmailText taken@example.com");
+            Assert.Contains("toast \"Please Enter A Password.\"", Tap());
+            phone.Run("type PasswordText short");
+            Assert.Contains("toast \"Password Is Too Short\"", Tap());
+            phone.Run("type PasswordText pass;word1");
+            Assert.Contains("alert \"Banned characters in Password.\"", Tap());
+            phone.Run("answer Ok");
+            phone.Run("type PasswordText password1");
+            Assert.Contains("toast \"Please Confirm Password.\"", Tap());
+            phone.Run("type ConfirmPasswordText password2");
+            Assert.Contains("toast \"Password Does Not Match.\"", Tap());
+            phone.Run("type ConfirmPasswordText password1");
+            Assert.Contains("toast \"You Must Agree To Our Terms Of Service.\"", Tap());
+            phone.Run("tap TOSCheckBox");
+            phone.Run("tap Sign Up");
+            WaitFor(phone, "alert \"Error\" \"Sorry we can't accept that Email Address.");
+        }
+
+        [Fact]
+        public void Login_checks_a_wrong_password_and_a_refused_version_answer_as_written()
+        {
+            using var server = new TestServer();
+            CreateUser(server, "ann@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            phone.Run("type EmailText ann");
+            phone.Run("tap Login");
+            phone.Run("type EmailText ann@example.com");
+            phone.Run("tap Login");
+            phone.Run("type PasswordText pass");
+            phone.Run("tap Login");
+            var screen = phone.Run("screen");
+            Assert.Contains("toast \"Please Enter Your Email Address.\"", screen);
+            Assert.Contains("toast \"Please Enter Your Password.\"", screen);
+            Assert.Contains("toast \"Password Is Too Short.\"", screen);
+
+            phone.Run("type PasswordText password9");
+            phone.Run("tap Login");
+            WaitFor(phone, "alert \"Error\" \"That User and Password was not found.\"");
+            phone.Run("answer OK");
+
+            Admin(server, "refuseversion=1.0.0");
+            phone.Run("type PasswordText password1");
+            phone.Run("tap Login");
+            WaitFor(phone, "alert \"Update Ready\"");
+            Assert.Empty(phone.Errors);
+        }
+    }
+}
