@@ -23,7 +23,7 @@ namespace CalraRen.Tests
         }
 
         // Waits on the phone until the screen shows the text, as a person looks again.
-        static string WaitFor(Phone phone, string text)
+        static string WaitFor(TestPhone phone, string text)
         {
             var screen = phone.Run("screen");
             for (int i = 0; i < 60 && !screen.Contains(text); i++)
@@ -35,19 +35,12 @@ namespace CalraRen.Tests
             return screen;
         }
 
-        static Phone LogIn(TestServer server, string email, string passwd = "password1")
+        static TestPhone LogIn(TestServer server, string email, string passwd = "password1")
         {
             var phone = TestPhone.Start(server.Url);
             phone.Run("type EmailText " + email);
             phone.Run("type PasswordText " + passwd);
             phone.Run("tap Login");
-            return phone;
-        }
-
-        static Phone Restart()
-        {
-            var phone = new Phone();
-            phone.Start();
             return phone;
         }
 
@@ -64,8 +57,8 @@ namespace CalraRen.Tests
             phone.Run("tap Sign Up");
 
             WaitFor(phone, "page AdBrowsing");
-            Assert.Equal("new@example.com", Settings.UserEmail);
-            Assert.NotEqual("", Settings.UserGuid);
+            Assert.Equal("new@example.com", phone.Setting("UserEmail"));
+            Assert.NotEqual("", phone.Setting("UserGuid"));
             Assert.Empty(phone.Errors);
         }
 
@@ -77,14 +70,14 @@ namespace CalraRen.Tests
             using (var phone = LogIn(server, "ann@example.com"))
             {
                 WaitFor(phone, "page AdBrowsing");
+                Assert.Equal("password1", phone.Setting("UserPassword"));
+                Assert.Equal(32, ((string)phone.Setting("UserGuid")).Length);
+                Assert.Equal(32, ((string)phone.Setting("UserSecret")).Length);
+                Assert.Equal(new DateTime(1990, 1, 1), ((DateTime)phone.Setting("UserDateOfBirth")).Date);
+                Assert.Contains("+No Response", (string)phone.Setting("SavedUserDetails"));
             }
-            Assert.Equal("password1", Settings.UserPassword);
-            Assert.Equal(32, Settings.UserGuid.Length);
-            Assert.Equal(32, Settings.UserSecret.Length);
-            Assert.Equal(new DateTime(1990, 1, 1), Settings.UserDateOfBirth.Date);
-            Assert.Contains("+No Response", Settings.SavedUserDetails);
 
-            using var again = Restart();
+            using var again = TestPhone.Restart();
             WaitFor(again, "page AdBrowsing");
             Assert.Empty(again.Errors);
         }
@@ -131,8 +124,8 @@ namespace CalraRen.Tests
 
             phone.Run("back");
             Assert.Contains("#EmailText \"\"", WaitFor(phone, "page MainPage"));
-            Assert.Equal("", Settings.UserEmail);
-            Assert.Equal("", Settings.UserPassword);
+            Assert.Equal("", phone.Setting("UserEmail"));
+            Assert.Equal("", phone.Setting("UserPassword"));
         }
 
         [Fact]
@@ -150,16 +143,17 @@ namespace CalraRen.Tests
         public void Sleep_stops_the_banner_timers_and_resume_restarts_both_and_rereads_the_location()
         {
             using var phone = TestPhone.Start();
-            Func<string, bool> running = name => ((System.Timers.Timer)typeof(App).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Xamarin.Forms.Application.Current)).Enabled;
+            var app = phone.AppType("Xamarin.Forms.Core", "Xamarin.Forms.Application").GetProperty("Current").GetValue(null);
+            Func<string, bool> running = name => ((System.Timers.Timer)app.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app)).Enabled;
             Assert.True(running("TimeTillAd_Timer") && running("HouseAdsTimer"));
             phone.Run("sleep");
             Assert.False(running("TimeTillAd_Timer") || running("HouseAdsTimer"));
             phone.Run("gps 51.5 -0.12");
-            Settings.LastPositionLatitude = "";
+            phone.SetSetting("LastPositionLatitude", "");
             phone.Run("resume");
             phone.Run("wait 300");
             Assert.True(running("TimeTillAd_Timer") && running("HouseAdsTimer"));
-            Assert.Equal(51.5, double.Parse(Settings.LastPositionLatitude));
+            Assert.Equal(51.5, double.Parse((string)phone.Setting("LastPositionLatitude")));
         }
 
         [Fact]

@@ -133,8 +133,7 @@ namespace CalraRen.Tests
             User(server, "ann7@example.com");
             using var phone = LoggedIn(server, "ann7@example.com");
             // The banner rotates at random: leave only the create-ad one in the phone's app.
-            var device = typeof(TestPhone).GetField("phone", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone).GetType().Assembly;
-            var app = AssemblyLoadContext.GetLoadContext(device).LoadFromAssemblyName(new AssemblyName("CalraRen")).GetType("CalraRen.App");
+            var app = phone.AppType("CalraRen", "CalraRen.App");
             ((System.Collections.Generic.List<string>)app.GetField("BannerList").GetValue(null)).RemoveAll(b => !b.EndsWith("_createAd"));
             phone.SetSetting("BannerCurrent", "creation");
             phone.SetSetting("BannerCurrentURL", "createAd");

@@ -24,6 +24,12 @@ namespace CalraRen.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
             Environment.SetEnvironmentVariable("CALRAREN_SERVER", serverUrl);
+            return Restart();
+        }
+
+        // The phone started again with the data the last one left, as after switching it off and on.
+        public static TestPhone Restart()
+        {
             var device = new AppProcess().LoadFromAssemblyName(new AssemblyName("Device"));
             var testPhone = new TestPhone(Activator.CreateInstance(device.GetType("CalraRen.Device.Phone"), "CalraRen.Droid"));
             testPhone.Call("Start");
@@ -40,7 +46,10 @@ namespace CalraRen.Tests
 
         public void SetSetting(string name, object value) => SettingProperty(name).SetValue(null, value);
 
-        PropertyInfo SettingProperty(string name) => AssemblyLoadContext.GetLoadContext(phone.GetType().Assembly).LoadFromAssemblyName(new AssemblyName("CalraRen")).GetType("CalraRen.Settings").GetProperty(name);
+        PropertyInfo SettingProperty(string name) => AppType("CalraRen", "CalraRen.Settings").GetProperty(name);
+
+        // A type as the phone's app sees it, for what the screen does not show.
+        public Type AppType(string assembly, string type) => AssemblyLoadContext.GetLoadContext(phone.GetType().Assembly).LoadFromAssemblyName(new AssemblyName(assembly)).GetType(type);
 
         public void Dispose() => ((IDisposable)phone).Dispose();
 
