@@ -90,8 +90,15 @@ namespace CalraRen.Device
         {
             if (target.StartsWith("row ", StringComparison.Ordinal) && int.TryParse(target.Substring(4), out var row))
             {
-                var rowShown = Touchable().Where(s => s.Row == row && s.Cell == s.Element).FirstOrDefault() ?? throw new InvalidOperationException("no row " + row);
-                rowShown.List.NotifyRowTapped(row, rowShown.Cell);
+                var touchable = Touchable();
+                var rowShown = touchable.Where(s => s.Row == row && s.Cell == s.Element).FirstOrDefault();
+                if (rowShown != null)
+                {
+                    rowShown.List.NotifyRowTapped(row, rowShown.Cell);
+                    return;
+                }
+                var sfList = touchable.Select(s => s.Element).OfType<SfListView>().FirstOrDefault(l => row >= 0 && row < l.Items.Count) ?? throw new InvalidOperationException("no row " + row);
+                sfList.TapItem(row);
                 return;
             }
             var toolbarItem = AndroidPlatform.VisibleChain().SelectMany(p => p.ToolbarItems).FirstOrDefault(t => t.Text == target);
