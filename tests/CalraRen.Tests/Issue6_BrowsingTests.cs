@@ -1,0 +1,228 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace CalraRen.Tests
+{
+    public class Issue6_BrowsingTests
+    {
+        const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAEElEQVR4nGM4IScHRwzEcQCxYxBBO0tjggAAAABJRU5ErkJggg==";
+        const string Image = "{\"ContentType\":\"image/png\",\"ImageData\":\"" + Png + "\"}";
+
+        static readonly HttpClient http = new HttpClient();
+
+        static JsonObject Call(TestServer server, string query, string body = null)
+        {
+            var content = new StringContent(body ?? "{}", Encoding.UTF8, "application/json");
+            return (JsonObject)JsonNode.Parse(http.PostAsync(server.Url + query, content).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        static (string Id, string Secret) User(TestServer server, string email)
+        {
+            Call(server, "qr=createuser&Email=" + email + "&Passwd=Passw0rd123&dob=1990-01-01");
+            var r = Call(server, "qr=loginuser&email=" + email + "&passwd=Passw0rd123");
+            return (r["encUserGUID"].ToString(), r["GuidSecret"].ToString());
+        }
+
+        static JsonObject Signed(TestServer server, (string Id, string Secret) user, string query, string body = null)
+        {
+            query += "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + user.Id;
+            using var h = new HMACSHA256(Encoding.UTF8.GetBytes(user.Secret));
+            return Call(server, query + "&hmac=" + Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(query))).ToLowerInvariant(), body);
+        }
+
+        // An ad another user made, with its photos held by the server.
+        static string Ad(TestServer server, (string Id, string Secret) owner, string headline, double lat, double lng, string meetTime, bool host = true, int photos = 2)
+        {
+            var json = "{\"Headline\":\"" + headline + "\",\"Description\":\"About " + headline + "\",\"Category\":\"Day Trip\",\"Host\":" + (host ? "true" : "false")
+                + ",\"Lat\":" + lat + ",\"Lng\":" + lng + ",\"Radius\":2000,\"MeetTime\":\"" + meetTime + "\",\"Images\":[" + string.Join(",", Enumerable.Repeat(Image, photos)) + "]}";
+            return Signed(server, owner, "qr=createadvert", json)["encAdvertGUID"].ToString();
+        }
+
+        static TestPhone LogIn(TestServer server, string email)
+        {
+            var phone = TestPhone.Start(server.Url);
+            phone.Run("gps 51.51 -0.12");
+            phone.Run("type EmailText " + email);
+            phone.Run("type PasswordText Passw0rd123");
+            phone.Run("tap Login");
+            phone.Run("wait 3000");
+            return phone;
+        }
+
+        [Fact]
+        public void Browsing_finds_the_ads_near_the_place_on_the_chosen_day()
+        {
+            using var server = new TestServer();
+            var ann = User(server, "ann@example.com");
+            User(server, "bob@example.com");
+            Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
+            Ad(server, ann, "Walk in Paris", 48.85, 2.35, "2030-06-02T10:00:00Z", false, 1);
+            Ad(server, ann, "Dinner later", 51.51, -0.13, "2030-07-01T19:00:00Z", false, 1);
+            using var phone = LogIn(server, "bob@example.com");
+
+            var screen = phone.Run("screen");
+            Assert.Contains("page AdBrowsing", screen);
+            Assert.Contains("Coffee in town", screen);
+            Assert.Contains("\"+1\"", screen);
+            Assert.Contains("imagelock.png", screen);
+            Assert.Contains("Dinner later", screen);
+            Assert.DoesNotContain("Walk in Paris", screen);
+
+            phone.Run("tap calendaricon.png");
+            phone.Run("pick AdDateCalendar 2030-06-01");
+            phone.Run("tap Set Date");
+            screen = phone.Run("screen");
+            Assert.Contains("Coffee in town", screen);
+            Assert.DoesNotContain("Dinner later", screen);
+            phone.Run("tap calendaricon.png");
+            phone.Run("tap Any Date");
+            Assert.Contains("Dinner later", phone.Run("screen"));
+
+            phone.Run("tap map_return");
+            Assert.Contains("SearchAdLocationPage", phone.Run("screen"));
+            phone.Run("camera 48.85 2.35 10");
+            phone.Run("tap Search Location");
+            screen = phone.Run("screen");
+            Assert.Contains("Walk in Paris", screen);
+            Assert.DoesNotContain("Coffee in town", screen);
+            phone.Run("tap map_return");
+            phone.Run("tap Clear Location");
+            Assert.Contains("Coffee in town", phone.Run("screen"));
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void A_row_opens_the_ad_with_its_photos_and_map_and_it_can_be_reported_once()
+        {
+            using var server = new TestServer();
+            var ann = User(server, "ann@example.com");
+            User(server, "bob@example.com");
+            Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
+            using var phone = LogIn(server, "bob@example.com");
+
+            phone.Run("tap row 0");
+            phone.Run("wait 1000");
+            var screen = phone.Run("screen");
+            Assert.Contains("page AdBrowsing_AdDetails", screen);
+            Assert.Contains("#AdHeadlineLabel \"\"Coffee in town\"\"", screen);
+            Assert.Contains("Looking To: Host", screen);
+            Assert.Contains("Meet Time: 12:05pm", screen);
+            Assert.Contains("Body Type", screen);
+
+            phone.Run("tap AddPhoto1");
+            phone.Run("swipe BigPhoto left");
+            Assert.Contains("#BigPhotoCallToAction", phone.Run("screen"));
+            phone.Run("swipe BigPhoto right");
+            phone.Run("tap BigPhoto");
+
+            phone.Run("tap HostOrTravelImage");
+            Assert.Contains("circle at 51.5,-0.12 radius 2000 m", phone.Run("screen"));
+            phone.Run("tap Hide Map");
+
+            phone.Run("tap flag.png");
+            phone.Run("answer Report");
+            phone.Run("tap Report");
+            Assert.Contains("Please select a reason for report.", phone.Run("screen"));
+            phone.Run("tap CheckBox2");
+            phone.Run("tap Report");
+            phone.Run("tap flag.png");
+            Assert.Contains("You have already Reported this Ad.", phone.Run("screen"));
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void A_reply_with_a_photo_opens_the_conversation_and_only_once()
+        {
+            using var server = new TestServer();
+            var ann = User(server, "ann@example.com");
+            User(server, "bob@example.com");
+            Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
+            var photo = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(photo, Convert.FromBase64String(Png));
+            using var phone = LogIn(server, "bob@example.com");
+
+            phone.Run("tap Coffee in town");
+            phone.Run("wait 1000");
+            phone.Run("tap Reply");
+            Assert.Contains("#AdHeadlineLabel \"Coffee in town\"", phone.Run("screen"));
+            phone.Run("tap Send");
+            Assert.Contains("You can not send an Empty Message.", phone.Run("screen"));
+            phone.Run("answer OK");
+            phone.Run("type ReplyText_Entry I'd like to come");
+            phone.Run("photo " + photo);
+            phone.Run("tap AddPhoto");
+            phone.Run("tap Send");
+            phone.Run("wait 1000");
+            var screen = phone.Run("screen");
+            Assert.Contains("page UserInboxMessage", screen);
+            Assert.Contains("I'd like to come", screen);
+            Assert.Contains("#PicMsgImage", screen);
+
+            phone.Run("back");
+            phone.Run("wait 500");
+            phone.Run("tap Reply");
+            Assert.Contains("You've already RSVPed to this Ad.", phone.Run("screen"));
+            var thread = Signed(server, ann, "qr=searchmessage", "{}")["Adverts"][0]["Users"][0]["Messages"].AsArray();
+            Assert.Equal(2, thread.Count);
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void The_owner_gets_shortcuts_instead_of_reply_and_report_and_can_hide_and_delete()
+        {
+            using var server = new TestServer();
+            var ann = User(server, "ann@example.com");
+            Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
+            using var phone = LogIn(server, "ann@example.com");
+
+            phone.Run("tap Coffee in town");
+            phone.Run("wait 1000");
+            phone.Run("tap Reply");
+            Assert.Contains("Sorry you can't RSVP to your own Ad.", phone.Run("screen"));
+            phone.Run("tap Hide/Unhide");
+            phone.Run("answer Yes");
+            Assert.Contains("#AddPhotoAdHidden", phone.Run("screen"));
+            phone.Run("tap Hide/Unhide");
+            phone.Run("answer Yes");
+            Assert.DoesNotContain("#AddPhotoAdHidden", phone.Run("screen"));
+            phone.Run("tap Delete");
+            phone.Run("answer Yes");
+            Assert.Contains("Your Ad Was Deleted.", phone.Run("screen"));
+            phone.Run("answer OK");
+            var screen = phone.Run("screen");
+            Assert.Contains("page AdBrowsing", screen);
+            Assert.DoesNotContain("Coffee in town", screen);
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void An_ad_hidden_or_expired_after_the_search_cannot_be_opened()
+        {
+            using var server = new TestServer();
+            var ann = User(server, "ann@example.com");
+            User(server, "bob@example.com");
+            var coffee = Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
+            var tea = Ad(server, ann, "Tea by the river", 51.505, -0.12, "2030-06-03T15:00:00Z");
+            using var phone = LogIn(server, "bob@example.com");
+
+            Call(server, "qr=admin&expireadvert=" + coffee);
+            Signed(server, ann, "qr=deactivateadvert&aid=" + tea, "{\"encUserGUID\":\"" + ann.Id + "\"}");
+            foreach (var headline in new[] { "Coffee in town", "Tea by the river" })
+            {
+                phone.Run("tap " + headline);
+                phone.Run("wait 1000");
+                Assert.Contains("Sorry we can’t find that Ad.", phone.Run("screen"));
+                phone.Run("answer OK");
+                phone.Run("wait 1500");
+                Assert.StartsWith("page AdBrowsing\n", phone.Run("screen").Replace("\r", ""));
+            }
+            Assert.Empty(phone.Errors);
+        }
+    }
+}
