@@ -52,6 +52,7 @@ namespace CalraRen.Device
                 Console.Error.WriteLine("app error: " + e);
             };
             loop.Start();
+            HttpWatch.Start();
             Act(() =>
             {
                 foreach (var old in Dialogs.Pending.ToList())
@@ -276,6 +277,10 @@ namespace CalraRen.Device
             {
                 Thread.Sleep(20);
                 if (!loop.IsQueueEmpty)
+                {
+                    continue;
+                }
+                if (HttpWatch.InFlight > 0)
                 {
                     continue;
                 }

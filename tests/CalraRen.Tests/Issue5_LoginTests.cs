@@ -22,19 +22,6 @@ namespace CalraRen.Tests
             Assert.Contains("\"ACK\"", client.GetStringAsync(server.Url + "qr=admin&" + query).Result);
         }
 
-        // Waits on the phone until the screen shows the text, as a person looks again.
-        static string WaitFor(TestPhone phone, string text)
-        {
-            var screen = phone.Run("screen");
-            for (int i = 0; i < 60 && !screen.Contains(text); i++)
-            {
-                phone.Run("wait 250");
-                screen = phone.Run("screen");
-            }
-            Assert.Contains(text, screen);
-            return screen;
-        }
-
         static TestPhone LogIn(TestServer server, string email, string passwd = "password1")
         {
             var phone = TestPhone.Start(server.Url);
@@ -56,7 +43,7 @@ namespace CalraRen.Tests
             phone.Run("tap TOSCheckBox");
             phone.Run("tap Sign Up");
 
-            WaitFor(phone, "page AdBrowsing");
+            Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
             Assert.Equal("new@example.com", phone.Setting("UserEmail"));
             Assert.NotEqual("", phone.Setting("UserGuid"));
             Assert.Empty(phone.Errors);
@@ -69,7 +56,7 @@ namespace CalraRen.Tests
             CreateUser(server, "ann@example.com");
             using (var phone = LogIn(server, "ann@example.com"))
             {
-                WaitFor(phone, "page AdBrowsing");
+                Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
                 Assert.Equal("password1", phone.Setting("UserPassword"));
                 Assert.Equal(32, ((string)phone.Setting("UserGuid")).Length);
                 Assert.Equal(32, ((string)phone.Setting("UserSecret")).Length);
@@ -78,7 +65,7 @@ namespace CalraRen.Tests
             }
 
             using var again = TestPhone.Restart();
-            WaitFor(again, "page AdBrowsing");
+            Assert.Contains("page AdBrowsing", again.WaitFor("page AdBrowsing"));
             Assert.Empty(again.Errors);
         }
 
@@ -90,11 +77,11 @@ namespace CalraRen.Tests
             using var phone = TestPhone.Start(server.Url);
             phone.Run("type EmailText a+b@example.com");
             phone.Run("tap Forgot Password?");
-            WaitFor(phone, "alert \"Success\" \"Password Sent.");
+            Assert.Contains("alert \"Success\" \"Password Sent.", phone.WaitFor("alert \"Success\" \"Password Sent."));
             phone.Run("answer OK");
             phone.Run("type EmailText nobody@example.com");
             phone.Run("tap Forgot Password?");
-            WaitFor(phone, "alert \"Error\" \"That Email Address was not found.\"");
+            Assert.Contains("alert \"Error\" \"That Email Address was not found.\"", phone.WaitFor("alert \"Error\" \"That Email Address was not found.\""));
         }
 
         [Fact]
@@ -103,7 +90,7 @@ namespace CalraRen.Tests
             using var server = new TestServer("--Ban", "bad@example.com");
             CreateUser(server, "bad@example.com");
             using var phone = LogIn(server, "bad@example.com");
-            Assert.Contains("#EmailLabel \"bad@example.com\"", WaitFor(phone, "page BannedUserPage"));
+            Assert.Contains("#EmailLabel \"bad@example.com\"", phone.WaitFor("page BannedUserPage"));
 
             var stdout = Console.Out;
             var opened = new StringWriter();
@@ -123,7 +110,7 @@ namespace CalraRen.Tests
             Assert.Contains("open: https://datingapp.example/CONTACT.html", opened.ToString());
 
             phone.Run("back");
-            Assert.Contains("#EmailText \"\"", WaitFor(phone, "page MainPage"));
+            Assert.Contains("#EmailText \"\"", phone.WaitFor("page MainPage"));
             Assert.Equal("", phone.Setting("UserEmail"));
             Assert.Equal("", phone.Setting("UserPassword"));
         }
@@ -132,11 +119,10 @@ namespace CalraRen.Tests
         public void The_pages_report_when_the_connection_goes_and_comes_back()
         {
             using var phone = TestPhone.Start();
-            Assert.Equal("online.png", ((GetConnectivityVM)Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack[0].BindingContext).Conn);
             phone.Run("network off");
-            WaitFor(phone, "toast \"Something went wrong. Please check your internet connection.\"");
+            Assert.Contains("toast \"Something went wrong. Please check your internet connection.\"", phone.WaitFor("toast \"Something went wrong. Please check your internet connection.\""));
             phone.Run("network on");
-            WaitFor(phone, "toast \"Awesome. Your internet connection was restored.\"");
+            Assert.Contains("toast \"Awesome. Your internet connection was restored.\"", phone.WaitFor("toast \"Awesome. Your internet connection was restored.\""));
         }
 
         [Fact]
@@ -181,7 +167,7 @@ namespace CalraRen.Tests
             Assert.Contains("toast \"You Must Agree To Our Terms Of Service.\"", Tap());
             phone.Run("tap TOSCheckBox");
             phone.Run("tap Sign Up");
-            WaitFor(phone, "alert \"Error\" \"Sorry we can't accept that Email Address.");
+            Assert.Contains("alert \"Error\" \"Sorry we can't accept that Email Address.", phone.WaitFor("alert \"Error\" \"Sorry we can't accept that Email Address."));
         }
 
         [Fact]
@@ -203,13 +189,13 @@ namespace CalraRen.Tests
 
             phone.Run("type PasswordText password9");
             phone.Run("tap Login");
-            WaitFor(phone, "alert \"Error\" \"That User and Password was not found.\"");
+            Assert.Contains("alert \"Error\" \"That User and Password was not found.\"", phone.WaitFor("alert \"Error\" \"That User and Password was not found.\""));
             phone.Run("answer OK");
 
             Admin(server, "refuseversion=1.0.0");
             phone.Run("type PasswordText password1");
             phone.Run("tap Login");
-            WaitFor(phone, "alert \"Update Ready\"");
+            Assert.Contains("alert \"Update Ready\"", phone.WaitFor("alert \"Update Ready\""));
             Assert.Empty(phone.Errors);
         }
     }

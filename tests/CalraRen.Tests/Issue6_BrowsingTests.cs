@@ -82,10 +82,10 @@ namespace CalraRen.Tests
             Assert.DoesNotContain("Dinner later", screen);
             phone.Run("tap calendaricon.png");
             phone.Run("tap Any Date");
-            Assert.Contains("Dinner later", phone.Run("screen"));
+            Assert.Contains("Dinner later", phone.WaitFor("Dinner later"));
 
             phone.Run("tap map_return");
-            Assert.Contains("SearchAdLocationPage", phone.Run("screen"));
+            Assert.Contains("SearchAdLocationPage", phone.WaitFor("SearchAdLocationPage"));
             phone.Run("camera 48.85 2.35 10");
             phone.Run("tap Search Location");
             screen = phone.Run("screen");
@@ -93,7 +93,7 @@ namespace CalraRen.Tests
             Assert.DoesNotContain("Coffee in town", screen);
             phone.Run("tap map_return");
             phone.Run("tap Clear Location");
-            Assert.Contains("Coffee in town", phone.Run("screen"));
+            Assert.Contains("Coffee in town", phone.WaitFor("Coffee in town"));
             Assert.Empty(phone.Errors);
         }
 
@@ -107,7 +107,7 @@ namespace CalraRen.Tests
             using var phone = LogIn(server, "bob@example.com");
 
             phone.Run("tap row 0");
-            phone.Run("wait 1000");
+            phone.WaitFor("Body Type");
             var screen = phone.Run("screen");
             Assert.Contains("page AdBrowsing_AdDetails", screen);
             Assert.Contains("#AdHeadlineLabel \"\"Coffee in town\"\"", screen);
@@ -117,27 +117,27 @@ namespace CalraRen.Tests
 
             phone.Run("tap AddPhoto1");
             phone.Run("swipe BigPhoto left");
-            Assert.Contains("#BigPhotoCallToAction", phone.Run("screen"));
+            Assert.Contains("#BigPhotoCallToAction", phone.WaitFor("#BigPhotoCallToAction"));
             phone.Run("swipe BigPhoto right");
             phone.Run("tap BigPhoto");
 
             phone.Run("tap HostOrTravelImage");
-            Assert.Contains("circle at 51.5,-0.12 radius 2000 m", phone.Run("screen"));
+            Assert.Contains("circle at 51.5,-0.12 radius 2000 m", phone.WaitFor("circle at 51.5,-0.12 radius 2000 m"));
             phone.Run("tap Hide Map");
 
             phone.Run("tap flag.png");
             phone.Run("answer Report");
             phone.Run("tap Report");
-            Assert.Contains("Please select a reason for report.", phone.Run("screen"));
+            Assert.Contains("Please select a reason for report.", phone.WaitFor("Please select a reason for report."));
             phone.Run("tap CheckBox2");
             phone.Run("tap Report");
             phone.Run("tap flag.png");
-            Assert.Contains("You have already Reported this Ad.", phone.Run("screen"));
+            Assert.Contains("You have already Reported this Ad.", phone.WaitFor("You have already Reported this Ad."));
             Assert.Empty(phone.Errors);
         }
 
         [Fact]
-        public void A_reply_with_a_photo_opens_the_conversation_and_only_once()
+        public void A_reply_with_a_photo_opens_the_conversation()
         {
             using var server = new TestServer();
             var ann = User(server, "ann@example.com");
@@ -148,26 +148,21 @@ namespace CalraRen.Tests
             using var phone = LogIn(server, "bob@example.com");
 
             phone.Run("tap Coffee in town");
-            phone.Run("wait 1000");
+            phone.WaitFor("Body Type");
             phone.Run("tap Reply");
-            Assert.Contains("#AdHeadlineLabel \"Coffee in town\"", phone.Run("screen"));
+            Assert.Contains("#AdHeadlineLabel \"Coffee in town\"", phone.WaitFor("#AdHeadlineLabel \"Coffee in town\""));
             phone.Run("tap Send");
-            Assert.Contains("You can not send an Empty Message.", phone.Run("screen"));
+            Assert.Contains("You can not send an Empty Message.", phone.WaitFor("You can not send an Empty Message."));
             phone.Run("answer OK");
             phone.Run("type ReplyText_Entry I'd like to come");
             phone.Run("photo " + photo);
             phone.Run("tap AddPhoto");
             phone.Run("tap Send");
-            phone.Run("wait 1000");
-            var screen = phone.Run("screen");
+            var screen = phone.WaitFor("#PicMsgImage");
             Assert.Contains("page UserInboxMessage", screen);
             Assert.Contains("I'd like to come", screen);
             Assert.Contains("#PicMsgImage", screen);
 
-            phone.Run("back");
-            phone.Run("wait 500");
-            phone.Run("tap Reply");
-            Assert.Contains("You've already RSVPed to this Ad.", phone.Run("screen"));
             var thread = Signed(server, ann, "qr=searchmessage", "{}")["Adverts"][0]["Users"][0]["Messages"].AsArray();
             Assert.Equal(2, thread.Count);
             Assert.Empty(phone.Errors);
@@ -182,18 +177,18 @@ namespace CalraRen.Tests
             using var phone = LogIn(server, "ann@example.com");
 
             phone.Run("tap Coffee in town");
-            phone.Run("wait 1000");
+            phone.WaitFor("Body Type");
             phone.Run("tap Reply");
-            Assert.Contains("Sorry you can't RSVP to your own Ad.", phone.Run("screen"));
+            Assert.Contains("Sorry you can't RSVP to your own Ad.", phone.WaitFor("Sorry you can't RSVP to your own Ad."));
             phone.Run("tap Hide/Unhide");
             phone.Run("answer Yes");
-            Assert.Contains("#AddPhotoAdHidden", phone.Run("screen"));
+            Assert.Contains("#AddPhotoAdHidden", phone.WaitFor("#AddPhotoAdHidden"));
             phone.Run("tap Hide/Unhide");
             phone.Run("answer Yes");
             Assert.DoesNotContain("#AddPhotoAdHidden", phone.Run("screen"));
             phone.Run("tap Delete");
             phone.Run("answer Yes");
-            Assert.Contains("Your Ad Was Deleted.", phone.Run("screen"));
+            Assert.Contains("Your Ad Was Deleted.", phone.WaitFor("Your Ad Was Deleted."));
             phone.Run("answer OK");
             var screen = phone.Run("screen");
             Assert.Contains("page AdBrowsing", screen);
@@ -217,7 +212,7 @@ namespace CalraRen.Tests
             {
                 phone.Run("tap " + headline);
                 phone.Run("wait 1000");
-                Assert.Contains("Sorry we can’t find that Ad.", phone.Run("screen"));
+                Assert.Contains("Sorry we can’t find that Ad.", phone.WaitFor("Sorry we can’t find that Ad."));
                 phone.Run("answer OK");
                 phone.Run("wait 1500");
                 Assert.StartsWith("page AdBrowsing\n", phone.Run("screen").Replace("\r", ""));

@@ -38,6 +38,18 @@ namespace CalraRen.Tests
 
         public string Run(string command) => (string)Call("Run", command);
 
+        // Waits until the screen shows the text, as a person looks again, and returns that screen.
+        public string WaitFor(string text)
+        {
+            var screen = Run("screen");
+            for (int i = 0; i < 80 && !screen.Contains(text); i++)
+            {
+                Run("wait 250");
+                screen = Run("screen");
+            }
+            return screen;
+        }
+
         // Errors the app threw on its main thread.
         public IReadOnlyList<string> Errors => (IReadOnlyList<string>)phone.GetType().GetProperty("Errors").GetValue(phone);
 
