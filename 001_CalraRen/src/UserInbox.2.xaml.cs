@@ -386,14 +386,14 @@ namespace CalraRen
 
                                 string[] temp = msg.MessageID.Split(',');
                                 string mid = msg.AdID + "," + msg.OUGUID + "," + temp[4];
-                                DateTime myDate = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss"));
+                                DateTime myDate = DateTime.Parse(DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss"));
                                 trashList.Insert(0, new TrashUser
                                 {
                                     Headline = msg.Headline,
                                     Description = msg.Description,
                                     AdImage = msg.AdImage,
                                     DeleteRelatedAdID = mid,
-                                    UserDeleteHistoryDate = DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss"),
+                                    UserDeleteHistoryDate = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss"),
                                     DeleteHistoryDate = DateTime.SpecifyKind(myDate, DateTimeKind.Utc)
                                 });
                                 SetTrashCount(trashList.Count);

@@ -39,6 +39,8 @@ namespace CalraRen
             };
 
             customMapPreview.Circle = circle;
+            customMapPreview.Pins.Clear();
+            customMapPreview.Pins.Add(pin);
             // 100 m around the saved location keeps the preview at street level.
             customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMeters(100)));
         }

@@ -123,10 +123,10 @@ namespace CalraRen
                 // The dot's color comes from IsOnline through colorConverter. When IsOnline equals
                 // "0" the dot is dimmed to 25% opacity.
                 onlineIndicator.SetBinding(VisualElement.BackgroundColorProperty, new Binding("IsOnline", converter: colorConverter));
-                // The dot is hidden when any of IsHidden, Expired or Flagged matches "true".
+                // The dot is hidden when any of IsHidden, IsExpired or IsFlagged matches "true".
                 onlineIndicator.Triggers.Add(HiddenWhenTrue("IsHidden"));
-                onlineIndicator.Triggers.Add(HiddenWhenTrue("Expired"));
-                onlineIndicator.Triggers.Add(HiddenWhenTrue("Flagged"));
+                onlineIndicator.Triggers.Add(HiddenWhenTrue("IsExpired"));
+                onlineIndicator.Triggers.Add(HiddenWhenTrue("IsFlagged"));
                 var offlineTrigger = new DataTrigger(typeof(Frame)) { Binding = new Binding("IsOnline"), Value = "0" };
                 offlineTrigger.Setters.Add(new Setter { Property = VisualElement.OpacityProperty, Value = 0.25 });
                 onlineIndicator.Triggers.Add(offlineTrigger);
