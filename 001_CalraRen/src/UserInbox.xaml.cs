@@ -182,6 +182,7 @@ namespace CalraRen
             // Starts off screen to the right; ShowDedicationPic slides it to X = 0.
             dedicatedImageView.TranslationX = App.ScreenWidth;
             pullToRefresh.Refreshing += PullToRefresh_Refreshing;
+            MessagingCenter.Subscribe<App, string>(this, "Banner", OnBannerLoadedUpdateEventFired);
             NewMessageReceivedPush = NewPicUnlockPush = NewLocationPush = NewPicReceivedPush = (sender, message) => PullToRefresh_Refreshing(sender, EventArgs.Empty);
             SetTrashCount(0);
             // iOS clears stale ad-edit pages and settings. Other platforms remove earlier copies

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using CalraRen.Device;
 using Plugin.Settings;
 
@@ -22,27 +25,35 @@ namespace CalraRen.Tests
             return phone;
         }
 
-        // A phone starts its app in a new process; in one test process the app's static fields are set back as a new process has them.
+        static Dictionary<FieldInfo, object> fresh;
+
+        // A phone starts its app in a new process; in one test process the app's static fields are set back as a new process has them
+        // (the runtime runs a type initializer once only, so the first values are kept and new objects made from them).
         static void ResetAppStatics()
         {
-            foreach (var name in new[] { "CalraRen", "CalraRen.Droid" })
+            if (fresh == null)
             {
-                foreach (var type in Assembly.Load(name).GetTypes())
+                fresh = new Dictionary<FieldInfo, object>();
+                foreach (var name in new[] { "CalraRen", "CalraRen.Droid" })
                 {
-                    if (type.IsGenericTypeDefinition)
+                    foreach (var type in Assembly.Load(name).GetTypes().Where(t => !t.IsGenericTypeDefinition))
                     {
-                        continue;
-                    }
-                    foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (!field.IsLiteral && !field.IsInitOnly)
+                        RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                        foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral && !f.IsInitOnly))
                         {
-                            field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                            fresh[field] = field.GetValue(null);
                         }
                     }
-                    type.TypeInitializer?.Invoke(null, null);
-                    if (type.Name == "App") Console.Error.WriteLine("DBG App init " + (type.TypeInitializer != null) + " " + (type.GetField("BannerList").GetValue(null) != null));
                 }
+            }
+            foreach (var pair in fresh)
+            {
+                var value = pair.Value;
+                if (value != null && !(value is string) && !value.GetType().IsValueType && value.GetType().GetConstructor(Type.EmptyTypes) != null && !(value is Delegate))
+                {
+                    value = Activator.CreateInstance(value.GetType());
+                }
+                pair.Key.SetValue(null, value);
             }
         }
     }

@@ -1,0 +1,261 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using Xunit;
+
+namespace CalraRen.Tests
+{
+    public class Issue9_InboxTests
+    {
+        static readonly HttpClient http = new HttpClient();
+
+        // Another person's phone, as the server sees it: a logged-in user who signs each call.
+        class User
+        {
+            public string Id, Secret;
+        }
+
+        static JsonElement Call(TestServer server, string query, object body, User user = null)
+        {
+            if (user != null)
+            {
+                query += "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + user.Id;
+                using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(user.Secret));
+                query += "&hmac=" + string.Concat(hmac.ComputeHash(Encoding.UTF8.GetBytes(query)).Select(b => b.ToString("x2")));
+            }
+            var content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
+            var reply = http.PostAsync(server.Url + query, content).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            return JsonDocument.Parse(reply).RootElement;
+        }
+
+        static User SignUp(TestServer server, string email)
+        {
+            Call(server, "qr=createuser", new { Email = email, Passwd = "secret123", dob = "1990-01-01" });
+            var r = Call(server, "qr=loginuser", new { email, passwd = "secret123" });
+            return new User { Id = r.GetProperty("encUserGUID").GetString(), Secret = r.GetProperty("GuidSecret").GetString() };
+        }
+
+        static string Ad(TestServer server, User owner, string headline) =>
+            Call(server, "qr=createadvert", new { Headline = headline, Description = "d", Category = "Coffee", Lat = 48.85, Lng = 2.35, Radius = 5, OpenTime = true }, owner).GetProperty("encAdvertGUID").GetString();
+
+        static string Send(TestServer server, string ad, User from, User to, string body) =>
+            Call(server, "qr=createmessage", new { encAdvertGUID = ad, encUserGUID = from.Id, encUserGUID2 = to.Id, Body = body }, from).GetProperty("Status").GetString() + " " + body;
+
+        // Ann and Bob have each replied to the other's ad; the phone is Ann's, on her inbox.
+        static (TestServer server, User ann, User bob, string annAd, string bobAd, Device.Phone phone) Inbox()
+        {
+            var server = new TestServer();
+            var ann = SignUp(server, "ann@example.com");
+            var bob = SignUp(server, "bob@example.com");
+            var annAd = Ad(server, ann, "Coffee at noon");
+            var bobAd = Ad(server, bob, "Walk in the park");
+            Send(server, annAd, bob, ann, "Hi Ann, count me in");
+            Send(server, bobAd, ann, bob, "Hi Bob, I like walks");
+            var phone = TestPhone.Start(server.Url);
+            OpenInbox(phone);
+            return (server, ann, bob, annAd, bobAd, phone);
+        }
+
+        // The letter icon takes taps once the ads page has finished loading.
+        static void OpenInbox(Device.Phone phone)
+        {
+            phone.Run("type EmailText ann@example.com");
+            phone.Run("type PasswordText secret123");
+            phone.Run("tap Login");
+            for (int i = 0; i < 20 && !phone.Run("screen").Contains("page UserInbox"); i++)
+            {
+                phone.Run("wait 250");
+                phone.Run("tap LetterIcon");
+            }
+            phone.Run("wait 500");
+        }
+
+        static void Trash(Device.Phone phone)
+        {
+            phone.Run("swipe InfoIcon left");
+            phone.Run("tap inbox_list_trash.png");
+            phone.Run("answer Confirm");
+            phone.Run("wait 500");
+        }
+
+        [Fact]
+        public void The_inbox_lists_replies_to_my_ads_and_the_switch_shows_my_replies()
+        {
+            var (server, _, _, _, _, phone) = Inbox();
+            using (server) using (phone)
+            {
+                var screen = phone.Run("screen");
+                Assert.Contains("page UserInbox", screen);
+                Assert.Contains("\"re: Coffee at noon\"", screen);
+                Assert.Contains("\"\"Hi Ann, count me in\"\"", screen);
+                Assert.Contains("\"New Message Received\"", screen);
+                Assert.Contains("source letter\n", screen.Replace("\r", ""));
+                Assert.DoesNotContain("Walk in the park", screen);
+
+                phone.Run("tap InboxSwitch");
+                phone.Run("wait 500");
+                screen = phone.Run("screen");
+                Assert.Contains("\"re: Walk in the park\"", screen);
+                Assert.Contains("\"\"Hi Bob, I like walks\"\"", screen);
+                Assert.DoesNotContain("Coffee at noon", screen);
+            }
+        }
+
+        [Fact]
+        public void Refreshing_shows_a_message_that_came_while_the_inbox_was_open()
+        {
+            var (server, ann, bob, annAd, _, phone) = Inbox();
+            using (server) using (phone)
+            {
+                Send(server, annAd, bob, ann, "Are we still on?");
+                Assert.DoesNotContain("Are we still on?", phone.Run("screen"));
+                phone.Run("tap InboxLabel");
+                phone.Run("wait 500");
+                Assert.Contains("\"\"Are we still on?\"\"", phone.Run("screen"));
+            }
+        }
+
+        [Fact]
+        public void Opening_a_row_shows_the_thread_and_marks_it_read()
+        {
+            var (server, _, _, _, _, phone) = Inbox();
+            using (server) using (phone)
+            {
+                Assert.Contains("#LetterIcon source unread1", phone.Run("screen"));
+                phone.Run("tap Coffee at noon");
+                phone.Run("wait 500");
+                var screen = phone.Run("screen");
+                Assert.Contains("page UserInboxMessage", screen);
+                Assert.Contains("\"Hi Ann, count me in\"", screen);
+
+                phone.Run("back");
+                phone.Run("tap InboxLabel");
+                phone.Run("wait 500");
+                screen = phone.Run("screen");
+                Assert.Contains("source letter_read", screen);
+                Assert.Contains("#LetterIcon source letter_menu", screen);
+            }
+        }
+
+        [Fact]
+        public void A_trashed_thread_counts_in_the_trash_comes_back_on_restore_and_goes_for_good_on_erase()
+        {
+            var (server, _, _, _, _, phone) = Inbox();
+            using (server) using (phone)
+            {
+                Trash(phone);
+                var screen = phone.Run("screen");
+                Assert.DoesNotContain("re: Coffee at noon", screen);
+                Assert.Contains("trashcan_2x\n    Label \"1\"", screen.Replace("\r", ""));
+
+                phone.Run("tap trashcan_2x");
+                phone.Run("tap Coffee at noon");
+                phone.Run("tap Restore");
+                phone.Run("wait 500");
+                screen = phone.Run("screen");
+                Assert.Contains("\"re: Coffee at noon\"", screen);
+                Assert.Contains("trashcan_2x\n    Label \"0\"", screen.Replace("\r", ""));
+
+                Trash(phone);
+                phone.Run("tap trashcan_2x");
+                phone.Run("tap Coffee at noon");
+                phone.Run("tap Erase");
+                phone.Run("wait 500");
+                phone.Run("tap InboxLabel");
+                phone.Run("wait 500");
+                screen = phone.Run("screen");
+                Assert.DoesNotContain("Coffee at noon", screen);
+                Assert.Contains("trashcan_2x\n    Label \"0\"", screen.Replace("\r", ""));
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void A_new_message_brings_a_trashed_or_erased_thread_back_with_only_what_came_after(bool erase)
+        {
+            var (server, ann, bob, annAd, _, phone) = Inbox();
+            using (server) using (phone)
+            {
+                Trash(phone);
+                if (erase)
+                {
+                    phone.Run("tap trashcan_2x");
+                    phone.Run("tap Coffee at noon");
+                    phone.Run("tap Erase");
+                    phone.Run("wait 500");
+                }
+                System.Threading.Thread.Sleep(1100);
+                Send(server, annAd, bob, ann, "Hello again");
+                phone.Run("tap InboxLabel");
+                phone.Run("wait 500");
+                var screen = phone.Run("screen");
+                Assert.Contains("\"\"Hello again\"\"", screen);
+                Assert.Contains("trashcan_2x\n    Label \"0\"", screen.Replace("\r", ""));
+
+                phone.Run("tap Coffee at noon");
+                phone.Run("wait 500");
+                screen = phone.Run("screen");
+                Assert.Contains("\"Hello again\"", screen);
+                Assert.Equal(!erase, screen.Contains("\"Hi Ann, count me in\""));
+            }
+        }
+
+        [Fact]
+        public void Blocking_from_a_row_stops_the_other_users_messages()
+        {
+            var (server, ann, bob, annAd, _, phone) = Inbox();
+            using (server) using (phone)
+            {
+                phone.Run("swipe InfoIcon left");
+                phone.Run("tap inbox_list_block.png");
+                Assert.Contains("alert \"Block User?\"", phone.Run("screen"));
+                phone.Run("answer Confirm");
+                phone.Run("wait 500");
+                Assert.Equal("ERR later", Send(server, annAd, bob, ann, "later"));
+                Assert.Contains("\"re: Coffee at noon\"", phone.Run("screen"));
+            }
+        }
+
+        [Fact]
+        public void The_thumbnail_opens_the_big_picture_and_the_info_icon_leads_to_the_report()
+        {
+            var (server, _, _, _, _, phone) = Inbox();
+            using (server) using (phone)
+            {
+                var thumb = phone.Run("screen").Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("CachedImage source http") && l.Contains("/pictures/"));
+                phone.Run("tap " + thumb.Substring("CachedImage source ".Length).Replace(" (tap)", ""));
+                Assert.Contains("popup BigImagePopupPage", phone.Run("screen"));
+                phone.Run("back");
+
+                phone.Run("tap InfoIcon");
+                Assert.Contains("This user has replied to your Ad", phone.Run("screen"));
+                phone.Run("answer Report");
+                Assert.Contains("Why are you reporting this User?", phone.Run("screen"));
+                phone.Run("tap Cancel");
+                Assert.DoesNotContain("popup", phone.Run("screen"));
+            }
+        }
+
+        [Fact]
+        public void An_empty_inbox_shows_the_empty_state_of_the_chosen_side()
+        {
+            using var server = new TestServer();
+            SignUp(server, "ann@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            OpenInbox(phone);
+            var owned = phone.Run("screen");
+            phone.Run("tap InboxSwitch");
+            phone.Run("wait 500");
+            var replied = phone.Run("screen");
+            Assert.Contains("When you publish an ad", owned);
+            Assert.DoesNotContain("All your confirmed meet dates", owned);
+            Assert.Contains("All your confirmed meet dates", replied);
+            Assert.DoesNotContain("When you publish an ad", replied);
+            Assert.DoesNotContain("re: ", owned + replied);
+        }
+    }
+}
