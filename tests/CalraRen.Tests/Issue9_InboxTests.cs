@@ -227,8 +227,9 @@ namespace CalraRen.Tests
             using (server) using (phone)
             {
                 var thumb = phone.Run("screen").Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("CachedImage source http") && l.Contains("/pictures/"));
-                phone.Run("tap " + thumb.Substring("CachedImage source ".Length).Replace(" (tap)", ""));
-                Assert.Contains("popup BigImagePopupPage", phone.Run("screen"));
+                var picture = thumb.Substring("CachedImage source ".Length).Replace(" (tap)", "");
+                phone.Run("tap " + picture);
+                Assert.Contains("popup BigImagePopupPage\n  CachedImage source " + picture, phone.Run("screen").Replace("\r", ""));
                 phone.Run("back");
 
                 phone.Run("tap InfoIcon");

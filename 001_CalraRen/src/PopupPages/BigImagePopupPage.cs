@@ -12,6 +12,7 @@ namespace CalraRen.PopupPages
         public BigImagePopupPage(Models.InboxAdMessages adMessage)
         {
             this.adMessage = adMessage;
+            Content = new FFImageLoading.Forms.CachedImage { Source = adMessage.BigImageUrl, Aspect = Xamarin.Forms.Aspect.AspectFit, LoadingPlaceholder = "black" };
         }
     }
 }
