@@ -70,13 +70,21 @@ namespace CalraRen.Tests
                 phone.Run("wait 250");
                 phone.Run("tap LetterIcon");
             }
+            for (int i = 0; i < 20 && !phone.Run("screen").Contains("re: ") && !phone.Run("screen").Contains("When you publish"); i++)
+            {
+                phone.Run("wait 250");
+            }
             phone.Run("wait 500");
         }
 
         static void Trash(Device.Phone phone)
         {
-            phone.Run("swipe InfoIcon left");
-            phone.Run("tap inbox_list_trash.png");
+            for (int i = 0; i < 10 && !phone.Run("screen").Contains("Send to Trash?"); i++)
+            {
+                phone.Run("wait 200");
+                phone.Run("swipe InfoIcon left");
+                phone.Run("tap inbox_list_trash.png");
+            }
             phone.Run("answer Confirm");
             phone.Run("wait 500");
         }
