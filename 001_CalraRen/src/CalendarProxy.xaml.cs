@@ -43,7 +43,7 @@ namespace CalraRen
             ShowLoading(true);
             // The short delay lets the spinner appear before the request starts.
             await Task.Delay(100);
-            GetUserMessagesAsync();
+            await GetUserMessagesAsync();
             ShowLoading(false);
         }
 
@@ -132,7 +132,8 @@ namespace CalraRen
                     await Task.Delay(100);
                     // The calendar view only opens after the adverts are stored, so it reads the
                     // new list.
-                    Application.Current.MainPage.Navigation.PushAsync(new Calendar_Simple()); 
+                    await Application.Current.MainPage.Navigation.PushAsync(new Calendar_Simple());
+                    Application.Current.MainPage.Navigation.RemovePage(this);
 
                 }
                 else

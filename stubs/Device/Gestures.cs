@@ -27,6 +27,12 @@ namespace CalraRen.Device
         static Shown Find(string target, Func<Shown, bool> prefer = null)
         {
             var shown = Touchable();
+            var words = target.Split(' ', 3);
+            if (words.Length == 3 && words[0] == "row" && int.TryParse(words[1], out var row))
+            {
+                shown = shown.Where(s => s.Row == row).ToList();
+                target = words[2];
+            }
             var matches = shown.Where(s => s.Element.StyleId == target).ToList();
             if (matches.Count == 0)
             {
@@ -229,6 +235,11 @@ namespace CalraRen.Device
                         {
                             swipe.SendSwiped(view, direction);
                         }
+                        return;
+                    }
+                    if (direction == SwipeDirection.Down && view is Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh pull)
+                    {
+                        pull.Pull();
                         return;
                     }
                     if (view.Parent is SfListView list)

@@ -69,11 +69,21 @@ namespace FFImageLoading.Forms
 
         public event EventHandler<CachedImageEvents.SuccessEventArgs> Success;
 
+        protected override void OnBindingContextChanged()
+        {
+            if (Source != null)
+            {
+                SetInheritedBindingContext(Source, BindingContext);
+            }
+            base.OnBindingContextChanged();
+        }
+
         static void OnSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
             if (newValue != null)
             {
                 var image = (CachedImage)bindable;
+                SetInheritedBindingContext((ImageSource)newValue, image.BindingContext);
                 image.Success?.Invoke(image, new CachedImageEvents.SuccessEventArgs());
             }
         }
