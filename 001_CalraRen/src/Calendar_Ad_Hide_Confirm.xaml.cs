@@ -214,7 +214,7 @@ namespace CalraRen
         /// </summary>
         private void AddPhotoImage_Tapped(object sender, EventArgs e)
         {
-            var image = (Image)sender;
+            var image = (CachedImage)sender;
             Bug(image.ClassId);
             if (image.ClassId == "AddPhoto1")
             {

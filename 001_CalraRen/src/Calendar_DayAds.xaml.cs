@@ -359,7 +359,7 @@ namespace CalraRen
         {
             if (customMapPreview.Pins.Count > 0)
             {
-                customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(customMapPreview.Pins[0].Position, Distance.FromMiles(Settings.UserAdRadius)));
+                customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(customMapPreview.Pins[0].Position, Distance.FromMeters(Settings.UserAdRadius)));
             }
         }
 

@@ -177,8 +177,7 @@ namespace CalraRen
 			if (!await OfferEdit(status, adId))
 			{
 				isClicked = true;
-				Settings.UserRequestedAdID = adId;
-				await Application.Current.MainPage.Navigation.PushAsync(new AdBrowsing_AdDetails(true, false, false, false, false));
+				await Application.Current.MainPage.Navigation.PushAsync(new Calendar_Ad_Hide_Confirm(adId));
 				await Task.Delay(1500);
 				isClicked = false;
 			}
@@ -231,7 +230,7 @@ namespace CalraRen
 			var position = new Position(ad.Lat, ad.Lng);
 			customMapPreview.Pins.Clear();
 			customMapPreview.Pins.Add(new Pin { Type = PinType.Place, Position = position, Label = ad.Headline, Address = "" });
-			customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMiles(Settings.UserAdRadius)));
+			customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMeters(Settings.UserAdRadius)));
 			MapOverlayFramePreviewLayout.Opacity = 0;
 			MapOverlayFramePreviewLayout.IsVisible = true;
 			await MapOverlayFramePreviewLayout.FadeTo(1, 75);
@@ -241,7 +240,7 @@ namespace CalraRen
 		{
 			if (customMapPreview.Pins.Count > 0)
 			{
-				customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(customMapPreview.Pins[0].Position, Distance.FromMiles(Settings.UserAdRadius)));
+				customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(customMapPreview.Pins[0].Position, Distance.FromMeters(Settings.UserAdRadius)));
 			}
 		}
 
