@@ -729,6 +729,11 @@ namespace CalraRen
 
                     ShowLoading(false);
 
+                    if (x.Expired)
+                    {
+                        await PopupNavigation.Instance.PushAsync(Device.RuntimePlatform == Device.iOS ? (PopupPage)new View.PopupPages.AdExpiredPopupPage(ThisAd) : new View.PopupPages.AdExpiredAndroidPopupPage(ThisAd));
+                    }
+
                 }
                 else
                 {

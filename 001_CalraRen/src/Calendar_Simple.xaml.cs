@@ -167,20 +167,17 @@ namespace CalraRen
 			return true;
 		}
 
-		private async void OpenAd(string status, string adId)
+		private async void OpenAd(string adId)
 		{
 			if (isClicked)
 			{
 				DependencyService.Get<IToast>().Show(isClickedMessage);
 				return;
 			}
-			if (!await OfferEdit(status, adId))
-			{
-				isClicked = true;
-				await Application.Current.MainPage.Navigation.PushAsync(new Calendar_Ad_Hide_Confirm(adId));
-				await Task.Delay(1500);
-				isClicked = false;
-			}
+			isClicked = true;
+			await Application.Current.MainPage.Navigation.PushAsync(new Calendar_Ad_Hide_Confirm(adId));
+			await Task.Delay(1500);
+			isClicked = false;
 		}
 
 		private static string TapStatus(object sender)
@@ -199,7 +196,7 @@ namespace CalraRen
 			if (e.SelectedItem is Models.Person item)
 			{
 				AdListView.SelectedItem = null;
-				OpenAd(item.FinalAdStatus, item.AdID);
+				OpenAd(item.AdID);
 			}
 		}
 
@@ -208,9 +205,12 @@ namespace CalraRen
 			Bug("Ad Row Appearing: " + e.ItemIndex);
 		}
 
-		private void MsgListView_UserAd_Clicked(object sender, EventArgs e)
+		private async void MsgListView_UserAd_Clicked(object sender, EventArgs e)
 		{
-			OpenAd(TapStatus(sender), ((CachedImage)sender).ClassId);
+			if (!await OfferEdit(TapStatus(sender), ((CachedImage)sender).ClassId))
+			{
+				OpenAd(((CachedImage)sender).ClassId);
+			}
 		}
 
 		private async void TravelHostImage_Tapped(object sender, EventArgs e)

@@ -29,7 +29,7 @@ namespace CalraRen.View.PopupPages
             
 			// The whole label takes the tap, not just the red "here"; the editor opens first, then
 			// the popup closes.
-			await Navigation.PushAsync(new Edit_AdCreation(id));
+			await Application.Current.MainPage.Navigation.PushAsync(new Edit_AdCreation(id));
 			await PopupNavigation.Instance.PopAsync(true);
         }
     }

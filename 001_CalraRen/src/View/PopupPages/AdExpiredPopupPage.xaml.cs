@@ -26,7 +26,7 @@ namespace CalraRen.View.PopupPages
         async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             // Edit screen is pushed first; if that push throws, the popup stays open.
-            await Navigation.PushAsync(new Edit_AdCreation(id));
+            await Application.Current.MainPage.Navigation.PushAsync(new Edit_AdCreation(id));
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
            
         }
