@@ -260,7 +260,11 @@ namespace CalraRen
 			if (await DisplayAlert("Delete this Ad?", "Deleting this Ad will also Delete all accompanying Conversations and can not be Undone.", "Yes", "No"))
 			{
 				isClickedMessage = "Deleting Ad. Please wait...";
-				if (!await ChangeAdAsync(APIs.DELETE_ADVERT, ((CachedImage)sender).ClassId))
+				if (await ChangeAdAsync(APIs.DELETE_ADVERT, ((CachedImage)sender).ClassId))
+				{
+					await DisplayAlert("Success", "Your Ad Was Deleted.", "OK");
+				}
+				else
 				{
 					await DisplayAlert("Error", "There was an Error Deleting this Ad.", "OK");
 				}

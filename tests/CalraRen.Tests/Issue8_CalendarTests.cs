@@ -1,0 +1,255 @@
+using System;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace CalraRen.Tests
+{
+    public class Issue8_CalendarTests
+    {
+        static readonly HttpClient http = new HttpClient();
+
+        static readonly DateTime Day = DateTime.Today.AddDays(3);
+
+        static JsonObject Call(string url, string json = null)
+        {
+            var reply = json == null ? http.GetStringAsync(url).Result : http.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+            return JsonNode.Parse(reply).AsObject();
+        }
+
+        // Makes ann with `count` ads three days ahead, created as "Old dinner" (later expired), "Hike up the hill" (later hidden) and "Coffee by the river".
+        static string[] Ads(TestServer server, int count = 3)
+        {
+            Call(server.Url + "qr=createuser&Email=ann@example.com&Passwd=secret123&dob=1990-01-01");
+            var login = Call(server.Url + "qr=loginuser&email=ann@example.com&passwd=secret123&version=1.0");
+            string guid = login["encUserGUID"].ToString(), secret = login["GuidSecret"].ToString();
+            JsonObject Signed(string q, JsonObject body)
+            {
+                q += "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + guid;
+                using var h = new HMACSHA256(Encoding.UTF8.GetBytes(secret));
+                body["encUserGUID"] = guid;
+                return Call(server.Url + q + "&hmac=" + Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant(), body.ToJsonString());
+            }
+            string[] heads = { "Old dinner", "Hike up the hill", "Coffee by the river" };
+            var ids = new string[count];
+            for (int i = 0; i < count; i++)
+            {
+                ids[i] = Signed("qr=createadvert", new JsonObject { ["Headline"] = heads[i], ["Description"] = "About " + i, ["Category"] = "Friends", ["Host"] = i != 1, ["Lat"] = 40.7, ["Lng"] = -74.0, ["Radius"] = 500, ["MeetTime"] = Day.ToString("yyyy-MM-dd") + "T18:00:00", ["Images"] = new JsonArray(new JsonObject { ["ContentType"] = "image/png", ["ImageData"] = Convert.ToBase64String(CalraRen.Server.ServerApp.BlankPng) }) })["encAdvertGUID"].ToString();
+            }
+            if (count == 3)
+            {
+                Signed("qr=deactivateadvert&aid=" + ids[1], new JsonObject());
+                Call(server.Url + "qr=admin&expireadvert=" + ids[0]);
+            }
+            return ids;
+        }
+
+        // Logs ann in and taps the calendar icon on the ads page, which loads her ads and opens the list.
+        static Device.Phone OpenAds(TestServer server)
+        {
+            var phone = TestPhone.Start(server.Url);
+            phone.Run("type EmailText ann@example.com");
+            phone.Run("type PasswordText secret123");
+            phone.Run("tap Login");
+            for (int i = 0; i < 20 && !phone.Run("screen").Contains("page AdBrowsing"); i++)
+            {
+                phone.Run("wait 500");
+            }
+            phone.Run("tap calendarIcon");
+            phone.Run("wait 1500");
+            return phone;
+        }
+
+        static string Row(string screen, int row)
+        {
+            int start = screen.IndexOf("    row " + row + ":"), end = screen.IndexOf("    row " + (row + 1) + ":");
+            return start < 0 ? "" : screen.Substring(start, (end < 0 ? screen.Length : end) - start);
+        }
+
+        [Fact]
+        public void The_list_shows_each_status_and_pulling_reloads_it()
+        {
+            using var server = new TestServer();
+            var ids = Ads(server);
+            using var phone = OpenAds(server);
+            var screen = phone.Run("screen");
+            Assert.Contains("page Calendar_Simple", screen);
+            Assert.Contains("Label \"Manage Your Ads\"", screen);
+            Assert.Contains("ListView rows 3", screen);
+            Assert.Contains("Status: Expired", Row(screen, 0));
+            Assert.Contains("new_expired_icon.png", Row(screen, 0));
+            Assert.Contains("Status: Hidden", Row(screen, 1));
+            Assert.Contains("mask.png", Row(screen, 1));
+            Assert.Contains("Status: Live", Row(screen, 2));
+            Assert.Contains("Expires: " + Day.ToString("d"), Row(screen, 2));
+            Assert.Contains("/pictures/", Row(screen, 2));
+
+            Call(server.Url + "qr=admin&flagadvert=" + ids[2]);
+            phone.Run("swipe Coffee by the river down");
+            phone.Run("wait 500");
+            Assert.Contains("Status: Flagged", Row(phone.Run("screen"), 2));
+
+            phone.Run("back");
+            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void Without_ads_the_tutorial_leads_to_the_search()
+        {
+            using var server = new TestServer();
+            Call(server.Url + "qr=createuser&Email=ann@example.com&Passwd=secret123&dob=1990-01-01");
+            using var phone = OpenAds(server);
+            var screen = phone.Run("screen");
+            Assert.Contains("ListView rows 0", screen);
+            Assert.Contains("simCalTut2.png", screen);
+            phone.Run("tap simCalTut3.png");
+            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+        }
+
+        [Fact]
+        public void List_rows_hide_unhide_delete_and_send_an_expired_ad_to_repost()
+        {
+            using var server = new TestServer();
+            Ads(server);
+            using var phone = OpenAds(server);
+            phone.Run("tap row 2 cal_day_visibility");
+            Assert.Contains("alert \"Change Visibility of this Ad?\" \"*This will Hide your Ad.", phone.Run("screen"));
+            phone.Run("answer Yes");
+            phone.Run("wait 500");
+            Assert.Contains("Status: Hidden", Row(phone.Run("screen"), 2));
+
+            phone.Run("tap row 1 cal_day_visibility_hid");
+            phone.Run("answer Yes");
+            phone.Run("wait 500");
+            Assert.Contains("Status: Live", Row(phone.Run("screen"), 1));
+
+            phone.Run("tap row 2 cal_day_delete");
+            phone.Run("answer Yes");
+            phone.Run("wait 500");
+            var screen = phone.Run("screen");
+            Assert.Contains("alert \"Success\" \"Your Ad Was Deleted.\"", screen);
+            Assert.Contains("ListView rows 2", screen);
+            Assert.DoesNotContain("Coffee by the river", screen);
+            phone.Run("answer OK");
+
+            phone.Run("tap row 0 cal_day_visibility");
+            Assert.Contains("alert \"This Ad is Expired\"", phone.Run("screen"));
+            phone.Run("answer Edit & Repost");
+            phone.Run("wait 500");
+            Assert.Contains("page Calendar_Ad_Edit_Confirm", phone.Run("screen"));
+        }
+
+        [Fact]
+        public void The_month_view_opens_the_local_day_with_its_ads()
+        {
+            using var server = new TestServer();
+            Ads(server);
+            using var phone = OpenAds(server);
+            phone.Run("tap calendaricon_on.png");
+            phone.Run("wait 500");
+            var screen = phone.Run("screen");
+            Assert.Contains("page Calendar_Month", screen);
+            Assert.Contains("Label \"" + Day.ToString("MMMM yyyy") + "\"", screen);
+            Assert.Contains("Image source cal_legs_hid", screen);
+
+            phone.Run("tap cal_legs_hid");
+            phone.Run("wait 1500");
+            screen = phone.Run("screen");
+            Assert.Contains("page Calendar_DayAds", screen);
+            Assert.Contains("#WeekDayLabel \"" + Day.DayOfWeek + "\"", screen);
+            Assert.Contains("#MonthLabel \"" + Day.ToString("MMMM") + " " + Day.Day + "\"", screen);
+            Assert.Contains("#YearLabel \"" + Day.Year + "\"", screen);
+            Assert.Contains("#calendarIcon source calendaricon_on_1", screen);
+            Assert.Contains("ListView #AdListView rows 3", screen);
+            Assert.Contains("Total Replies: 0", screen);
+            Assert.Contains("expired_icon.png", screen);
+            Assert.Contains("mask.png", screen);
+        }
+
+        [Fact]
+        public void Day_rows_show_the_map_and_photos_unhide_and_delete()
+        {
+            using var server = new TestServer();
+            Ads(server);
+            using var phone = OpenAds(server);
+            phone.Run("tap calendaricon_on.png");
+            phone.Run("tap cal_legs_hid");
+            phone.Run("wait 1500");
+            var screen = phone.Run("screen");
+            int hike = Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill"));
+
+            phone.Run("tap legs.png");
+            phone.Run("wait 1500");
+            screen = phone.Run("screen");
+            Assert.Contains("Label \"Hide Map\"", screen);
+            Assert.Contains("marker \"\" at 40.7,-74", screen);
+            phone.Run("tap Hide Map");
+
+            phone.Run("tap row " + hike + " http://127.0.0.1");
+            phone.Run("wait 1000");
+            Assert.Contains("#BigPhoto source http://", phone.Run("screen"));
+            phone.Run("tap View Stats");
+            Assert.Contains("Label \"Hide Stats\"", phone.Run("screen"));
+            phone.Run("back");
+            phone.Run("back");
+
+            phone.Run("tap cal_day_visibility_hid");
+            phone.Run("answer Yes");
+            phone.Run("wait 1000");
+            Assert.DoesNotContain("mask.png", Row(phone.Run("screen"), hike));
+
+            phone.Run("tap row " + hike + " cal_day_delete");
+            phone.Run("answer Yes");
+            phone.Run("wait 500");
+            Assert.Contains("alert \"Success\" \"Your Ad Was Deleted.\"", phone.Run("screen"));
+            phone.Run("answer OK");
+            screen = phone.Run("screen");
+            Assert.Contains("rows 2", screen);
+            Assert.DoesNotContain("Hike up the hill", screen);
+        }
+
+        [Fact]
+        public void A_row_opens_the_own_ad_view_and_an_expired_ad_shows_its_popup()
+        {
+            using var server = new TestServer();
+            Ads(server);
+            using var phone = OpenAds(server);
+            phone.Run("tap row 1");
+            phone.Run("wait 1500");
+            var screen = phone.Run("screen");
+            Assert.Contains("page Calendar_Ad_Hide_Confirm", screen);
+            Assert.Contains("#AdHeadlineLabel \"\"Hike up the hill\"\"", screen);
+            Assert.Contains("#AdTimeLabel \"For: " + Day.ToString("d") + " 6PM\"", screen);
+            Assert.DoesNotContain("popup", screen);
+            phone.Run("tap AddPhoto1");
+            Assert.Contains("#BigPhoto source http://", phone.Run("screen"));
+            phone.Run("back");
+            phone.Run("wait 1500");
+
+            phone.Run("tap row 0");
+            phone.Run("wait 1500");
+            screen = phone.Run("screen");
+            Assert.Contains("#AdHeadlineLabel \"\"Old dinner\"\"", screen);
+            Assert.Contains("popup AdExpiredAndroidPopupPage", screen);
+            Assert.Contains("Label \"Ad Expired\"", screen);
+            phone.Run("tap Okay");
+            Assert.DoesNotContain("popup", phone.Run("screen"));
+        }
+
+        [Theory]
+        [InlineData(3, "alert \"Ad Limit Reached\"")]
+        [InlineData(2, "page AdCreation")]
+        public void Creating_stops_at_three_ads(int ads, string expected)
+        {
+            using var server = new TestServer();
+            Ads(server, ads);
+            using var phone = OpenAds(server);
+            phone.Run("tap messages.png");
+            phone.Run("wait 300");
+            Assert.Contains(expected, phone.Run("screen"));
+        }
+    }
+}
