@@ -19,7 +19,7 @@ namespace CalraRen.Tests
             return JsonNode.Parse(reply).AsObject();
         }
 
-        // Makes ann with `count` ads three days ahead, created as "Old dinner" (later expired), "Hike up the hill" (later hidden) and "Coffee by the river".
+        // Makes ann with `count` ads three days ahead, "Coffee by the river", "Hike up the hill" (then hidden) and "Old dinner" (then expired); the list shows the newest first.
         static string[] Ads(TestServer server, int count = 3)
         {
             Call(server.Url + "qr=createuser&Email=ann@example.com&Passwd=secret123&dob=1990-01-01");
@@ -32,7 +32,7 @@ namespace CalraRen.Tests
                 body["encUserGUID"] = guid;
                 return Call(server.Url + q + "&hmac=" + Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant(), body.ToJsonString());
             }
-            string[] heads = { "Old dinner", "Hike up the hill", "Coffee by the river" };
+            string[] heads = { "Coffee by the river", "Hike up the hill", "Old dinner" };
             var ids = new string[count];
             for (int i = 0; i < count; i++)
             {
@@ -41,22 +41,19 @@ namespace CalraRen.Tests
             if (count == 3)
             {
                 Signed("qr=deactivateadvert&aid=" + ids[1], new JsonObject());
-                Call(server.Url + "qr=admin&expireadvert=" + ids[0]);
+                Call(server.Url + "qr=admin&expireadvert=" + ids[2]);
             }
             return ids;
         }
 
         // Logs ann in and taps the calendar icon on the ads page, which loads her ads and opens the list.
-        static Device.Phone OpenAds(TestServer server)
+        static TestPhone OpenAds(TestServer server)
         {
             var phone = TestPhone.Start(server.Url);
             phone.Run("type EmailText ann@example.com");
             phone.Run("type PasswordText secret123");
             phone.Run("tap Login");
-            for (int i = 0; i < 20 && !phone.Run("screen").Contains("page AdBrowsing"); i++)
-            {
-                phone.Run("wait 500");
-            }
+            phone.Run("wait 1000");
             phone.Run("tap calendarIcon");
             phone.Run("wait 1500");
             return phone;
@@ -86,8 +83,8 @@ namespace CalraRen.Tests
             Assert.Contains("Expires: " + Day.ToString("d"), Row(screen, 2));
             Assert.Contains("/pictures/", Row(screen, 2));
 
-            Call(server.Url + "qr=admin&flagadvert=" + ids[2]);
-            phone.Run("swipe Coffee by the river down");
+            Call(server.Url + "qr=admin&flagadvert=" + ids[0]);
+            phone.Run("swipe http://127.0.0.1 down");
             phone.Run("wait 500");
             Assert.Contains("Status: Flagged", Row(phone.Run("screen"), 2));
 
