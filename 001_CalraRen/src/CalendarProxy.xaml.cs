@@ -94,10 +94,10 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
+                await WaitForRetry();
                 // After a failure the method waits, then starts itself again with a fresh time
                 // stamp and signature.
-                GetUserMessagesAsync();
+                await GetUserMessagesAsync();
                 return;
             }
             Bug(queryName + " Response: " + server_url);
@@ -272,19 +272,9 @@ namespace CalraRen
             return "&hmac=" + finalHmac;
         }
 
-        void WaitForRetry()
+        Task WaitForRetry()
         {
-            // This wait spins on the clock for 5 seconds and does not yield the thread while it
-            // does.
-            int secondsWait = 5;
-
-            DateTime beginWait = DateTime.Now;
-            DateTime beginWaitPlus = DateTime.Now.AddSeconds(secondsWait);
-
-            while (beginWait < beginWaitPlus)
-            {
-                beginWait = DateTime.Now;
-            }
+            return Task.Delay(5000);
         }
 
         private void ShowLoading(bool show)
