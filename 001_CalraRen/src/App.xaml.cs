@@ -190,6 +190,7 @@ namespace CalraRen
             if (Settings.UseBanners)
             {
                 TimeTillAd_Timer.Start();
+                HouseAdsTimer.Start();
             }
 
             LocationControl();

@@ -44,7 +44,7 @@ namespace CalraRen.Device
             }
             if (matches.Count == 0)
             {
-                matches = shown.Where(s => s.Element is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(sp => sp.Text == target)).ToList();
+                matches = shown.Where(s => s.Element is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(sp => sp.Text?.Trim() == target)).ToList();
             }
             if (matches.Count == 0)
             {
@@ -96,8 +96,15 @@ namespace CalraRen.Device
         {
             if (target.StartsWith("row ", StringComparison.Ordinal) && int.TryParse(target.Substring(4), out var row))
             {
-                var rowShown = Touchable().Where(s => s.Row == row && s.Cell == s.Element).FirstOrDefault() ?? throw new InvalidOperationException("no row " + row);
-                rowShown.List.NotifyRowTapped(row, rowShown.Cell);
+                var touchable = Touchable();
+                var rowShown = touchable.Where(s => s.Row == row && s.Cell == s.Element).FirstOrDefault();
+                if (rowShown != null)
+                {
+                    rowShown.List.NotifyRowTapped(row, rowShown.Cell);
+                    return;
+                }
+                var sfList = touchable.Select(s => s.Element).OfType<SfListView>().FirstOrDefault(l => row >= 0 && row < l.Items.Count) ?? throw new InvalidOperationException("no row " + row);
+                sfList.TapItem(row);
                 return;
             }
             var toolbarItem = AndroidPlatform.VisibleChain().SelectMany(p => p.ToolbarItems).FirstOrDefault(t => t.Text == target);
@@ -109,7 +116,7 @@ namespace CalraRen.Device
             var shown = Find(target, TakesTaps);
             if (shown.Element is Label spanned && spanned.FormattedText != null)
             {
-                var span = spanned.FormattedText.Spans.FirstOrDefault(s => s.Text == target && s.GestureRecognizers.Count > 0);
+                var span = spanned.FormattedText.Spans.FirstOrDefault(s => s.Text?.Trim() == target && s.GestureRecognizers.Count > 0);
                 if (span != null)
                 {
                     foreach (var tap in span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
