@@ -43,7 +43,7 @@ namespace CalraRen
             ShowLoading(true);
             // The short delay lets the spinner appear before the request starts.
             await Task.Delay(100);
-            GetUserMessagesAsync();
+            await GetUserMessagesAsync();
             ShowLoading(false);
         }
 
@@ -94,10 +94,10 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
+                await WaitForRetry();
                 // After a failure the method waits, then starts itself again with a fresh time
                 // stamp and signature.
-                GetUserMessagesAsync();
+                await GetUserMessagesAsync();
                 return;
             }
             Bug(queryName + " Response: " + server_url);
@@ -132,7 +132,8 @@ namespace CalraRen
                     await Task.Delay(100);
                     // The calendar view only opens after the adverts are stored, so it reads the
                     // new list.
-                    Application.Current.MainPage.Navigation.PushAsync(new Calendar_Simple()); 
+                    await Application.Current.MainPage.Navigation.PushAsync(new Calendar_Simple());
+                    Application.Current.MainPage.Navigation.RemovePage(this);
 
                 }
                 else
@@ -271,19 +272,9 @@ namespace CalraRen
             return "&hmac=" + finalHmac;
         }
 
-        void WaitForRetry()
+        Task WaitForRetry()
         {
-            // This wait spins on the clock for 5 seconds and does not yield the thread while it
-            // does.
-            int secondsWait = 5;
-
-            DateTime beginWait = DateTime.Now;
-            DateTime beginWaitPlus = DateTime.Now.AddSeconds(secondsWait);
-
-            while (beginWait < beginWaitPlus)
-            {
-                beginWait = DateTime.Now;
-            }
+            return Task.Delay(5000);
         }
 
         private void ShowLoading(bool show)

@@ -214,7 +214,7 @@ namespace CalraRen
         /// </summary>
         private void AddPhotoImage_Tapped(object sender, EventArgs e)
         {
-            var image = (Image)sender;
+            var image = (CachedImage)sender;
             Bug(image.ClassId);
             if (image.ClassId == "AddPhoto1")
             {
@@ -728,6 +728,11 @@ namespace CalraRen
                     MaxImages = (x.Images.Count) - 1;
 
                     ShowLoading(false);
+
+                    if (x.Expired)
+                    {
+                        await PopupNavigation.Instance.PushAsync(Device.RuntimePlatform == Device.iOS ? (PopupPage)new View.PopupPages.AdExpiredPopupPage(ThisAd) : new View.PopupPages.AdExpiredAndroidPopupPage(ThisAd));
+                    }
 
                 }
                 else

@@ -177,21 +177,17 @@ namespace CalraRen
 			return true;
 		}
 
-		private async void OpenAd(string status, string adId)
+		private async void OpenAd(string adId)
 		{
 			if (isClicked)
 			{
 				DependencyService.Get<IToast>().Show(isClickedMessage);
 				return;
 			}
-			if (!await OfferEdit(status, adId))
-			{
-				isClicked = true;
-				Settings.UserRequestedAdID = adId;
-				await Application.Current.MainPage.Navigation.PushAsync(new AdBrowsing_AdDetails(true, false, false, false, false));
-				await Task.Delay(1500);
-				isClicked = false;
-			}
+			isClicked = true;
+			await Application.Current.MainPage.Navigation.PushAsync(new Calendar_Ad_Hide_Confirm(adId));
+			await Task.Delay(1500);
+			isClicked = false;
 		}
 
 		private static string TapStatus(object sender)
@@ -210,7 +206,7 @@ namespace CalraRen
 			if (e.SelectedItem is Models.Person item)
 			{
 				AdListView.SelectedItem = null;
-				OpenAd(item.FinalAdStatus, item.AdID);
+				OpenAd(item.AdID);
 			}
 		}
 
@@ -219,9 +215,12 @@ namespace CalraRen
 			Bug("Ad Row Appearing: " + e.ItemIndex);
 		}
 
-		private void MsgListView_UserAd_Clicked(object sender, EventArgs e)
+		private async void MsgListView_UserAd_Clicked(object sender, EventArgs e)
 		{
-			OpenAd(TapStatus(sender), ((CachedImage)sender).ClassId);
+			if (!await OfferEdit(TapStatus(sender), ((CachedImage)sender).ClassId))
+			{
+				OpenAd(((CachedImage)sender).ClassId);
+			}
 		}
 
 		private async void TravelHostImage_Tapped(object sender, EventArgs e)
@@ -241,7 +240,7 @@ namespace CalraRen
 			var position = new Position(ad.Lat, ad.Lng);
 			customMapPreview.Pins.Clear();
 			customMapPreview.Pins.Add(new Pin { Type = PinType.Place, Position = position, Label = ad.Headline, Address = "" });
-			customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMiles(Settings.UserAdRadius)));
+			customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMeters(Settings.UserAdRadius)));
 			MapOverlayFramePreviewLayout.Opacity = 0;
 			MapOverlayFramePreviewLayout.IsVisible = true;
 			await MapOverlayFramePreviewLayout.FadeTo(1, 75);
@@ -251,7 +250,7 @@ namespace CalraRen
 		{
 			if (customMapPreview.Pins.Count > 0)
 			{
-				customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(customMapPreview.Pins[0].Position, Distance.FromMiles(Settings.UserAdRadius)));
+				customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(customMapPreview.Pins[0].Position, Distance.FromMeters(Settings.UserAdRadius)));
 			}
 		}
 
@@ -271,7 +270,11 @@ namespace CalraRen
 			if (await DisplayAlert("Delete this Ad?", "Deleting this Ad will also Delete all accompanying Conversations and can not be Undone.", "Yes", "No"))
 			{
 				isClickedMessage = "Deleting Ad. Please wait...";
-				if (!await ChangeAdAsync(APIs.DELETE_ADVERT, ((CachedImage)sender).ClassId))
+				if (await ChangeAdAsync(APIs.DELETE_ADVERT, ((CachedImage)sender).ClassId))
+				{
+					await DisplayAlert("Success", "Your Ad Was Deleted.", "OK");
+				}
+				else
 				{
 					await DisplayAlert("Error", "There was an Error Deleting this Ad.", "OK");
 				}
