@@ -45,7 +45,7 @@ namespace CalraRen.Tests
             Call(server, "qr=createmessage", new { encAdvertGUID = ad, encUserGUID = from.Id, encUserGUID2 = to.Id, Body = body }, from).GetProperty("Status").GetString() + " " + body;
 
         // Ann and Bob have each replied to the other's ad; the phone is Ann's, on her inbox.
-        static (TestServer server, User ann, User bob, string annAd, string bobAd, Device.Phone phone) Inbox()
+        static (TestServer server, User ann, User bob, string annAd, string bobAd, TestPhone phone) Inbox()
         {
             var server = new TestServer();
             var ann = SignUp(server, "ann@example.com");
@@ -60,7 +60,7 @@ namespace CalraRen.Tests
         }
 
         // The letter icon takes taps once the ads page has finished loading.
-        static void OpenInbox(Device.Phone phone)
+        static void OpenInbox(TestPhone phone)
         {
             phone.Run("type EmailText ann@example.com");
             phone.Run("type PasswordText secret123");
@@ -77,7 +77,7 @@ namespace CalraRen.Tests
             phone.Run("wait 500");
         }
 
-        static void Trash(Device.Phone phone)
+        static void Trash(TestPhone phone)
         {
             for (int i = 0; i < 10 && !phone.Run("screen").Contains("Send to Trash?"); i++)
             {
