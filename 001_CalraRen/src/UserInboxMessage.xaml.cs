@@ -168,7 +168,7 @@ namespace CalraRen
             try
             {
                 AdDetailsObject response = JsonConvert.DeserializeObject<AdDetailsObject>(await ServerGetAsync(APIs.GET_ADVERT + "&aid=" + adID, json));
-                if (response != null && response.Status == "ACK")
+                if (response != null && response.Status == "ACK" && !response.Owner)
                 {
                     IsAdImagesUnlocked = response.ImagesUnlocked;
                     AdLockedImage.Source = IsAdImagesUnlocked ? "imageunlocked" : "imagelock";

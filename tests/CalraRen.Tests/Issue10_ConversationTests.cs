@@ -1,0 +1,194 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace CalraRen.Tests
+{
+    public class Issue10_ConversationTests
+    {
+        static readonly HttpClient http = new HttpClient();
+        const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==";
+
+        sealed class User
+        {
+            public string Id, Secret;
+        }
+
+        static JsonObject Post(string url, HttpContent content) => JsonNode.Parse(http.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result).AsObject();
+
+        static User MakeUser(TestServer server, string email)
+        {
+            Post(server.Url + "qr=createuser", new StringContent("{\"Email\":\"" + email + "\",\"Passwd\":\"secret123\",\"dob\":\"1990-05-01T00:00:00Z\"}", Encoding.UTF8, "application/json"));
+            var me = Post(server.Url + "qr=loginuser", new FormUrlEncodedContent(new[] { Pair("email", email), Pair("passwd", "secret123"), Pair("version", "1.0.0") }));
+            return new User { Id = me["encUserGUID"].ToString(), Secret = me["GuidSecret"].ToString() };
+        }
+
+        static System.Collections.Generic.KeyValuePair<string, string> Pair(string k, string v) => new System.Collections.Generic.KeyValuePair<string, string>(k, v);
+
+        // A signed call as the other user's phone would make it.
+        static JsonObject Signed(TestServer server, User user, string query, string json)
+        {
+            var q = query + "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + user.Id;
+            using var h = new HMACSHA256(Encoding.UTF8.GetBytes(user.Secret));
+            var sig = Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant();
+            return Post(server.Url + q + "&hmac=" + sig, new StringContent(json, Encoding.UTF8, "application/json"));
+        }
+
+        // Ann's ad with Bob's first reply in its thread.
+        static (User ann, User bob, string ad) Thread(TestServer server)
+        {
+            var ann = MakeUser(server, "ann@example.com");
+            var bob = MakeUser(server, "bob@example.com");
+            var ad = Signed(server, ann, "qr=createadvert", "{\"Headline\":\"Coffee on Sunday\",\"Description\":\"Meet\",\"Category\":\"M4W\",\"Lat\":48.85,\"Lng\":2.35,\"Radius\":10,\"Images\":[{\"ContentType\":\"image/png\",\"ImageData\":\"" + Png + "\"}]}")["encAdvertGUID"].ToString();
+            Send(server, bob, ad, bob, ann, 1, "Hi Ann, I'd like to come");
+            return (ann, bob, ad);
+        }
+
+        static JsonObject Send(TestServer server, User from, string ad, User bob, User ann, int type, string body) =>
+            Signed(server, from, "qr=createmessage", "{\"encAdvertGUID\":\"" + ad + "\",\"encUserGUID\":\"" + bob.Id + "\",\"encUserGUID2\":\"" + ann.Id + "\",\"MessageType\":" + type + ",\"Body\":\"" + body + "\"}");
+
+        static string Fetch(TestServer server, User user, string ad, User other) =>
+            Signed(server, user, "qr=searchmessage", "{\"encAdvertGUID\":\"" + ad + "\",\"encUserGUID\":\"" + user.Id + "\",\"encUserGUID2\":\"" + other.Id + "\"}").ToJsonString();
+
+        // Logs in and opens the thread from the inbox; the replier finds it under the switch.
+        static TestPhone Open(TestServer server, string email, bool replier = false)
+        {
+            var phone = TestPhone.Start(server.Url);
+            phone.Run("type EmailText " + email);
+            phone.Run("type PasswordText secret123");
+            phone.Run("tap Login");
+            phone.Run("wait 1500");
+            phone.Run("tap LetterIcon");
+            phone.Run("wait 1000");
+            if (replier)
+            {
+                phone.Run("tap InboxSwitch");
+                phone.Run("wait 1000");
+            }
+            phone.Run("tap re: Coffee on Sunday");
+            phone.Run("wait 1500");
+            return phone;
+        }
+
+        [Fact]
+        public void Opening_the_thread_shows_the_ad_and_the_bubbles_and_marks_them_read()
+        {
+            using var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            Assert.Contains("\"WasRead\":false", Fetch(server, bob, ad, ann));
+            using var phone = Open(server, "ann@example.com");
+            var shown = phone.Run("screen");
+            Assert.Contains("page UserInboxMessage", shown);
+            Assert.Contains("\"Coffee on Sunday\"", shown);
+            Assert.Contains("\"Hi Ann, I'd like to come\"", shown);
+            Assert.Contains("\"WasRead\":true", Fetch(server, bob, ad, ann));
+            Assert.Equal(0, Convert.ToInt32(phone.Setting("UnReadMessageCount")));
+        }
+
+        [Fact]
+        public void Sending_text_adds_the_bubble_and_an_empty_reply_is_refused()
+        {
+            using var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            using var phone = Open(server, "ann@example.com");
+            phone.Run("tap Send");
+            Assert.Contains("You can not send an Empty Message", phone.Run("screen"));
+            phone.Run("answer OK");
+            phone.Run("type ReplyText_Entry Hello Bob");
+            phone.Run("tap Send");
+            phone.Run("wait 1000");
+            Assert.Contains("\"Hello Bob\"", phone.Run("screen"));
+            Assert.Contains("\"Body\":\"Hello Bob\"", Fetch(server, bob, ad, ann));
+        }
+
+        [Fact]
+        public void A_picture_is_sent_stored_and_opened_large()
+        {
+            using var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            var file = Path.Combine(Path.GetTempPath(), "issue10-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(file, Convert.FromBase64String(Png));
+            using var phone = Open(server, "ann@example.com");
+            phone.Run("photo " + file);
+            phone.Run("tap Picture");
+            phone.Run("wait 1500");
+            var thread = JsonNode.Parse(Fetch(server, bob, ad, ann))["Adverts"][0]["Users"][0]["Messages"][0];
+            Assert.Equal(2, (int)thread["MessageType"]);
+            Assert.Equal(Convert.FromBase64String(Png), http.GetByteArrayAsync(thread["Url"].ToString()).Result);
+            Assert.Contains("#PicMsgImage source " + thread["Url"], phone.Run("screen"));
+            phone.Run("tap PicMsgImage");
+            Assert.Contains("#BigPhoto source " + thread["Url"], phone.Run("screen"));
+        }
+
+        [Fact]
+        public void A_place_is_sent_with_its_position_and_map()
+        {
+            using var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            using var phone = Open(server, "ann@example.com");
+            phone.Run("gps 48.86 2.34");
+            phone.Run("tap Place");
+            phone.Run("wait 2000");
+            var message = JsonNode.Parse(Fetch(server, bob, ad, ann))["Adverts"][0]["Users"][0]["Messages"][0];
+            Assert.Equal(3, (int)message["MessageType"]);
+            Assert.Equal(48.86, (double)message["Lat"], 4);
+            Assert.Equal(2.34, (double)message["Lng"], 4);
+            Assert.Contains("#PicMsgImage source " + message["Url"], phone.Run("screen"));
+        }
+
+        [Fact]
+        public void The_replier_asks_for_the_pictures_and_the_owner_unlocks_them()
+        {
+            using var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            using (var phone = Open(server, "bob@example.com", true))
+            {
+                Assert.Contains("\"Pictures Locked\"", phone.Run("screen"));
+                phone.Run("tap Pictures Locked");
+                phone.Run("wait 1000");
+                Assert.Contains("Unlock Request Sent.", phone.Run("screen"));
+            }
+            Assert.Contains("\"MessageType\":4", Fetch(server, bob, ad, ann));
+            using (var phone = Open(server, "ann@example.com"))
+            {
+                phone.Run("tap Picture Unlock Requested");
+                phone.Run("wait 1000");
+                Assert.Contains("\"Pictures Unlocked\"", phone.Run("screen"));
+            }
+            Assert.Equal("true", Signed(server, bob, "qr=getadvert&aid=" + ad, "{\"encUserGUID\":\"" + bob.Id + "\"}")["ImagesUnlocked"].ToJsonString());
+        }
+
+        [Fact]
+        public void A_reply_to_a_blocked_thread_is_refused_and_the_page_leaves()
+        {
+            using var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            using var phone = Open(server, "bob@example.com", true);
+            Signed(server, ann, "qr=setuserblocked&aid=" + ad + "&uid=" + ann.Id + "&uid2=" + bob.Id + "&set=true", "{}");
+            phone.Run("type ReplyText_Entry Still there?");
+            phone.Run("tap Send");
+            var shown = phone.Run("screen");
+            Assert.Contains("You have been Blocked on this Thread.", shown);
+            Assert.Contains("page UserInbox\n", shown.Replace("\r", ""));
+            Assert.DoesNotContain("Still there?", Fetch(server, ann, ad, bob));
+        }
+
+        [Fact]
+        public void The_open_page_polls_and_leaves_when_the_thread_is_blocked()
+        {
+            using var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            using var phone = Open(server, "bob@example.com", true);
+            Signed(server, ann, "qr=setuserblocked&aid=" + ad + "&uid=" + ann.Id + "&uid2=" + bob.Id + "&set=true", "{}");
+            Assert.Contains("page UserInboxMessage", phone.Run("screen"));
+            phone.Run("wait 5500");
+            var shown = phone.Run("screen");
+            Assert.Contains("You have been Blocked on this Thread.", shown);
+            Assert.Contains("page UserInbox\n", shown.Replace("\r", ""));
+        }
+    }
+}
