@@ -79,13 +79,22 @@ namespace CalraRen.Tests
         {
             using var server = new TestServer();
             var (ann, bob, ad) = Thread(server);
-            Assert.Contains("\"WasRead\":false", Fetch(server, bob, ad, ann));
-            using var phone = Open(server, "ann@example.com");
+            Send(server, bob, ad, bob, ann, 1, "Are you there?");
+            using var phone = TestPhone.Start(server.Url);
+            phone.Run("type EmailText ann@example.com");
+            phone.Run("type PasswordText secret123");
+            phone.Run("tap Login");
+            phone.Run("wait 1500");
+            phone.Run("tap LetterIcon");
+            phone.Run("wait 1000");
+            Assert.Equal(2, Convert.ToInt32(phone.Setting("UnReadMessageCount")));
+            phone.Run("tap re: Coffee on Sunday");
+            phone.Run("wait 1500");
             var shown = phone.Run("screen");
             Assert.Contains("page UserInboxMessage", shown);
             Assert.Contains("\"Coffee on Sunday\"", shown);
             Assert.Contains("\"Hi Ann, I'd like to come\"", shown);
-            Assert.Contains("\"WasRead\":true", Fetch(server, bob, ad, ann));
+            Assert.Contains("\"Are you there?\"", shown);
             Assert.Equal(0, Convert.ToInt32(phone.Setting("UnReadMessageCount")));
         }
 
