@@ -182,7 +182,7 @@ namespace CalraRen
             // Starts off screen to the right; ShowDedicationPic slides it to X = 0.
             dedicatedImageView.TranslationX = App.ScreenWidth;
             pullToRefresh.Refreshing += PullToRefresh_Refreshing;
-            NewMessageReceivedPush = NewPicUnlockPush = NewLocationPush = NewPicReceivedPush = (sender, message) => PullToRefresh_Refreshing(sender, EventArgs.Empty);
+            NewMessageReceivedPush = NewPicUnlockPush = NewLocationPush = NewPicReceivedPush = BringToTop = (sender, message) => PullToRefresh_Refreshing(sender, EventArgs.Empty);
             SetTrashCount(0);
             // iOS clears stale ad-edit pages and settings. Other platforms remove earlier copies
             // of this inbox page from the navigation stack.

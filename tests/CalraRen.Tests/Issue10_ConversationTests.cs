@@ -112,6 +112,11 @@ namespace CalraRen.Tests
             phone.Run("wait 1000");
             Assert.Contains("\"Hello Bob\"", phone.Run("screen"));
             Assert.Contains("\"Body\":\"Hello Bob\"", Fetch(server, bob, ad, ann));
+            phone.Run("back");
+            phone.Run("wait 1000");
+            var inbox = phone.Run("screen");
+            Assert.Contains("page UserInbox", inbox);
+            Assert.Contains("\"\"Hello Bob\"\"", inbox);
         }
 
         [Fact]
