@@ -183,7 +183,7 @@ namespace CalraRen
             dedicatedImageView.TranslationX = App.ScreenWidth;
             pullToRefresh.Refreshing += PullToRefresh_Refreshing;
             MessagingCenter.Subscribe<App, string>(this, "Banner", OnBannerLoadedUpdateEventFired);
-            NewMessageReceivedPush = NewPicUnlockPush = NewLocationPush = NewPicReceivedPush = (sender, message) => PullToRefresh_Refreshing(sender, EventArgs.Empty);
+            NewMessageReceivedPush = NewPicUnlockPush = NewLocationPush = NewPicReceivedPush = BringToTop = (sender, message) => PullToRefresh_Refreshing(sender, EventArgs.Empty);
             SetTrashCount(0);
             // iOS clears stale ad-edit pages and settings. Other platforms remove earlier copies
             // of this inbox page from the navigation stack.

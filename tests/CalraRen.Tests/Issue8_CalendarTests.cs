@@ -186,8 +186,7 @@ namespace CalraRen.Tests
             phone.Run("tap Hide Map");
 
             phone.Run("tap row " + hike + " http://127.0.0.1");
-            phone.Run("wait 1000");
-            Assert.Contains("#BigPhoto source http://", phone.Run("screen"));
+            Assert.Contains("#BigPhoto source http://", phone.WaitFor("#BigPhoto source http://"));
             phone.Run("tap View Stats");
             Assert.Contains("Label \"Hide Stats\"", phone.Run("screen"));
             phone.Run("back");
