@@ -1,4 +1,7 @@
+using System;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using Xunit;
 
@@ -89,6 +92,65 @@ namespace CalraRen.Tests
             Assert.Equal(32, user.GetProperty("DeviceToken").GetString().Length);
             Assert.Equal(51.5, user.GetProperty("Lat").GetDouble());
             Assert.Equal(0.25, user.GetProperty("Lng").GetDouble());
+        }
+
+        // An ad of ann's at the given place, made through the server as her phone would.
+        static void Ad(TestServer server, string headline, double lat, double lng)
+        {
+            var login = JsonDocument.Parse(Get(server, "qr=loginuser&email=ann@example.com&passwd=secret123")).RootElement;
+            string guid = login.GetProperty("encUserGUID").GetString(), q = "qr=createadvert&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + guid;
+            using var h = new HMACSHA256(Encoding.UTF8.GetBytes(login.GetProperty("GuidSecret").GetString()));
+            var body = "{\"encUserGUID\":\"" + guid + "\",\"Headline\":\"" + headline + "\",\"Description\":\"About\",\"Category\":\"Friends\",\"Host\":true,\"Lat\":" + lat + ",\"Lng\":" + lng + ",\"Radius\":500,\"MeetTime\":\"2030-06-01T12:00:00\",\"Images\":[]}";
+            http.PostAsync(server.Url + q + "&hmac=" + Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant(), new StringContent(body, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        }
+
+        static object Constant(TestPhone phone, string name) => phone.AppType("CalraRen", "CalraRen.Helper.Constants").GetField(name).GetValue(null);
+
+        [Fact]
+        public void Moving_the_search_map_sets_the_place_and_radius_the_next_search_uses()
+        {
+            using var server = new TestServer();
+            SignUp(server, "ann@example.com");
+            SignUp(server, "bob@example.com");
+            Ad(server, "Coffee up north", 51.6, -0.1);
+            using var phone = TestPhone.Start(server.Url);
+            phone.Run("gps 48.85 2.35");
+            LogIn(phone, "bob@example.com");
+
+            phone.Run("tap map_return");
+            phone.WaitFor("SearchAdLocationPage");
+            phone.Run("camera 51.5 -0.1 12");
+            Assert.Contains("marker \"Target\" at 51.5,-0.1; circle at 51.5,-0.1 radius 3916.01", phone.Run("screen"));
+            phone.Run("tap Search Location");
+            Assert.DoesNotContain("Coffee up north", phone.Run("screen"));
+
+            phone.Run("tap map_return");
+            phone.WaitFor("SearchAdLocationPage");
+            phone.Run("camera 51.5 -0.1 10");
+            Assert.Contains("circle at 51.5,-0.1 radius 15664.06", phone.Run("screen"));
+            phone.Run("tap Search Location");
+            Assert.Contains("Coffee up north", phone.WaitFor("Coffee up north"));
+            Assert.Equal(51.5, (double)Constant(phone, "currentLat"));
+            Assert.Equal(-0.1, (double)Constant(phone, "currentLong"));
+        }
+
+        // Half the altitude of the zoom, in km, up to 75 km; the stored zoom level is the altitude, eased off above 62.5 km.
+        [Theory]
+        [InlineData(11, 7.832, 15664.06)]
+        [InlineData(5, 75, 843444.9)]
+        public void The_search_radius_follows_the_zoom_up_to_its_cap(float zoom, double km, double level)
+        {
+            using var server = new TestServer();
+            SignUp(server, "ann@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            LogIn(phone, "ann@example.com");
+
+            phone.Run("tap map_return");
+            phone.WaitFor("SearchAdLocationPage");
+            phone.Run("camera 40 -74 " + zoom);
+            Assert.Equal(km, (double)phone.Setting("AdSearchAdsInRadius"), 2);
+            Assert.Equal(level, (double)Constant(phone, "zoomLevel"), 0);
+            Assert.Equal(40.0, (double)phone.Setting("AdSearchFromLat"));
         }
     }
 }
