@@ -711,6 +711,9 @@ namespace CalraRen
                     Settings.AdSearchLat = x.Lat;
                     Settings.AdSearchLon = x.Lng;
                     Position adCenterLocation = new Position(x.Lat, x.Lng);
+                    customMap.Pins.Clear();
+                    customMap.Pins.Add(new CustomPinUnMove { Type = PinType.Place, Position = adCenterLocation, Label = "Ad", Address = "" });
+                    customMap.MoveToRegion(MapSpan.FromCenterAndRadius(adCenterLocation, Distance.FromMeters(x.Radius)));
 
                     //Get Category
                     catpreviewbadge.Source = x.Category.ToLower().Replace(" ", "") + "previewbadge.png";

@@ -368,7 +368,7 @@ namespace CalraRen.Droid
     public class CustomMapRendererUnMove : MapRenderer
     {
         List<CustomPinUnMove> customPins;
-        Android.Gms.Maps.Model.Circle drawnCircle;
+        CustomCircleStatic drawnCircle;
 
         public CustomMapRendererUnMove(Context context) : base(context)
        {
@@ -393,10 +393,16 @@ namespace CalraRen.Droid
         {
             base.OnMapReady(map);
             NativeMap.SetMaxZoomPreference(18f);
+            DrawCircle();
+        }
+
+        void DrawCircle()
+        {
             var formsCircle = ((CustomMapUnMove)Element).Circle;
-            if (drawnCircle == null && formsCircle != null && formsCircle.Radius > 0)
+            if (drawnCircle != formsCircle && formsCircle != null && formsCircle.Radius > 0)
             {
-                drawnCircle = NativeMap.AddCircle(new CircleOptions().InvokeCenter(new LatLng(formsCircle.Position.Latitude, formsCircle.Position.Longitude)).InvokeRadius(formsCircle.Radius).InvokeFillColor((Settings.MapStaticPreviewMode ? Settings.UserHostOrTravel : Settings.AdSearchHostTravel) == "Host" ? 0x66FF0000 : 0x66FFFFFF).InvokeStrokeColor(0x66C90707).InvokeStrokeWidth(1));
+                drawnCircle = formsCircle;
+                NativeMap.AddCircle(new CircleOptions().InvokeCenter(new LatLng(formsCircle.Position.Latitude, formsCircle.Position.Longitude)).InvokeRadius(formsCircle.Radius).InvokeFillColor((Settings.MapStaticPreviewMode ? Settings.UserHostOrTravel : Settings.AdSearchHostTravel) == "Host" ? 0x66FF0000 : 0x66FFFFFF).InvokeStrokeColor(0x66C90707).InvokeStrokeWidth(1));
             }
         }
 
@@ -469,6 +475,14 @@ namespace CalraRen.Droid
                         circleOptions.InvokeStrokeColor(0x66C90707);
                         circleOptions.InvokeStrokeWidth(1);
                     }
+                }
+                if (((CustomMapUnMove)Element).Circle == null)
+                {
+                    NativeMap.AddCircle(circleOptions);
+                }
+                else
+                {
+                    DrawCircle();
                 }
                                
 
