@@ -42,10 +42,11 @@ namespace CalraRen.Tests
             phone.Run("type EmailText " + email);
             phone.Run("type PasswordText secret123");
             phone.Run("tap Login");
-            phone.Run("wait 3000");
-            var shown = phone.Run("screen");
+            var shown = phone.WaitFor("page AdBrowsing");
             Assert.True(shown.Contains("page AdBrowsing"), shown);
             phone.Run("tap gearicon.png");
+            phone.WaitFor("#EmailText \"" + email + "\"");
+            phone.WaitFor("#Height \"");
             return phone;
         }
 
