@@ -225,6 +225,12 @@ namespace CalraRen.Tests
                 phone.Run("wait 500");
                 Assert.Equal("ERR later", Send(server, annAd, bob, ann, "later"));
                 Assert.Contains("\"re: Coffee at noon\"", phone.Run("screen"));
+                phone.Run("tap Coffee at noon");
+                for (int i = 0; i < 30 && !phone.Run("screen").Contains("alert \"Thread Blocked\""); i++)
+                {
+                    phone.Run("wait 250");
+                }
+                Assert.Contains("alert \"Thread Blocked\"", phone.Run("screen"));
             }
         }
 
