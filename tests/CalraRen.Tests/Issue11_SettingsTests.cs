@@ -140,6 +140,7 @@ namespace CalraRen.Tests
             phone.SetSetting("Edit_UserAdHeadline", "half edited");
             phone.Run("back");
             phone.Run("tap gearicon.png");
+            phone.WaitFor("#Height \"");
             Assert.Equal("", phone.Setting("UserAdHeadline"));
             Assert.Equal("", phone.Setting("Edit_UserAdHeadline"));
             phone.Run("back");
