@@ -89,8 +89,7 @@ namespace CalraRen.Tests
             phone.Run("wait 1000");
             Assert.Equal(2, Convert.ToInt32(phone.Setting("UnReadMessageCount")));
             phone.Run("tap re: Coffee on Sunday");
-            phone.Run("wait 1500");
-            var shown = phone.Run("screen");
+            var shown = phone.WaitFor("page UserInboxMessage");
             Assert.Contains("page UserInboxMessage", shown);
             Assert.Contains("\"Coffee on Sunday\"", shown);
             Assert.Contains("\"Hi Ann, I'd like to come\"", shown);
@@ -105,16 +104,15 @@ namespace CalraRen.Tests
             var (ann, bob, ad) = Thread(server);
             using var phone = Open(server, "ann@example.com");
             phone.Run("tap Send");
-            Assert.Contains("You can not send an Empty Message", phone.Run("screen"));
+            Assert.Contains("You can not send an Empty Message", phone.WaitFor("You can not send an Empty Message"));
             phone.Run("answer OK");
             phone.Run("type ReplyText_Entry Hello Bob");
             phone.Run("tap Send");
             phone.Run("wait 1000");
-            Assert.Contains("\"Hello Bob\"", phone.Run("screen"));
+            Assert.Contains("\"Hello Bob\"", phone.WaitFor("\"Hello Bob\""));
             Assert.Contains("\"Body\":\"Hello Bob\"", Fetch(server, bob, ad, ann));
             phone.Run("back");
-            phone.Run("wait 1000");
-            var inbox = phone.Run("screen");
+            var inbox = phone.WaitFor("page UserInbox");
             Assert.Contains("page UserInbox", inbox);
             Assert.Contains("\"\"Hello Bob\"\"", inbox);
         }
@@ -161,17 +159,17 @@ namespace CalraRen.Tests
             var (ann, bob, ad) = Thread(server);
             using (var phone = Open(server, "bob@example.com", true))
             {
-                Assert.Contains("\"Pictures Locked\"", phone.Run("screen"));
+                Assert.Contains("\"Pictures Locked\"", phone.WaitFor("\"Pictures Locked\""));
                 phone.Run("tap Pictures Locked");
                 phone.Run("wait 1000");
-                Assert.Contains("Unlock Request Sent.", phone.Run("screen"));
+                Assert.Contains("Unlock Request Sent.", phone.WaitFor("Unlock Request Sent."));
             }
             Assert.Contains("\"MessageType\":4", Fetch(server, bob, ad, ann));
             using (var phone = Open(server, "ann@example.com"))
             {
                 phone.Run("tap Picture Unlock Requested");
                 phone.Run("wait 1000");
-                Assert.Contains("\"Pictures Unlocked\"", phone.Run("screen"));
+                Assert.Contains("\"Pictures Unlocked\"", phone.WaitFor("\"Pictures Unlocked\""));
             }
             Assert.Equal("true", Signed(server, bob, "qr=getadvert&aid=" + ad, "{\"encUserGUID\":\"" + bob.Id + "\"}")["ImagesUnlocked"].ToJsonString());
         }
@@ -198,9 +196,8 @@ namespace CalraRen.Tests
             var (ann, bob, ad) = Thread(server);
             using var phone = Open(server, "bob@example.com", true);
             Signed(server, ann, "qr=setuserblocked&aid=" + ad + "&uid=" + ann.Id + "&uid2=" + bob.Id + "&set=true", "{}");
-            Assert.Contains("page UserInboxMessage", phone.Run("screen"));
-            phone.Run("wait 5500");
-            var shown = phone.Run("screen");
+            Assert.Contains("page UserInboxMessage", phone.WaitFor("page UserInboxMessage"));
+            var shown = phone.WaitFor("You have been Blocked on this Thread.");
             Assert.Contains("You have been Blocked on this Thread.", shown);
             Assert.Contains("page UserInbox\n", shown.Replace("\r", ""));
         }

@@ -94,9 +94,9 @@ namespace CalraRen.Tests
                 phone.Run("pick DOB_Date_Picker 1985-03-04");
                 phone.Run("tap Save");
                 phone.Run("wait 800");
-                Assert.Contains("alert \"Success\" \"Your Settings Have Been Updated.\"", phone.Run("screen"));
+                Assert.Contains("alert \"Success\" \"Your Settings Have Been Updated.\"", phone.WaitFor("alert \"Success\" \"Your Settings Have Been Updated.\""));
                 phone.Run("answer OK");
-                Assert.Contains("page AdBrowsing", phone.Run("screen"));
+                Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
                 Assert.Empty(phone.Errors);
             }
             var saved = Login(server, "ann@example.com");
@@ -120,13 +120,12 @@ namespace CalraRen.Tests
             MakeUser(server, "ann@example.com", Profile);
             using var phone = OpenSettings(server, "ann@example.com");
             phone.Run("tap Delete Account");
-            Assert.Contains("alert \"Are You Sure?\"", phone.Run("screen"));
+            Assert.Contains("alert \"Are You Sure?\"", phone.WaitFor("alert \"Are You Sure?\""));
             phone.Run("answer Yes");
-            phone.Run("wait 300");
-            var screen = phone.Run("screen");
+            var screen = phone.WaitFor("\"Your Account has been Deleted.\"");
             Assert.Contains("\"Your Account has been Deleted.\"", screen);
             phone.Run("answer OK");
-            Assert.Contains("page MainPage", phone.Run("screen"));
+            Assert.Contains("page MainPage", phone.WaitFor("page MainPage"));
             Assert.Equal("ERR", Login(server, "ann@example.com")["Status"].ToString());
         }
 
@@ -144,7 +143,7 @@ namespace CalraRen.Tests
             Assert.Equal("", phone.Setting("UserAdHeadline"));
             Assert.Equal("", phone.Setting("Edit_UserAdHeadline"));
             phone.Run("back");
-            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+            Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
         }
 
         [Fact]
@@ -156,7 +155,7 @@ namespace CalraRen.Tests
             http.GetAsync(server.Url + "qr=admin&ban=ann@example.com").Wait();
             phone.Run("tap Save");
             phone.Run("wait 300");
-            Assert.Contains("page BannedUserPage", phone.Run("screen"));
+            Assert.Contains("page BannedUserPage", phone.WaitFor("page BannedUserPage"));
         }
 
         [Fact]
@@ -180,7 +179,7 @@ namespace CalraRen.Tests
                 Assert.Contains("#Weight \"70 kg\"", screen);
                 phone.Run("pick Height No Response");
                 phone.Run("tap Imperial");
-                Assert.Contains("#Height \"No Response\"", phone.Run("screen"));
+                Assert.Contains("#Height \"No Response\"", phone.WaitFor("#Height \"No Response\""));
             }
             finally
             {

@@ -36,15 +36,15 @@ namespace CalraRen.Tests
             var other = SignUp(server, "bob@example.com");
             using var phone = TestPhone.Start(server.Url);
             LogIn(phone, "ann@example.com");
-            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+            Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
 
             phone.Run(MessagePush(owner, other, "You have received a new message", "Hi"));
             phone.Run("tap notification");
             phone.Run("wait 500");
-            Assert.Contains("page UserInboxMessage", phone.Run("screen"));
+            Assert.Contains("page UserInboxMessage", phone.WaitFor("page UserInboxMessage"));
             phone.Run("answer OK");
             phone.Run("back");
-            Assert.Contains("page UserInbox", phone.Run("screen"));
+            Assert.Contains("page UserInbox", phone.WaitFor("page UserInbox"));
         }
 
         [Theory]
@@ -72,7 +72,7 @@ namespace CalraRen.Tests
 
             phone.Run(MessagePush("o", "u", "You have received a new message", "Hi"));
             phone.Run("tap notification");
-            Assert.Contains("page MainPage", phone.Run("screen"));
+            Assert.Contains("page MainPage", phone.WaitFor("page MainPage"));
         }
 
         [Fact]
@@ -120,14 +120,14 @@ namespace CalraRen.Tests
             phone.Run("tap map_return");
             phone.WaitFor("SearchAdLocationPage");
             phone.Run("camera 51.5 -0.1 12");
-            Assert.Contains("marker \"Target\" at 51.5,-0.1; circle at 51.5,-0.1 radius 3916.01", phone.Run("screen"));
+            Assert.Contains("marker \"Target\" at 51.5,-0.1; circle at 51.5,-0.1 radius 3916.01", phone.WaitFor("marker \"Target\" at 51.5,-0.1; circle at 51.5,-0.1 radius 3916.01"));
             phone.Run("tap Search Location");
             Assert.DoesNotContain("Coffee up north", phone.Run("screen"));
 
             phone.Run("tap map_return");
             phone.WaitFor("SearchAdLocationPage");
             phone.Run("camera 51.5 -0.1 10");
-            Assert.Contains("circle at 51.5,-0.1 radius 15664.06", phone.Run("screen"));
+            Assert.Contains("circle at 51.5,-0.1 radius 15664.06", phone.WaitFor("circle at 51.5,-0.1 radius 15664.06"));
             phone.Run("tap Search Location");
             Assert.Contains("Coffee up north", phone.WaitFor("Coffee up north"));
             Assert.Equal(51.5, (double)Constant(phone, "currentLat"));

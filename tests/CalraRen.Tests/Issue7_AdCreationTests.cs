@@ -89,7 +89,7 @@ namespace CalraRen.Tests
 
             phone.Run("tap Post");
             phone.Run("wait 1500");
-            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+            Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
 
             var found = Signed(server, bob, "qr=searchadvert", "{\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":50}");
             var ad = found["Results"][0];
@@ -107,19 +107,18 @@ namespace CalraRen.Tests
             using var phone = LoggedIn(server, "ann7@example.com");
             phone.Run("tap calendarIcon");
             phone.Run("tap EditAdLabel");
-            Assert.Contains("Old headline", phone.Run("screen"));
+            Assert.Contains("Old headline", phone.WaitFor("Old headline"));
 
             phone.Run("tap Edit & Repost");
             phone.Run("wait 500");
-            Assert.Contains("#HeadlineEntry \"Old headline\"", phone.Run("screen"));
+            Assert.Contains("#HeadlineEntry \"Old headline\"", phone.WaitFor("#HeadlineEntry \"Old headline\""));
             phone.Run("type HeadlineEntry New headline");
             phone.Run("photo " + Photo(4));
             phone.Run("tap AddPhoto1");
             phone.Run("tap Next");
-            Assert.Contains("page Edit_AdCreation_Ad_Preview", phone.Run("screen"));
+            Assert.Contains("page Edit_AdCreation_Ad_Preview", phone.WaitFor("page Edit_AdCreation_Ad_Preview"));
             phone.Run("tap Post");
-            phone.Run("wait 1000");
-            var screen = phone.Run("screen");
+            var screen = phone.WaitFor("page Calendar_Ad_Edit_Confirm");
             Assert.Contains("page Calendar_Ad_Edit_Confirm", screen);
             Assert.Contains("New headline", screen);
             Assert.Equal("New headline", Signed(server, bob, "qr=getadvert&aid=" + id, "{}")["Headline"].ToString());
@@ -139,7 +138,7 @@ namespace CalraRen.Tests
             phone.SetSetting("BannerCurrentURL", "createAd");
             phone.Run("tap calendarIcon");
             phone.Run("tap creation");
-            Assert.Contains("page AdCreation", phone.Run("screen"));
+            Assert.Contains("page AdCreation", phone.WaitFor("page AdCreation"));
         }
 
         [Fact]
@@ -154,15 +153,15 @@ namespace CalraRen.Tests
             phone.Run("tap AddPhoto1");
             phone.Run("tap Next");
             phone.Run("tap backarrow.png");
-            Assert.Contains("#HeadlineEntry \"Picnic\"", phone.Run("screen"));
+            Assert.Contains("#HeadlineEntry \"Picnic\"", phone.WaitFor("#HeadlineEntry \"Picnic\""));
             phone.Run("tap Next");
             phone.Run("tap Discard");
             phone.Run("answer Discard");
-            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+            Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
 
             OpenCreation(phone);
-            Assert.Contains("#HeadlineEntry \"\"", phone.Run("screen"));
-            Assert.Contains("#AddPhoto1 source addphoto.png", phone.Run("screen"));
+            Assert.Contains("#HeadlineEntry \"\"", phone.WaitFor("#HeadlineEntry \"\""));
+            Assert.Contains("#AddPhoto1 source addphoto.png", phone.WaitFor("#AddPhoto1 source addphoto.png"));
         }
 
         [Fact]
@@ -174,21 +173,21 @@ namespace CalraRen.Tests
             OpenCreation(phone);
             FillForm(phone, " ");
             phone.Run("tap Next");
-            Assert.Contains("Please enter a Headline.", phone.Run("screen"));
+            Assert.Contains("Please enter a Headline.", phone.WaitFor("Please enter a Headline."));
             phone.Run("answer OK");
 
             phone.Run("type HeadlineEntry Picnic");
             phone.Run("tap Next");
-            Assert.Contains("Please add at least one Photo.", phone.Run("screen"));
+            Assert.Contains("Please add at least one Photo.", phone.WaitFor("Please add at least one Photo."));
             phone.Run("answer OK");
 
             phone.Run("photo " + Photo(3));
             phone.Run("tap AddPhoto1");
             phone.Run("pick MeetDatePicker " + DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             phone.Run("tap Next");
-            Assert.Contains("can not be in the Past", phone.Run("screen"));
+            Assert.Contains("can not be in the Past", phone.WaitFor("can not be in the Past"));
             phone.Run("answer OK");
-            Assert.Contains("page AdCreation", phone.Run("screen"));
+            Assert.Contains("page AdCreation", phone.WaitFor("page AdCreation"));
         }
     }
 }

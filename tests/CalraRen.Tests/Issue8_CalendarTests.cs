@@ -89,7 +89,7 @@ namespace CalraRen.Tests
             Assert.Contains("Status: Flagged", Row(phone.Run("screen"), 2));
 
             phone.Run("back");
-            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+            Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
             Assert.Empty(phone.Errors);
         }
 
@@ -103,7 +103,7 @@ namespace CalraRen.Tests
             Assert.Contains("ListView rows 0", screen);
             Assert.Contains("simCalTut2.png", screen);
             phone.Run("tap simCalTut3.png");
-            Assert.Contains("page AdBrowsing", phone.Run("screen"));
+            Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
         }
 
         [Fact]
@@ -113,7 +113,7 @@ namespace CalraRen.Tests
             Ads(server);
             using var phone = OpenAds(server);
             phone.Run("tap row 2 cal_day_visibility");
-            Assert.Contains("alert \"Change Visibility of this Ad?\" \"*This will Hide your Ad.", phone.Run("screen"));
+            Assert.Contains("alert \"Change Visibility of this Ad?\" \"*This will Hide your Ad.", phone.WaitFor("alert \"Change Visibility of this Ad?\" \"*This will Hide your Ad."));
             phone.Run("answer Yes");
             phone.Run("wait 500");
             Assert.Contains("Status: Hidden", Row(phone.Run("screen"), 2));
@@ -125,18 +125,17 @@ namespace CalraRen.Tests
 
             phone.Run("tap row 2 cal_day_delete");
             phone.Run("answer Yes");
-            phone.Run("wait 500");
-            var screen = phone.Run("screen");
+            var screen = phone.WaitFor("alert \"Success\" \"Your Ad Was Deleted.\"");
             Assert.Contains("alert \"Success\" \"Your Ad Was Deleted.\"", screen);
             Assert.Contains("ListView rows 2", screen);
             Assert.DoesNotContain("Coffee by the river", screen);
             phone.Run("answer OK");
 
             phone.Run("tap row 0 cal_day_visibility");
-            Assert.Contains("alert \"This Ad is Expired\"", phone.Run("screen"));
+            Assert.Contains("alert \"This Ad is Expired\"", phone.WaitFor("alert \"This Ad is Expired\""));
             phone.Run("answer Edit & Repost");
             phone.Run("wait 500");
-            Assert.Contains("page Calendar_Ad_Edit_Confirm", phone.Run("screen"));
+            Assert.Contains("page Calendar_Ad_Edit_Confirm", phone.WaitFor("page Calendar_Ad_Edit_Confirm"));
         }
 
         [Fact]
@@ -146,15 +145,13 @@ namespace CalraRen.Tests
             Ads(server);
             using var phone = OpenAds(server);
             phone.Run("tap calendaricon_on.png");
-            phone.Run("wait 500");
-            var screen = phone.Run("screen");
+            var screen = phone.WaitFor("page Calendar_Month");
             Assert.Contains("page Calendar_Month", screen);
             Assert.Contains("Label \"" + Day.ToString("MMMM yyyy") + "\"", screen);
             Assert.Contains("Image source cal_legs_hid", screen);
 
             phone.Run("tap cal_legs_hid");
-            phone.Run("wait 1500");
-            screen = phone.Run("screen");
+            screen = phone.WaitFor("page Calendar_DayAds");
             Assert.Contains("page Calendar_DayAds", screen);
             Assert.Contains("#WeekDayLabel \"" + Day.DayOfWeek + "\"", screen);
             Assert.Contains("#MonthLabel \"" + Day.ToString("MMMM") + " " + Day.Day + "\"", screen);
@@ -179,8 +176,7 @@ namespace CalraRen.Tests
             int hike = Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill"));
 
             phone.Run("tap legs.png");
-            phone.Run("wait 1500");
-            screen = phone.Run("screen");
+            screen = phone.WaitFor("Label \"Hide Map\"");
             Assert.Contains("Label \"Hide Map\"", screen);
             Assert.Contains("marker \"\" at 40.7,-74", screen);
             phone.Run("tap Hide Map");
@@ -188,7 +184,7 @@ namespace CalraRen.Tests
             phone.Run("tap row " + hike + " http://127.0.0.1");
             Assert.Contains("#BigPhoto source http://", phone.WaitFor("#BigPhoto source http://"));
             phone.Run("tap View Stats");
-            Assert.Contains("Label \"Hide Stats\"", phone.Run("screen"));
+            Assert.Contains("Label \"Hide Stats\"", phone.WaitFor("Label \"Hide Stats\""));
             phone.Run("back");
             phone.Run("back");
 
@@ -200,7 +196,7 @@ namespace CalraRen.Tests
             phone.Run("tap row " + hike + " cal_day_delete");
             phone.Run("answer Yes");
             phone.Run("wait 500");
-            Assert.Contains("alert \"Success\" \"Your Ad Was Deleted.\"", phone.Run("screen"));
+            Assert.Contains("alert \"Success\" \"Your Ad Was Deleted.\"", phone.WaitFor("alert \"Success\" \"Your Ad Was Deleted.\""));
             phone.Run("answer OK");
             screen = phone.Run("screen");
             Assert.Contains("rows 2", screen);
@@ -214,20 +210,18 @@ namespace CalraRen.Tests
             Ads(server);
             using var phone = OpenAds(server);
             phone.Run("tap row 1");
-            phone.Run("wait 1500");
-            var screen = phone.Run("screen");
+            var screen = phone.WaitFor("page Calendar_Ad_Hide_Confirm");
             Assert.Contains("page Calendar_Ad_Hide_Confirm", screen);
             Assert.Contains("#AdHeadlineLabel \"\"Hike up the hill\"\"", screen);
             Assert.Contains("#AdTimeLabel \"For: " + Day.ToString("d") + " 6PM\"", screen);
             Assert.DoesNotContain("popup", screen);
             phone.Run("tap AddPhoto1");
-            Assert.Contains("#BigPhoto source http://", phone.Run("screen"));
+            Assert.Contains("#BigPhoto source http://", phone.WaitFor("#BigPhoto source http://"));
             phone.Run("back");
             phone.Run("wait 1500");
 
             phone.Run("tap row 0");
-            phone.Run("wait 1500");
-            screen = phone.Run("screen");
+            screen = phone.WaitFor("#AdHeadlineLabel \"\"Old dinner\"\"");
             Assert.Contains("#AdHeadlineLabel \"\"Old dinner\"\"", screen);
             Assert.Contains("popup AdExpiredAndroidPopupPage", screen);
             Assert.Contains("Label \"Ad Expired\"", screen);

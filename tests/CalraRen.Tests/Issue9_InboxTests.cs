@@ -104,8 +104,7 @@ namespace CalraRen.Tests
                 Assert.DoesNotContain("Walk in the park", screen);
 
                 phone.Run("tap InboxSwitch");
-                phone.Run("wait 500");
-                screen = phone.Run("screen");
+                screen = phone.WaitFor("\"re: Walk in the park\"");
                 Assert.Contains("\"re: Walk in the park\"", screen);
                 Assert.Contains("\"\"Hi Bob, I like walks\"\"", screen);
                 Assert.DoesNotContain("Coffee at noon", screen);
@@ -122,7 +121,7 @@ namespace CalraRen.Tests
                 Assert.DoesNotContain("Are we still on?", phone.Run("screen"));
                 phone.Run("tap InboxLabel");
                 phone.Run("wait 500");
-                Assert.Contains("\"\"Are we still on?\"\"", phone.Run("screen"));
+                Assert.Contains("\"\"Are we still on?\"\"", phone.WaitFor("\"\"Are we still on?\"\""));
             }
         }
 
@@ -132,17 +131,15 @@ namespace CalraRen.Tests
             var (server, _, _, _, _, phone) = Inbox();
             using (server) using (phone)
             {
-                Assert.Contains("#LetterIcon source unread1", phone.Run("screen"));
+                Assert.Contains("#LetterIcon source unread1", phone.WaitFor("#LetterIcon source unread1"));
                 phone.Run("tap Coffee at noon");
-                phone.Run("wait 500");
-                var screen = phone.Run("screen");
+                var screen = phone.WaitFor("page UserInboxMessage");
                 Assert.Contains("page UserInboxMessage", screen);
                 Assert.Contains("\"Hi Ann, count me in\"", screen);
 
                 phone.Run("back");
                 phone.Run("tap InboxLabel");
-                phone.Run("wait 500");
-                screen = phone.Run("screen");
+                screen = phone.WaitFor("source letter_read");
                 Assert.Contains("source letter_read", screen);
                 Assert.Contains("#LetterIcon source letter_menu", screen);
             }
@@ -162,8 +159,7 @@ namespace CalraRen.Tests
                 phone.Run("tap trashcan_2x");
                 phone.Run("tap Coffee at noon");
                 phone.Run("tap Restore");
-                phone.Run("wait 500");
-                screen = phone.Run("screen");
+                screen = phone.WaitFor("\"re: Coffee at noon\"");
                 Assert.Contains("\"re: Coffee at noon\"", screen);
                 Assert.Contains("trashcan_2x\n    Label \"0\"", screen.Replace("\r", ""));
 
@@ -199,14 +195,12 @@ namespace CalraRen.Tests
                 System.Threading.Thread.Sleep(1100);
                 Send(server, annAd, bob, ann, "Hello again");
                 phone.Run("tap InboxLabel");
-                phone.Run("wait 500");
-                var screen = phone.Run("screen");
+                var screen = phone.WaitFor("\"\"Hello again\"\"");
                 Assert.Contains("\"\"Hello again\"\"", screen);
                 Assert.Contains("trashcan_2x\n    Label \"0\"", screen.Replace("\r", ""));
 
                 phone.Run("tap Coffee at noon");
-                phone.Run("wait 500");
-                screen = phone.Run("screen");
+                screen = phone.WaitFor("\"Hello again\"");
                 Assert.Contains("\"Hello again\"", screen);
                 Assert.Equal(!erase, screen.Contains("\"Hi Ann, count me in\""));
             }
@@ -220,17 +214,17 @@ namespace CalraRen.Tests
             {
                 phone.Run("swipe InfoIcon left");
                 phone.Run("tap inbox_list_block.png");
-                Assert.Contains("alert \"Block User?\"", phone.Run("screen"));
+                Assert.Contains("alert \"Block User?\"", phone.WaitFor("alert \"Block User?\""));
                 phone.Run("answer Confirm");
                 phone.Run("wait 500");
                 Assert.Equal("ERR later", Send(server, annAd, bob, ann, "later"));
-                Assert.Contains("\"re: Coffee at noon\"", phone.Run("screen"));
+                Assert.Contains("\"re: Coffee at noon\"", phone.WaitFor("\"re: Coffee at noon\""));
                 phone.Run("tap Coffee at noon");
                 for (int i = 0; i < 30 && !phone.Run("screen").Contains("alert \"Thread Blocked\""); i++)
                 {
                     phone.Run("wait 250");
                 }
-                Assert.Contains("alert \"Thread Blocked\"", phone.Run("screen"));
+                Assert.Contains("alert \"Thread Blocked\"", phone.WaitFor("alert \"Thread Blocked\""));
             }
         }
 
@@ -247,9 +241,9 @@ namespace CalraRen.Tests
                 phone.Run("back");
 
                 phone.Run("tap InfoIcon");
-                Assert.Contains("This user has replied to your Ad", phone.Run("screen"));
+                Assert.Contains("This user has replied to your Ad", phone.WaitFor("This user has replied to your Ad"));
                 phone.Run("answer Report");
-                Assert.Contains("Why are you reporting this User?", phone.Run("screen"));
+                Assert.Contains("Why are you reporting this User?", phone.WaitFor("Why are you reporting this User?"));
                 phone.Run("tap Cancel");
                 Assert.DoesNotContain("popup", phone.Run("screen"));
             }

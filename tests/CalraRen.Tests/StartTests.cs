@@ -17,7 +17,7 @@ namespace CalraRen.Tests
             Assert.Contains("Label \"Sign Up\" (tap)", screen);
 
             phone.Run("tap Login");
-            Assert.Contains("toast \"Please Enter Your Email Address.\"", phone.Run("screen"));
+            Assert.Contains("toast \"Please Enter Your Email Address.\"", phone.WaitFor("toast \"Please Enter Your Email Address.\""));
             Assert.Empty(phone.Errors);
         }
     }
