@@ -84,16 +84,9 @@ namespace CalraRen
             DependencyService.Get<IToast>().Show(msg);
         }
 
-        private string ConvertToFT(int centimetres)
-        {
-            int inches = (int)Math.Round(centimetres / 2.54);
-            return (inches / 12).ToString() + "ft " + (inches % 12).ToString() + "in";
-        }
+        private string ConvertToFT(int centimetres) => HelperMethods.Instance.ConvertToFT(centimetres);
 
-        private string ConvertToLB(double kg)
-        {
-            return Math.Round(kg * 2.2046, 0).ToString();
-        }
+        private string ConvertToLB(double kg) => HelperMethods.Instance.ConvertToLB(kg);
 
         private async void ReportAd()
         {

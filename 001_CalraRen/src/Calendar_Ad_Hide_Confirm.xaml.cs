@@ -958,23 +958,9 @@ namespace CalraRen
             return Task.Delay(5000);
         }
 
-        private string ConvertToFT(int centimetres)
-        {
-            double feetAndInches = centimetres / 30.48;
-            int feet = (int)Math.Floor(feetAndInches);
-            int inches = (int)Math.Round((feetAndInches - feet) * 12, 0);
-            if (inches == 12)
-            {
-                feet++;
-                inches = 0;
-            }
-            return feet.ToString() + "ft " + inches.ToString() + "in";
-        }
+        private string ConvertToFT(int centimetres) => HelperMethods.Instance.ConvertToFT(centimetres);
 
-        private string ConvertToLB(double kg)
-        {
-            return Math.Round(kg * 2.2046, 0).ToString();
-        }
+        private string ConvertToLB(double kg) => HelperMethods.Instance.ConvertToLB(kg);
 
         private string GetTimeTillAd(DateTime adTime)
         {

@@ -116,13 +116,14 @@ namespace CalraRen.Tests
             using var phone = TestPhone.Start(server.Url);
             phone.Run("gps 48.85 2.35");
             LogIn(phone, "bob@example.com");
+            phone.WaitFor("No Ads found nearby");
 
             phone.Run("tap map_return");
             phone.WaitFor("SearchAdLocationPage");
             phone.Run("camera 51.5 -0.1 12");
             Assert.Contains("marker \"Target\" at 51.5,-0.1; circle at 51.5,-0.1 radius 3916.01", phone.WaitFor("marker \"Target\" at 51.5,-0.1; circle at 51.5,-0.1 radius 3916.01"));
             phone.Run("tap Search Location");
-            Assert.DoesNotContain("Coffee up north", phone.Run("screen"));
+            Assert.DoesNotContain("Coffee up north", phone.WaitFor("No Ads found nearby"));
 
             phone.Run("tap map_return");
             phone.WaitFor("SearchAdLocationPage");

@@ -137,7 +137,10 @@ namespace CalraRen.Tests
             phone.Run("gps 51.5 -0.12");
             phone.SetSetting("LastPositionLatitude", "");
             phone.Run("resume");
-            phone.Run("wait 300");
+            for (int i = 0; i < 80 && (string)phone.Setting("LastPositionLatitude") == ""; i++)
+            {
+                phone.Run("wait 250");
+            }
             Assert.True(running("TimeTillAd_Timer") && running("HouseAdsTimer"));
             Assert.Equal(51.5, double.Parse((string)phone.Setting("LastPositionLatitude")));
         }

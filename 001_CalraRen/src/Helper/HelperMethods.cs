@@ -462,6 +462,21 @@ namespace CalraRen.Helper
         #endregion
 
         /// <summary>
+        /// A height in centimetres as the pages show it: whole feet and the inches rounded, e.g.
+        /// 170 gives "5ft 7in".
+        /// </summary>
+        public string ConvertToFT(int centimetres)
+        {
+            int inches = (int)Math.Round(centimetres / 2.54);
+            return (inches / 12).ToString() + "ft " + (inches % 12).ToString() + "in";
+        }
+
+        public string ConvertToLB(double kg)
+        {
+            return Math.Round(kg * 2.2046, 0).ToString();
+        }
+
+        /// <summary>
         /// Flags advert id with reason code, appending tid only when it is non-empty. Only "ACK"
         /// gives true. "ERR" with BADADVERT, any other reply, or an unparsable reply gives false.
         /// </summary>
