@@ -54,23 +54,31 @@ namespace CalraRen.Tests
         static string Fetch(TestServer server, User user, string ad, User other) =>
             Signed(server, user, "qr=searchmessage", "{\"encAdvertGUID\":\"" + ad + "\",\"encUserGUID\":\"" + user.Id + "\",\"encUserGUID2\":\"" + other.Id + "\"}").ToJsonString();
 
-        // Logs in and opens the thread from the inbox; the replier finds it under the switch.
-        static TestPhone Open(TestServer server, string email, bool replier = false)
+        static bool Loaded(string screen) => !screen.Contains(" running");
+
+        // Logs in and opens the inbox; the replier finds the thread under the switch.
+        static TestPhone Inbox(TestServer server, string email, bool replier = false)
         {
             var phone = TestPhone.Start(server.Url);
             phone.Run("type EmailText " + email);
             phone.Run("type PasswordText secret123");
             phone.Run("tap Login");
-            phone.Run("wait 1500");
+            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && Loaded(screen));
             phone.Run("tap LetterIcon");
-            phone.Run("wait 1000");
+            phone.WaitFor(screen => screen.Contains("page UserInbox") && Loaded(screen));
             if (replier)
             {
                 phone.Run("tap InboxSwitch");
-                phone.Run("wait 1000");
             }
+            phone.WaitFor(screen => screen.Contains("re: Coffee on Sunday") && Loaded(screen));
+            return phone;
+        }
+
+        static TestPhone Open(TestServer server, string email, bool replier = false)
+        {
+            var phone = Inbox(server, email, replier);
             phone.Run("tap re: Coffee on Sunday");
-            phone.Run("wait 1500");
+            phone.WaitFor(screen => screen.Contains("page UserInboxMessage") && Loaded(screen));
             return phone;
         }
 
@@ -80,13 +88,7 @@ namespace CalraRen.Tests
             using var server = new TestServer();
             var (ann, bob, ad) = Thread(server);
             Send(server, bob, ad, bob, ann, 1, "Are you there?");
-            using var phone = TestPhone.Start(server.Url);
-            phone.Run("type EmailText ann@example.com");
-            phone.Run("type PasswordText secret123");
-            phone.Run("tap Login");
-            phone.Run("wait 1500");
-            phone.Run("tap LetterIcon");
-            phone.Run("wait 1000");
+            using var phone = Inbox(server, "ann@example.com");
             Assert.Equal(2, Convert.ToInt32(phone.Setting("UnReadMessageCount")));
             phone.Run("tap re: Coffee on Sunday");
             var shown = phone.WaitFor("page UserInboxMessage");
@@ -108,7 +110,6 @@ namespace CalraRen.Tests
             phone.Run("answer OK");
             phone.Run("type ReplyText_Entry Hello Bob");
             phone.Run("tap Send");
-            phone.Run("wait 1000");
             Assert.Contains("\"Hello Bob\"", phone.WaitFor("\"Hello Bob\""));
             Assert.Contains("\"Body\":\"Hello Bob\"", Fetch(server, bob, ad, ann));
             phone.Run("back");
@@ -127,13 +128,13 @@ namespace CalraRen.Tests
             using var phone = Open(server, "ann@example.com");
             phone.Run("photo " + file);
             phone.Run("tap Picture");
-            phone.Run("wait 1500");
+            phone.WaitFor("#PicMsgImage source http");
             var thread = JsonNode.Parse(Fetch(server, bob, ad, ann))["Adverts"][0]["Users"][0]["Messages"][0];
             Assert.Equal(2, (int)thread["MessageType"]);
             Assert.Equal(Convert.FromBase64String(Png), http.GetByteArrayAsync(thread["Url"].ToString()).Result);
             Assert.Contains("#PicMsgImage source " + thread["Url"], phone.Run("screen"));
             phone.Run("tap PicMsgImage");
-            Assert.Contains("#BigPhoto source " + thread["Url"], phone.Run("screen"));
+            Assert.Contains("#BigPhoto source " + thread["Url"], phone.WaitFor("#BigPhoto source http"));
         }
 
         [Fact]
@@ -144,7 +145,7 @@ namespace CalraRen.Tests
             using var phone = Open(server, "ann@example.com");
             phone.Run("gps 48.86 2.34");
             phone.Run("tap Place");
-            phone.Run("wait 2000");
+            phone.WaitFor("#PicMsgImage source http");
             var message = JsonNode.Parse(Fetch(server, bob, ad, ann))["Adverts"][0]["Users"][0]["Messages"][0];
             Assert.Equal(3, (int)message["MessageType"]);
             Assert.Equal(48.86, (double)message["Lat"], 4);
@@ -161,14 +162,12 @@ namespace CalraRen.Tests
             {
                 Assert.Contains("\"Pictures Locked\"", phone.WaitFor("\"Pictures Locked\""));
                 phone.Run("tap Pictures Locked");
-                phone.Run("wait 1000");
                 Assert.Contains("Unlock Request Sent.", phone.WaitFor("Unlock Request Sent."));
             }
             Assert.Contains("\"MessageType\":4", Fetch(server, bob, ad, ann));
             using (var phone = Open(server, "ann@example.com"))
             {
                 phone.Run("tap Picture Unlock Requested");
-                phone.Run("wait 1000");
                 Assert.Contains("\"Pictures Unlocked\"", phone.WaitFor("\"Pictures Unlocked\""));
             }
             Assert.Equal("true", Signed(server, bob, "qr=getadvert&aid=" + ad, "{\"encUserGUID\":\"" + bob.Id + "\"}")["ImagesUnlocked"].ToJsonString());
@@ -183,7 +182,7 @@ namespace CalraRen.Tests
             Signed(server, ann, "qr=setuserblocked&aid=" + ad + "&uid=" + ann.Id + "&uid2=" + bob.Id + "&set=true", "{}");
             phone.Run("type ReplyText_Entry Still there?");
             phone.Run("tap Send");
-            var shown = phone.Run("screen");
+            var shown = phone.WaitFor(screen => screen.Contains("You have been Blocked on this Thread.") && screen.Contains("page UserInbox\n"));
             Assert.Contains("You have been Blocked on this Thread.", shown);
             Assert.Contains("page UserInbox\n", shown.Replace("\r", ""));
             Assert.DoesNotContain("Still there?", Fetch(server, ann, ad, bob));

@@ -45,8 +45,7 @@ namespace CalraRen.Tests
             var shown = phone.WaitFor("page AdBrowsing");
             Assert.True(shown.Contains("page AdBrowsing"), shown);
             phone.Run("tap gearicon.png");
-            phone.WaitFor("#EmailText \"" + email + "\"");
-            phone.WaitFor("#Height \"");
+            phone.WaitFor(screen => screen.Contains("#EmailText \"" + email + "\"") && screen.Contains("#Height \"") && !screen.Contains(" running"));
             return phone;
         }
 
@@ -93,7 +92,6 @@ namespace CalraRen.Tests
                 phone.Run("tap NotifySoundsSwitch");
                 phone.Run("pick DOB_Date_Picker 1985-03-04");
                 phone.Run("tap Save");
-                phone.Run("wait 800");
                 Assert.Contains("alert \"Success\" \"Your Settings Have Been Updated.\"", phone.WaitFor("alert \"Success\" \"Your Settings Have Been Updated.\""));
                 phone.Run("answer OK");
                 Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
@@ -154,7 +152,6 @@ namespace CalraRen.Tests
             using var phone = OpenSettings(server, "ann@example.com");
             http.GetAsync(server.Url + "qr=admin&ban=ann@example.com").Wait();
             phone.Run("tap Save");
-            phone.Run("wait 300");
             Assert.Contains("page BannedUserPage", phone.WaitFor("page BannedUserPage"));
         }
 

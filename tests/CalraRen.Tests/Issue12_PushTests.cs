@@ -22,7 +22,7 @@ namespace CalraRen.Tests
             phone.Run("type EmailText " + email);
             phone.Run("type PasswordText secret123");
             phone.Run("tap Login");
-            phone.Run("wait 500");
+            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && !screen.Contains("#loadingSpinner running"));
         }
 
         static string MessagePush(string owner, string other, string title, string body) =>
@@ -40,7 +40,6 @@ namespace CalraRen.Tests
 
             phone.Run(MessagePush(owner, other, "You have received a new message", "Hi"));
             phone.Run("tap notification");
-            phone.Run("wait 500");
             Assert.Contains("page UserInboxMessage", phone.WaitFor("page UserInboxMessage"));
             phone.Run("answer OK");
             phone.Run("back");
@@ -60,8 +59,7 @@ namespace CalraRen.Tests
 
             phone.Run("push " + payload);
             phone.Run("tap notification");
-            phone.Run("wait 1500");
-            Assert.Contains(page, phone.Run("screen"));
+            Assert.Contains(page, phone.WaitFor(page));
         }
 
         [Fact]
@@ -86,7 +84,7 @@ namespace CalraRen.Tests
             phone.Run("gps 51.5 0.25");
             phone.Run("sleep");
             phone.Run("resume");
-            phone.Run("wait 500");
+            phone.WaitFor(_ => Admin(server, "ann@example.com").GetProperty("Lat").GetDouble() == 51.5);
 
             var user = Admin(server, "ann@example.com");
             Assert.Equal(32, user.GetProperty("DeviceToken").GetString().Length);
@@ -118,15 +116,13 @@ namespace CalraRen.Tests
             LogIn(phone, "bob@example.com");
             phone.WaitFor("No Ads found nearby");
 
-            phone.Run("tap map_return");
-            phone.WaitFor("SearchAdLocationPage");
+            phone.TapUntil("map_return", "SearchAdLocationPage");
             phone.Run("camera 51.5 -0.1 12");
             Assert.Contains("marker \"Target\" at 51.5,-0.1; circle at 51.5,-0.1 radius 3916.01", phone.WaitFor("marker \"Target\" at 51.5,-0.1; circle at 51.5,-0.1 radius 3916.01"));
             phone.Run("tap Search Location");
             Assert.DoesNotContain("Coffee up north", phone.WaitFor("No Ads found nearby"));
 
-            phone.Run("tap map_return");
-            phone.WaitFor("SearchAdLocationPage");
+            phone.TapUntil("map_return", "SearchAdLocationPage");
             phone.Run("camera 51.5 -0.1 10");
             Assert.Contains("circle at 51.5,-0.1 radius 15664.06", phone.WaitFor("circle at 51.5,-0.1 radius 15664.06"));
             phone.Run("tap Search Location");
@@ -146,9 +142,8 @@ namespace CalraRen.Tests
             using var phone = TestPhone.Start(server.Url);
             LogIn(phone, "ann@example.com");
 
-            phone.Run("tap map_return");
-            phone.WaitFor("SearchAdLocationPage");
-            phone.Run("camera 40 -74 " + zoom);
+            phone.TapUntil("map_return", "SearchAdLocationPage");
+            Assert.Equal("", phone.Run("camera 40 -74 " + zoom));
             Assert.Equal(km, (double)phone.Setting("AdSearchAdsInRadius"), 2);
             Assert.Equal(level, (double)Constant(phone, "zoomLevel"), 0);
             Assert.Equal(40.0, (double)phone.Setting("AdSearchFromLat"));

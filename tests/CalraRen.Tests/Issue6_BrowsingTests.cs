@@ -51,7 +51,7 @@ namespace CalraRen.Tests
             phone.Run("type EmailText " + email);
             phone.Run("type PasswordText Passw0rd123");
             phone.Run("tap Login");
-            phone.Run("wait 3000");
+            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && !screen.Contains("#loadingSpinner running"));
             return phone;
         }
 
@@ -66,7 +66,7 @@ namespace CalraRen.Tests
             Ad(server, ann, "Dinner later", 51.51, -0.13, "2030-07-01T19:00:00Z", false, 1);
             using var phone = LogIn(server, "bob@example.com");
 
-            var screen = phone.Run("screen");
+            var screen = phone.WaitFor("Coffee in town");
             Assert.Contains("page AdBrowsing", screen);
             Assert.Contains("Coffee in town", screen);
             Assert.Contains("\"+1\"", screen);
@@ -77,18 +77,17 @@ namespace CalraRen.Tests
             phone.Run("tap calendaricon.png");
             phone.Run("pick AdDateCalendar 2030-06-01");
             phone.Run("tap Set Date");
-            screen = phone.Run("screen");
+            screen = phone.WaitFor(shown => shown.Contains("Coffee in town") && !shown.Contains("Dinner later"));
             Assert.Contains("Coffee in town", screen);
             Assert.DoesNotContain("Dinner later", screen);
             phone.Run("tap calendaricon.png");
             phone.Run("tap Any Date");
             Assert.Contains("Dinner later", phone.WaitFor("Dinner later"));
 
-            phone.Run("tap map_return");
-            Assert.Contains("SearchAdLocationPage", phone.WaitFor("SearchAdLocationPage"));
+            Assert.Contains("SearchAdLocationPage", phone.TapUntil("map_return", "SearchAdLocationPage"));
             phone.Run("camera 48.85 2.35 10");
             phone.Run("tap Search Location");
-            screen = phone.Run("screen");
+            screen = phone.WaitFor("Walk in Paris");
             Assert.Contains("Walk in Paris", screen);
             Assert.DoesNotContain("Coffee in town", screen);
             phone.Run("tap map_return");
@@ -185,14 +184,14 @@ namespace CalraRen.Tests
             Assert.Contains("#AddPhotoAdHidden", phone.WaitFor("#AddPhotoAdHidden"));
             phone.Run("tap Hide/Unhide");
             phone.Run("answer Yes");
-            Assert.DoesNotContain("#AddPhotoAdHidden", phone.Run("screen"));
+            Assert.DoesNotContain("#AddPhotoAdHidden", phone.WaitFor(screen => !screen.Contains("#AddPhotoAdHidden")));
             phone.Run("tap Delete");
             phone.Run("answer Yes");
             Assert.Contains("Your Ad Was Deleted.", phone.WaitFor("Your Ad Was Deleted."));
             phone.Run("answer OK");
-            var screen = phone.Run("screen");
-            Assert.Contains("page AdBrowsing", screen);
-            Assert.DoesNotContain("Coffee in town", screen);
+            var shown = phone.WaitFor(screen => screen.StartsWith("page AdBrowsing") && !screen.Contains("#loadingSpinner running"));
+            Assert.Contains("page AdBrowsing", shown);
+            Assert.DoesNotContain("Coffee in town", shown);
             Assert.Empty(phone.Errors);
         }
 
@@ -210,12 +209,9 @@ namespace CalraRen.Tests
             Signed(server, ann, "qr=deactivateadvert&aid=" + tea, "{\"encUserGUID\":\"" + ann.Id + "\"}");
             foreach (var headline in new[] { "Coffee in town", "Tea by the river" })
             {
-                phone.Run("tap " + headline);
-                phone.Run("wait 1000");
-                Assert.Contains("Sorry we can’t find that Ad.", phone.WaitFor("Sorry we can’t find that Ad."));
+                Assert.Contains("Sorry we can’t find that Ad.", phone.TapUntil(headline, "Sorry we can’t find that Ad."));
                 phone.Run("answer OK");
-                phone.Run("wait 1500");
-                Assert.StartsWith("page AdBrowsing\n", phone.Run("screen").Replace("\r", ""));
+                Assert.StartsWith("page AdBrowsing\n", phone.WaitFor(screen => screen.StartsWith("page AdBrowsing\n")));
             }
             Assert.Empty(phone.Errors);
         }

@@ -46,15 +46,23 @@ namespace CalraRen.Tests
             phone.Run("type EmailText " + email);
             phone.Run("type PasswordText secret12345");
             phone.Run("tap Login");
-            phone.Run("wait 1500");
+            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && !screen.Contains(" running"));
             return phone;
         }
 
-        // The own-ads page (header calendar icon) and its post shortcut, as a user goes.
-        static void OpenCreation(TestPhone phone)
+        // The own-ads page, from the header's calendar icon.
+        static void OwnAds(TestPhone phone)
         {
             phone.Run("tap calendarIcon");
+            phone.WaitFor(screen => screen.Contains("page Calendar_Simple") && !screen.Contains(" running"));
+        }
+
+        // The own-ads page and its post shortcut, as a user goes.
+        static void OpenCreation(TestPhone phone)
+        {
+            OwnAds(phone);
             phone.Run("tap simCalTut2.png");
+            phone.WaitFor("page AdCreation");
         }
 
         static void FillForm(TestPhone phone, string headline)
@@ -82,13 +90,12 @@ namespace CalraRen.Tests
             phone.Run("photo " + Photo(2));
             phone.Run("tap AddPhoto2");
             phone.Run("tap Next");
-            var preview = phone.Run("screen");
+            var preview = phone.WaitFor("page AdCreation_Ad_Preview");
             Assert.Contains("page AdCreation_Ad_Preview", preview);
             Assert.Contains("\"\"Picnic in the park\"\"", preview);
             Assert.Contains("Meet Time: 6:30pm", preview);
 
             phone.Run("tap Post");
-            phone.Run("wait 1500");
             Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
 
             var found = Signed(server, bob, "qr=searchadvert", "{\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":50}");
@@ -105,12 +112,11 @@ namespace CalraRen.Tests
             var ann = User(server, "ann7@example.com");
             string id = Signed(server, ann, "qr=createadvert", "{\"Headline\":\"Old headline\",\"Category\":\"Day Trip\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":1000,\"MeetTime\":\"" + DateTime.UtcNow.AddDays(3).ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"}")["encAdvertGUID"].ToString();
             using var phone = LoggedIn(server, "ann7@example.com");
-            phone.Run("tap calendarIcon");
+            OwnAds(phone);
             phone.Run("tap EditAdLabel");
             Assert.Contains("Old headline", phone.WaitFor("Old headline"));
 
             phone.Run("tap Edit & Repost");
-            phone.Run("wait 500");
             Assert.Contains("#HeadlineEntry \"Old headline\"", phone.WaitFor("#HeadlineEntry \"Old headline\""));
             phone.Run("type HeadlineEntry New headline");
             phone.Run("photo " + Photo(4));
@@ -136,7 +142,7 @@ namespace CalraRen.Tests
             ((System.Collections.Generic.List<string>)app.GetField("BannerList").GetValue(null)).RemoveAll(b => !b.EndsWith("_createAd"));
             phone.SetSetting("BannerCurrent", "creation");
             phone.SetSetting("BannerCurrentURL", "createAd");
-            phone.Run("tap calendarIcon");
+            OwnAds(phone);
             phone.Run("tap creation");
             Assert.Contains("page AdCreation", phone.WaitFor("page AdCreation"));
         }
@@ -152,9 +158,11 @@ namespace CalraRen.Tests
             phone.Run("photo " + Photo(5));
             phone.Run("tap AddPhoto1");
             phone.Run("tap Next");
+            phone.WaitFor("page AdCreation_Ad_Preview");
             phone.Run("tap backarrow.png");
             Assert.Contains("#HeadlineEntry \"Picnic\"", phone.WaitFor("#HeadlineEntry \"Picnic\""));
             phone.Run("tap Next");
+            phone.WaitFor("page AdCreation_Ad_Preview");
             phone.Run("tap Discard");
             phone.Run("answer Discard");
             Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));

@@ -53,9 +53,9 @@ namespace CalraRen.Tests
             phone.Run("type EmailText ann@example.com");
             phone.Run("type PasswordText secret123");
             phone.Run("tap Login");
-            phone.Run("wait 1000");
+            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && !screen.Contains(" running"));
             phone.Run("tap calendarIcon");
-            phone.Run("wait 1500");
+            phone.WaitFor(screen => screen.Contains("page Calendar_Simple") && !screen.Contains(" running"));
             return phone;
         }
 
@@ -85,8 +85,7 @@ namespace CalraRen.Tests
 
             Call(server.Url + "qr=admin&flagadvert=" + ids[0]);
             phone.Run("swipe http://127.0.0.1 down");
-            phone.Run("wait 500");
-            Assert.Contains("Status: Flagged", Row(phone.Run("screen"), 2));
+            Assert.Contains("Status: Flagged", Row(phone.WaitFor(screen => Row(screen, 2).Contains("Status: Flagged")), 2));
 
             phone.Run("back");
             Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
@@ -115,13 +114,11 @@ namespace CalraRen.Tests
             phone.Run("tap row 2 cal_day_visibility");
             Assert.Contains("alert \"Change Visibility of this Ad?\" \"*This will Hide your Ad.", phone.WaitFor("alert \"Change Visibility of this Ad?\" \"*This will Hide your Ad."));
             phone.Run("answer Yes");
-            phone.Run("wait 500");
-            Assert.Contains("Status: Hidden", Row(phone.Run("screen"), 2));
+            Assert.Contains("Status: Hidden", Row(phone.WaitFor(screen => Row(screen, 2).Contains("Status: Hidden")), 2));
 
             phone.Run("tap row 1 cal_day_visibility_hid");
             phone.Run("answer Yes");
-            phone.Run("wait 500");
-            Assert.Contains("Status: Live", Row(phone.Run("screen"), 1));
+            Assert.Contains("Status: Live", Row(phone.WaitFor(screen => Row(screen, 1).Contains("Status: Live")), 1));
 
             phone.Run("tap row 2 cal_day_delete");
             phone.Run("answer Yes");
@@ -134,7 +131,6 @@ namespace CalraRen.Tests
             phone.Run("tap row 0 cal_day_visibility");
             Assert.Contains("alert \"This Ad is Expired\"", phone.WaitFor("alert \"This Ad is Expired\""));
             phone.Run("answer Edit & Repost");
-            phone.Run("wait 500");
             Assert.Contains("page Calendar_Ad_Edit_Confirm", phone.WaitFor("page Calendar_Ad_Edit_Confirm"));
         }
 
@@ -171,8 +167,7 @@ namespace CalraRen.Tests
             using var phone = OpenAds(server);
             phone.Run("tap calendaricon_on.png");
             phone.Run("tap cal_legs_hid");
-            phone.Run("wait 1500");
-            var screen = phone.Run("screen");
+            var screen = phone.WaitFor(shown => shown.Contains("page Calendar_DayAds") && shown.Contains("Hike up the hill") && !shown.Contains(" running"));
             int hike = Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill"));
 
             phone.Run("tap legs.png");
@@ -190,12 +185,10 @@ namespace CalraRen.Tests
 
             phone.Run("tap cal_day_visibility_hid");
             phone.Run("answer Yes");
-            phone.Run("wait 1000");
-            Assert.DoesNotContain("mask.png", Row(phone.Run("screen"), hike));
+            Assert.DoesNotContain("mask.png", Row(phone.WaitFor(shown => !Row(shown, hike).Contains("mask.png")), hike));
 
             phone.Run("tap row " + hike + " cal_day_delete");
             phone.Run("answer Yes");
-            phone.Run("wait 500");
             Assert.Contains("alert \"Success\" \"Your Ad Was Deleted.\"", phone.WaitFor("alert \"Success\" \"Your Ad Was Deleted.\""));
             phone.Run("answer OK");
             screen = phone.Run("screen");
@@ -218,15 +211,14 @@ namespace CalraRen.Tests
             phone.Run("tap AddPhoto1");
             Assert.Contains("#BigPhoto source http://", phone.WaitFor("#BigPhoto source http://"));
             phone.Run("back");
-            phone.Run("wait 1500");
+            phone.WaitFor(shown => shown.StartsWith("page Calendar_Simple") && !shown.Contains(" running"));
 
-            phone.Run("tap row 0");
-            screen = phone.WaitFor("#AdHeadlineLabel \"\"Old dinner\"\"");
+            screen = phone.TapUntil("row 0", "#AdHeadlineLabel \"\"Old dinner\"\"");
             Assert.Contains("#AdHeadlineLabel \"\"Old dinner\"\"", screen);
             Assert.Contains("popup AdExpiredAndroidPopupPage", screen);
             Assert.Contains("Label \"Ad Expired\"", screen);
             phone.Run("tap Okay");
-            Assert.DoesNotContain("popup", phone.Run("screen"));
+            Assert.DoesNotContain("popup", phone.WaitFor(shown => !shown.Contains("popup")));
         }
 
         [Theory]
@@ -238,8 +230,7 @@ namespace CalraRen.Tests
             Ads(server, ads);
             using var phone = OpenAds(server);
             phone.Run("tap messages.png");
-            phone.Run("wait 300");
-            Assert.Contains(expected, phone.Run("screen"));
+            Assert.Contains(expected, phone.WaitFor(expected));
         }
     }
 }

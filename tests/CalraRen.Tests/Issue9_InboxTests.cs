@@ -65,28 +65,22 @@ namespace CalraRen.Tests
             phone.Run("type EmailText ann@example.com");
             phone.Run("type PasswordText secret123");
             phone.Run("tap Login");
-            for (int i = 0; i < 20 && !phone.Run("screen").Contains("page UserInbox"); i++)
-            {
-                phone.Run("wait 250");
-                phone.Run("tap LetterIcon");
-            }
-            for (int i = 0; i < 20 && !phone.Run("screen").Contains("re: ") && !phone.Run("screen").Contains("When you publish"); i++)
-            {
-                phone.Run("wait 250");
-            }
-            phone.Run("wait 500");
+            phone.TapUntil("LetterIcon", "page UserInbox");
+            phone.WaitFor(screen => (screen.Contains("re: ") || screen.Contains("When you publish")) && Loaded(screen));
         }
 
+        static bool Loaded(string screen) => !screen.Contains("#loadingSpinner running");
+
+        // Ann's thread on her own ad goes to the trash.
         static void Trash(TestPhone phone)
         {
-            for (int i = 0; i < 10 && !phone.Run("screen").Contains("Send to Trash?"); i++)
+            for (var start = DateTime.UtcNow; !phone.Run("screen").Contains("Send to Trash?") && DateTime.UtcNow - start < TimeSpan.FromSeconds(30); phone.Run("wait 250"))
             {
-                phone.Run("wait 200");
                 phone.Run("swipe InfoIcon left");
                 phone.Run("tap inbox_list_trash.png");
             }
             phone.Run("answer Confirm");
-            phone.Run("wait 500");
+            phone.WaitFor(screen => !screen.Contains("\"re: Coffee at noon\"") && Loaded(screen));
         }
 
         [Fact]
@@ -120,7 +114,6 @@ namespace CalraRen.Tests
                 Send(server, annAd, bob, ann, "Are we still on?");
                 Assert.DoesNotContain("Are we still on?", phone.Run("screen"));
                 phone.Run("tap InboxLabel");
-                phone.Run("wait 500");
                 Assert.Contains("\"\"Are we still on?\"\"", phone.WaitFor("\"\"Are we still on?\"\""));
             }
         }
@@ -167,10 +160,9 @@ namespace CalraRen.Tests
                 phone.Run("tap trashcan_2x");
                 phone.Run("tap Coffee at noon");
                 phone.Run("tap Erase");
-                phone.Run("wait 500");
+                phone.WaitFor("trashcan_2x\n    Label \"0\"");
                 phone.Run("tap InboxLabel");
-                phone.Run("wait 500");
-                screen = phone.Run("screen");
+                screen = phone.WaitFor(Loaded);
                 Assert.DoesNotContain("Coffee at noon", screen);
                 Assert.Contains("trashcan_2x\n    Label \"0\"", screen.Replace("\r", ""));
             }
@@ -190,7 +182,7 @@ namespace CalraRen.Tests
                     phone.Run("tap trashcan_2x");
                     phone.Run("tap Coffee at noon");
                     phone.Run("tap Erase");
-                    phone.Run("wait 500");
+                    phone.WaitFor("trashcan_2x\n    Label \"0\"");
                 }
                 System.Threading.Thread.Sleep(1100);
                 Send(server, annAd, bob, ann, "Hello again");
@@ -216,14 +208,10 @@ namespace CalraRen.Tests
                 phone.Run("tap inbox_list_block.png");
                 Assert.Contains("alert \"Block User?\"", phone.WaitFor("alert \"Block User?\""));
                 phone.Run("answer Confirm");
-                phone.Run("wait 500");
+                phone.WaitFor(Loaded);
                 Assert.Equal("ERR later", Send(server, annAd, bob, ann, "later"));
                 Assert.Contains("\"re: Coffee at noon\"", phone.WaitFor("\"re: Coffee at noon\""));
                 phone.Run("tap Coffee at noon");
-                for (int i = 0; i < 30 && !phone.Run("screen").Contains("alert \"Thread Blocked\""); i++)
-                {
-                    phone.Run("wait 250");
-                }
                 Assert.Contains("alert \"Thread Blocked\"", phone.WaitFor("alert \"Thread Blocked\""));
             }
         }
@@ -258,8 +246,7 @@ namespace CalraRen.Tests
             OpenInbox(phone);
             var owned = phone.Run("screen");
             phone.Run("tap InboxSwitch");
-            phone.Run("wait 500");
-            var replied = phone.Run("screen");
+            var replied = phone.WaitFor(screen => screen.Contains("All your confirmed meet dates") && Loaded(screen));
             Assert.Contains("When you publish an ad", owned);
             Assert.DoesNotContain("All your confirmed meet dates", owned);
             Assert.Contains("All your confirmed meet dates", replied);

@@ -39,16 +39,31 @@ namespace CalraRen.Tests
         public string Run(string command) => (string)Call("Run", command);
 
         // Waits until the screen shows the text, as a person looks again, and returns that screen.
-        public string WaitFor(string text)
+        public string WaitFor(string text) => WaitFor(screen => screen.Contains(text));
+
+        public string WaitFor(Func<string, bool> shows)
         {
             var screen = Run("screen");
-            for (int i = 0; i < 80 && !screen.Contains(text); i++)
+            for (var start = DateTime.UtcNow; !shows(screen) && DateTime.UtcNow - start < Patience; screen = Run("screen"))
             {
                 Run("wait 250");
-                screen = Run("screen");
             }
             return screen;
         }
+
+        // Taps again until the screen shows the text, as a person does when a page ignores taps while it loads.
+        public string TapUntil(string target, string text)
+        {
+            var screen = Run("screen");
+            for (var start = DateTime.UtcNow; !screen.Contains(text) && DateTime.UtcNow - start < Patience; screen = Run("screen"))
+            {
+                Run("tap " + target);
+                Run("wait 250");
+            }
+            return screen;
+        }
+
+        static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
 
         // Errors the app threw on its main thread.
         public IReadOnlyList<string> Errors => (IReadOnlyList<string>)phone.GetType().GetProperty("Errors").GetValue(phone);
