@@ -53,11 +53,7 @@ namespace CalraRen
 
         byte[] ReadFully(System.IO.Stream input)
         {
-            using (var ms = new System.IO.MemoryStream())
-            {
-                input.CopyTo(ms);
-                return ms.ToArray();
-            }
+            return Calendar_DayAds.ReadFully(input);
         }
 
         /// <summary>

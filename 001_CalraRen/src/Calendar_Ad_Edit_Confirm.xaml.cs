@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using CalraRen;
 using CalraRen.Helper;
@@ -87,36 +85,6 @@ namespace CalraRen {
             await Navigation.PushAsync(new Edit_AdCreation(adToEdit));
         }
 
-        private void ClearAdEditDetails()
-        {
-            Settings.Edit_Ad_GUID = "";
-            Settings.Edit_PhotoToAdd1 = "";
-            Settings.Edit_PhotoToAdd2 = "";
-            Settings.Edit_PhotoToAdd3 = "";
-            Settings.Edit_PhotoToAdd4 = "";
-            Settings.Edit_PhotoToAdd5 = "";
-            Settings.Edit_UserHostOrTravel = "";
-            Settings.Edit_UserAdHeadline = "";
-            Settings.Edit_UserAdDescription = "";
-            Settings.Edit_UserAdStartTime = "";
-            Settings.Edit_UserAdDate = "";
-            Settings.Edit_UserPublishedMeetTime = "";
-            Settings.Edit_AdNearPostalCode = "";
-            Settings.Edit_UserAdCategory = "";
-            Settings.Edit_AdSearchRadius = 0;
-            Settings.Edit_AdLat = "";
-            Settings.Edit_AdLon = "";
-            Settings.LastEditAdInfo = "";
-            List<string> pageNames = "CalraRen.Edit_AdCreation,CalraRen.Edit_AdCreation_Ad_Preview".Split(',').ToList();
-            foreach (Page page in Application.Current.MainPage.Navigation.NavigationStack.ToList())
-            {
-                if (pageNames.Contains(page.ToString()))
-                {
-                    Application.Current.MainPage.Navigation.RemovePage(page);
-                }
-            }
-        }
-
         /// <summary>
         /// Builds one stats row per lookup field; the value labels carry the field name in ClassId.
         /// </summary>
@@ -154,7 +122,7 @@ namespace CalraRen {
         /// the listing data, in that order, so the reload does not pick up the stale edit.
         /// </summary>
         void bwm(String nn) {
-            ClearAdEditDetails ();
+            UserSettings.ClearAdEditDetails ();
             // Called without await, so this method returns before the reload finishes and any
             // exception from it is not observed here.
             GetTableAsync ();

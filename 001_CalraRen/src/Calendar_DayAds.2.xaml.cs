@@ -275,7 +275,7 @@ namespace CalraRen
             Application.Current.MainPage.Navigation.PushAsync(new UserSettings());
         }
 
-        private void Bug(string msg)
+        private static void Bug(string msg)
         {
         }
         /// <summary>

@@ -498,7 +498,7 @@ namespace CalraRen
             isClicked = false;
         }
 
-        private async Task SaveCircularImage(string imageURL, bool IsHost)
+        internal static async Task SaveCircularImage(string imageURL, bool IsHost)
         {
             string libraryPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
             Random r = new Random();

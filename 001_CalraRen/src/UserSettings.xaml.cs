@@ -288,7 +288,7 @@ namespace CalraRen
         }
 
 
-        private async void ClearAdEditDetails()
+        internal static async void ClearAdEditDetails()
         {
             Settings.Edit_Ad_GUID = "";
             Settings.Edit_PhotoToAdd1 = "";
@@ -350,7 +350,7 @@ namespace CalraRen
             catch (Exception) { }
         }
 
-        private void Bug(string msg)
+        private static void Bug(string msg)
         {
         }
 

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -13,64 +11,34 @@ namespace CalraRen.Tests
         static readonly HttpClient http = new HttpClient();
         const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==";
 
-        sealed class User
-        {
-            public string Id, Secret;
-        }
-
-        static JsonObject Post(string url, HttpContent content) => JsonNode.Parse(http.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result).AsObject();
-
-        static User MakeUser(TestServer server, string email)
-        {
-            Post(server.Url + "qr=createuser", new StringContent("{\"Email\":\"" + email + "\",\"Passwd\":\"secret123\",\"dob\":\"1990-05-01T00:00:00Z\"}", Encoding.UTF8, "application/json"));
-            var me = Post(server.Url + "qr=loginuser", new FormUrlEncodedContent(new[] { Pair("email", email), Pair("passwd", "secret123"), Pair("version", "1.0.0") }));
-            return new User { Id = me["encUserGUID"].ToString(), Secret = me["GuidSecret"].ToString() };
-        }
-
-        static System.Collections.Generic.KeyValuePair<string, string> Pair(string k, string v) => new System.Collections.Generic.KeyValuePair<string, string>(k, v);
-
-        // A signed call as the other user's phone would make it.
-        static JsonObject Signed(TestServer server, User user, string query, string json)
-        {
-            var q = query + "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + user.Id;
-            using var h = new HMACSHA256(Encoding.UTF8.GetBytes(user.Secret));
-            var sig = Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant();
-            return Post(server.Url + q + "&hmac=" + sig, new StringContent(json, Encoding.UTF8, "application/json"));
-        }
-
         // Ann's ad with Bob's first reply in its thread.
-        static (User ann, User bob, string ad) Thread(TestServer server)
+        static (Account ann, Account bob, string ad) Thread(TestServer server)
         {
-            var ann = MakeUser(server, "ann@example.com");
-            var bob = MakeUser(server, "bob@example.com");
-            var ad = Signed(server, ann, "qr=createadvert", "{\"Headline\":\"Coffee on Sunday\",\"Description\":\"Meet\",\"Category\":\"M4W\",\"Lat\":48.85,\"Lng\":2.35,\"Radius\":10,\"Images\":[{\"ContentType\":\"image/png\",\"ImageData\":\"" + Png + "\"}]}")["encAdvertGUID"].ToString();
+            var ann = server.User("ann@example.com");
+            var bob = server.User("bob@example.com");
+            var ad = server.Signed(ann, "qr=createadvert", "{\"Headline\":\"Coffee on Sunday\",\"Description\":\"Meet\",\"Category\":\"M4W\",\"Lat\":48.85,\"Lng\":2.35,\"Radius\":10,\"Images\":[{\"ContentType\":\"image/png\",\"ImageData\":\"" + Png + "\"}]}")["encAdvertGUID"].ToString();
             Send(server, bob, ad, bob, ann, 1, "Hi Ann, I'd like to come");
             return (ann, bob, ad);
         }
 
-        static JsonObject Send(TestServer server, User from, string ad, User bob, User ann, int type, string body) =>
-            Signed(server, from, "qr=createmessage", "{\"encAdvertGUID\":\"" + ad + "\",\"encUserGUID\":\"" + bob.Id + "\",\"encUserGUID2\":\"" + ann.Id + "\",\"MessageType\":" + type + ",\"Body\":\"" + body + "\"}");
+        static JsonObject Send(TestServer server, Account from, string ad, Account bob, Account ann, int type, string body) =>
+            server.Signed(from, "qr=createmessage", "{\"encAdvertGUID\":\"" + ad + "\",\"encUserGUID\":\"" + bob.Id + "\",\"encUserGUID2\":\"" + ann.Id + "\",\"MessageType\":" + type + ",\"Body\":\"" + body + "\"}");
 
-        static string Fetch(TestServer server, User user, string ad, User other) =>
-            Signed(server, user, "qr=searchmessage", "{\"encAdvertGUID\":\"" + ad + "\",\"encUserGUID\":\"" + user.Id + "\",\"encUserGUID2\":\"" + other.Id + "\"}").ToJsonString();
-
-        static bool Loaded(string screen) => !screen.Contains(" running");
+        static string Fetch(TestServer server, Account user, string ad, Account other) =>
+            server.Signed(user, "qr=searchmessage", "{\"encAdvertGUID\":\"" + ad + "\",\"encUserGUID\":\"" + user.Id + "\",\"encUserGUID2\":\"" + other.Id + "\"}").ToJsonString();
 
         // Logs in and opens the inbox; the replier finds the thread under the switch.
         static TestPhone Inbox(TestServer server, string email, bool replier = false)
         {
             var phone = TestPhone.Start(server.Url);
-            phone.Run("type EmailText " + email);
-            phone.Run("type PasswordText secret123");
-            phone.Run("tap Login");
-            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && Loaded(screen));
+            phone.LogIn(email);
             phone.Run("tap LetterIcon");
-            phone.WaitFor(screen => screen.Contains("page UserInbox") && Loaded(screen));
+            phone.WaitFor(screen => screen.Contains("page UserInbox") && TestPhone.Loaded(screen));
             if (replier)
             {
                 phone.Run("tap InboxSwitch");
             }
-            phone.WaitFor(screen => screen.Contains("re: Coffee on Sunday") && Loaded(screen));
+            phone.WaitFor(screen => screen.Contains("re: Coffee on Sunday") && TestPhone.Loaded(screen));
             return phone;
         }
 
@@ -78,7 +46,7 @@ namespace CalraRen.Tests
         {
             var phone = Inbox(server, email, replier);
             phone.Run("tap re: Coffee on Sunday");
-            phone.WaitFor(screen => screen.Contains("page UserInboxMessage") && Loaded(screen));
+            phone.WaitFor(screen => screen.Contains("page UserInboxMessage") && TestPhone.Loaded(screen));
             return phone;
         }
 
@@ -170,7 +138,7 @@ namespace CalraRen.Tests
                 phone.Run("tap Picture Unlock Requested");
                 Assert.Contains("\"Pictures Unlocked\"", phone.WaitFor("\"Pictures Unlocked\""));
             }
-            Assert.Equal("true", Signed(server, bob, "qr=getadvert&aid=" + ad, "{\"encUserGUID\":\"" + bob.Id + "\"}")["ImagesUnlocked"].ToJsonString());
+            Assert.Equal("true", server.Signed(bob, "qr=getadvert&aid=" + ad, "{\"encUserGUID\":\"" + bob.Id + "\"}")["ImagesUnlocked"].ToJsonString());
         }
 
         [Fact]
@@ -179,7 +147,7 @@ namespace CalraRen.Tests
             using var server = new TestServer();
             var (ann, bob, ad) = Thread(server);
             using var phone = Open(server, "bob@example.com", true);
-            Signed(server, ann, "qr=setuserblocked&aid=" + ad + "&uid=" + ann.Id + "&uid2=" + bob.Id + "&set=true", "{}");
+            server.Signed(ann, "qr=setuserblocked&aid=" + ad + "&uid=" + ann.Id + "&uid2=" + bob.Id + "&set=true", "{}");
             phone.Run("type ReplyText_Entry Still there?");
             phone.Run("tap Send");
             var shown = phone.WaitFor(screen => screen.Contains("You have been Blocked on this Thread.") && screen.Contains("page UserInbox\n"));
@@ -194,7 +162,7 @@ namespace CalraRen.Tests
             using var server = new TestServer();
             var (ann, bob, ad) = Thread(server);
             using var phone = Open(server, "bob@example.com", true);
-            Signed(server, ann, "qr=setuserblocked&aid=" + ad + "&uid=" + ann.Id + "&uid2=" + bob.Id + "&set=true", "{}");
+            server.Signed(ann, "qr=setuserblocked&aid=" + ad + "&uid=" + ann.Id + "&uid2=" + bob.Id + "&set=true", "{}");
             Assert.Contains("page UserInboxMessage", phone.WaitFor("page UserInboxMessage"));
             var shown = phone.WaitFor("You have been Blocked on this Thread.");
             Assert.Contains("You have been Blocked on this Thread.", shown);

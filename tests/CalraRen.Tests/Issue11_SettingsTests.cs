@@ -1,8 +1,5 @@
 using System;
 using System.Globalization;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Xunit;
@@ -11,41 +8,18 @@ namespace CalraRen.Tests
 {
     public class Issue11_SettingsTests
     {
-        static readonly HttpClient http = new HttpClient();
-
-        static JsonObject Post(string url, HttpContent content)
-        {
-            return JsonNode.Parse(http.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result).AsObject();
-        }
-
-        static JsonObject Login(TestServer server, string email, string pw = "secret123")
-        {
-            return Post(server.Url + "qr=loginuser", new FormUrlEncodedContent(new[] { KeyValuePair("email", email), KeyValuePair("passwd", pw), KeyValuePair("version", "1.0.0") }));
-        }
-
-        static System.Collections.Generic.KeyValuePair<string, string> KeyValuePair(string k, string v) => new System.Collections.Generic.KeyValuePair<string, string>(k, v);
+        static JsonObject Login(TestServer server, string email) => server.Call("qr=loginuser", "{\"email\":\"" + email + "\",\"passwd\":\"secret123\"}");
 
         // A user made and edited over HTTP as another phone would.
-        static void MakeUser(TestServer server, string email, string profile)
-        {
-            Post(server.Url + "qr=createuser", new StringContent("{\"Email\":\"" + email + "\",\"Passwd\":\"secret123\",\"dob\":\"1990-05-01T00:00:00Z\"}", Encoding.UTF8, "application/json"));
-            var me = Login(server, email);
-            var q = "qr=edituser&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + me["encUserGUID"];
-            using var h = new HMACSHA256(Encoding.UTF8.GetBytes(me["GuidSecret"].ToString()));
-            var sig = Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant();
-            Post(server.Url + q + "&hmac=" + sig, new StringContent(profile, Encoding.UTF8, "application/json"));
-        }
+        static void MakeUser(TestServer server, string email, string profile) => server.Signed(server.User(email), "qr=edituser", profile);
 
         static TestPhone OpenSettings(TestServer server, string email)
         {
             var phone = TestPhone.Start(server.Url);
-            phone.Run("type EmailText " + email);
-            phone.Run("type PasswordText secret123");
-            phone.Run("tap Login");
-            var shown = phone.WaitFor("page AdBrowsing");
-            Assert.True(shown.Contains("page AdBrowsing"), shown);
+            phone.LogIn(email);
+            Assert.Contains("page AdBrowsing", phone.Run("screen"));
             phone.Run("tap gearicon.png");
-            phone.WaitFor(screen => screen.Contains("#EmailText \"" + email + "\"") && screen.Contains("#Height \"") && !screen.Contains(" running"));
+            phone.WaitFor(screen => screen.Contains("#EmailText \"" + email + "\"") && screen.Contains("#Height \"") && TestPhone.Loaded(screen));
             return phone;
         }
 
@@ -150,7 +124,7 @@ namespace CalraRen.Tests
             using var server = new TestServer();
             MakeUser(server, "ann@example.com", Profile);
             using var phone = OpenSettings(server, "ann@example.com");
-            http.GetAsync(server.Url + "qr=admin&ban=ann@example.com").Wait();
+            server.Call("qr=admin&ban=ann@example.com");
             phone.Run("tap Save");
             Assert.Contains("page BannedUserPage", phone.WaitFor("page BannedUserPage"));
         }

@@ -1,29 +1,12 @@
 using System;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
-using System.Text.Json;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace CalraRen.Tests
 {
     public class Issue12_PushTests
     {
-        static readonly HttpClient http = new HttpClient();
-
-        static string Get(TestServer server, string query) => http.GetStringAsync(server.Url + query).GetAwaiter().GetResult();
-
-        static string SignUp(TestServer server, string email) => JsonDocument.Parse(Get(server, "qr=createuser&Email=" + email + "&Passwd=secret123&dob=1990-01-01")).RootElement.GetProperty("encUserGUID").GetString();
-
-        static JsonElement Admin(TestServer server, string email) => JsonDocument.Parse(Get(server, "qr=admin&user=" + email)).RootElement;
-
-        static void LogIn(TestPhone phone, string email)
-        {
-            phone.Run("type EmailText " + email);
-            phone.Run("type PasswordText secret123");
-            phone.Run("tap Login");
-            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && !screen.Contains("#loadingSpinner running"));
-        }
+        static JsonObject Admin(TestServer server, string email) => server.Call("qr=admin&user=" + email);
 
         static string MessagePush(string owner, string other, string title, string body) =>
             "push {\"PushType\":\"Message\",\"title\":\"" + title + "\",\"body\":\"" + body + "\",\"UserAdHeadline\":\"Coffee\",\"AdID\":\"A1\",\"OwnerGuid\":\"" + owner + "\",\"fguid\":\"" + other + "\",\"ImageURL\":\"\",\"ImageURL2\":\"\",\"RequestUnlockNow\":false,\"Expired\":false,\"UserGUID\":\"" + other + "\",\"UserGUID2\":\"" + owner + "\",\"IsRSVP\":false,\"WasAReply\":false}";
@@ -32,10 +15,10 @@ namespace CalraRen.Tests
         public void A_tapped_message_push_opens_the_conversation_over_the_inbox_and_browsing()
         {
             using var server = new TestServer();
-            var owner = SignUp(server, "ann@example.com");
-            var other = SignUp(server, "bob@example.com");
+            var owner = server.User("ann@example.com").Id;
+            var other = server.User("bob@example.com").Id;
             using var phone = TestPhone.Start(server.Url);
-            LogIn(phone, "ann@example.com");
+            phone.LogIn("ann@example.com");
             Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
 
             phone.Run(MessagePush(owner, other, "You have received a new message", "Hi"));
@@ -53,9 +36,9 @@ namespace CalraRen.Tests
         public void Tapped_pushes_route_by_their_type(string payload, string page)
         {
             using var server = new TestServer();
-            SignUp(server, "ann@example.com");
+            server.User("ann@example.com");
             using var phone = TestPhone.Start(server.Url);
-            LogIn(phone, "ann@example.com");
+            phone.LogIn("ann@example.com");
 
             phone.Run("push " + payload);
             phone.Run("tap notification");
@@ -77,30 +60,24 @@ namespace CalraRen.Tests
         public void The_token_and_the_location_reach_the_server_for_the_logged_in_user()
         {
             using var server = new TestServer();
-            SignUp(server, "ann@example.com");
+            server.User("ann@example.com");
             using var phone = TestPhone.Start(server.Url);
-            Assert.Equal("", Admin(server, "ann@example.com").GetProperty("DeviceToken").GetString());
-            LogIn(phone, "ann@example.com");
+            Assert.Equal("", Admin(server, "ann@example.com")["DeviceToken"].ToString());
+            phone.LogIn("ann@example.com");
             phone.Run("gps 51.5 0.25");
             phone.Run("sleep");
             phone.Run("resume");
-            phone.WaitFor(_ => Admin(server, "ann@example.com").GetProperty("Lat").GetDouble() == 51.5);
+            phone.WaitFor(_ => (double)Admin(server, "ann@example.com")["Lat"] == 51.5);
 
             var user = Admin(server, "ann@example.com");
-            Assert.Equal(32, user.GetProperty("DeviceToken").GetString().Length);
-            Assert.Equal(51.5, user.GetProperty("Lat").GetDouble());
-            Assert.Equal(0.25, user.GetProperty("Lng").GetDouble());
+            Assert.Equal(32, user["DeviceToken"].ToString().Length);
+            Assert.Equal(51.5, (double)user["Lat"]);
+            Assert.Equal(0.25, (double)user["Lng"]);
         }
 
         // An ad of ann's at the given place, made through the server as her phone would.
-        static void Ad(TestServer server, string headline, double lat, double lng)
-        {
-            var login = JsonDocument.Parse(Get(server, "qr=loginuser&email=ann@example.com&passwd=secret123")).RootElement;
-            string guid = login.GetProperty("encUserGUID").GetString(), q = "qr=createadvert&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + guid;
-            using var h = new HMACSHA256(Encoding.UTF8.GetBytes(login.GetProperty("GuidSecret").GetString()));
-            var body = "{\"encUserGUID\":\"" + guid + "\",\"Headline\":\"" + headline + "\",\"Description\":\"About\",\"Category\":\"Friends\",\"Host\":true,\"Lat\":" + lat + ",\"Lng\":" + lng + ",\"Radius\":500,\"MeetTime\":\"2030-06-01T12:00:00\",\"Images\":[]}";
-            http.PostAsync(server.Url + q + "&hmac=" + Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant(), new StringContent(body, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
-        }
+        static void Ad(TestServer server, Account ann, string headline, double lat, double lng) =>
+            server.Signed(ann, "qr=createadvert", "{\"encUserGUID\":\"" + ann.Id + "\",\"Headline\":\"" + headline + "\",\"Description\":\"About\",\"Category\":\"Friends\",\"Host\":true,\"Lat\":" + lat + ",\"Lng\":" + lng + ",\"Radius\":500,\"MeetTime\":\"2030-06-01T12:00:00\",\"Images\":[]}");
 
         static object Constant(TestPhone phone, string name) => phone.AppType("CalraRen", "CalraRen.Helper.Constants").GetField(name).GetValue(null);
 
@@ -108,12 +85,12 @@ namespace CalraRen.Tests
         public void Moving_the_search_map_sets_the_place_and_radius_the_next_search_uses()
         {
             using var server = new TestServer();
-            SignUp(server, "ann@example.com");
-            SignUp(server, "bob@example.com");
-            Ad(server, "Coffee up north", 51.6, -0.1);
+            var ann = server.User("ann@example.com");
+            server.User("bob@example.com");
+            Ad(server, ann, "Coffee up north", 51.6, -0.1);
             using var phone = TestPhone.Start(server.Url);
             phone.Run("gps 48.85 2.35");
-            LogIn(phone, "bob@example.com");
+            phone.LogIn("bob@example.com");
             phone.WaitFor("No Ads found nearby");
 
             phone.TapUntil("map_return", "SearchAdLocationPage");
@@ -138,9 +115,9 @@ namespace CalraRen.Tests
         public void The_search_radius_follows_the_zoom_up_to_its_cap(float zoom, double km, double level)
         {
             using var server = new TestServer();
-            SignUp(server, "ann@example.com");
+            server.User("ann@example.com");
             using var phone = TestPhone.Start(server.Url);
-            LogIn(phone, "ann@example.com");
+            phone.LogIn("ann@example.com");
 
             phone.TapUntil("map_return", "SearchAdLocationPage");
             Assert.Equal("", phone.Run("camera 40 -74 " + zoom));

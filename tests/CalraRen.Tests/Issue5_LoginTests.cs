@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Http;
 using System.Reflection;
 using CalraRen.Device;
 using Xunit;
@@ -9,18 +8,10 @@ namespace CalraRen.Tests
 {
     public class Issue5_LoginTests
     {
-        static void CreateUser(TestServer server, string email, string passwd = "password1")
-        {
-            using var client = new HttpClient();
-            var body = new StringContent("{\"dob\":\"1990-01-01T00:00:00+00:00\",\"Email\":\"" + email + "\",\"Passwd\":\"" + passwd + "\",\"ActiveNews\":false}", System.Text.Encoding.UTF8, "application/json");
-            Assert.Contains("\"ACK\"", client.PostAsync(server.Url + "qr=createuser", body).Result.Content.ReadAsStringAsync().Result);
-        }
+        static void CreateUser(TestServer server, string email, string passwd = "password1") =>
+            Assert.Equal("ACK", server.Call("qr=createuser", "{\"dob\":\"1990-01-01T00:00:00+00:00\",\"Email\":\"" + email + "\",\"Passwd\":\"" + passwd + "\",\"ActiveNews\":false}")["Status"].ToString());
 
-        static void Admin(TestServer server, string query)
-        {
-            using var client = new HttpClient();
-            Assert.Contains("\"ACK\"", client.GetStringAsync(server.Url + "qr=admin&" + query).Result);
-        }
+        static void Admin(TestServer server, string query) => Assert.Equal("ACK", server.Call("qr=admin&" + query)["Status"].ToString());
 
         static TestPhone LogIn(TestServer server, string email, string passwd = "password1")
         {

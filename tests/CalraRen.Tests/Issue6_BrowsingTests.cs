@@ -1,10 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
-using System.Text.Json.Nodes;
 using Xunit;
 
 namespace CalraRen.Tests
@@ -14,44 +10,19 @@ namespace CalraRen.Tests
         const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAEElEQVR4nGM4IScHRwzEcQCxYxBBO0tjggAAAABJRU5ErkJggg==";
         const string Image = "{\"ContentType\":\"image/png\",\"ImageData\":\"" + Png + "\"}";
 
-        static readonly HttpClient http = new HttpClient();
-
-        static JsonObject Call(TestServer server, string query, string body = null)
-        {
-            var content = new StringContent(body ?? "{}", Encoding.UTF8, "application/json");
-            return (JsonObject)JsonNode.Parse(http.PostAsync(server.Url + query, content).Result.Content.ReadAsStringAsync().Result);
-        }
-
-        static (string Id, string Secret) User(TestServer server, string email)
-        {
-            Call(server, "qr=createuser&Email=" + email + "&Passwd=Passw0rd123&dob=1990-01-01");
-            var r = Call(server, "qr=loginuser&email=" + email + "&passwd=Passw0rd123");
-            return (r["encUserGUID"].ToString(), r["GuidSecret"].ToString());
-        }
-
-        static JsonObject Signed(TestServer server, (string Id, string Secret) user, string query, string body = null)
-        {
-            query += "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + user.Id;
-            using var h = new HMACSHA256(Encoding.UTF8.GetBytes(user.Secret));
-            return Call(server, query + "&hmac=" + Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(query))).ToLowerInvariant(), body);
-        }
-
         // An ad another user made, with its photos held by the server.
-        static string Ad(TestServer server, (string Id, string Secret) owner, string headline, double lat, double lng, string meetTime, bool host = true, int photos = 2)
+        static string Ad(TestServer server, Account owner, string headline, double lat, double lng, string meetTime, bool host = true, int photos = 2)
         {
             var json = "{\"Headline\":\"" + headline + "\",\"Description\":\"About " + headline + "\",\"Category\":\"Day Trip\",\"Host\":" + (host ? "true" : "false")
                 + ",\"Lat\":" + lat + ",\"Lng\":" + lng + ",\"Radius\":2000,\"MeetTime\":\"" + meetTime + "\",\"Images\":[" + string.Join(",", Enumerable.Repeat(Image, photos)) + "]}";
-            return Signed(server, owner, "qr=createadvert", json)["encAdvertGUID"].ToString();
+            return server.Signed(owner, "qr=createadvert", json)["encAdvertGUID"].ToString();
         }
 
         static TestPhone LogIn(TestServer server, string email)
         {
             var phone = TestPhone.Start(server.Url);
             phone.Run("gps 51.51 -0.12");
-            phone.Run("type EmailText " + email);
-            phone.Run("type PasswordText Passw0rd123");
-            phone.Run("tap Login");
-            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && !screen.Contains("#loadingSpinner running"));
+            phone.LogIn(email);
             return phone;
         }
 
@@ -59,8 +30,8 @@ namespace CalraRen.Tests
         public void Browsing_finds_the_ads_near_the_place_on_the_chosen_day()
         {
             using var server = new TestServer();
-            var ann = User(server, "ann@example.com");
-            User(server, "bob@example.com");
+            var ann = server.User("ann@example.com");
+            server.User("bob@example.com");
             Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
             Ad(server, ann, "Walk in Paris", 48.85, 2.35, "2030-06-02T10:00:00Z", false, 1);
             Ad(server, ann, "Dinner later", 51.51, -0.13, "2030-07-01T19:00:00Z", false, 1);
@@ -100,8 +71,8 @@ namespace CalraRen.Tests
         public void A_row_opens_the_ad_with_its_photos_and_map_and_it_can_be_reported_once()
         {
             using var server = new TestServer();
-            var ann = User(server, "ann@example.com");
-            User(server, "bob@example.com");
+            var ann = server.User("ann@example.com");
+            server.User("bob@example.com");
             Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
             using var phone = LogIn(server, "bob@example.com");
 
@@ -139,8 +110,8 @@ namespace CalraRen.Tests
         public void A_reply_with_a_photo_opens_the_conversation()
         {
             using var server = new TestServer();
-            var ann = User(server, "ann@example.com");
-            User(server, "bob@example.com");
+            var ann = server.User("ann@example.com");
+            server.User("bob@example.com");
             Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
             var photo = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
             File.WriteAllBytes(photo, Convert.FromBase64String(Png));
@@ -162,7 +133,7 @@ namespace CalraRen.Tests
             Assert.Contains("I'd like to come", screen);
             Assert.Contains("#PicMsgImage", screen);
 
-            var thread = Signed(server, ann, "qr=searchmessage", "{}")["Adverts"][0]["Users"][0]["Messages"].AsArray();
+            var thread = server.Signed(ann, "qr=searchmessage", "{}")["Adverts"][0]["Users"][0]["Messages"].AsArray();
             Assert.Equal(2, thread.Count);
             Assert.Empty(phone.Errors);
         }
@@ -171,7 +142,7 @@ namespace CalraRen.Tests
         public void The_owner_gets_shortcuts_instead_of_reply_and_report_and_can_hide_and_delete()
         {
             using var server = new TestServer();
-            var ann = User(server, "ann@example.com");
+            var ann = server.User("ann@example.com");
             Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
             using var phone = LogIn(server, "ann@example.com");
 
@@ -199,14 +170,14 @@ namespace CalraRen.Tests
         public void An_ad_hidden_or_expired_after_the_search_cannot_be_opened()
         {
             using var server = new TestServer();
-            var ann = User(server, "ann@example.com");
-            User(server, "bob@example.com");
+            var ann = server.User("ann@example.com");
+            server.User("bob@example.com");
             var coffee = Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
             var tea = Ad(server, ann, "Tea by the river", 51.505, -0.12, "2030-06-03T15:00:00Z");
             using var phone = LogIn(server, "bob@example.com");
 
-            Call(server, "qr=admin&expireadvert=" + coffee);
-            Signed(server, ann, "qr=deactivateadvert&aid=" + tea, "{\"encUserGUID\":\"" + ann.Id + "\"}");
+            server.Call("qr=admin&expireadvert=" + coffee);
+            server.Signed(ann, "qr=deactivateadvert&aid=" + tea, "{\"encUserGUID\":\"" + ann.Id + "\"}");
             foreach (var headline in new[] { "Coffee in town", "Tea by the river" })
             {
                 Assert.Contains("Sorry we can’t find that Ad.", phone.TapUntil(headline, "Sorry we can’t find that Ad."));

@@ -1,37 +1,12 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
-using System.Text.Json.Nodes;
-using System.Reflection;
-using System.Runtime.Loader;
 using Xunit;
 
 namespace CalraRen.Tests
 {
     public class Issue7_AdCreationTests
     {
-        static readonly HttpClient http = new HttpClient();
-
-        static JsonObject Post(string url, HttpContent body) => JsonNode.Parse(http.PostAsync(url, body).Result.Content.ReadAsStringAsync().Result).AsObject();
-
-        // Signs up and logs in a user over HTTP; returns its id and secret.
-        static (string Id, string Secret) User(TestServer server, string email)
-        {
-            Post(server.Url + "qr=createuser", new StringContent("Email=" + email + "&Passwd=secret12345&dob=1990-01-01", Encoding.UTF8, "application/x-www-form-urlencoded"));
-            var r = Post(server.Url + "qr=loginuser", new StringContent("email=" + email + "&passwd=secret12345&version=1.0", Encoding.UTF8, "application/x-www-form-urlencoded"));
-            return (r["encUserGUID"].ToString(), r["GuidSecret"].ToString());
-        }
-
-        static JsonObject Signed(TestServer server, (string Id, string Secret) user, string query, string json)
-        {
-            string q = query + "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + user.Id;
-            string hmac = Convert.ToHexString(new HMACSHA256(Encoding.UTF8.GetBytes(user.Secret)).ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant();
-            return Post(server.Url + q + "&hmac=" + hmac, new StringContent(json, Encoding.UTF8, "application/json"));
-        }
-
         static string Photo(byte shade)
         {
             string path = Path.Combine(Path.GetTempPath(), "issue7-" + shade + ".png");
@@ -43,10 +18,7 @@ namespace CalraRen.Tests
         {
             var phone = TestPhone.Start(server.Url);
             phone.Run("gps 40.7 -74.0");
-            phone.Run("type EmailText " + email);
-            phone.Run("type PasswordText secret12345");
-            phone.Run("tap Login");
-            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && !screen.Contains(" running"));
+            phone.LogIn(email);
             return phone;
         }
 
@@ -54,7 +26,7 @@ namespace CalraRen.Tests
         static void OwnAds(TestPhone phone)
         {
             phone.Run("tap calendarIcon");
-            phone.WaitFor(screen => screen.Contains("page Calendar_Simple") && !screen.Contains(" running"));
+            phone.WaitFor(screen => screen.Contains("page Calendar_Simple") && TestPhone.Loaded(screen));
         }
 
         // The own-ads page and its post shortcut, as a user goes.
@@ -80,8 +52,8 @@ namespace CalraRen.Tests
         public void A_user_creates_an_ad_with_two_photos_and_another_user_finds_it()
         {
             using var server = new TestServer();
-            var bob = User(server, "bob7@example.com");
-            User(server, "ann7@example.com");
+            var bob = server.User("bob7@example.com");
+            server.User("ann7@example.com");
             using var phone = LoggedIn(server, "ann7@example.com");
             OpenCreation(phone);
             FillForm(phone, "Picnic in the park");
@@ -98,7 +70,7 @@ namespace CalraRen.Tests
             phone.Run("tap Post");
             Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
 
-            var found = Signed(server, bob, "qr=searchadvert", "{\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":50}");
+            var found = server.Signed(bob, "qr=searchadvert", "{\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":50}");
             var ad = found["Results"][0];
             Assert.Equal("Picnic in the park", ad["Headline"].ToString());
             Assert.Equal(2, (int)ad["Cnt"]);
@@ -108,9 +80,9 @@ namespace CalraRen.Tests
         public void The_owner_edits_the_headline_and_others_see_the_new_one()
         {
             using var server = new TestServer();
-            var bob = User(server, "bob7@example.com");
-            var ann = User(server, "ann7@example.com");
-            string id = Signed(server, ann, "qr=createadvert", "{\"Headline\":\"Old headline\",\"Category\":\"Day Trip\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":1000,\"MeetTime\":\"" + DateTime.UtcNow.AddDays(3).ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"}")["encAdvertGUID"].ToString();
+            var bob = server.User("bob7@example.com");
+            var ann = server.User("ann7@example.com");
+            string id = server.Signed(ann, "qr=createadvert", "{\"Headline\":\"Old headline\",\"Category\":\"Day Trip\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":1000,\"MeetTime\":\"" + DateTime.UtcNow.AddDays(3).ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"}")["encAdvertGUID"].ToString();
             using var phone = LoggedIn(server, "ann7@example.com");
             OwnAds(phone);
             phone.Run("tap EditAdLabel");
@@ -127,15 +99,15 @@ namespace CalraRen.Tests
             var screen = phone.WaitFor("page Calendar_Ad_Edit_Confirm");
             Assert.Contains("page Calendar_Ad_Edit_Confirm", screen);
             Assert.Contains("New headline", screen);
-            Assert.Equal("New headline", Signed(server, bob, "qr=getadvert&aid=" + id, "{}")["Headline"].ToString());
-            Assert.Single(Signed(server, bob, "qr=getadvert&aid=" + id, "{}")["Images"].AsArray());
+            Assert.Equal("New headline", server.Signed(bob, "qr=getadvert&aid=" + id, "{}")["Headline"].ToString());
+            Assert.Single(server.Signed(bob, "qr=getadvert&aid=" + id, "{}")["Images"].AsArray());
         }
 
         [Fact]
         public void The_banners_create_ad_target_opens_the_ad_creation()
         {
             using var server = new TestServer();
-            User(server, "ann7@example.com");
+            server.User("ann7@example.com");
             using var phone = LoggedIn(server, "ann7@example.com");
             // The banner rotates at random: leave only the create-ad one in the phone's app.
             var app = phone.AppType("CalraRen", "CalraRen.App");
@@ -151,7 +123,7 @@ namespace CalraRen.Tests
         public void Back_keeps_the_draft_and_discard_clears_it()
         {
             using var server = new TestServer();
-            User(server, "ann7@example.com");
+            server.User("ann7@example.com");
             using var phone = LoggedIn(server, "ann7@example.com");
             OpenCreation(phone);
             FillForm(phone, "Picnic");
@@ -176,7 +148,7 @@ namespace CalraRen.Tests
         public void Next_refuses_a_missing_headline_no_photo_and_a_past_date()
         {
             using var server = new TestServer();
-            User(server, "ann7@example.com");
+            server.User("ann7@example.com");
             using var phone = LoggedIn(server, "ann7@example.com");
             OpenCreation(phone);
             FillForm(phone, " ");

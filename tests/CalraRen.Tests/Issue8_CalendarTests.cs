@@ -1,7 +1,4 @@
 using System;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -9,28 +6,16 @@ namespace CalraRen.Tests
 {
     public class Issue8_CalendarTests
     {
-        static readonly HttpClient http = new HttpClient();
-
         static readonly DateTime Day = DateTime.Today.AddDays(3);
-
-        static JsonObject Call(string url, string json = null)
-        {
-            var reply = json == null ? http.GetStringAsync(url).Result : http.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
-            return JsonNode.Parse(reply).AsObject();
-        }
 
         // Makes ann with `count` ads three days ahead, "Coffee by the river", "Hike up the hill" (then hidden) and "Old dinner" (then expired); the list shows the newest first.
         static string[] Ads(TestServer server, int count = 3)
         {
-            Call(server.Url + "qr=createuser&Email=ann@example.com&Passwd=secret123&dob=1990-01-01");
-            var login = Call(server.Url + "qr=loginuser&email=ann@example.com&passwd=secret123&version=1.0");
-            string guid = login["encUserGUID"].ToString(), secret = login["GuidSecret"].ToString();
+            var ann = server.User("ann@example.com");
             JsonObject Signed(string q, JsonObject body)
             {
-                q += "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + guid;
-                using var h = new HMACSHA256(Encoding.UTF8.GetBytes(secret));
-                body["encUserGUID"] = guid;
-                return Call(server.Url + q + "&hmac=" + Convert.ToHexString(h.ComputeHash(Encoding.UTF8.GetBytes(q))).ToLowerInvariant(), body.ToJsonString());
+                body["encUserGUID"] = ann.Id;
+                return server.Signed(ann, q, body.ToJsonString());
             }
             string[] heads = { "Coffee by the river", "Hike up the hill", "Old dinner" };
             var ids = new string[count];
@@ -41,7 +26,7 @@ namespace CalraRen.Tests
             if (count == 3)
             {
                 Signed("qr=deactivateadvert&aid=" + ids[1], new JsonObject());
-                Call(server.Url + "qr=admin&expireadvert=" + ids[2]);
+                server.Call("qr=admin&expireadvert=" + ids[2]);
             }
             return ids;
         }
@@ -50,12 +35,9 @@ namespace CalraRen.Tests
         static TestPhone OpenAds(TestServer server)
         {
             var phone = TestPhone.Start(server.Url);
-            phone.Run("type EmailText ann@example.com");
-            phone.Run("type PasswordText secret123");
-            phone.Run("tap Login");
-            phone.WaitFor(screen => screen.Contains("page AdBrowsing") && !screen.Contains(" running"));
+            phone.LogIn("ann@example.com");
             phone.Run("tap calendarIcon");
-            phone.WaitFor(screen => screen.Contains("page Calendar_Simple") && !screen.Contains(" running"));
+            phone.WaitFor(screen => screen.Contains("page Calendar_Simple") && TestPhone.Loaded(screen));
             return phone;
         }
 
@@ -83,7 +65,7 @@ namespace CalraRen.Tests
             Assert.Contains("Expires: " + Day.ToString("d"), Row(screen, 2));
             Assert.Contains("/pictures/", Row(screen, 2));
 
-            Call(server.Url + "qr=admin&flagadvert=" + ids[0]);
+            server.Call("qr=admin&flagadvert=" + ids[0]);
             phone.Run("swipe http://127.0.0.1 down");
             Assert.Contains("Status: Flagged", Row(phone.WaitFor(screen => Row(screen, 2).Contains("Status: Flagged")), 2));
 
@@ -96,7 +78,7 @@ namespace CalraRen.Tests
         public void Without_ads_the_tutorial_leads_to_the_search()
         {
             using var server = new TestServer();
-            Call(server.Url + "qr=createuser&Email=ann@example.com&Passwd=secret123&dob=1990-01-01");
+            server.User("ann@example.com");
             using var phone = OpenAds(server);
             var screen = phone.Run("screen");
             Assert.Contains("ListView rows 0", screen);
@@ -147,7 +129,7 @@ namespace CalraRen.Tests
             Assert.Contains("Image source cal_legs_hid", screen);
 
             phone.Run("tap cal_legs_hid");
-            screen = phone.WaitFor("page Calendar_DayAds");
+            screen = phone.WaitFor("ListView #AdListView rows 3");
             Assert.Contains("page Calendar_DayAds", screen);
             Assert.Contains("#WeekDayLabel \"" + Day.DayOfWeek + "\"", screen);
             Assert.Contains("#MonthLabel \"" + Day.ToString("MMMM") + " " + Day.Day + "\"", screen);
@@ -167,7 +149,7 @@ namespace CalraRen.Tests
             using var phone = OpenAds(server);
             phone.Run("tap calendaricon_on.png");
             phone.Run("tap cal_legs_hid");
-            var screen = phone.WaitFor(shown => shown.Contains("page Calendar_DayAds") && shown.Contains("Hike up the hill") && !shown.Contains(" running"));
+            var screen = phone.WaitFor(shown => shown.Contains("page Calendar_DayAds") && shown.Contains("Hike up the hill") && TestPhone.Loaded(shown));
             int hike = Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill"));
 
             phone.Run("tap legs.png");
@@ -211,7 +193,7 @@ namespace CalraRen.Tests
             phone.Run("tap AddPhoto1");
             Assert.Contains("#BigPhoto source http://", phone.WaitFor("#BigPhoto source http://"));
             phone.Run("back");
-            phone.WaitFor(shown => shown.StartsWith("page Calendar_Simple") && !shown.Contains(" running"));
+            phone.WaitFor(shown => shown.StartsWith("page Calendar_Simple") && TestPhone.Loaded(shown));
 
             screen = phone.TapUntil("row 0", "#AdHeadlineLabel \"\"Old dinner\"\"");
             Assert.Contains("#AdHeadlineLabel \"\"Old dinner\"\"", screen);

@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using Xunit;
 
@@ -10,46 +7,18 @@ namespace CalraRen.Tests
 {
     public class Issue9_InboxTests
     {
-        static readonly HttpClient http = new HttpClient();
+        static string Ad(TestServer server, Account owner, string headline) =>
+            server.Signed(owner, "qr=createadvert", JsonSerializer.Serialize(new { Headline = headline, Description = "d", Category = "Coffee", Lat = 48.85, Lng = 2.35, Radius = 5, OpenTime = true }))["encAdvertGUID"].ToString();
 
-        // Another person's phone, as the server sees it: a logged-in user who signs each call.
-        class User
-        {
-            public string Id, Secret;
-        }
-
-        static JsonElement Call(TestServer server, string query, object body, User user = null)
-        {
-            if (user != null)
-            {
-                query += "&ts=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&huid=" + user.Id;
-                using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(user.Secret));
-                query += "&hmac=" + string.Concat(hmac.ComputeHash(Encoding.UTF8.GetBytes(query)).Select(b => b.ToString("x2")));
-            }
-            var content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
-            var reply = http.PostAsync(server.Url + query, content).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
-            return JsonDocument.Parse(reply).RootElement;
-        }
-
-        static User SignUp(TestServer server, string email)
-        {
-            Call(server, "qr=createuser", new { Email = email, Passwd = "secret123", dob = "1990-01-01" });
-            var r = Call(server, "qr=loginuser", new { email, passwd = "secret123" });
-            return new User { Id = r.GetProperty("encUserGUID").GetString(), Secret = r.GetProperty("GuidSecret").GetString() };
-        }
-
-        static string Ad(TestServer server, User owner, string headline) =>
-            Call(server, "qr=createadvert", new { Headline = headline, Description = "d", Category = "Coffee", Lat = 48.85, Lng = 2.35, Radius = 5, OpenTime = true }, owner).GetProperty("encAdvertGUID").GetString();
-
-        static string Send(TestServer server, string ad, User from, User to, string body) =>
-            Call(server, "qr=createmessage", new { encAdvertGUID = ad, encUserGUID = from.Id, encUserGUID2 = to.Id, Body = body }, from).GetProperty("Status").GetString() + " " + body;
+        static string Send(TestServer server, string ad, Account from, Account to, string body) =>
+            server.Signed(from, "qr=createmessage", JsonSerializer.Serialize(new { encAdvertGUID = ad, encUserGUID = from.Id, encUserGUID2 = to.Id, Body = body }))["Status"].ToString() + " " + body;
 
         // Ann and Bob have each replied to the other's ad; the phone is Ann's, on her inbox.
-        static (TestServer server, User ann, User bob, string annAd, string bobAd, TestPhone phone) Inbox()
+        static (TestServer server, Account ann, Account bob, string annAd, string bobAd, TestPhone phone) Inbox()
         {
             var server = new TestServer();
-            var ann = SignUp(server, "ann@example.com");
-            var bob = SignUp(server, "bob@example.com");
+            var ann = server.User("ann@example.com");
+            var bob = server.User("bob@example.com");
             var annAd = Ad(server, ann, "Coffee at noon");
             var bobAd = Ad(server, bob, "Walk in the park");
             Send(server, annAd, bob, ann, "Hi Ann, count me in");
@@ -62,14 +31,10 @@ namespace CalraRen.Tests
         // The letter icon takes taps once the ads page has finished loading.
         static void OpenInbox(TestPhone phone)
         {
-            phone.Run("type EmailText ann@example.com");
-            phone.Run("type PasswordText secret123");
-            phone.Run("tap Login");
+            phone.LogIn("ann@example.com");
             phone.TapUntil("LetterIcon", "page UserInbox");
-            phone.WaitFor(screen => (screen.Contains("re: ") || screen.Contains("When you publish")) && Loaded(screen));
+            phone.WaitFor(screen => (screen.Contains("re: ") || screen.Contains("When you publish")) && TestPhone.Loaded(screen));
         }
-
-        static bool Loaded(string screen) => !screen.Contains("#loadingSpinner running");
 
         // Ann's thread on her own ad goes to the trash.
         static void Trash(TestPhone phone)
@@ -80,7 +45,7 @@ namespace CalraRen.Tests
                 phone.Run("tap inbox_list_trash.png");
             }
             phone.Run("answer Confirm");
-            phone.WaitFor(screen => !screen.Contains("\"re: Coffee at noon\"") && Loaded(screen));
+            phone.WaitFor(screen => !screen.Contains("\"re: Coffee at noon\"") && TestPhone.Loaded(screen));
         }
 
         [Fact]
@@ -162,7 +127,7 @@ namespace CalraRen.Tests
                 phone.Run("tap Erase");
                 phone.WaitFor("trashcan_2x\n    Label \"0\"");
                 phone.Run("tap InboxLabel");
-                screen = phone.WaitFor(Loaded);
+                screen = phone.WaitFor(TestPhone.Loaded);
                 Assert.DoesNotContain("Coffee at noon", screen);
                 Assert.Contains("trashcan_2x\n    Label \"0\"", screen.Replace("\r", ""));
             }
@@ -208,7 +173,7 @@ namespace CalraRen.Tests
                 phone.Run("tap inbox_list_block.png");
                 Assert.Contains("alert \"Block User?\"", phone.WaitFor("alert \"Block User?\""));
                 phone.Run("answer Confirm");
-                phone.WaitFor(Loaded);
+                phone.WaitFor(TestPhone.Loaded);
                 Assert.Equal("ERR later", Send(server, annAd, bob, ann, "later"));
                 Assert.Contains("\"re: Coffee at noon\"", phone.WaitFor("\"re: Coffee at noon\""));
                 phone.Run("tap Coffee at noon");
@@ -241,12 +206,12 @@ namespace CalraRen.Tests
         public void An_empty_inbox_shows_the_empty_state_of_the_chosen_side()
         {
             using var server = new TestServer();
-            SignUp(server, "ann@example.com");
+            server.User("ann@example.com");
             using var phone = TestPhone.Start(server.Url);
             OpenInbox(phone);
             var owned = phone.Run("screen");
             phone.Run("tap InboxSwitch");
-            var replied = phone.WaitFor(screen => screen.Contains("All your confirmed meet dates") && Loaded(screen));
+            var replied = phone.WaitFor(screen => screen.Contains("All your confirmed meet dates") && TestPhone.Loaded(screen));
             Assert.Contains("When you publish an ad", owned);
             Assert.DoesNotContain("All your confirmed meet dates", owned);
             Assert.Contains("All your confirmed meet dates", replied);

@@ -65,6 +65,18 @@ namespace CalraRen.Tests
 
         static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
 
+        // Whether no spinner is at work on the screen.
+        public static bool Loaded(string screen) => !screen.Contains(" running");
+
+        // Logs in from the login page and waits until the ads page that login opens has loaded.
+        public void LogIn(string email, string passwd = "secret123")
+        {
+            Run("type EmailText " + email);
+            Run("type PasswordText " + passwd);
+            Run("tap Login");
+            WaitFor(screen => screen.Contains("page AdBrowsing") && Loaded(screen));
+        }
+
         // Errors the app threw on its main thread.
         public IReadOnlyList<string> Errors => (IReadOnlyList<string>)phone.GetType().GetProperty("Errors").GetValue(phone);
 

@@ -709,19 +709,9 @@ namespace CalraRen
             return time.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        private async Task SaveCircularImage(string imageURL, bool IsHost)
+        private Task SaveCircularImage(string imageURL, bool IsHost)
         {
-            string localPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "tempfirstpic" + new Random().Next().ToString() + ".png");
-            Settings.AdSearchTempFirstPic = localPath;
-            var mapTheme = new List<FFImageLoading.Work.ITransformation>
-            {
-                new FFImageLoading.Transformations.CircleTransformation(45, IsHost ? "#CC2326" : "#F8F8F8"),
-                new FFImageLoading.Transformations.CircleTransformation(1, IsHost ? "#ff0000" : "#FF0000")
-            };
-            byte[] picArray = Calendar_DayAds.ReadFully(await FFImageLoading.ImageService.Instance.LoadUrl(imageURL).Transform(mapTheme).AsPNGStreamAsync());
-            System.IO.File.WriteAllBytes(localPath, picArray);
-            Settings.UserAdFirstImageCircleNewFile = localPath;
-            Bug("Saved Circle Image To: " + localPath);
+            return Calendar_DayAds.SaveCircularImage(imageURL, IsHost);
         }
 
         public Task SetUserBlocked(string uid, string uid2, Models.InboxAdMessages adMessage, bool block)
