@@ -143,7 +143,7 @@ namespace CalraRen
                     return;
                 }
 
-                if (fromConversation == false)
+                if (fromConversation == false && GetAdDetailsResponse.Owner == false)
                 {
                     if (GetAdDetailsResponse.Active == false || GetAdDetailsResponse.Expired == true || GetAdDetailsResponse.Flagged == true || GetAdDetailsResponse.IsDeleted == true)
                     {

@@ -60,6 +60,11 @@ namespace CalraRen
             {
                 MeetTimePicker.Time = time;
             }
+            // The inbox and the map renderer keep the placeholder 5, -5 there while no place is chosen.
+            if (lat == "5" && lon == "-5")
+            {
+                lat = lon = "";
+            }
             adLat = lat;
             adLon = lon;
             LocationLabel.Text = adLat != "" ? "Place: " + adLat + ", " + adLon : "Place: not set";
@@ -183,6 +188,7 @@ namespace CalraRen
             string date = MeetDatePicker.Date.ToString("yyyy-MM-dd");
             string startTime = OpenTimeSwitch.IsToggled ? "" : MeetTimePicker.Time.ToString(@"hh\:mm");
             Settings.OpenTime = OpenTimeSwitch.IsToggled;
+            Settings.UserAdFirstImageCircle = photos.First(p => !string.IsNullOrEmpty(p));
             if (adID == null)
             {
                 Settings.UserHostOrTravel = (string)HostTravelPicker.SelectedItem;
@@ -199,7 +205,6 @@ namespace CalraRen
                 Settings.PhotoToAdd3 = photos[2];
                 Settings.PhotoToAdd4 = photos[3];
                 Settings.PhotoToAdd5 = photos[4];
-                Settings.UserAdFirstImageCircle = photos.First(p => !string.IsNullOrEmpty(p));
                 await Navigation.PushAsync(new AdCreation_Ad_Preview());
             }
             else

@@ -6,6 +6,7 @@ using Plugin.Media;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -39,6 +40,7 @@ namespace CalraRen
             GetAdTime();
             AdNearPostalCodeLabel.Text = GetTimeTillAd();
             LoadSavedPhotosAsync();
+            SaveCircularImage(Settings.UserHostOrTravel == "Host");
         }
 
         private void CurrentRSVPImageSwipeRight(object sender, SwipedEventArgs e)
@@ -49,11 +51,6 @@ namespace CalraRen
         string MakeRequest(string url)
         {
             return HelperMethods.Instance.MakeRequest(url);
-        }
-
-        byte[] ReadFully(System.IO.Stream input)
-        {
-            return Calendar_DayAds.ReadFully(input);
         }
 
         /// <summary>
@@ -77,11 +74,8 @@ namespace CalraRen
             JArray images = new JArray();
             try
             {
-                if (!Settings.OpenTime)
-                {
-                    GetTimeTillAd();
-                    json.Add("MeetTime", DateTime.Parse(Settings.UserAdDateTime).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
-                }
+                GetTimeTillAd();
+                json.Add("MeetTime", DateTime.Parse(Settings.UserAdDateTime).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
                 for (int i = 1; i < 6; i++)
                 {
                     string photo = GetPhotoSavedSlot(i);
@@ -100,6 +94,13 @@ namespace CalraRen
                     ClearAdDetails();
                     isClicked = false;
                     await Application.Current.MainPage.Navigation.PushAsync(new AdBrowsing(true));
+                    foreach (var page in Application.Current.MainPage.Navigation.NavigationStack.ToList())
+                    {
+                        if (page.ToString() == "CalraRen.AdCreation" || page == this)
+                        {
+                            Application.Current.MainPage.Navigation.RemovePage(page);
+                        }
+                    }
                     return;
                 }
                 await DisplayAlert("Error", "There was an Error Creating this Ad.", "OK");
@@ -990,7 +991,7 @@ namespace CalraRen
 
         }
 
-        private void Bug(string msg)
+        private static void Bug(string msg)
         {
         }
 
@@ -1000,7 +1001,7 @@ namespace CalraRen
         /// documents folder. The new name keeps caches from serving an earlier version of the
         /// image. The path is saved to Settings before the file is written.
         /// </summary>
-        async Task SaveCircularImage(bool IsHost)
+        internal static async Task SaveCircularImage(bool IsHost)
         {
             string PathFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
             Random r = new Random();
@@ -1028,8 +1029,8 @@ namespace CalraRen
             }
 
 
-            var myConvertedResultStream = await ImageService.Instance.LoadFile(Settings.UserAdFirstImageCircle).Transform(transformations).AsPNGStreamAsync();
-            var data = ReadFully(myConvertedResultStream);
+            var myConvertedResultStream = await (Settings.UserAdFirstImageCircle.StartsWith("http") ? ImageService.Instance.LoadUrl(Settings.UserAdFirstImageCircle) : ImageService.Instance.LoadFile(Settings.UserAdFirstImageCircle)).Transform(transformations).AsPNGStreamAsync();
+            var data = Calendar_DayAds.ReadFully(myConvertedResultStream);
 
             await Task.Run(() =>
             {

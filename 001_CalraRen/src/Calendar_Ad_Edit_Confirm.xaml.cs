@@ -21,6 +21,8 @@ using Command = Xamarin.Forms.Command;
 namespace CalraRen {
     public partial class Calendar_Ad_Edit_Confirm : ContentPage {
         string adToEdit;
+        Task tables;
+        System.Collections.Generic.List<Label> statLabels = new System.Collections.Generic.List<Label>();
 
         public Calendar_Ad_Edit_Confirm(string adId, bool firstFlag, bool secondFlag)
         {
@@ -45,6 +47,7 @@ namespace CalraRen {
             loadingSpinner.IsRunning = true;
             try
             {
+                await tables;
                 var ad = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync(APIs.GET_ADVERT + "&aid=" + adToEdit, new Newtonsoft.Json.Linq.JObject { { "encUserGUID", Settings.UserGuid } }));
                 if (ad.Status == "ACK")
                 {
@@ -57,6 +60,7 @@ namespace CalraRen {
                     ExpiredIcon.IsVisible = ad.Expired;
                     FlaggedIcon.IsVisible = ad.Flagged;
                     AddPhotoAdHidden.IsVisible = !ad.Active && !ad.Expired;
+                    AdStatsLabel.Text = HelperMethods.Instance.ShowStats(ad, AgeLabel, HeightLabel, WeightLabel, statLabels);
                     for (int i = 0; i < 5; i++)
                     {
                         ((FFImageLoading.Forms.CachedImage)FindByName("AddPhoto" + (i + 1))).Source = i < ad.Images.Count ? ImageSource.FromUri(new Uri(ad.Images[i].Url)) : "addphoto.png";
@@ -96,14 +100,7 @@ namespace CalraRen {
                 GetTablesObjects getTableObj = JsonConvert.DeserializeObject<GetTablesObjects>(await HelperMethods.Instance.ServerGetRequestAsync(APIs.GET_TABLES));
                 if (getTableObj.Status == "ACK")
                 {
-                    StatsOverylaySubStatsStacklayout.Children.Clear();
-                    foreach (var table in getTableObj.LookupTableListList)
-                    {
-                        StackLayout staticStack = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
-                        staticStack.Children.Add(new Label { HorizontalOptions = LayoutOptions.Start, TextColor = Color.Gray, Text = table.Description, FontSize = 14 });
-                        staticStack.Children.Add(new Label { HorizontalOptions = LayoutOptions.FillAndExpand, HorizontalTextAlignment = TextAlignment.End, TextColor = Color.Gray, Text = "", FontSize = 14, ClassId = table.FldName });
-                        StatsOverylaySubStatsStacklayout.Children.Add(new Frame { Margin = 0, Padding = 3, BackgroundColor = Color.FromHex("#2E2020"), BorderColor = Color.FromHex("#4D9C8888"), HorizontalOptions = LayoutOptions.FillAndExpand, Content = staticStack });
-                    }
+                    statLabels = HelperMethods.Instance.AddStatRows(getTableObj, StatsOverylaySubStatsStacklayout);
                 }
                 else
                 {
@@ -123,9 +120,8 @@ namespace CalraRen {
         /// </summary>
         void bwm(String nn) {
             UserSettings.ClearAdEditDetails ();
-            // Called without await, so this method returns before the reload finishes and any
-            // exception from it is not observed here.
-            GetTableAsync ();
+            // Not awaited here: the ad's details wait for the rows they fill.
+            tables = GetTableAsync ();
         }
 
         /// <summary>

@@ -48,6 +48,7 @@ namespace CalraRen
 
         double adWeight;
         int adHeight;
+        bool openTime;
 
         List<Label> statLabels = new List<Label>();
         List<string> adImages = new List<string>();
@@ -546,6 +547,7 @@ namespace CalraRen
                     AdHeadlineLabel.Text = AdHeadlineLabel.Text + "\"" + x.Headline + "\"";
                     AdTimeLabel.Text = GetAdTime(OffsetTime);
                     AdDescriptionLabel.Text = x.Description;
+                    openTime = x.OpenTime;
 
 
 
@@ -611,11 +613,11 @@ namespace CalraRen
                     {
                         if (adHeight > 0)
                         {
-                            TEST = TEST + adHeight.ToString() + "cm";
+                            TEST = TEST + adHeight.ToString() + "cm | ";
                         }
                         if (adWeight > 0)
                         {
-                            TEST = TEST + " | " + adWeight.ToString() + "kg | ";
+                            TEST = TEST + adWeight.ToString() + "kg | ";
                         }
 
                     }
@@ -623,11 +625,11 @@ namespace CalraRen
                     {
                         if (adHeight > 0)
                         {
-                            TEST = TEST + ConvertToFT(adHeight);
+                            TEST = TEST + ConvertToFT(adHeight) + " | ";
                         }
                         if (adWeight > 0)
                         {
-                            TEST = TEST + " | " + ConvertToLB(adWeight) + "lb | ";
+                            TEST = TEST + ConvertToLB(adWeight) + "lb | ";
                         }
 
                     }
@@ -903,17 +905,7 @@ namespace CalraRen
                 GetTablesObjects getTableObj = JsonConvert.DeserializeObject<GetTablesObjects>(await HelperMethods.Instance.ServerGetRequestAsync(APIs.GET_TABLES));
                 if (getTableObj.Status == "ACK")
                 {
-                    StatsOverylaySubStatsStacklayout.Children.Clear();
-                    statLabels.Clear();
-                    foreach (var table in getTableObj.LookupTableListList)
-                    {
-                        Label valueLabel = new Label { HorizontalOptions = LayoutOptions.FillAndExpand, HorizontalTextAlignment = TextAlignment.End, TextColor = Color.Gray, Text = "", FontSize = 14, ClassId = table.FldName };
-                        StackLayout staticStack = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
-                        staticStack.Children.Add(new Label { HorizontalOptions = LayoutOptions.Start, TextColor = Color.Gray, Text = table.Description, FontSize = 14 });
-                        staticStack.Children.Add(valueLabel);
-                        statLabels.Add(valueLabel);
-                        StatsOverylaySubStatsStacklayout.Children.Add(new Frame { Margin = 0, Padding = 3, BackgroundColor = Color.FromHex("#2E2020"), BorderColor = Color.FromHex("#4D9C8888"), HorizontalOptions = LayoutOptions.FillAndExpand, Content = staticStack });
-                    }
+                    statLabels = HelperMethods.Instance.AddStatRows(getTableObj, StatsOverylaySubStatsStacklayout);
                 }
                 else
                 {
@@ -964,7 +956,7 @@ namespace CalraRen
 
         private string GetTimeTillAd(DateTime adTime)
         {
-            return "Meet Time: " + adTime.ToString("h:mmtt", System.Globalization.CultureInfo.InvariantCulture).ToLower();
+            return "Meet Time: " + (openTime ? "Open" : adTime.ToString("h:mmtt", System.Globalization.CultureInfo.InvariantCulture).ToLower());
         }
 
         private CachedImage GetImageControl(string PhotoIDSlot)

@@ -633,24 +633,22 @@ namespace CalraRen
                     {
                         if (adHeight > 0)
                         {
-                            statSummary = statSummary + adHeight.ToString() + "cm";
+                            statSummary = statSummary + adHeight.ToString() + "cm | ";
                         }
                         if (adWeight > 0)
                         {
-                            // The separator is only added when weight is present, so a height-only
-                            // summary runs straight into the first stat value.
-                            statSummary = statSummary + " | " + adWeight.ToString() + "kg | ";
+                            statSummary = statSummary + adWeight.ToString() + "kg | ";
                         }
                     }
                     else
                     {
                         if (adHeight > 0)
                         {
-                            statSummary = statSummary + ConvertToFT(adHeight);
+                            statSummary = statSummary + ConvertToFT(adHeight) + " | ";
                         }
                         if (adWeight > 0)
                         {
-                            statSummary = statSummary + " | " + ConvertToLB(adWeight) + "lb | ";
+                            statSummary = statSummary + ConvertToLB(adWeight) + "lb | ";
                         }
                     }
 

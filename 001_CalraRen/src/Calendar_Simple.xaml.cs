@@ -56,6 +56,12 @@ namespace CalraRen
 			//MessagingCenter.Subscribe<App, string>(this, "Banner", (sender, arg) => ShowBanner(arg));
 		}
 
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			GetUserAdsAsync();
+		}
+
 		private void ShowBanner(string arg)
 		{
 			if (arg == "Update" && Settings.BannerCurrent != "")
@@ -117,6 +123,7 @@ namespace CalraRen
 				if (results.Status == "ACK")
 				{
 					App.CalendarAdList = results.Adverts;
+					Settings.AdvertCount = results.Adverts.Count(a => a.Owner);
 					LoadAds(App.CalendarAdList);
 				}
 				else
@@ -217,10 +224,33 @@ namespace CalraRen
 
 		private async void MsgListView_UserAd_Clicked(object sender, EventArgs e)
 		{
-			if (!await OfferEdit(TapStatus(sender), ((CachedImage)sender).ClassId))
+			string adId = ((CachedImage)sender).ClassId;
+			if (await OfferEdit(TapStatus(sender), adId))
 			{
-				OpenAd(((CachedImage)sender).ClassId);
+				return;
 			}
+			if (isClicked)
+			{
+				DependencyService.Get<IToast>().Show(isClickedMessage);
+				return;
+			}
+			isClicked = true;
+			ShowLoading(true);
+			try
+			{
+				var tables = JsonConvert.DeserializeObject<GetTablesObjects>(await HelperMethods.Instance.ServerGetRequestAsync(APIs.GET_TABLES));
+				var ad = JsonConvert.DeserializeObject<AdDetailsObject>(await HelperMethods.Instance.ServerGetAsync(APIs.GET_ADVERT + "&aid=" + adId, new JObject { { "encUserGUID", Settings.UserGuid } }));
+				HelperMethods.Instance.ShowStats(ad, AgeLabel, HeightLabel, WeightLabel, HelperMethods.Instance.AddStatRows(tables, StatsOverylaySubStatsStacklayout));
+				BigPhoto.Source = ad.Images[0].Url;
+				BigPicFrameLayout.IsVisible = true;
+			}
+			catch (Exception ex)
+			{
+				Bug("Get Ad Failed: " + ex.ToString());
+				await DisplayAlert("Error", "There was an Error viewing this Ad.", "OK");
+			}
+			ShowLoading(false);
+			isClicked = false;
 		}
 
 		private async void TravelHostImage_Tapped(object sender, EventArgs e)
@@ -237,8 +267,10 @@ namespace CalraRen
 			}
 			Settings.UserAdLat = ad.Lat.ToString();
 			Settings.UserAdLon = ad.Lng.ToString();
+			Settings.UserAdRadius = ad.Radius;
 			var position = new Position(ad.Lat, ad.Lng);
 			customMapPreview.Pins.Clear();
+			customMapPreview.Circle = new CustomCircleStatic { Position = position, Radius = ad.Radius };
 			customMapPreview.Pins.Add(new Pin { Type = PinType.Place, Position = position, Label = ad.Headline, Address = "" });
 			customMapPreview.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMeters(Settings.UserAdRadius)));
 			MapOverlayFramePreviewLayout.Opacity = 0;

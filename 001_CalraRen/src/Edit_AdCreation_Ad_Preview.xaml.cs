@@ -45,6 +45,7 @@ namespace CalraRen
                     ((FFImageLoading.Forms.CachedImage)FindByName("AddPhoto" + (i + 1))).Source = photos[i].StartsWith("http") ? ImageSource.FromUri(new Uri(photos[i])) : ImageSource.FromFile(photos[i]);
                 }
             }
+            AdCreation_Ad_Preview.SaveCircularImage(Settings.Edit_UserHostOrTravel == "Host");
             GetTableAsync();
         }
 
@@ -68,10 +69,7 @@ namespace CalraRen
             };
             try
             {
-                if (!Settings.OpenTime)
-                {
-                    json.Add("MeetTime", DateTime.Parse(Settings.Edit_UserAdDate + " " + Settings.Edit_UserAdStartTime).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
-                }
+                json.Add("MeetTime", DateTime.Parse(Settings.Edit_UserAdDate + " " + Settings.Edit_UserAdStartTime).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
                 JArray images = new JArray();
                 foreach (string photo in new[] { Settings.Edit_PhotoToAdd1, Settings.Edit_PhotoToAdd2, Settings.Edit_PhotoToAdd3, Settings.Edit_PhotoToAdd4, Settings.Edit_PhotoToAdd5 })
                 {

@@ -52,6 +52,7 @@ namespace CalraRen
         public string CompareGUID { get; set; }
         public double Lat { get; set; }
         public double Lng { get; set; }
+        public double Radius { get; set; }
         public int IsOnline { get; set; }
     }
     /// <summary>

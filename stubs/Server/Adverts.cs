@@ -82,10 +82,7 @@ namespace CalraRen.Server
             {
                 ad.MeetTime = Store.Date(P("MeetTime"));
             }
-            if (Store.Bool(P("OpenTime")))
-            {
-                ad.MeetTime = null;
-            }
+            ad.OpenTime = (Has("OpenTime") ? Store.Bool(P("OpenTime")) : ad.OpenTime) || ad.MeetTime == null;
             if (Arr("Images") != null)
             {
                 ad.Images = SaveImages("Images");

@@ -46,6 +46,7 @@ namespace CalraRen.Server
         public string Headline = "";
         public string Description = "";
         public DateTime? MeetTime;
+        public bool OpenTime;
         public double Lat;
         public double Lng;
         public double Radius = 1000;
@@ -61,8 +62,8 @@ namespace CalraRen.Server
         public HashSet<string> UnlockedFor = new HashSet<string>();
         public Dictionary<string, (int Code, string Tid)> Flags = new Dictionary<string, (int, string)>();
 
-        public bool OpenTime => MeetTime == null;
-        public DateTime ExpiryDate => MeetTime ?? UpdateDate.AddDays(Store.ExpiryDays);
+        // An open time lasts the whole day that was picked.
+        public DateTime ExpiryDate => MeetTime?.AddSeconds(OpenTime ? 86399 : 0) ?? UpdateDate.AddDays(Store.ExpiryDays);
         public bool Expired => ForcedExpired || ExpiryDate < DateTime.UtcNow;
         public bool Flagged => ForcedFlagged || Flags.Keys.Count(k => !k.Contains('|')) >= Store.FlagLimit;
     }
@@ -95,7 +96,7 @@ namespace CalraRen.Server
 
     public class Store
     {
-        public const int ExpiryDays = 30;
+        public const int ExpiryDays = 90;
         public const int FlagLimit = 3;
         public static readonly string[] NearbyIds = { "M4M", "M4W", "M4T", "W4M", "W4W", "W4T", "T4M", "T4W", "T4T", "MISC" };
 

@@ -30,8 +30,25 @@ namespace CalraRen.Tests
         }
 
         [Theory]
-        [InlineData("{\"PushType\":\"Advert\",\"UserAdHeadline\":\"Coffee\"}", "page Calendar_Simple")]
-        [InlineData("{\"PushType\":\"Flagged\",\"UserAdHeadline\":\"Coffee\"}", "page Calendar_Simple")]
+        [InlineData("Advert", "Status: Live")]
+        [InlineData("Flagged", "Status: Flagged")]
+        public void Tapped_ad_pushes_open_the_own_ads_with_their_status(string type, string status)
+        {
+            using var server = new TestServer();
+            string id = Ad(server, server.User("ann@example.com"), "Coffee", 51.6, -0.1);
+            server.Call("qr=admin&" + (type == "Flagged" ? "flagadvert=" + id : ""));
+            using var phone = TestPhone.Start(server.Url);
+            phone.LogIn("ann@example.com");
+
+            phone.Run("push {\"PushType\":\"" + type + "\",\"UserAdHeadline\":\"Coffee\"}");
+            phone.Run("tap notification");
+            var screen = phone.WaitFor(shown => shown.StartsWith("page Calendar_Simple") && shown.Contains(status));
+            Assert.StartsWith("page Calendar_Simple", screen);
+            Assert.Contains(status, screen);
+            Assert.Contains("Coffee", screen);
+        }
+
+        [Theory]
         [InlineData("{\"PushType\":\"Broadcast\",\"Message\":\"Hello\"}", "page AdBrowsing")]
         public void Tapped_pushes_route_by_their_type(string payload, string page)
         {
@@ -76,8 +93,8 @@ namespace CalraRen.Tests
         }
 
         // An ad of ann's at the given place, made through the server as her phone would.
-        static void Ad(TestServer server, Account ann, string headline, double lat, double lng) =>
-            server.Signed(ann, "qr=createadvert", "{\"encUserGUID\":\"" + ann.Id + "\",\"Headline\":\"" + headline + "\",\"Description\":\"About\",\"Category\":\"Friends\",\"Host\":true,\"Lat\":" + lat + ",\"Lng\":" + lng + ",\"Radius\":500,\"MeetTime\":\"2030-06-01T12:00:00\",\"Images\":[]}");
+        static string Ad(TestServer server, Account ann, string headline, double lat, double lng) =>
+            (string)server.Signed(ann, "qr=createadvert", "{\"encUserGUID\":\"" + ann.Id + "\",\"Headline\":\"" + headline + "\",\"Description\":\"About\",\"Category\":\"Friends\",\"Host\":true,\"Lat\":" + lat + ",\"Lng\":" + lng + ",\"Radius\":500,\"MeetTime\":\"2030-06-01T12:00:00\",\"Images\":[]}")["encAdvertGUID"];
 
         static object Constant(TestPhone phone, string name) => phone.AppType("CalraRen", "CalraRen.Helper.Constants").GetField(name).GetValue(null);
 

@@ -40,7 +40,7 @@ namespace CalraRen.Tests
         static void FillForm(TestPhone phone, string headline)
         {
             phone.Run("pick HostTravelPicker Host");
-            phone.Run("pick CategoryPicker Day Trip");
+            phone.Run("pick CategoryPicker W4M");
             phone.Run("type HeadlineEntry " + headline);
             phone.Run("type DescriptionEditor Lunch by the river");
             phone.Run("pick MeetDatePicker " + DateTime.Now.AddDays(2).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
@@ -69,6 +69,8 @@ namespace CalraRen.Tests
 
             phone.Run("tap Post");
             Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
+            phone.Run("back");
+            Assert.Contains("Picnic in the park", phone.WaitFor(screen => screen.Contains("page Calendar_Simple") && screen.Contains("Picnic in the park")));
 
             var found = server.Signed(bob, "qr=searchadvert", "{\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":50}");
             var ad = found["Results"][0];
@@ -77,12 +79,32 @@ namespace CalraRen.Tests
         }
 
         [Fact]
+        public void An_open_time_ad_keeps_its_day()
+        {
+            using var server = new TestServer();
+            server.User("ann7@example.com");
+            using var phone = LoggedIn(server, "ann7@example.com");
+            OpenCreation(phone);
+            FillForm(phone, "Boxing Day walk");
+            phone.Run("pick MeetDatePicker " + DateTime.Now.AddDays(5).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            phone.Run("tap OpenTimeSwitch");
+            phone.Run("photo " + Photo(6));
+            phone.Run("tap AddPhoto1");
+            phone.Run("tap Next");
+            Assert.Contains("Meet Time: Open", phone.WaitFor("Meet Time: Open"));
+            phone.Run("tap Post");
+            phone.WaitFor("page AdBrowsing");
+            phone.Run("back");
+            Assert.Contains("Expires: " + DateTime.Now.AddDays(5).ToString("d"), phone.WaitFor("Boxing Day walk"));
+        }
+
+        [Fact]
         public void The_owner_edits_the_headline_and_others_see_the_new_one()
         {
             using var server = new TestServer();
             var bob = server.User("bob7@example.com");
             var ann = server.User("ann7@example.com");
-            string id = server.Signed(ann, "qr=createadvert", "{\"Headline\":\"Old headline\",\"Category\":\"Day Trip\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":1000,\"MeetTime\":\"" + DateTime.UtcNow.AddDays(3).ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"}")["encAdvertGUID"].ToString();
+            string id = server.Signed(ann, "qr=createadvert", "{\"Headline\":\"Old headline\",\"Category\":\"M4W\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":1000,\"MeetTime\":\"" + DateTime.UtcNow.AddDays(3).ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"}")["encAdvertGUID"].ToString();
             using var phone = LoggedIn(server, "ann7@example.com");
             OwnAds(phone);
             phone.Run("tap EditAdLabel");
@@ -91,10 +113,13 @@ namespace CalraRen.Tests
             phone.Run("tap Edit & Repost");
             Assert.Contains("#HeadlineEntry \"Old headline\"", phone.WaitFor("#HeadlineEntry \"Old headline\""));
             phone.Run("type HeadlineEntry New headline");
-            phone.Run("photo " + Photo(4));
+            string png = Photo(4);
+            File.WriteAllBytes(png, CalraRen.Server.ServerApp.BlankPng);
+            phone.Run("photo " + png);
             phone.Run("tap AddPhoto1");
             phone.Run("tap Next");
             Assert.Contains("page Edit_AdCreation_Ad_Preview", phone.WaitFor("page Edit_AdCreation_Ad_Preview"));
+            Assert.Contains("icon tempfirstpic", phone.TapUntil("HostOrTravelImage", "icon tempfirstpic"));
             phone.Run("tap Post");
             var screen = phone.WaitFor("page Calendar_Ad_Edit_Confirm");
             Assert.Contains("page Calendar_Ad_Edit_Confirm", screen);
@@ -150,7 +175,12 @@ namespace CalraRen.Tests
             using var server = new TestServer();
             server.User("ann7@example.com");
             using var phone = LoggedIn(server, "ann7@example.com");
+            phone.Run("tap LetterIcon");
+            phone.WaitFor("page UserInbox");
+            phone.Run("back");
+            phone.WaitFor("page AdBrowsing");
             OpenCreation(phone);
+            Assert.Contains("#LocationLabel \"Place: not set\"", phone.WaitFor("#LocationLabel"));
             FillForm(phone, " ");
             phone.Run("tap Next");
             Assert.Contains("Please enter a Headline.", phone.WaitFor("Please enter a Headline."));

@@ -114,6 +114,12 @@ namespace CalraRen.Tests
             Assert.Contains("alert \"This Ad is Expired\"", phone.WaitFor("alert \"This Ad is Expired\""));
             phone.Run("answer Edit & Repost");
             Assert.Contains("page Calendar_Ad_Edit_Confirm", phone.WaitFor("page Calendar_Ad_Edit_Confirm"));
+            Assert.Contains(" YO | \"", phone.WaitFor(" YO | \""));
+
+            phone.Run("back");
+            phone.WaitFor(shown => shown.StartsWith("page Calendar_Simple") && TestPhone.Loaded(shown));
+            phone.Run("tap messages.png");
+            Assert.Contains("page AdCreation", phone.WaitFor("page AdCreation"));
         }
 
         [Fact]
@@ -139,6 +145,11 @@ namespace CalraRen.Tests
             Assert.Contains("Total Replies: 0", screen);
             Assert.Contains("expired_icon.png", screen);
             Assert.Contains("mask.png", screen);
+
+            phone.Run("tap row " + Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill")));
+            screen = phone.WaitFor("#AddPhotoAdHidden");
+            Assert.Contains("page AdBrowsing_AdDetails", screen);
+            Assert.Contains("#AddPhotoAdHidden source mask.png", screen);
         }
 
         [Fact]
@@ -183,9 +194,11 @@ namespace CalraRen.Tests
         {
             using var server = new TestServer();
             Ads(server);
+            server.Signed(server.User("ann@example.com"), "qr=edituser", "{\"Height\":168}");
             using var phone = OpenAds(server);
             phone.Run("tap row 1");
-            var screen = phone.WaitFor("page Calendar_Ad_Hide_Confirm");
+            var screen = phone.WaitFor("168cm");
+            Assert.Contains("168cm | \"", screen);
             Assert.Contains("page Calendar_Ad_Hide_Confirm", screen);
             Assert.Contains("#AdHeadlineLabel \"\"Hike up the hill\"\"", screen);
             Assert.Contains("#AdTimeLabel \"For: " + Day.ToString("d") + " 6PM\"", screen);
@@ -201,6 +214,27 @@ namespace CalraRen.Tests
             Assert.Contains("Label \"Ad Expired\"", screen);
             phone.Run("tap Okay");
             Assert.DoesNotContain("popup", phone.WaitFor(shown => !shown.Contains("popup")));
+        }
+
+        [Fact]
+        public void Own_rows_show_the_ads_circle_and_photo_viewer_and_ninety_days_without_a_day()
+        {
+            using var server = new TestServer();
+            Ads(server, 1);
+            server.Signed(server.User("ann@example.com"), "qr=createadvert", "{\"Headline\":\"Any day\",\"Category\":\"M4W\",\"Lat\":40.7,\"Lng\":-74.0}");
+            using var phone = OpenAds(server);
+            Assert.Contains("Expires: " + DateTime.Now.AddDays(90).ToString("d"), Row(phone.Run("screen"), 0));
+
+            phone.Run("tap row 1 house.png");
+            Assert.Contains("circle at 40.7,-74 radius 500 m", phone.WaitFor("Hide Map"));
+            phone.Run("tap Hide Map");
+
+            phone.Run("tap row 1 http://127.0.0.1");
+            phone.Run("tap View Stats");
+            var screen = phone.WaitFor("Hide Stats");
+            Assert.StartsWith("page Calendar_Simple", screen);
+            Assert.Contains("redx.png", screen);
+            Assert.Contains("Label \"Smoking\"", screen);
         }
 
         [Theory]

@@ -477,6 +477,55 @@ namespace CalraRen.Helper
         }
 
         /// <summary>
+        /// Builds one stats row per lookup table in the layout and returns the value labels, each
+        /// carrying its field name in ClassId.
+        /// </summary>
+        public List<Label> AddStatRows(GetTablesObjects tables, StackLayout layout)
+        {
+            var labels = new List<Label>();
+            layout.Children.Clear();
+            foreach (var table in tables.LookupTableListList)
+            {
+                Label valueLabel = new Label { HorizontalOptions = LayoutOptions.FillAndExpand, HorizontalTextAlignment = TextAlignment.End, TextColor = Color.Gray, Text = "", FontSize = 14, ClassId = table.FldName };
+                StackLayout row = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
+                row.Children.Add(new Label { HorizontalOptions = LayoutOptions.Start, TextColor = Color.Gray, Text = table.Description, FontSize = 14 });
+                row.Children.Add(valueLabel);
+                labels.Add(valueLabel);
+                layout.Children.Add(new Frame { Margin = 0, Padding = 3, BackgroundColor = Color.FromHex("#2E2020"), BorderColor = Color.FromHex("#4D9C8888"), HorizontalOptions = LayoutOptions.FillAndExpand, Content = row });
+            }
+            return labels;
+        }
+
+        /// <summary>
+        /// Shows the ad owner's age, height, weight and attributes in their labels, a "No Response"
+        /// in grey, and returns the summary of the answered ones, e.g. "21 YO | 168cm | Athletic | ".
+        /// </summary>
+        public string ShowStats(AdDetailsObject ad, Label ageLabel, Label heightLabel, Label weightLabel, List<Label> statLabels)
+        {
+            int height = ad.Height == "No Response" ? 0 : int.Parse(ad.Height);
+            double weight = ad.Weight == "No Response" ? 0 : double.Parse(ad.Weight);
+            bool metric = Settings.UserMeasurementUnit == "Metric";
+            string summary = ShowStat(ageLabel, ad.ShowAge ? ((new DateTime() + (DateTime.Now - ad.DOB)).Year - 1) + " YO" : "No Response")
+                + ShowStat(heightLabel, height == 0 ? "No Response" : metric ? height + "cm" : ConvertToFT(height))
+                + ShowStat(weightLabel, weight == 0 ? "No Response" : metric ? weight + "kg" : ConvertToLB(weight) + "lb");
+            foreach (Attriblist attrib in ad.AttribList)
+            {
+                summary += ShowStat(statLabels.Find(l => l.ClassId == attrib.Id), attrib.Value);
+            }
+            return summary;
+        }
+
+        string ShowStat(Label label, string value)
+        {
+            if (label != null)
+            {
+                label.Text = value;
+                label.TextColor = value == "No Response" ? Color.FromHex("#5D5B5B") : Color.White;
+            }
+            return value == "No Response" ? "" : value + " | ";
+        }
+
+        /// <summary>
         /// Flags advert id with reason code, appending tid only when it is non-empty. Only "ACK"
         /// gives true. "ERR" with BADADVERT, any other reply, or an unparsable reply gives false.
         /// </summary>
