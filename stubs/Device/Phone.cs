@@ -53,6 +53,11 @@ namespace CalraRen.Device
             };
             loop.Start();
             HttpWatch.Start();
+            // An Android app always has its data and documents folders; the app and Forms write there.
+            foreach (var folder in new[] { Environment.SpecialFolder.ApplicationData, Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolder.MyDocuments })
+            {
+                Environment.GetFolderPath(folder, Environment.SpecialFolderOption.Create);
+            }
             Act(() =>
             {
                 foreach (var old in Dialogs.Pending.ToList())
@@ -94,7 +99,8 @@ namespace CalraRen.Device
                         Act(() => Gestures.Pick(First(rest), After(rest)));
                         return "";
                     case "swipe":
-                        Act(() => Gestures.Swipe(First(rest), After(rest)));
+                        var way = rest.LastIndexOf(' ');
+                        Act(() => Gestures.Swipe(rest.Substring(0, Math.Max(way, 0)), rest.Substring(way + 1)));
                         return "";
                     case "answer":
                         Act(() => Answer(rest));

@@ -32,7 +32,6 @@ namespace CalraRen.Tests
         [Theory]
         [InlineData("{\"PushType\":\"Advert\",\"UserAdHeadline\":\"Coffee\"}", "page Calendar_Simple")]
         [InlineData("{\"PushType\":\"Flagged\",\"UserAdHeadline\":\"Coffee\"}", "page Calendar_Simple")]
-        [InlineData("{\"PushType\":\"Broadcast\",\"Message\":\"Hello\"}", "page AdBrowsing")]
         public void Tapped_pushes_route_by_their_type(string payload, string page)
         {
             using var server = new TestServer();
@@ -43,6 +42,22 @@ namespace CalraRen.Tests
             phone.Run("push " + payload);
             phone.Run("tap notification");
             Assert.Contains(page, phone.WaitFor(page));
+        }
+
+        // On Android a tapped broadcast keeps its message and leaves the user on the page they were on.
+        [Fact]
+        public void A_tapped_broadcast_push_keeps_its_message_and_the_page()
+        {
+            using var server = new TestServer();
+            server.User("ann@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            phone.LogIn("ann@example.com");
+            phone.TapUntil("LetterIcon", "page UserInbox");
+
+            phone.Run("push {\"PushType\":\"Broadcast\",\"Message\":\"Hello\"}");
+            phone.Run("tap notification");
+            Assert.Equal("Hello", Constant(phone, "broadcastMessage"));
+            Assert.Contains("page UserInbox", phone.Run("screen"));
         }
 
         [Fact]

@@ -169,7 +169,7 @@ namespace CalraRen.Tests
             var (server, ann, bob, annAd, _, phone) = Inbox();
             using (server) using (phone)
             {
-                phone.Run("swipe InfoIcon left");
+                phone.Run("swipe re: Coffee at noon left");
                 phone.Run("tap inbox_list_block.png");
                 Assert.Contains("alert \"Block User?\"", phone.WaitFor("alert \"Block User?\""));
                 phone.Run("answer Confirm");
