@@ -53,6 +53,12 @@ namespace CalraRen.Device
             };
             loop.Start();
             HttpWatch.Start();
+            // An Android app always has its data and documents folders, the documents inside its own data; the app and Forms write there.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Documents"));
+            foreach (var folder in new[] { Environment.SpecialFolder.ApplicationData, Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolder.MyDocuments })
+            {
+                Environment.GetFolderPath(folder, Environment.SpecialFolderOption.Create);
+            }
             Act(() =>
             {
                 foreach (var old in Dialogs.Pending.ToList())
@@ -94,7 +100,8 @@ namespace CalraRen.Device
                         Act(() => Gestures.Pick(First(rest), After(rest)));
                         return "";
                     case "swipe":
-                        Act(() => Gestures.Swipe(First(rest), After(rest)));
+                        var way = rest.LastIndexOf(' ');
+                        Act(() => Gestures.Swipe(rest.Substring(0, Math.Max(way, 0)), rest.Substring(way + 1)));
                         return "";
                     case "answer":
                         Act(() => Answer(rest));
