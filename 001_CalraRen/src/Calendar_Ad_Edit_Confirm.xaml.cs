@@ -54,7 +54,7 @@ namespace CalraRen {
                     AdHeadlineLabel.Text = "\"" + ad.Headline + "\"";
                     AdHostTravelLabel.Text = "Looking To: " + (ad.Host ? "Host" : "Travel");
                     HostOrTravelImage.Source = ad.Host ? "house.png" : "legs.png";
-                    AdTimeLabel.Text = "Meet Date: " + (ad.OpenTime || ad.MeetTime == null ? "Open" : ad.MeetTime.Value.ToLocalTime().ToString("dd-MMM-yyyy h:mmtt"));
+                    AdTimeLabel.Text = "Meet Date: " + (ad.MeetTime == null ? "Open" : ad.MeetTime.Value.ToLocalTime().ToString(ad.OpenTime ? "dd-MMM-yyyy" : "dd-MMM-yyyy h:mmtt"));
                     AdDescriptionLabel.Text = ad.Description;
                     catpreviewbadge.Source = (ad.Category ?? "").ToLower().Replace(" ", "") + "previewbadge.png";
                     ExpiredIcon.IsVisible = ad.Expired;
