@@ -62,6 +62,7 @@ namespace CalraRen
             InitializeComponent();
             AdListView.ItemTemplate = CreateAdItemTemplate();
             RemoveDeletedAd = RemoveAdFromList;
+            AdSearchDateLabel.Text = Settings.AdSearchDate == "" ? "---" : Settings.AdSearchDate.Split(' ')[0];
             SearchAdAsync();
         }
 
@@ -171,8 +172,8 @@ namespace CalraRen
             double LonToSearchFrom = 0;
             if (Settings.AdSearchUseCustomLoc)
             {
-                latToSearchFrom = Constants.currentLat;
-                LonToSearchFrom = Constants.currentLong;
+                latToSearchFrom = Settings.AdSearchFromLat;
+                LonToSearchFrom = Settings.AdSearchFromLon;
             }
             else
             {
@@ -1018,7 +1019,7 @@ namespace CalraRen
 
             // The label shows only the date part. The setting keeps the full value, which the
             // search splits on its first space.
-            AdSearchDateLabel.Text = AdDateCalendar.SelectedDate.ToString().Split(' ')[0];
+            AdSearchDateLabel.Text = AdDateCalendar.SelectedDate?.ToString().Split(' ')[0] ?? "---";
             Settings.AdSearchDate = AdDateCalendar.SelectedDate.ToString();
 
             PageNo = 1;

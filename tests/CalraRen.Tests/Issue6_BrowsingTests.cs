@@ -55,6 +55,8 @@ namespace CalraRen.Tests
             phone.Run("tap Any Date");
             Assert.Contains("Dinner later", phone.WaitFor("Dinner later"));
 
+            phone.TapUntil("map_return", "SearchAdLocationPage");
+            phone.Run("back");
             Assert.Contains("SearchAdLocationPage", phone.TapUntil("map_return", "SearchAdLocationPage"));
             phone.Run("camera 48.85 2.35 10");
             phone.Run("tap Search Location");
@@ -65,6 +67,35 @@ namespace CalraRen.Tests
             phone.Run("tap Clear Location");
             Assert.Contains("Coffee in town", phone.WaitFor("Coffee in town"));
             Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void The_chosen_place_and_date_stay_after_a_restart()
+        {
+            using var server = new TestServer();
+            var ann = server.User("ann@example.com");
+            server.User("bob@example.com");
+            Ad(server, ann, "Walk in Paris", 48.85, 2.35, "2030-06-02T10:00:00Z");
+            Ad(server, ann, "Dinner in Paris", 48.86, 2.35, "2030-07-01T19:00:00Z");
+            using (var phone = LogIn(server, "bob@example.com"))
+            {
+                phone.Run("tap calendaricon.png");
+                phone.Run("tap Set Date");
+                Assert.Contains("#AdSearchDateLabel \"---\"", phone.WaitFor(screen => !screen.Contains("\"Set Date\"")));
+                phone.TapUntil("map_return", "SearchAdLocationPage");
+                phone.Run("camera 48.85 2.35 10");
+                phone.Run("tap Search Location");
+                phone.WaitFor("Dinner in Paris");
+                phone.Run("tap calendaricon.png");
+                phone.Run("pick AdDateCalendar 2030-06-02");
+                phone.Run("tap Set Date");
+                phone.WaitFor(screen => !screen.Contains("Dinner in Paris"));
+            }
+            using var again = TestPhone.Restart();
+            var shown = again.WaitFor(screen => screen.Contains("page AdBrowsing") && TestPhone.Loaded(screen));
+            Assert.Contains("Walk in Paris", shown);
+            Assert.DoesNotContain("Dinner in Paris", shown);
+            Assert.Contains("#AdSearchDateLabel \"06/02/2030\"", shown);
         }
 
         [Fact]

@@ -51,5 +51,12 @@ namespace CalraRen.PopupPages
             }
             catch (Exception ) { }
         }
+
+        // Back closes the map as Clear Location does; the caller pops the popup once it has its answer.
+        protected override bool OnBackButtonPressed()
+        {
+            close_Tapped(this, EventArgs.Empty);
+            return true;
+        }
     }
 }
