@@ -779,7 +779,12 @@ namespace CalraRen
                         string otherID = Settings.UserInboxMode ? selectedUsr.ReplierID : selectedUsr.OwnerID;
                         if (selectedUsr.MessageIconSrc == "letter")
                         {
-                            await MarkReadUserMessagesAsync(selectedUsr.AdID, otherID);
+                            // Each read call takes one message off the counts, so it is made once per
+                            // unread message of the thread, as the trash does.
+                            foreach (var message in (Settings.UserInboxMode ? OwnedAds : RepliedAds).Where(ad => ad.EncAdvertGuid == selectedUsr.AdID).SelectMany(ad => ad.Users).Where(user => user.EncUserGuid == selectedUsr.ReplierID).SelectMany(user => user.Messages).Where(message => !message.WasRead))
+                            {
+                                await MarkReadUserMessagesAsync(selectedUsr.AdID, otherID);
+                            }
                             selectedUsr.MessageIconSrc = "letter_read";
                             UpdateBadges();
                             UpdateUnreadCount();

@@ -623,6 +623,7 @@ namespace CalraRen
             else
             {
                 TrashListView.ItemsSource = (BindingContext as UserInboxVM).trashList;
+                TrashListView.SelectedItem = null;
                 TrashOverlay.Scale = 1;
                 TrashOverlay.Opacity = 1;
                 TrashOverlay.IsVisible = true;

@@ -68,6 +68,8 @@ namespace CalraRen
             UserPermDelHistDate = msg.UserPermDelHistDate;
             TempRequestUnlockNow = msg.RequestUnlockNow;
             IsOwner = msg.OUGUID == Settings.UserGuid;
+            // The owner unlocks from the request in the thread; only the replier asks.
+            UnlockPicsStatusButtonText.IsVisible = !IsOwner;
             AdvertThumbImage = msg.MImageURL;
             InitialAdID = fromInboxPage ? msg.AdID : msg.decAdID;
             ChangeVisibility = (sender, adID) => RefreshAdDetails(adID);
@@ -259,6 +261,11 @@ namespace CalraRen
                     willCheck = false;
                     DisplayAlert("Thread Blocked", "You have been Blocked on this Thread.", "Okay");
                     await Navigation.PopAsync();
+                }
+                // This fetch marks the thread read, so a newer message it brings is shown here.
+                else if (willCheck && !isFetching && response.Status == "ACK" && response.Adverts[0].Users[0].Messages[0].EncMessageGuid != LastMsgGUID)
+                {
+                    PopulateListViewAsync(response);
                 }
             }
             catch (Exception e)

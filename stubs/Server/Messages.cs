@@ -57,7 +57,8 @@ namespace CalraRen.Server
                 UserDeleteHistoryDate = DateOf(db.Trashed, t),
                 UserPermDeleteHistoryDate = DateOf(db.PermDeleted, t),
                 DeleteRelatedAdID = ad.Id,
-                UserBlocked = db.IsBlocked(t, ad),
+                // Only the user whom the other side blocked is told so; the one who blocked is not.
+                UserBlocked = db.Blocks.Contains((ad.Id, me.Id == ad.OwnerId ? t.ReplierId : ad.OwnerId, me.Id)),
                 Messages = seen.Select(m => MsgJson(ad, t, m, seen)).ToArray()
             };
         }

@@ -135,6 +135,7 @@ namespace CalraRen.Tests
             Assert.Contains("\"MessageType\":4", Fetch(server, bob, ad, ann));
             using (var phone = Open(server, "ann@example.com"))
             {
+                Assert.DoesNotContain("Pictures Locked", phone.Run("screen"));
                 phone.Run("tap Picture Unlock Requested");
                 Assert.Contains("\"Pictures Unlocked\"", phone.WaitFor("\"Pictures Unlocked\""));
             }
@@ -167,6 +168,19 @@ namespace CalraRen.Tests
             var shown = phone.WaitFor("You have been Blocked on this Thread.");
             Assert.Contains("You have been Blocked on this Thread.", shown);
             Assert.Contains("page UserInbox\n", shown.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void A_message_that_comes_while_the_thread_is_open_shows_and_the_blocker_is_not_shut_out()
+        {
+            using var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            using var phone = Open(server, "ann@example.com");
+            Send(server, bob, ad, bob, ann, 1, "One more thing");
+            server.Signed(ann, "qr=setuserblocked&aid=" + ad + "&uid=" + ann.Id + "&uid2=" + bob.Id + "&set=true", "{}");
+            var shown = phone.WaitFor(screen => screen.Contains("\"One more thing\"") || screen.Contains("Thread Blocked"));
+            Assert.Contains("\"One more thing\"", shown);
+            Assert.DoesNotContain("Thread Blocked", shown);
         }
     }
 }

@@ -36,16 +36,17 @@ namespace CalraRen.Tests
             phone.WaitFor(screen => (screen.Contains("re: ") || screen.Contains("When you publish")) && TestPhone.Loaded(screen));
         }
 
-        // Ann's thread on her own ad goes to the trash.
+        // Ann's top thread on her own ad goes to the trash.
         static void Trash(TestPhone phone)
         {
+            var rows = phone.Run("screen").Split("\"re: Coffee at noon\"").Length;
             for (var start = DateTime.UtcNow; !phone.Run("screen").Contains("Send to Trash?") && DateTime.UtcNow - start < TimeSpan.FromSeconds(30); phone.Run("wait 250"))
             {
                 phone.Run("swipe InfoIcon left");
                 phone.Run("tap inbox_list_trash.png");
             }
             phone.Run("answer Confirm");
-            phone.WaitFor(screen => !screen.Contains("\"re: Coffee at noon\"") && TestPhone.Loaded(screen));
+            phone.WaitFor(screen => screen.Split("\"re: Coffee at noon\"").Length < rows && TestPhone.Loaded(screen));
         }
 
         [Fact]
@@ -60,6 +61,8 @@ namespace CalraRen.Tests
                 Assert.Contains("\"\"Hi Ann, count me in\"\"", screen);
                 Assert.Contains("\"New Message Received\"", screen);
                 Assert.Contains("source letter\n", screen.Replace("\r", ""));
+                Assert.Contains("#InboxSwitchUnreadOwnerImage source inbox_Unread_1", screen);
+                Assert.DoesNotContain("#BigPhoto", screen);
                 Assert.DoesNotContain("Walk in the park", screen);
 
                 phone.Run("tap InboxSwitch");
@@ -86,16 +89,19 @@ namespace CalraRen.Tests
         [Fact]
         public void Opening_a_row_shows_the_thread_and_marks_it_read()
         {
-            var (server, _, _, _, _, phone) = Inbox();
+            var (server, ann, bob, annAd, _, phone) = Inbox();
             using (server) using (phone)
             {
-                Assert.Contains("#LetterIcon source unread1", phone.WaitFor("#LetterIcon source unread1"));
+                Send(server, annAd, bob, ann, "Are we still on?");
+                phone.Run("tap InboxLabel");
+                Assert.Contains("#LetterIcon source unread2", phone.WaitFor("#LetterIcon source unread2"));
                 phone.Run("tap Coffee at noon");
                 var screen = phone.WaitFor("page UserInboxMessage");
                 Assert.Contains("page UserInboxMessage", screen);
                 Assert.Contains("\"Hi Ann, count me in\"", screen);
 
                 phone.Run("back");
+                Assert.Contains("#LetterIcon source letter_menu", phone.WaitFor(shown => !shown.Contains("page UserInboxMessage")));
                 phone.Run("tap InboxLabel");
                 screen = phone.WaitFor("source letter_read");
                 Assert.Contains("source letter_read", screen);
@@ -123,6 +129,8 @@ namespace CalraRen.Tests
 
                 Trash(phone);
                 phone.Run("tap trashcan_2x");
+                phone.Run("tap Erase");
+                Assert.Contains("Label \"Erase\"", phone.Run("screen"));
                 phone.Run("tap Coffee at noon");
                 phone.Run("tap Erase");
                 phone.WaitFor("trashcan_2x\n    Label \"0\"");
@@ -130,6 +138,25 @@ namespace CalraRen.Tests
                 screen = phone.WaitFor(TestPhone.Loaded);
                 Assert.DoesNotContain("Coffee at noon", screen);
                 Assert.Contains("trashcan_2x\n    Label \"0\"", screen.Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void Two_threads_trashed_in_a_row_both_show_in_the_trash()
+        {
+            var (server, ann, _, annAd, _, phone) = Inbox();
+            using (server) using (phone)
+            {
+                Send(server, annAd, server.User("cat@example.com"), ann, "Cat here");
+                phone.Run("tap InboxLabel");
+                phone.WaitFor("\"\"Cat here\"\"");
+                Trash(phone);
+                Trash(phone);
+                Assert.Contains("trashcan_2x\n    Label \"2\"", phone.Run("screen").Replace("\r", ""));
+                phone.Run("tap trashcan_2x");
+                var screen = phone.Run("screen");
+                Assert.Contains("\"\"Cat here\"\"", screen);
+                Assert.Contains("\"\"Hi Ann, count me in\"\"", screen);
             }
         }
 
@@ -177,7 +204,7 @@ namespace CalraRen.Tests
                 Assert.Equal("ERR later", Send(server, annAd, bob, ann, "later"));
                 Assert.Contains("\"re: Coffee at noon\"", phone.WaitFor("\"re: Coffee at noon\""));
                 phone.Run("tap Coffee at noon");
-                Assert.Contains("alert \"Thread Blocked\"", phone.WaitFor("alert \"Thread Blocked\""));
+                Assert.Contains("\"Hi Ann, count me in\"", phone.WaitFor(screen => screen.Contains("page UserInboxMessage") && TestPhone.Loaded(screen)));
             }
         }
 

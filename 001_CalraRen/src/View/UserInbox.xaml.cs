@@ -57,9 +57,6 @@ namespace CalraRen
 
                 if (statusResponse == "ACK")
                 {
-                   
-                    GetBadgeCount();
-                    GetTrashCount();
                     (BindingContext as UserInboxVM).trashList.Add(user);
                     SetTrashCount((BindingContext as UserInboxVM).trashList.Count);
 
@@ -177,6 +174,7 @@ namespace CalraRen
             PopulateRepliedAds();
 
             GetBadgeCount();
+            UpdateBadges();
             GetTrashCount();
             SetTrashCount((BindingContext as UserInboxVM).trashList.Count());
 
