@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using CalraRen;
 using CalraRen.Helper;
@@ -22,7 +23,7 @@ namespace CalraRen {
     public partial class Calendar_Ad_Edit_Confirm : ContentPage {
         string adToEdit;
         Task tables;
-        System.Collections.Generic.List<Label> statLabels = new System.Collections.Generic.List<Label>();
+        List<Label> statLabels = new List<Label>();
 
         public Calendar_Ad_Edit_Confirm(string adId, bool firstFlag, bool secondFlag)
         {
