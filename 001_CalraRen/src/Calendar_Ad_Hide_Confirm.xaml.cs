@@ -120,7 +120,7 @@ namespace CalraRen
         }
 
         /// <summary>
-        /// Undoes everything OnAppearing set up: the "Push" subscription and the preview-mode flag.
+        /// Undoes everything OnAppearing set up: the "Push" subscription and the map flags.
         /// It also stops the countdown timer so it no longer writes to the label after the page has
         /// left.
         /// </summary>
@@ -129,6 +129,7 @@ namespace CalraRen
 
             MessagingCenter.Unsubscribe<App, string>(this, "Push");
             Settings.MapStaticPreviewMode = true;
+            Settings.OnMapBrowsing = false;
             TimeTillAd_Timer.Stop();
 
         }
@@ -141,6 +142,7 @@ namespace CalraRen
         {
 
             Settings.MapStaticPreviewMode = false;
+            Settings.OnMapBrowsing = true;
 
             // Subscribe to sender and arg types
             MessagingCenter.Subscribe<App, string>(this, "Push", async (sender, arg) => {
@@ -713,8 +715,6 @@ namespace CalraRen
                     Settings.AdSearchLat = x.Lat;
                     Settings.AdSearchLon = x.Lng;
                     Position adCenterLocation = new Position(x.Lat, x.Lng);
-                    customMap.Pins.Clear();
-                    customMap.Pins.Add(new CustomPinUnMove { Type = PinType.Place, Position = adCenterLocation, Label = "Ad", Address = "" });
                     customMap.MoveToRegion(MapSpan.FromCenterAndRadius(adCenterLocation, Distance.FromMeters(x.Radius)));
 
                     //Get Category
@@ -823,8 +823,10 @@ namespace CalraRen
 
                 Bug("Saved Circle Image To: " + localPath);
                 // The circular file is complete at this point, so the host/travel icon can now be
-                // enabled.
+                // enabled, and the map's marker can show it.
                 HostOrTravelImage.IsEnabled = true;
+                customMap.Pins.Clear();
+                customMap.Pins.Add(new CustomPinUnMove { Type = PinType.Place, Position = new Position(Settings.AdSearchLat, Settings.AdSearchLon), Label = "Ad", Address = "" });
 
             };
 

@@ -329,6 +329,7 @@ namespace CalraRen
                 if (responseStatus == "ACK")
                 {
                     Bug("Success");
+                    Settings.AdvertCount--;
                     await DisplayAlert("Success", "Your Ad Was Deleted.", "OK");
                     try
                     {

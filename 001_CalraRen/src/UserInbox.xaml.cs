@@ -90,8 +90,8 @@ namespace CalraRen
         /// <summary>
         /// Back steps down one overlay level at a time, keyed on CurOverlay: "Stat" goes back to
         /// "Image", "TrashOverlay" goes back to "Image", and any other non-empty value goes back to
-        /// "" (the inbox). Only an empty CurOverlay pops the page. isClicked is reset on every path
-        /// so the next tap is accepted again.
+        /// the trash while it is open, else to "" (the inbox). Only an empty CurOverlay pops the
+        /// page. isClicked is reset on every path so the next tap is accepted again.
         /// </summary>
         protected async void OnBackProxy()
         {
@@ -138,7 +138,7 @@ namespace CalraRen
             }
             else
             {
-                CurOverlay = "";
+                CurOverlay = TrashOverlay.IsVisible ? "TrashOverlay" : "";
                 StatsFrameLayout.IsVisible = false;
                 if (BigPicFrameLayout.IsVisible)
                 {

@@ -122,8 +122,12 @@ namespace CalraRen.Tests
             phone.Run("swipe BigPhoto right");
             phone.Run("tap BigPhoto");
 
+            // The own ads' day map leaves its preview mode on; the ad's map still shows this ad's picture.
+            phone.SetSetting("MapStaticPreviewMode", true);
             phone.Run("tap HostOrTravelImage");
-            Assert.Contains("circle at 51.5,-0.12 radius 2000 m", phone.WaitFor("circle at 51.5,-0.12 radius 2000 m"));
+            screen = phone.WaitFor("circle at 51.5,-0.12 radius 2000 m");
+            Assert.Contains("circle at 51.5,-0.12 radius 2000 m", screen);
+            Assert.Contains("icon " + Path.GetFileName((string)phone.Setting("AdSearchTempFirstPic")) + ";", screen);
             phone.Run("tap Hide Map");
 
             phone.Run("tap flag.png");

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -187,6 +188,8 @@ namespace CalraRen.Tests
             screen = phone.Run("screen");
             Assert.Contains("rows 2", screen);
             Assert.DoesNotContain("Hike up the hill", screen);
+            phone.Run("tap messages.png");
+            Assert.Contains("page AdCreation", phone.WaitFor("page AdCreation"));
         }
 
         [Fact]
@@ -199,6 +202,7 @@ namespace CalraRen.Tests
             phone.Run("tap row 1");
             var screen = phone.WaitFor("168cm");
             Assert.Contains("168cm | \"", screen);
+            Assert.Contains("icon " + Path.GetFileName((string)phone.Setting("AdSearchTempFirstPic")) + ";", phone.WaitFor("icon tempfirstpic"));
             Assert.Contains("page Calendar_Ad_Hide_Confirm", screen);
             Assert.Contains("#AdHeadlineLabel \"\"Hike up the hill\"\"", screen);
             Assert.Contains("#AdTimeLabel \"For: " + Day.ToString("d") + " 6PM\"", screen);

@@ -8,7 +8,7 @@ namespace CalraRen.Tests
     public class Issue9_InboxTests
     {
         static string Ad(TestServer server, Account owner, string headline) =>
-            server.Signed(owner, "qr=createadvert", JsonSerializer.Serialize(new { Headline = headline, Description = "d", Category = "Coffee", Lat = 48.85, Lng = 2.35, Radius = 5, OpenTime = true }))["encAdvertGUID"].ToString();
+            server.Signed(owner, "qr=createadvert", JsonSerializer.Serialize(new { Headline = headline, Description = "d", Category = "Coffee", Lat = 48.85, Lng = 2.35, Radius = 5, OpenTime = true, Images = new[] { new { ContentType = "image/png", ImageData = Convert.ToBase64String(CalraRen.Server.ServerApp.BlankPng) } } }))["encAdvertGUID"].ToString();
 
         static string Send(TestServer server, string ad, Account from, Account to, string body) =>
             server.Signed(from, "qr=createmessage", JsonSerializer.Serialize(new { encAdvertGUID = ad, encUserGUID = from.Id, encUserGUID2 = to.Id, Body = body }))["Status"].ToString() + " " + body;
@@ -121,9 +121,14 @@ namespace CalraRen.Tests
                 Assert.Contains("trashcan_2x\n    Label \"1\"", screen.Replace("\r", ""));
 
                 phone.Run("tap trashcan_2x");
+                phone.Run("tap http://127.0.0.1");
+                Assert.Contains("#BigPhoto source http://", phone.WaitFor("#BigPhoto source http://"));
+                phone.Run("back");
+                Assert.Contains("Label \"Restore\"", phone.WaitFor(shown => !shown.Contains("#BigPhoto")));
                 phone.Run("tap Coffee at noon");
                 phone.Run("tap Restore");
                 screen = phone.WaitFor("\"re: Coffee at noon\"");
+                Assert.StartsWith("page UserInbox", screen);
                 Assert.Contains("\"re: Coffee at noon\"", screen);
                 Assert.Contains("trashcan_2x\n    Label \"0\"", screen.Replace("\r", ""));
 

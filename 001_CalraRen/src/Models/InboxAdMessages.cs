@@ -22,6 +22,9 @@ namespace CalraRen.Models
         public string CompareID { get; set; }
         public string MessageOwnerID { get; set; }
         public string FirstMessageID { get; set; }
+        // The trash row picture's ClassId, as the inbox's picture tap reads it: the ad, the other
+        // user, and that the ad's picture is shown with its owner's stats.
+        public string MessageID => AdID + "," + ReplierID + ",true,true," + OwnerID;
         public string encThreadGUID { get; set; }
         public bool IsOwner { get; set; }
 

@@ -52,6 +52,14 @@ namespace CalraRen.PopupPages
 
             lat = adLat;
             lng = adLng;
+            Settings.MapStaticPreviewMode = false;
+            Settings.OnMapBrowsing = true;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            Settings.OnMapBrowsing = false;
         }
 
         /// <summary>
