@@ -131,6 +131,8 @@ namespace CalraRen.Tests
                 Assert.Contains("\"Pictures Locked\"", phone.WaitFor("\"Pictures Locked\""));
                 phone.Run("tap Pictures Locked");
                 Assert.Contains("Unlock Request Sent.", phone.WaitFor("Unlock Request Sent."));
+                // The thread is reloaded with the request once the server has taken it.
+                Assert.Contains("#UnlockRequestMessageLabel \"Picture Unlock Requested\"", phone.WaitFor("#UnlockRequestMessageLabel \"Picture Unlock Requested\""));
             }
             Assert.Contains("\"MessageType\":4", Fetch(server, bob, ad, ann));
             using (var phone = Open(server, "ann@example.com"))

@@ -205,7 +205,8 @@ namespace CalraRen.Tests
                 phone.Run("tap inbox_list_block.png");
                 Assert.Contains("alert \"Block User?\"", phone.WaitFor("alert \"Block User?\""));
                 phone.Run("answer Confirm");
-                phone.WaitFor(TestPhone.Loaded);
+                // The row's buttons close when the list reloads, once the server has taken the block.
+                phone.WaitFor(screen => !screen.Contains("inbox_list_block.png") && TestPhone.Loaded(screen));
                 Assert.Equal("ERR later", Send(server, annAd, bob, ann, "later"));
                 Assert.Contains("\"re: Coffee at noon\"", phone.WaitFor("\"re: Coffee at noon\""));
                 phone.Run("tap Coffee at noon");
