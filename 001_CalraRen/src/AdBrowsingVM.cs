@@ -67,8 +67,7 @@ namespace CalraRen
 
         public void CheckWifiOnStart()
         {
-            // At start Conn is an image file name. The change handler later replaces it with a
-            // sentence.
+            // Conn holds the status image's name, here and on each change.
             if (CrossConnectivity.Current.IsConnected)
             {
                 Conn = "online.png";
@@ -84,27 +83,28 @@ namespace CalraRen
 
         public void CheckWifiContinuously()
         {
-            // The handler is attached to the process-wide CrossConnectivity.Current. The lambda
-            // captures this instance, so the instance stays reachable and runs on every later
-            // change. Each call adds one more handler.
-            CrossConnectivity.Current.ConnectivityChanged += (sender, args) =>
+            // Only the newest view-model, of whichever page, stays subscribed, so each change gives
+            // one toast. Conn keeps the status image's name; the sentence goes to a platform toast.
+            CrossConnectivity.Current.ConnectivityChanged -= GetConnectivityVM.connectivityChanged;
+            GetConnectivityVM.connectivityChanged = (sender, args) =>
             {
                 if (args.IsConnected)
                 {
-                    Conn = "Awesome. Your internet connection was restored.";
+                    Conn = "online.png";
                     DependencyService
                       .Get<IToast>()
-                      .Show(Conn);
+                      .Show("Awesome. Your internet connection was restored.");
                 }
                 else
                 {
-                    Conn = "Something went wrong. Please check your internet connection.";
+                    Conn = "offline.png";
                     DependencyService
                       .Get<IToast>()
-                      .Show(Conn);
+                      .Show("Something went wrong. Please check your internet connection.");
                 }
 
             };
+            CrossConnectivity.Current.ConnectivityChanged += GetConnectivityVM.connectivityChanged;
 
         }
     }

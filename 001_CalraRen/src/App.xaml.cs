@@ -345,31 +345,30 @@ namespace CalraRen
         }
 
         /// <summary>
-        /// Blocks the calling thread for about 5 seconds, measured on the local clock.
+        /// Waits about 5 seconds without blocking the calling thread.
         /// </summary>
-        private void WaitForRetry()
+        private Task WaitForRetry()
         {
-            int tmpSeconds = 5;
-            DateTime time = DateTime.Now;
-            DateTime waitTill = DateTime.Now.AddSeconds(tmpSeconds);
-            while (time < waitTill) { time = DateTime.Now; }
+            return Task.Delay(5000);
         }
 
-        public async Task LoginUserAsync(string Email, string Pass)
+        public async Task LoginUserAsync(string Email, string Pass, int retry = 0)
         {
             string appVersionNumber = Settings.AppCurrentVersion;
             string queryName = "loginuser";
             string result = "";
             string message = "";
-            // Only the email and password are URL-encoded. This login is used here only to refresh
-            // the unread-message count.
-            message = "qr=loginuser&email=" + WebUtility.UrlEncode(Email) + "&passwd=" + WebUtility.UrlEncode(Pass) + "&AppCenterGUID=" + Settings.DeviceToken + "&version=" + appVersionNumber;
+            // The email and password travel in the JSON body, not in the logged URL. This login is
+            // used here only to refresh the unread-message count.
+            message = "qr=loginuser&AppCenterGUID=" + Settings.DeviceToken + "&version=" + appVersionNumber;
             Bug(queryName + " Query for: " + Email);
 
             JObject messageJson = new JObject();
             messageJson.Add("encUserGUID", Settings.UserGuid);
 
             Bug(queryName + " Query Json: " + messageJson.ToString());
+            messageJson.Add("email", Email);
+            messageJson.Add("passwd", Pass);
 
             try
             {
@@ -378,8 +377,11 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                LoginUserAsync(Email, Pass);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await LoginUserAsync(Email, Pass, retry + 1);
+                }
                 return;
             }
 
@@ -424,7 +426,7 @@ namespace CalraRen
             }
         }
 
-        public async Task GetUserDetailsAsync()
+        public async Task GetUserDetailsAsync(int retry = 0)
         {
             string result = "";
 
@@ -444,8 +446,11 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                GetUserDetailsAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetUserDetailsAsync(retry + 1);
+                }
                 return;
             }
 

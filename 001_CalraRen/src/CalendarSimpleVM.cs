@@ -68,8 +68,7 @@ namespace CalraRen
 
         public void CheckWifiOnStart()
         {
-            // The initial value is an image name. After the first change event, Conn instead holds
-            // the toast sentence.
+            // Conn holds the status image's name, here and on each change.
             if (CrossConnectivity.Current.IsConnected)
             {
                 Conn = "online.png";
@@ -85,26 +84,28 @@ namespace CalraRen
 
         public void CheckWifiContinuously()
         {
-            // This subscribes to the shared CrossConnectivity.Current, which keeps a reference to
-            // this view-model. The text is both stored in Conn and shown as a platform toast.
-            CrossConnectivity.Current.ConnectivityChanged += (sender, args) =>
+            // Only the newest view-model, of whichever page, stays subscribed, so each change gives
+            // one toast. Conn keeps the status image's name; the sentence goes to a platform toast.
+            CrossConnectivity.Current.ConnectivityChanged -= GetConnectivityVM.connectivityChanged;
+            GetConnectivityVM.connectivityChanged = (sender, args) =>
             {
                 if (args.IsConnected)
                 {
-                    Conn = "Awesome. Your internet connection was restored.";
+                    Conn = "online.png";
                     DependencyService
                       .Get<IToast>()
-                      .Show(Conn);
+                      .Show("Awesome. Your internet connection was restored.");
                 }
                 else
                 {
-                    Conn = "Something went wrong. Please check your internet connection.";
+                    Conn = "offline.png";
                     DependencyService
                       .Get<IToast>()
-                      .Show(Conn);
+                      .Show("Something went wrong. Please check your internet connection.");
                 }
 
             };
+            CrossConnectivity.Current.ConnectivityChanged += GetConnectivityVM.connectivityChanged;
 
         }
     }

@@ -28,6 +28,8 @@ namespace CalraRen
             }
         }
 
+        internal static System.EventHandler<ConnectivityChangedEventArgs> connectivityChanged;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
@@ -47,7 +49,7 @@ namespace CalraRen
 
         public void CheckWifiOnStart()
         {
-            // Conn starts as an image name and is replaced by a sentence on the first change.
+            // Conn holds the status image's name, here and on each change.
             if (CrossConnectivity.Current.IsConnected)
             {
                 Conn = "online.png";
@@ -63,26 +65,28 @@ namespace CalraRen
 
         public void CheckWifiContinuously()
         {
-            // This attaches to the shared connectivity instance, and the lambda holds this object.
-            // Each call adds another handler.
-            CrossConnectivity.Current.ConnectivityChanged += (sender, args) =>
+            // Only the newest view-model, of whichever page, stays subscribed, so each change gives
+            // one toast. Conn keeps the status image's name; the sentence goes to a platform toast.
+            CrossConnectivity.Current.ConnectivityChanged -= GetConnectivityVM.connectivityChanged;
+            GetConnectivityVM.connectivityChanged = (sender, args) =>
             {
                 if (args.IsConnected)
                 {
-                    Conn = "Awesome. Your internet connection was restored.";
+                    Conn = "online.png";
                     DependencyService
                       .Get<IToast>()
-                      .Show(Conn);
+                      .Show("Awesome. Your internet connection was restored.");
                 }
                 else
                 {
-                    Conn = "Something went wrong. Please check your internet connection.";
+                    Conn = "offline.png";
                     DependencyService
                       .Get<IToast>()
-                      .Show(Conn);
+                      .Show("Something went wrong. Please check your internet connection.");
                 }
 
             };
+            CrossConnectivity.Current.ConnectivityChanged += GetConnectivityVM.connectivityChanged;
 
         }
 

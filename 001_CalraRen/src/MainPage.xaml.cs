@@ -362,7 +362,7 @@ namespace CalraRen
                     //ALL GOOD, Save Email & Going to Test Credentials
                     try
                     {
-                        //Save Clear Text Credentials
+                        //Save Credentials
                         Settings.UserEmail = EmailText.Text;
                         Settings.UserPassword = PasswordText.Text;
                         Settings.UserGuid = dataResult.encUserGUID;
@@ -632,7 +632,7 @@ namespace CalraRen
             }
         }
 
-        public async Task ForgotPasswordAsync(String Email)
+        public async Task ForgotPasswordAsync(String Email, int retry = 0)
         {
             ShowLoading(true);
             String getCallResponse = "";
@@ -658,8 +658,14 @@ namespace CalraRen
 
                 Bug("Forgot Password Failed, Retrying: " + e.ToString());
 
-                WaitForRetry();
-                ForgotPasswordAsync(Email);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await ForgotPasswordAsync(Email, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to send your password. Please check your internet connection.");
                 return;
             }
 
@@ -791,16 +797,9 @@ namespace CalraRen
             }
         }
 
-        private void WaitForRetry()
+        private Task WaitForRetry()
         {
-            var second = 5;
-
-            var ts = DateTime.Now;
-            var ts2 = DateTime.Now.AddSeconds(second);
-            while (ts < ts2)
-            {
-                ts = DateTime.Now;
-            }
+            return Task.Delay(5000);
         }
 
         private void ShowLoading(bool show)

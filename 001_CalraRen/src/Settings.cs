@@ -56,12 +56,13 @@ namespace CalraRen
         }
 
         /// <summary>
-        /// The value is kept exactly as passed in, with nothing done to it in this class.
+        /// Kept in the platform's secure storage, not with the other settings. A value an earlier
+        /// version left in the settings is still read, and is removed when the password is next set.
         /// </summary>
         public static string UserPassword
         {
-            get { return AppSettings.GetValueOrDefault("UserPassword", string.Empty); }
-            set { AppSettings.AddOrUpdateValue("UserPassword", value); }
+            get { return Xamarin.Essentials.SecureStorage.GetAsync("UserPassword").Result ?? AppSettings.GetValueOrDefault("UserPassword", string.Empty); }
+            set { Xamarin.Essentials.SecureStorage.SetAsync("UserPassword", value); AppSettings.Remove("UserPassword"); }
         }
 
         /// <summary>

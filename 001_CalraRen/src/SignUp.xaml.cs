@@ -61,7 +61,7 @@ namespace CalraRen
 
             DOB_Date_Picker.Date = DateTime.Now.AddYears(-21);
             DOB_Label.Text = DOB_Date_Picker.Date.ToLongDateString();
-            DOB_Date_Picker.MaximumDate = DateTime.Now.AddYears(-21).AddMonths(12).AddDays(31);
+            DOB_Date_Picker.MaximumDate = DateTime.Now.AddYears(-18);
             DOB_Date_Picker.MinimumDate = DateTime.Now.AddYears(-200);
 
             Settings.UserDateOfBirth = DOB_Date_Picker.Date;
@@ -309,8 +309,10 @@ namespace CalraRen
                         });
 
                         DependencyService.Get<IEventTracker>().SendEvent("signup", "Email", EmailText.Text);
-                        await LoginUserAsync(Settings.UserEmail, Settings.UserPassword);
-                        Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+                        if (await LoginUserAsync(Settings.UserEmail, Settings.UserPassword))
+                        {
+                            Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+                        }
                         
                     }
                     catch (Exception)
@@ -345,7 +347,7 @@ namespace CalraRen
             
         }
 
-        public async Task LoginUserAsync(string Email, string Pass)
+        public async Task<bool> LoginUserAsync(string Email, string Pass, int retry = 0)
         {
             string appVersion = VersionTracking.CurrentVersion.Substring(0,3);
             Settings.AppCurrentVersion = appVersion;
@@ -372,9 +374,14 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Login User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                LoginUserAsync(Email, Pass);
-                return;
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    return await LoginUserAsync(Email, Pass, retry + 1);
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to login. Please check your internet connection.");
+                return false;
             }
 
             Bug("Login User Response: " + result);
@@ -409,7 +416,9 @@ namespace CalraRen
                 DisplayAlert("Error", "There was an Error Signing in to your account", "OK");
                 Application.Current.MainPage.Navigation.PushAsync(new MainPage());
                 ShowLoading(false);
+                return false;
             }
+            return true;
         }
 
         private bool IsNotPrimeKey(string key)
@@ -514,17 +523,9 @@ namespace CalraRen
             }
         }
 
-        private void WaitForRetry()
+        private Task WaitForRetry()
         {
-            int delay = 5; //seconds
-
-            DateTime FutureDate = DateTime.Now;
-            DateTime TargetDate = DateTime.Now.AddSeconds(delay);
-
-            while (FutureDate < TargetDate)
-            {
-                FutureDate = DateTime.Now;
-            }
+            return Task.Delay(5000);
         }
 
         private void ShowLoading(bool show)

@@ -126,8 +126,6 @@ namespace CalraRen
             }
         }
 
-        private static System.EventHandler<ConnectivityChangedEventArgs> connectivityChanged;
-
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
@@ -169,28 +167,28 @@ namespace CalraRen
 
         public void CheckWifiContinuously()
         {
-            // Only the newest view-model stays subscribed, so each change gives one toast. The text
-            // goes both to Conn and to a platform toast.
-            CrossConnectivity.Current.ConnectivityChanged -= connectivityChanged;
-            connectivityChanged = (sender, args) =>
+            // Only the newest view-model, of whichever page, stays subscribed, so each change gives
+            // one toast. Conn keeps the status image's name; the sentence goes to a platform toast.
+            CrossConnectivity.Current.ConnectivityChanged -= GetConnectivityVM.connectivityChanged;
+            GetConnectivityVM.connectivityChanged = (sender, args) =>
             {
                 if (args.IsConnected)
                 {
-                    Conn = "Awesome. Your internet connection was restored.";
+                    Conn = "online.png";
                     DependencyService
                       .Get<IToast>()
-                      .Show(Conn);
+                      .Show("Awesome. Your internet connection was restored.");
                 }
                 else
                 {
-                    Conn = "Something went wrong. Please check your internet connection.";
+                    Conn = "offline.png";
                     DependencyService
                       .Get<IToast>()
-                      .Show(Conn);
+                      .Show("Something went wrong. Please check your internet connection.");
                 }
 
             };
-            CrossConnectivity.Current.ConnectivityChanged += connectivityChanged;
+            CrossConnectivity.Current.ConnectivityChanged += GetConnectivityVM.connectivityChanged;
         }
     }
 }

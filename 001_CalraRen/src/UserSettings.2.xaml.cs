@@ -242,7 +242,7 @@ namespace CalraRen
 
                     DOB_Date_Picker.Date = Settings.UserDateOfBirth;
                     DOB_Label.Text = Settings.UserDateOfBirth.ToLongDateString();
-                    DOB_Date_Picker.MaximumDate = DateTime.Now.AddYears(-18).AddMonths(12).AddDays(31);
+                    DOB_Date_Picker.MaximumDate = DateTime.Now.AddYears(-18);
                     DOB_Date_Picker.MinimumDate = DateTime.Now.AddYears(-200);
                     DOB_Date_Picker.Date = Settings.UserDateOfBirth;
                     Bug("User Settings Get Table Complete");
@@ -345,7 +345,7 @@ namespace CalraRen
 
         #region DeleteUser
 
-        public async Task DeleteUserAsync()
+        public async Task DeleteUserAsync(int retry = 0)
         {
             bool answer = await DisplayAlert("Are You Sure?", "Do you want to Delete your Account? This can't be Undone.", "Yes", "No");
             Bug("Answer: " + answer);
@@ -367,8 +367,14 @@ namespace CalraRen
                 catch (Exception e)
                 {
                     Bug("Create User Failed, Retrying: " + e.ToString());
-                    WaitForRetry();
-                    DeleteUserAsync();
+                    if (retry < 3)
+                    {
+                        await WaitForRetry();
+                        await DeleteUserAsync(retry + 1);
+                        return;
+                    }
+                    ShowLoading(false);
+                    DependencyService.Get<IToast>().Show("Failed to delete your account. Please check your internet connection.");
                     return;
                 }
 
@@ -410,7 +416,7 @@ namespace CalraRen
 
         #region GetUserSettings
 
-        public async Task GetUserDetailsAsync()
+        public async Task GetUserDetailsAsync(int retry = 0)
         {
             ShowLoading(true);
             string getCallResponse = "";
@@ -427,8 +433,14 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                GetUserDetailsAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetUserDetailsAsync(retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch your information. Please check your internet connection.");
                 return;
             }
             Bug(" Response: " + getCallResponse);
@@ -557,7 +569,7 @@ namespace CalraRen
 
         #region LoginUser
 
-        public async Task LoginUserAsync(string Email, string Pass)
+        public async Task LoginUserAsync(string Email, string Pass, int retry = 0)
         {
             ShowLoading(true);
             await Task.Delay(500);
@@ -587,8 +599,14 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Login User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                LoginUserAsync(Email, Pass);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await LoginUserAsync(Email, Pass, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to login. Please check your internet connection.");
                 return;
             }
             Bug("Login User Response: " + responseContent);          
@@ -833,15 +851,9 @@ namespace CalraRen
             return "&hmac=" + signature;
         }
 
-        private void WaitForRetry()
+        private Task WaitForRetry()
         {
-            var count = 5;
-            var time = DateTime.Now;
-            var waitTill = DateTime.Now.AddSeconds(count);
-            while (time < waitTill)
-            {
-                time = DateTime.Now;
-            }
+            return Task.Delay(5000);
         }
         #endregion
     }

@@ -532,6 +532,8 @@ namespace CalraRen
                     catch (Exception)
                     {
                         Bug("Failed To Save Credentials");
+                        DisplayAlert("Error", "There was an Error Signing in to your account", "OK");
+                        ShowLoading(false);
                     }
                 }
                 else

@@ -30,6 +30,8 @@ namespace Plugin.Settings.Abstractions
 
         bool AddOrUpdateValue(string key, DateTime value, string fileName = null);
 
+        void Remove(string key, string fileName = null);
+
         void Clear(string fileName = null);
     }
 }
@@ -149,6 +151,8 @@ namespace Plugin.Settings
         public bool AddOrUpdateValue(string key, double value, string fileName = null) => Set(key, value.ToString("R", CultureInfo.InvariantCulture), fileName);
 
         public bool AddOrUpdateValue(string key, DateTime value, string fileName = null) => Set(key, value.ToString("o", CultureInfo.InvariantCulture), fileName);
+
+        public void Remove(string key, string fileName = null) => Set(key, null, fileName);
 
         public void Clear(string fileName = null)
         {

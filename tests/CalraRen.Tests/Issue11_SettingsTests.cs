@@ -49,6 +49,9 @@ namespace CalraRen.Tests
             Assert.Contains("#NearbyGeneralSwitch on", screen);
             Assert.DoesNotContain("#loadingSpinner running", screen);
             Assert.Empty(phone.Errors);
+
+            phone.Run("pick DOB_Date_Picker " + DateTime.Today.AddYears(-17).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            Assert.Contains("#DOB_Label \"" + DateTime.Today.AddYears(-18).ToLongDateString() + "\"", phone.Run("screen"));
         }
 
         [Fact]

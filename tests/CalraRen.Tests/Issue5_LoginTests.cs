@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using CalraRen.Device;
 using Xunit;
 
@@ -32,10 +34,15 @@ namespace CalraRen.Tests
             phone.Run("type PasswordText password1");
             phone.Run("type ConfirmPasswordText password1");
             phone.Run("tap TOSCheckBox");
+            var born = DateTime.Today.AddYears(-19);
+            phone.Run("tap DOB_Label");
+            phone.Run("pick DOB_Date_Picker " + born.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            phone.Run("tap DOB_Done_Button");
             phone.Run("tap Sign Up");
 
             Assert.Contains("page AdBrowsing", phone.WaitFor("page AdBrowsing"));
             Assert.Equal("new@example.com", phone.Setting("UserEmail"));
+            Assert.Equal(born, ((DateTime)phone.Setting("UserDateOfBirth")).Date);
             Assert.NotEqual("", phone.Setting("UserGuid"));
             Assert.Empty(phone.Errors);
         }
@@ -53,6 +60,13 @@ namespace CalraRen.Tests
                 Assert.Equal(32, ((string)phone.Setting("UserSecret")).Length);
                 Assert.Equal(new DateTime(1990, 1, 1), ((DateTime)phone.Setting("UserDateOfBirth")).Date);
                 Assert.Contains("+No Response", (string)phone.Setting("SavedUserDetails"));
+            }
+            foreach (var folder in new[] { "XDG_CONFIG_HOME", "XDG_DATA_HOME" })
+            {
+                foreach (var file in Directory.GetFiles(Environment.GetEnvironmentVariable(folder), "*", SearchOption.AllDirectories))
+                {
+                    Assert.DoesNotContain("password1", File.ReadAllText(file));
+                }
             }
 
             using var again = TestPhone.Restart();
@@ -73,6 +87,13 @@ namespace CalraRen.Tests
             phone.Run("type EmailText nobody@example.com");
             phone.Run("tap Forgot Password?");
             Assert.Contains("alert \"Error\" \"That Email Address was not found.\"", phone.WaitFor("alert \"Error\" \"That Email Address was not found.\""));
+            phone.Run("answer OK");
+
+            server.Dispose();
+            phone.Run("tap Forgot Password?");
+            var offline = phone.WaitFor("toast \"Failed to send your password. Please check your internet connection.\"");
+            Assert.Contains("toast \"Failed to send your password. Please check your internet connection.\"", offline);
+            Assert.True(TestPhone.Loaded(offline), offline);
         }
 
         [Fact]
@@ -109,11 +130,32 @@ namespace CalraRen.Tests
         [Fact]
         public void The_pages_report_when_the_connection_goes_and_comes_back()
         {
-            using var phone = TestPhone.Start();
+            using var server = new TestServer();
+            CreateUser(server, "ann@example.com");
+            using var phone = TestPhone.Start(server.Url);
             phone.Run("network off");
             Assert.Contains("toast \"Something went wrong. Please check your internet connection.\"", phone.WaitFor("toast \"Something went wrong. Please check your internet connection.\""));
             phone.Run("network on");
             Assert.Contains("toast \"Awesome. Your internet connection was restored.\"", phone.WaitFor("toast \"Awesome. Your internet connection was restored.\""));
+
+            // Each change is told once, however many pages have been opened.
+            phone.LogIn("ann@example.com", "password1");
+            int Toasts(string change, string told)
+            {
+                foreach (var (open, page) in new[] { ("gearicon.png", "page UserSettings"), ("calendarIcon", "page Calendar_Simple") })
+                {
+                    phone.Run("tap " + open);
+                    phone.WaitFor(page);
+                    phone.Run("back");
+                    phone.WaitFor("page AdBrowsing");
+                }
+                phone.Run("wait 4000");
+                phone.Run("screen");
+                phone.Run("network " + change);
+                return Regex.Matches(phone.Run("screen"), "toast \"" + told).Count;
+            }
+            Assert.Equal(1, Toasts("off", "Something went wrong"));
+            Assert.Equal(1, Toasts("on", "Awesome"));
         }
 
         [Fact]

@@ -34,17 +34,17 @@ namespace CalraRen.Helper.ScaleHelper
                 double val;
 
                 // Kinds are matched with Contains in this order, so a kind whose name contains an
-                // earlier one's takes that earlier branch. "width-responsive" is tested before
-                // "width" for that reason.
-                if (propertyType.Contains("height"))
-                {
-                    if (double.TryParse(strValue, NumberStyles.Number, CultureInfo.InvariantCulture, out val))
-                        return ScaleCS.ScaleHeight(val);
-                }
-                else if (propertyType.Contains("height-responsive"))
+                // earlier one's takes that earlier branch. "height-responsive" and
+                // "width-responsive" are tested before "height" and "width" for that reason.
+                if (propertyType.Contains("height-responsive"))
                 {
                     if (double.TryParse(strValue, NumberStyles.Number, CultureInfo.InvariantCulture, out val))
                         return ScaleCS.ScaleHeightResponsive(val);
+                }
+                else if (propertyType.Contains("height"))
+                {
+                    if (double.TryParse(strValue, NumberStyles.Number, CultureInfo.InvariantCulture, out val))
+                        return ScaleCS.ScaleHeight(val);
                 }
                 else if (propertyType.Contains("width-responsive"))
                 {
@@ -89,7 +89,7 @@ namespace CalraRen.Helper.ScaleHelper
             {
                 return ConvertToThicknessProperty(parameter.ToString());
             }
-            return double.Parse(parameter.ToString()) * (App.ScreenHeight / 568d);
+            return double.Parse(parameter.ToString(), CultureInfo.InvariantCulture) * (App.ScreenHeight / 568d);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
