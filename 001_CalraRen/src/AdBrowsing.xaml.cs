@@ -355,7 +355,7 @@ namespace CalraRen
 
                     await Task.Delay(5000);
                     DependencyService.Get<IToast>().Show(retrySendCount == 1 ? "Attempting to fetch Ads..." : "Fetching Ads...");
-                    SearchAdAsync(isScrollingList);
+                    await SearchAdAsync(isScrollingList);
                 }
 
                 return;
@@ -623,7 +623,7 @@ namespace CalraRen
             }
         }
 
-        private async Task DebugGetAdLocationAsync(string adIDToGet)
+        private async Task DebugGetAdLocationAsync(string adIDToGet, int retry = 0)
         {
             ShowLoading(true);
 
@@ -643,9 +643,14 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                // Blocks the calling thread for about 5 seconds before the retry.
-                WaitForRetry();
-                DebugGetAdLocationAsync(adIDToGet);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await DebugGetAdLocationAsync(adIDToGet, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch the Ad. Please check your internet connection.");
                 return;
             }
 
@@ -862,16 +867,9 @@ namespace CalraRen
             return "&hmac=" + hsh;
         }
 
-        private void WaitForRetry()
+        private Task WaitForRetry()
         {
-            var duration = 5;
-            var now = DateTime.Now;
-            var future = DateTime.Now.AddSeconds(duration);
-
-            while (now < future)
-            {
-                now = DateTime.Now;
-            }
+            return Task.Delay(5000);
         }
 
         private void ShowLoading(bool show)

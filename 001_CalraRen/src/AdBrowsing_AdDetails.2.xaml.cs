@@ -79,10 +79,10 @@ namespace CalraRen
         /// <summary>
         /// Loads the ad in Settings.UserRequestedAdID and fills the whole page. The ban check runs
         /// before the hidden-ad check so a banned user is sent to BannedUserPage and never sees the
-        /// not-found alert. Every failure path ends by popping this page, so a parse error behaves
-        /// like a missing ad.
+        /// not-found alert. Every failed answer ends by popping this page, so a parse error behaves
+        /// like a missing ad. A request that still fails after three retries stops with a toast.
         /// </summary>
-        public async Task GetAdDetailsAsync()
+        public async Task GetAdDetailsAsync(int retry = 0)
         {
             ShowLoading(true);
             isClicked = true;
@@ -110,8 +110,15 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                GetAdDetailsAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetAdDetailsAsync(retry + 1);
+                    return;
+                }
+                isClicked = false;
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch the Ad. Please check your internet connection.");
                 return;
             }
 
@@ -672,7 +679,7 @@ namespace CalraRen
         /// gets the definition's field name as its ClassId so GetAdDetailsAsync can find it again.
         /// A row that throws is skipped and the other rows are still built.
         /// </summary>
-        public async Task GetTableAsync(AdDetailsObject obj)
+        public async Task GetTableAsync(AdDetailsObject obj, int retry = 0)
         {
             string apiResponse = "";
             string UserMeetUpString;
@@ -687,8 +694,13 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                GetTableAsync(obj);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetTableAsync(obj, retry + 1);
+                    return;
+                }
+                DependencyService.Get<IToast>().Show("Failed to fetch the Ad's details. Please check your internet connection.");
                 return;
             }
 

@@ -69,9 +69,9 @@ namespace CalraRen
             return HelperMethods.Instance.ServerGetRequestAsync(originalUrl);
         }
 
-        private void WaitForRetry()
+        private Task WaitForRetry()
         {
-            System.Threading.Thread.Sleep(5000);
+            return Task.Delay(5000);
         }
 
         private void ShowLoading(bool show)
@@ -704,10 +704,10 @@ namespace CalraRen
         }
 
         /// <summary>
-        /// On failure it waits and starts the same request again. The retry is not awaited, so this
-        /// call returns before the retry finishes.
+        /// On failure it waits and starts the same request again, up to three times, and this call
+        /// returns when the retry has finished.
         /// </summary>
-        public async Task GetUserMessagesAsync()
+        public async Task GetUserMessagesAsync(int retry = 0)
         {
             var response = "";
             var url = APIs.SEARCH_MESSAGE;
@@ -724,8 +724,13 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                GetUserMessagesAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetUserMessagesAsync(retry + 1);
+                    return;
+                }
+                DependencyService.Get<IToast>().Show("Failed to fetch your Ads. Please check your internet connection.");
                 return;
             }
 
@@ -787,7 +792,7 @@ namespace CalraRen
         /// Unhides the listing on the server. Only an "ACK" status updates this page and the inbox
         /// pages that opened it. Any other reply shows an error.
         /// </summary>
-        public async Task ActivateAdAsync(string AdToFind)
+        public async Task ActivateAdAsync(string AdToFind, int retry = 0)
         {
             ShowLoading(true);
 
@@ -805,8 +810,14 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                ActivateAdAsync(AdToFind);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await ActivateAdAsync(AdToFind, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to unhide the Ad. Please check your internet connection.");
                 return;
             }
 
@@ -859,7 +870,7 @@ namespace CalraRen
         /// Hides the listing. It mirrors ActivateAdAsync, setting the hidden flag and the overlay
         /// instead of clearing them.
         /// </summary>
-        public async Task DeactivateAdAsync(string AdToFind)
+        public async Task DeactivateAdAsync(string AdToFind, int retry = 0)
         {
             ShowLoading(true);
 
@@ -876,8 +887,14 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                DeactivateAdAsync(AdToFind);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await DeactivateAdAsync(AdToFind, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to hide the Ad. Please check your internet connection.");
                 return;
             }
 
@@ -925,7 +942,7 @@ namespace CalraRen
         /// <summary>
         /// Deletes the listing. The id is sent in both the query string and the JSON.
         /// </summary>
-        public async Task DeleteAdAsync(string AdToFind)
+        public async Task DeleteAdAsync(string AdToFind, int retry = 0)
         {
             ShowLoading(true);
 
@@ -946,8 +963,14 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                DeleteAdAsync(AdToFind);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await DeleteAdAsync(AdToFind, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to delete the Ad. Please check your internet connection.");
                 return;
             }
 

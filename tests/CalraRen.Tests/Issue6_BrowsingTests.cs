@@ -221,5 +221,52 @@ namespace CalraRen.Tests
             }
             Assert.Empty(phone.Errors);
         }
+
+        [Fact]
+        public void An_ad_that_cannot_be_fetched_stops_its_spinner_and_says_so()
+        {
+            var server = new TestServer();
+            var ann = server.User("ann@example.com");
+            server.User("bob@example.com");
+            Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
+            using var phone = LogIn(server, "bob@example.com");
+            phone.WaitFor("Coffee in town");
+            server.Dispose();
+
+            phone.Run("tap row 0");
+            var screen = phone.WaitFor("Failed to fetch the Ad.");
+            Assert.Contains("toast \"Failed to fetch the Ad. Please check your internet connection.\"", screen);
+            Assert.Contains("page AdBrowsing_AdDetails", screen);
+            Assert.DoesNotContain("#loadingSpinner running", screen);
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void The_owner_shortcuts_stop_and_say_so_when_the_server_cannot_be_reached()
+        {
+            var server = new TestServer();
+            var ann = server.User("ann@example.com");
+            Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
+            using var phone = LogIn(server, "ann@example.com");
+            phone.Run("tap Coffee in town");
+            phone.WaitFor("Body Type");
+            server.Dispose();
+
+            phone.Run("tap Hide/Unhide");
+            phone.Run("answer Yes");
+            var screen = phone.WaitFor("Failed to hide the Ad.");
+            Assert.Contains("toast \"Failed to hide the Ad. Please check your internet connection.\"", screen);
+            Assert.DoesNotContain("#loadingSpinner running", screen);
+            Assert.DoesNotContain("#AddPhotoAdHidden", screen);
+            phone.Run("tap Calendar");
+            Assert.Contains("toast \"Failed to fetch your Ads. Please check your internet connection.\"", phone.WaitFor("Failed to fetch your Ads."));
+            phone.Run("tap Delete");
+            phone.Run("answer Yes");
+            screen = phone.WaitFor("Failed to delete the Ad.");
+            Assert.Contains("toast \"Failed to delete the Ad. Please check your internet connection.\"", screen);
+            Assert.StartsWith("page AdBrowsing_AdDetails", screen);
+            Assert.DoesNotContain("#loadingSpinner running", screen);
+            Assert.Empty(phone.Errors);
+        }
     }
 }
