@@ -361,10 +361,9 @@ namespace CalraRen
                 else
                 {
                     Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
-                    // The dd-MMM-yyyy pattern gives 11 characters when the month name is three
-                    // letters long. A longer culture-specific month name would be cut by the
-                    // Substring.
-                    return "Meet Date: " + adT.Date.ToString("dd-MMM-yyyy").Substring(0, 11);
+                    // The month name is the culture's abbreviation, so the text is 11 characters
+                    // only when that name is three letters long.
+                    return "Meet Date: " + adT.Date.ToString("dd-MMM-yyyy");
                 }
             }
             else
@@ -410,7 +409,7 @@ namespace CalraRen
                     else
                     {
                         Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
-                        return "Meet Date: " + adT.Date.ToString("dd-MMM-yyyy").Substring(0, 11);
+                        return "Meet Date: " + adT.Date.ToString("dd-MMM-yyyy");
                     }
                 }
                 else

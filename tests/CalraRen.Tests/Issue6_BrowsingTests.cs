@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -267,6 +268,30 @@ namespace CalraRen.Tests
             Assert.StartsWith("page AdBrowsing_AdDetails", screen);
             Assert.DoesNotContain("#loadingSpinner running", screen);
             Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void A_later_meet_date_shows_under_a_culture_with_short_month_names()
+        {
+            using var server = new TestServer();
+            var ann = server.User("ann@example.com");
+            server.User("bob@example.com");
+            Ad(server, ann, "Coffee in town", 51.5, -0.12, "2030-06-01T12:05:00Z");
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("ja-JP");
+            try
+            {
+                using var phone = LogIn(server, "bob@example.com");
+                phone.Run("tap row 0");
+                var screen = phone.WaitFor("Body Type");
+                Assert.Contains("#AdTimeLabel \"Meet Date: " + new DateTime(2030, 6, 1).ToString("dd-MMM-yyyy", new CultureInfo("ja-JP")) + "\"", screen);
+                Assert.DoesNotContain("Sorry we can’t find that Ad.", screen);
+                Assert.Empty(phone.Errors);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
     }
 }
