@@ -2,6 +2,7 @@ using FFImageLoading.Transformations;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -219,7 +220,7 @@ namespace CalraRen
                     else
                     {
                         // Weight is rounded half away from zero, so 72.5 is shown as 73.
-                        adWeight = double.Parse(GetAdDetailsResponse.Weight);
+                        adWeight = double.Parse(GetAdDetailsResponse.Weight, CultureInfo.InvariantCulture);
                         adWeight = Math.Round(adWeight, MidpointRounding.AwayFromZero);
                     }
 
