@@ -65,6 +65,7 @@ namespace CalraRen.Droid
                 circleOptions.InvokeFillColor(0x66FF0000);
                 circleOptions.InvokeStrokeColor(0x66C90707);
                 circleOptions.InvokeStrokeWidth(1);  
+                NativeMap.AddCircle(circleOptions);
             }
             catch (Exception exc)
             {
@@ -274,6 +275,7 @@ namespace CalraRen.Droid
                 circleOptions.InvokeFillColor(0x66FF0000);
                 circleOptions.InvokeStrokeColor(0x66C90707); ;
                 circleOptions.InvokeStrokeWidth(1);
+                NativeMap.AddCircle(circleOptions);
             }
             catch (Exception exc)
             {               
@@ -292,8 +294,11 @@ namespace CalraRen.Droid
             // Settings.
             if(Settings.MapStaticPreviewMode)
             {
-                lat = Double.Parse(Settings.UserAdLat);
-                lon= Double.Parse(Settings.UserAdLon);
+                // With no stored ad position there is nothing to draw, as in OnMapReady.
+                if (!Double.TryParse(Settings.UserAdLat, out lat) || !Double.TryParse(Settings.UserAdLon, out lon))
+                {
+                    return;
+                }
                 rad = Settings.UserAdRadius;
             }
             else
