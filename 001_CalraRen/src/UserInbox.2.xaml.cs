@@ -19,7 +19,7 @@ namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {
-        public async Task SetUserBlocked(string aid, string uid, string uid2, string mid, bool block, bool IsFromTrash = false)
+        public async Task SetUserBlocked(string aid, string uid, string uid2, string mid, bool block, bool IsFromTrash = false, int retry = 0)
         {
             ShowLoading(true);
             string queryName = "setuserblocked";
@@ -53,8 +53,14 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                SetUserBlocked(aid, uid, uid2, mid, block, IsFromTrash);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await SetUserBlocked(aid, uid, uid2, mid, block, IsFromTrash, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to " + (block ? "block" : "unblock") + " the user. Please check your internet connection.");
                 return;
             }
 
@@ -90,7 +96,7 @@ namespace CalraRen
                 ShowLoading(false);
             }
         }
-        public async Task LoginUserAsync(string Email, string Pass)
+        public async Task LoginUserAsync(string Email, string Pass, int retry = 0)
         {
 
             string deviceid = Settings.AppCenterInstallID;
@@ -119,8 +125,13 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                LoginUserAsync(Email, Pass);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await LoginUserAsync(Email, Pass, retry + 1);
+                    return;
+                }
+                DependencyService.Get<IToast>().Show("Failed to update your unread messages. Please check your internet connection.");
                 return;
             }
 
@@ -163,7 +174,7 @@ namespace CalraRen
 
         }
 
-        public async Task SetUserPermDeleteHistoryDate(string aid, string uid, string settime, bool isFromTrash)
+        public async Task SetUserPermDeleteHistoryDate(string aid, string uid, string settime, bool isFromTrash, int retry = 0)
         {
             ShowLoading(true);
             string queryName = "setuserpermdeletehistorydate";
@@ -190,8 +201,14 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                SetUserPermDeleteHistoryDate(aid, uid, settime, isFromTrash);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await SetUserPermDeleteHistoryDate(aid, uid, settime, isFromTrash, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to delete your messages. Please check your internet connection.");
                 return;
             }
 
@@ -235,7 +252,7 @@ namespace CalraRen
             }
         }
 
-        public async Task SetUserDeleteHistoryDate(string aid, string uid, string settime, bool isFromTrash, string ouid)
+        public async Task SetUserDeleteHistoryDate(string aid, string uid, string settime, bool isFromTrash, string ouid, int retry = 0)
         {
             ShowLoading(true);
             isClicked = true;
@@ -264,9 +281,15 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                SetUserDeleteHistoryDate(aid, uid, settime, isFromTrash, ouid);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await SetUserDeleteHistoryDate(aid, uid, settime, isFromTrash, ouid, retry + 1);
+                    return;
+                }
                 isClicked = false;
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to " + (isFromTrash ? "restore" : "delete") + " your messages. Please check your internet connection.");
                 return;
             }
 
@@ -518,7 +541,7 @@ namespace CalraRen
                     DependencyService.Get<IToast>().Show("Attempting to fetch messages...");
                 else
                     DependencyService.Get<IToast>().Show("Fetching messages...");
-                GetUserMessagesAsync();
+                await GetUserMessagesAsync();
                 isClicked = false;
                 return;
             }
@@ -583,7 +606,7 @@ namespace CalraRen
             var text = response.Content.ReadAsStringAsync().Result;
             return text;
         }
-        public async Task GetTableAsync()
+        public async Task GetTableAsync(int retry = 0)
         {
             ShowLoading(true);
             string getCallResponse = "";
@@ -598,8 +621,15 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                GetTableAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetTableAsync(retry + 1);
+                    return;
+                }
+                isClicked = false;
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch the details. Please check your internet connection.");
                 return;
             }
 

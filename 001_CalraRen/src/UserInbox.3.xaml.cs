@@ -19,7 +19,7 @@ namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {
-        public async Task GetUserDetailsAsync()
+        public async Task GetUserDetailsAsync(int retry = 0)
         {
             ShowLoading(true);
 
@@ -60,11 +60,18 @@ namespace CalraRen
             }
             catch(Exception e)
             {
-                // Logs, waits, then starts the same request again. The return stops this call from
-                // going on with an empty result.
+                // Logs, waits, then starts the same request again, up to 3 times. The return stops
+                // this call from going on with an empty result.
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                GetUserDetailsAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetUserDetailsAsync(retry + 1);
+                    return;
+                }
+                isClicked = false;
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch the profile. Please check your internet connection.");
                 return;
             }
 
@@ -385,7 +392,7 @@ namespace CalraRen
 
         }
 
-        public async Task GetAdDetailsAsync()
+        public async Task GetAdDetailsAsync(int retry = 0)
         {
             ShowLoading(true);
 
@@ -410,8 +417,14 @@ namespace CalraRen
             {
                 // Same retry pattern as the profile request: log, wait, rerun, then leave.
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                GetAdDetailsAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetAdDetailsAsync(retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch the Ad. Please check your internet connection.");
                 return;
             }
 
@@ -569,7 +582,7 @@ namespace CalraRen
 
         }
 
-        public async Task GetMessageDetailsAsync(string MessageID)
+        public async Task GetMessageDetailsAsync(string MessageID, int retry = 0)
         {
 
 
@@ -611,8 +624,15 @@ namespace CalraRen
             {
                 // Same retry pattern, rerunning with the same message id.
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                GetMessageDetailsAsync(MessageID);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetMessageDetailsAsync(MessageID, retry + 1);
+                    return;
+                }
+                isClicked = false;
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch the message details. Please check your internet connection.");
                 return;
             }
 
@@ -681,7 +701,7 @@ namespace CalraRen
             }
         }
 
-        public async Task ShowMoreRepliesAsync(string AdID, bool SetOn)
+        public async Task ShowMoreRepliesAsync(string AdID, bool SetOn, int retry = 0)
         {
             ShowLoading(true);
 
@@ -709,8 +729,14 @@ namespace CalraRen
             {
                 // Same retry pattern, rerunning with the same ad id and flag.
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                WaitForRetry();
-                ShowMoreRepliesAsync(AdID, SetOn);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await ShowMoreRepliesAsync(AdID, SetOn, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to expand this Ad. Please check your internet connection.");
                 return;
             }
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
@@ -74,7 +75,7 @@ namespace CalraRen
             }
         }
 
-        private async void SwitchToSandbox(string code)
+        private async Task SwitchToSandbox(string code, int retry = 0)
         {
             ShowLoading(true);
             string devSettings = "passwdman";
@@ -92,11 +93,16 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                // A failed post retries by calling this method again with the same code; the retry
-                // is not awaited, so this call returns at once and ShowLoading(true) from the
-                // retry stays in effect until a later attempt finishes.
-                SwitchToSandbox(code);
+                // A failed post retries by calling this method again with the same code, up to 3
+                // times; then the loader is cleared and the user is told.
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await SwitchToSandbox(code, retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<DependencyServices.IToast>().Show("Failed to switch the environment. Please check your internet connection.");
                 return;
             }
             Bug(devSettings + " Response: " + response);

@@ -296,7 +296,7 @@ namespace CalraRen
         /// in both directions between the owner and the current user. It then reloads the inbox.
         /// Without ACK, or on a parse error, it shows an alert and leaves the page.
         /// </summary>
-        public async Task DebugClearAllHistoryDates()
+        public async Task DebugClearAllHistoryDates(int retry = 0)
         {
             ShowLoading(true);
             string queryName = "searchmessage";
@@ -313,8 +313,14 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                DebugClearAllHistoryDates();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await DebugClearAllHistoryDates(retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch messages. Please check your internet connection.");
                 return;
             }
             Bug(queryName + " Response: " + response);
@@ -503,12 +509,9 @@ namespace CalraRen
             }
         }
 
-        private void WaitForRetry()
+        private Task WaitForRetry()
         {
-            var future = DateTime.Now.AddSeconds(5);
-            while (DateTime.Now < future)
-            {
-            }
+            return Task.Delay(5000);
         }
 
         private void MakeToast(string msg)

@@ -215,6 +215,50 @@ namespace CalraRen.Tests
         }
 
         [Fact]
+        public void Without_the_server_marking_read_blocking_and_erasing_give_up_and_say_so()
+        {
+            var (server, ann, _, annAd, _, phone) = Inbox();
+            using (phone)
+            {
+                Send(server, annAd, server.User("cat@example.com"), ann, "Cat here");
+                phone.Run("tap InboxLabel");
+                phone.WaitFor("\"\"Cat here\"\"");
+                Trash(phone);
+                server.Dispose();
+
+                // Cat's unread thread cannot be marked read; it stays in the inbox.
+                for (var start = DateTime.UtcNow; !phone.Run("screen").Contains("Send to Trash?") && DateTime.UtcNow - start < TimeSpan.FromSeconds(30); phone.Run("wait 250"))
+                {
+                    phone.Run("swipe InfoIcon left");
+                    phone.Run("tap inbox_list_trash.png");
+                }
+                phone.Run("answer Confirm");
+                var seen = "";
+                var screen = phone.WaitFor(shown => (seen += shown).Contains("Failed to mark your messages as read") && TestPhone.Loaded(shown));
+                Assert.Contains("toast \"Failed to mark your messages as read. Please check your internet connection.\"", seen);
+                Assert.True(TestPhone.Loaded(screen), screen);
+                Assert.Contains("\"\"Cat here\"\"", screen);
+
+                phone.Run("swipe re: Coffee at noon left");
+                phone.Run("tap inbox_list_block.png");
+                phone.WaitFor("alert \"Block User?\"");
+                phone.Run("answer Confirm");
+                seen = "";
+                screen = phone.WaitFor(shown => (seen += shown).Contains("Failed to block the user") && TestPhone.Loaded(shown));
+                Assert.Contains("toast \"Failed to block the user. Please check your internet connection.\"", seen);
+                Assert.True(TestPhone.Loaded(screen), screen);
+
+                // Bob's thread in the trash: erasing it fails.
+                phone.Run("tap trashcan_2x");
+                phone.Run("tap Coffee at noon");
+                phone.Run("tap Erase");
+                seen = "";
+                phone.WaitFor(shown => (seen += shown).Contains("Failed to delete your messages"));
+                Assert.Contains("toast \"Failed to delete your messages. Please check your internet connection.\"", seen);
+            }
+        }
+
+        [Fact]
         public void The_thumbnail_opens_the_big_picture_and_the_info_icon_leads_to_the_report()
         {
             var (server, _, _, _, _, phone) = Inbox();

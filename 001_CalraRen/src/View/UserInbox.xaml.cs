@@ -94,7 +94,7 @@ namespace CalraRen
 
         }
 
-        public async Task MarkReadUserMessagesAsync(string aid, string uid)
+        public async Task MarkReadUserMessagesAsync(string aid, string uid, int retry = 0)
         {
             string server_querye = "";
 
@@ -114,7 +114,13 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Mark Messages As Read Failed, Retrying: " + e.ToString());
-                MarkReadUserMessagesAsync(aid, uid);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await MarkReadUserMessagesAsync(aid, uid, retry + 1);
+                    return;
+                }
+                DependencyService.Get<IToast>().Show("Failed to mark your messages as read. Please check your internet connection.");
                 return;
             }
 
