@@ -643,7 +643,7 @@ namespace CalraRen
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = message.IsOnline,
                                         Expired = message.Expired,
-                                        IsHidden = message.Active,
+                                        IsHidden = !message.Active,
                                         Flagged = message.Flagged
 
                                     });
@@ -844,7 +844,7 @@ namespace CalraRen
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = message.IsOnline,
                                         Expired = message.Expired,
-                                        IsHidden = message.Active,
+                                        IsHidden = !message.Active,
                                         Flagged = message.Flagged
 
                                     });

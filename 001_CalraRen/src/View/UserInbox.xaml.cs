@@ -201,7 +201,7 @@ namespace CalraRen
                 foreach (var user in ad.Users.Where(u => !IsInTrash(u)))
                 {
                     threadCount++;
-                    DateTime temp = DateTime.Now;
+                    DateTime temp = user.Messages[0].LastMessageDate;
                     string s = "";
                     string s2 = "";
 
@@ -339,7 +339,7 @@ namespace CalraRen
                             Longitude = ad.Lng,
 
                             IsExpired = ad.Expired,
-                            IsHidden = user.Messages[0].Active,
+                            IsHidden = !user.Messages[0].Active,
                             IsFlagged = ad.Flagged,
                             Status = AdStatus.Active,
                             SetMoreReplies = ad.SetMoreReplies,
