@@ -98,12 +98,9 @@ namespace CalraRen
             loadingSpinner.IsRunning = show;
         }
 
-        private void WaitForRetry()
+        private Task WaitForRetry()
         {
-            var future = DateTime.Now.AddSeconds(5);
-            while (DateTime.Now < future)
-            {
-            }
+            return Task.Delay(5000);
         }
 
         private string MakeHmac(string data)
@@ -506,7 +503,7 @@ namespace CalraRen
                                     try
                                     {
                                         hasImageOrLoc = true;
-                                        classID = "LocMsg," + message.Lat + "," + message.Lng;
+                                        classID = "LocMsg," + message.Lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + message.Lng.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -759,7 +756,7 @@ namespace CalraRen
                                     try
                                     {
                                         hasImageOrLoc = true;
-                                        classID = "LocMsg," + message.Lat + "," + message.Lng;
+                                        classID = "LocMsg," + message.Lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + message.Lng.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -1084,9 +1081,9 @@ namespace CalraRen
             {
                 var hasImage = false;
                 var AdID = Ad;
-                // Only the first user's messages are checked for unread state. Any message that
-                // has already been filtered out above is not marked.
-                foreach (var message in AdID.Users[0].Messages)
+                // Only the first user's messages are checked for unread state, and an advert with no
+                // users has none. Any message that has already been filtered out above is not marked.
+                foreach (var message in AdID.Users.Take(1).SelectMany(user => user.Messages))
                 {
                     // hasImage becomes true as soon as one type 2 message is seen and stays true
                     // for the remaining messages of that advert.

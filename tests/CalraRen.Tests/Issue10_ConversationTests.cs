@@ -122,6 +122,51 @@ namespace CalraRen.Tests
         }
 
         [Fact]
+        public void A_picture_that_is_not_taken_or_not_sent_stops_and_says_so()
+        {
+            var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            var file = Path.Combine(Path.GetTempPath(), "issue10-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(file, Convert.FromBase64String(Png));
+            using var phone = Open(server, "bob@example.com", true);
+
+            // Ann deletes her ad while Bob's thread is open; the server refuses his picture.
+            server.Signed(ann, "qr=deleteadvert&aid=" + ad);
+            phone.Run("photo " + file);
+            phone.Run("tap Picture");
+            Assert.Contains("There was an error sending this picture", phone.WaitFor("There was an error sending this picture"));
+            phone.Run("answer OK");
+
+            server.Dispose();
+            phone.Run("photo " + file);
+            phone.Run("tap Picture");
+            var seen = "";
+            var shown = phone.WaitFor(screen => (seen += screen).Contains("Failed to send the picture") && TestPhone.Loaded(screen));
+            Assert.Contains("toast \"Failed to send the picture. Please check your internet connection.\"", seen);
+            Assert.True(TestPhone.Loaded(shown), shown);
+            Assert.Contains("page UserInboxMessage", shown);
+        }
+
+        [Fact]
+        public void A_notification_for_a_thread_erased_since_opens_the_ad_without_its_messages()
+        {
+            using var server = new TestServer();
+            var (ann, bob, ad) = Thread(server);
+            System.Threading.Thread.Sleep(1100);
+            server.Signed(ann, "qr=setuserpermdeletehistorydate&aid=" + ad + "&uid=" + bob.Id + "&settime=" + DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss"), "{\"encUserGUID\":\"" + bob.Id + "\"}");
+            using var phone = TestPhone.Start(server.Url);
+            phone.LogIn("ann@example.com");
+            phone.Run("push {\"PushType\":\"Message\",\"title\":\"You have received a new message\",\"body\":\"Hi\",\"UserAdHeadline\":\"Coffee on Sunday\",\"AdID\":\"" + ad + "\",\"OwnerGuid\":\"" + ann.Id + "\",\"fguid\":\"" + bob.Id + "\",\"ImageURL\":\"\",\"ImageURL2\":\"\",\"RequestUnlockNow\":false,\"Expired\":false,\"UserGUID\":\"" + bob.Id + "\",\"UserGUID2\":\"" + ann.Id + "\",\"IsRSVP\":false,\"WasAReply\":false}");
+            phone.Run("tap notification");
+            var shown = phone.WaitFor(screen => screen.Contains("\"Coffee on Sunday\"") && TestPhone.Loaded(screen));
+            phone.Run("wait 1000");
+            Assert.Empty(phone.Errors);
+            Assert.Contains("page UserInboxMessage", shown);
+            Assert.Contains("\"Coffee on Sunday\"", shown);
+            Assert.DoesNotContain("Hi Ann, I'd like to come", shown);
+        }
+
+        [Fact]
         public void The_replier_asks_for_the_pictures_and_the_owner_unlocks_them()
         {
             using var server = new TestServer();

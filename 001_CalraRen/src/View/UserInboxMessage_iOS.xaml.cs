@@ -84,7 +84,7 @@ namespace CalraRen
       catch (Exception ex)
       {
         Bug("Send Message Failed, Retrying: " + ex.ToString());
-        WaitForRetry();
+        await WaitForRetry();
         isClicked = false;
         ShowLoading(false);
         await DisplayAlert("Error", "There was an Error sending this Message.", "OK");
@@ -164,6 +164,7 @@ namespace CalraRen
         isClicked = false;
         ReplyText_Entry.Text = "";
         GetUserMessagesAsync(false);
+        await DisplayAlert("Error", "There was an Error sending this Message.", "OK");
       }
       isClicked = false;
     }
@@ -171,7 +172,7 @@ namespace CalraRen
     /// This builds the same request as a text message, with a fixed body and the picture at
     /// ImageToSend attached.
     /// </summary>
-    public async Task SendUserImageAsync()
+    public async Task SendUserImageAsync(int retry = 0)
     {
       if (isSendingMessage) return;
       ShowLoading(true);
@@ -221,11 +222,17 @@ namespace CalraRen
       }
       catch (Exception ex)
       {
-        // On a transport failure it waits, then calls itself again. The request is rebuilt from
-        // current state, including ImageToSend.
+        // On a transport failure it waits, then calls itself again, up to 3 times. The request is
+        // rebuilt from current state, including ImageToSend.
         Bug("Send Image Failed, Retrying: " + ex.ToString());
-        WaitForRetry();
-        SendUserImageAsync();
+        if (retry < 3)
+        {
+          await WaitForRetry();
+          await SendUserImageAsync(retry + 1);
+          return;
+        }
+        ShowLoading(false);
+        DependencyService.Get<DependencyServices.IToast>().Show("Failed to send the picture. Please check your internet connection.");
         return;
       }
       Bug("Response: " + ret);
@@ -288,6 +295,7 @@ namespace CalraRen
       {
         isClicked = false;
         GetUserMessagesAsync(false);
+        await DisplayAlert("Error", "There was an error sending this picture", "OK");
       }
     }
 
@@ -295,7 +303,7 @@ namespace CalraRen
     /// This is sent like a picture message, but the image is the static map and the body also
     /// carries the coordinates.
     /// </summary>
-    public async Task SendUserLocationAsync()
+    public async Task SendUserLocationAsync(int retry = 0)
     {
       if (isSendingMessage) return;
       ShowLoading(true);
@@ -338,10 +346,16 @@ namespace CalraRen
       catch (Exception ex)
       {
         Bug("Send Location Failed, Retrying: " + ex.ToString());
-        WaitForRetry();
         // On a transport failure it waits, then calls itself again with the same stored
-        // coordinates and map file.
-        SendUserLocationAsync();
+        // coordinates and map file, up to 3 times.
+        if (retry < 3)
+        {
+          await WaitForRetry();
+          await SendUserLocationAsync(retry + 1);
+          return;
+        }
+        ShowLoading(false);
+        DependencyService.Get<DependencyServices.IToast>().Show("Failed to send the location. Please check your internet connection.");
         return;
       }
       Bug("Response: " + ret);
@@ -404,6 +418,7 @@ namespace CalraRen
       {
         isClicked = false;
         GetUserMessagesAsync(false);
+        await DisplayAlert("Error", "There was an error sending this location", "OK");
       }
     }
     #endregion
@@ -509,6 +524,8 @@ namespace CalraRen
       }
       catch (Exception ex)
       {
+        ShowLoading(false);
+        await DisplayAlert("Error", "There was an error sending this location", "OK");
       }
     }
 
