@@ -94,7 +94,7 @@ namespace CalraRen
 
         }
 
-        public async Task MarkReadUserMessagesAsync(string aid, string uid)
+        public async Task MarkReadUserMessagesAsync(string aid, string uid, int retry = 0)
         {
             string server_querye = "";
 
@@ -114,7 +114,13 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Mark Messages As Read Failed, Retrying: " + e.ToString());
-                MarkReadUserMessagesAsync(aid, uid);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await MarkReadUserMessagesAsync(aid, uid, retry + 1);
+                    return;
+                }
+                DependencyService.Get<IToast>().Show("Failed to mark your messages as read. Please check your internet connection.");
                 return;
             }
 
@@ -195,7 +201,7 @@ namespace CalraRen
                 foreach (var user in ad.Users.Where(u => !IsInTrash(u)))
                 {
                     threadCount++;
-                    DateTime temp = DateTime.Now;
+                    DateTime temp = user.Messages[0].LastMessageDate;
                     string s = "";
                     string s2 = "";
 
@@ -333,7 +339,7 @@ namespace CalraRen
                             Longitude = ad.Lng,
 
                             IsExpired = ad.Expired,
-                            IsHidden = user.Messages[0].Active,
+                            IsHidden = !user.Messages[0].Active,
                             IsFlagged = ad.Flagged,
                             Status = AdStatus.Active,
                             SetMoreReplies = ad.SetMoreReplies,
