@@ -85,20 +85,12 @@ namespace CalraRen
         }
 
         /// <summary>
-        /// Blocks the calling thread for about five seconds of wall-clock time by polling
-        /// DateTime.Now. It does not await, so nothing else runs on that thread meanwhile.
+        /// Waits about five seconds before a retry without blocking the calling thread, so the
+        /// page stays responsive meanwhile.
         /// </summary>
-        private void WaitForRetry()
+        private Task WaitForRetry()
         {
-            int timeToWait = 5;
-
-            var t = DateTime.Now;
-            var wait = DateTime.Now.AddSeconds(timeToWait);
-
-            while (t < wait)
-            {
-                t = DateTime.Now;
-            }
+            return Task.Delay(5000);
         }
         /// <summary>
         /// iOS shows a separate spinner that is inserted into row 4 of mainGrid and removed again.
@@ -283,7 +275,7 @@ namespace CalraRen
         /// icon is refreshed and the list is rebound. On any other status, or an unreadable
         /// response, an error is shown and the page is popped.
         /// </summary>
-        public async Task DeleteAdAsync(string AdToFind)
+        public async Task DeleteAdAsync(string AdToFind, int retry = 0)
         {
             ShowLoading(true);
             // The gate is closed for the whole request, and taps meanwhile show "Deleting Ad".
@@ -304,15 +296,22 @@ namespace CalraRen
 
             try
             {
-                // A thrown request waits about 5 s and then starts the whole delete again without
-                // awaiting it, so this call returns before the retry finishes.
+                // A thrown request waits about 5 s and then runs the whole delete again, up to
+                // three times, before the user is told and the gate reopens.
                 result = await ServerGetAsync(query, json);
             }
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                DeleteAdAsync(AdToFind);
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await DeleteAdAsync(AdToFind, retry + 1);
+                    return;
+                }
+                isClicked = false;
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to delete the Ad. Please check your internet connection.");
                 return;
             }
 
@@ -379,7 +378,7 @@ namespace CalraRen
         /// Builds one row in the stats overlay for each lookup field the server returns, then loads
         /// the user's details to fill those rows in.
         /// </summary>
-        public async Task GetTableAsync()
+        public async Task GetTableAsync(int retry = 0)
         {
             ShowLoading(true);
             string result = "";
@@ -397,8 +396,14 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                GetTableAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetTableAsync(retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch your information. Please check your internet connection.");
                 return;
             }
 
@@ -489,7 +494,7 @@ namespace CalraRen
         /// Loads the user's own profile, fills the height, weight and stat labels in the chosen
         /// units, and fades in the photo viewer on the first image.
         /// </summary>
-        public async Task GetUserDetailsAsync()
+        public async Task GetUserDetailsAsync(int retry = 0)
         {
             ShowLoading(true);
             string queryName = "getuser";
@@ -512,8 +517,14 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                WaitForRetry();
-                GetUserDetailsAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetUserDetailsAsync(retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch the Ad. Please check your internet connection.");
                 return;
             }
             Bug(queryName + " Response: " + result);

@@ -363,7 +363,7 @@ namespace CalraRen
             }
         }
 
-        public async Task<Position?> GetAdLocationAsync(string AdID)
+        public async Task<Position?> GetAdLocationAsync(string AdID, int retry = 0)
         {
             ShowLoading(true);
             string responseContent = "";
@@ -379,8 +379,14 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                this.WaitForRetry();
-                return await GetAdLocationAsync(AdID);
+                if (retry < 3)
+                {
+                    await this.WaitForRetry();
+                    return await GetAdLocationAsync(AdID, retry + 1);
+                }
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch the location. Please check your internet connection.");
+                return null;
             }
             Bug(" Response: " + responseContent);
             try
@@ -426,6 +432,7 @@ namespace CalraRen
             Position? curLoc = await GetAdLocationAsync(AdID);
             if (curLoc == null)
             {
+                isClicked = false;
                 return;
             }
 
@@ -564,7 +571,7 @@ namespace CalraRen
             return "Error";
         }
 
-        public async Task GetAdDetailsAsync(string AdToFind)
+        public async Task GetAdDetailsAsync(string AdToFind, int retry = 0)
         {
             ShowLoading(true);
             string responseContent = "";
@@ -580,11 +587,17 @@ namespace CalraRen
             catch(Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                this.WaitForRetry();
-                // The retry is fire-and-forget. Main's await finishes before the retried ad
-                // arrives, so that ad can be missing from the list or be added to people after
-                // ItemsSource has been set.
-                GetAdDetailsAsync(AdToFind);
+                // The retry is awaited, so Main binds the list only after the retried ad is in
+                // people. After three retries the ad is left out and the user is told.
+                if (retry < 3)
+                {
+                    await this.WaitForRetry();
+                    await GetAdDetailsAsync(AdToFind, retry + 1);
+                    return;
+                }
+                FromImageClick = false;
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to fetch the Ad. Please check your internet connection.");
                 return;
             } 
             Bug(" Response: " + responseContent);
@@ -710,7 +723,12 @@ namespace CalraRen
                 {
                     Bug(" Did Not Return ACK");
                     // A non-ACK reply or a parse failure for any one ad pops the whole page. Main
-                    // still runs the loop for the remaining ads on the page being removed.
+                    // still runs the loop for the remaining ads, so only a failure while this page
+                    // is on top reports and pops; later ones must not pop the pages below it.
+                    if (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() != this)
+                    {
+                        return;
+                    }
                     await this.DisplayAlert("Error", "There was an Error viewing this Ad.", "OK");
                     ShowLoading(false);
                     Application.Current.MainPage.Navigation.PopAsync();
@@ -718,13 +736,17 @@ namespace CalraRen
             }
             catch (Exception e)
             {
+                if (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() != this)
+                {
+                    return;
+                }
                 await this.DisplayAlert("Error", "There was an Error viewing this Ad.", "OK");
                 ShowLoading(false);
                 Application.Current.MainPage.Navigation.PopAsync();
             }
         }
 
-        public async Task ActivateAdAsync(string AdToFind)
+        public async Task ActivateAdAsync(string AdToFind, int retry = 0)
         {
             ShowLoading(true);
             string responseContent = "";
@@ -738,8 +760,15 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                this.WaitForRetry();
-                ActivateAdAsync(AdToFind);
+                if (retry < 3)
+                {
+                    await this.WaitForRetry();
+                    await ActivateAdAsync(AdToFind, retry + 1);
+                    return;
+                }
+                isClicked = false;
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to change the visibility of the Ad. Please check your internet connection.");
                 return;
             }
             Bug(" Response: " + responseContent);
@@ -774,7 +803,7 @@ namespace CalraRen
             }
         }
 
-        public async Task DeactivateAdAsync(string AdToFind)
+        public async Task DeactivateAdAsync(string AdToFind, int retry = 0)
         {
             ShowLoading(true);
             string responseContent = "";
@@ -789,8 +818,15 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                this.WaitForRetry();
-                DeactivateAdAsync(AdToFind);
+                if (retry < 3)
+                {
+                    await this.WaitForRetry();
+                    await DeactivateAdAsync(AdToFind, retry + 1);
+                    return;
+                }
+                isClicked = false;
+                ShowLoading(false);
+                DependencyService.Get<IToast>().Show("Failed to change the visibility of the Ad. Please check your internet connection.");
                 return;
             }
             Bug("Response: " + responseContent);

@@ -241,6 +241,67 @@ namespace CalraRen.Tests
             Assert.Contains("Label \"Smoking\"", screen);
         }
 
+        [Fact]
+        public void A_day_whose_ads_fail_to_load_closes_only_itself()
+        {
+            using var server = new TestServer();
+            Ads(server);
+            using var phone = OpenAds(server);
+            phone.Run("tap calendaricon_on.png");
+            phone.WaitFor("page Calendar_Month");
+            server.Call("qr=admin&ban=ann@example.com");
+            phone.Run("tap cal_legs_hid");
+            Assert.Contains("alert \"Error\" \"There was an Error viewing this Ad.\"", phone.WaitFor("alert \"Error\""));
+            phone.Run("answer OK");
+            var screen = phone.WaitFor(shown => !shown.Contains("alert"));
+            Assert.StartsWith("page Calendar_Month", screen);
+            Assert.DoesNotContain("alert", screen);
+        }
+
+        [Fact]
+        public void Offline_the_day_list_gives_up_on_its_ad_and_says_so()
+        {
+            using var server = new TestServer();
+            Ads(server, 1);
+            using var phone = OpenAds(server);
+            phone.Run("tap calendaricon_on.png");
+            phone.WaitFor("page Calendar_Month");
+            server.Dispose();
+            phone.Run("tap cal_house");
+            var screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to fetch the Ad. Please check your internet connection.\"") && shown.Contains("ListView #AdListView rows 0") && TestPhone.Loaded(shown));
+            Assert.Contains("toast \"Failed to fetch the Ad. Please check your internet connection.\"", screen);
+            Assert.Contains("ListView #AdListView rows 0", screen);
+            Assert.True(TestPhone.Loaded(screen), screen);
+        }
+
+        [Fact]
+        public void Offline_the_day_rows_map_and_delete_give_up_and_reopen_the_page()
+        {
+            using var server = new TestServer();
+            Ads(server);
+            using var phone = OpenAds(server);
+            phone.Run("tap calendaricon_on.png");
+            phone.Run("tap cal_legs_hid");
+            var screen = phone.WaitFor(shown => shown.Contains("page Calendar_DayAds") && shown.Contains("Hike up the hill") && TestPhone.Loaded(shown));
+            int hike = Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill"));
+            server.Dispose();
+
+            phone.Run("tap legs.png");
+            screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to fetch the location. Please check your internet connection.\"") && TestPhone.Loaded(shown));
+            Assert.Contains("toast \"Failed to fetch the location. Please check your internet connection.\"", screen);
+            Assert.True(TestPhone.Loaded(screen), screen);
+            Assert.DoesNotContain("Hide Map", screen);
+
+            phone.Run("tap row " + hike + " cal_day_delete");
+            Assert.Contains("alert \"Delete this Ad?\"", phone.WaitFor("alert \"Delete this Ad?\""));
+            phone.Run("answer Yes");
+            screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to delete the Ad. Please check your internet connection.\"") && TestPhone.Loaded(shown));
+            Assert.Contains("toast \"Failed to delete the Ad. Please check your internet connection.\"", screen);
+            Assert.True(TestPhone.Loaded(screen), screen);
+            phone.Run("tap row " + hike + " cal_day_delete");
+            Assert.Contains("alert \"Delete this Ad?\"", phone.WaitFor("alert \"Delete this Ad?\""));
+        }
+
         [Theory]
         [InlineData(3, "alert \"Ad Limit Reached\"")]
         [InlineData(2, "page AdCreation")]
