@@ -155,6 +155,10 @@ namespace CalraRen
 
             UpdateUnreadCount();
 
+            // Restarts the countdown that OnDisappearing stopped; before the ad has loaded the
+            // timer has no handler yet, and GetAdDetailsAsync starts it as well.
+            TimeTillAd_Timer.Start();
+
         }
 
 
@@ -272,7 +276,7 @@ namespace CalraRen
             Bug("Today Date: " + TodayDate.ToString() + ", Ad Date: " + adDate.Date.ToString());
             int hour = adFinalTime.TimeOfDay.Hours;
             string CaptionTime = "";
-            string theMin = adFinalTime.Minute.ToString();
+            string theMin = adFinalTime.Minute == 0 ? "0" : adFinalTime.Minute.ToString("00");
             string AdHours = "";
 
             // Hours 0 to 11 get AM, 12 is kept as "12" with PM, and 13 to 23 have 12 subtracted
@@ -341,9 +345,9 @@ namespace CalraRen
 
             }
             Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
-            // For any other day the first ten characters of the date string are used, so the shown
-            // date follows the device culture's date format.
-            return "For: " + adFinalTime.Date.ToString().Substring(0, 10) + " " + AdHours + theMin;
+            // For any other day the short date is used, so the shown date follows the device
+            // culture's date format.
+            return "For: " + adFinalTime.Date.ToString("d") + " " + AdHours + theMin;
         }
 
         /// <summary>
@@ -409,7 +413,7 @@ namespace CalraRen
         /// from the reply. Any status other than "ACK", or any exception while filling, shows an
         /// alert and pops the page.
         /// </summary>
-        public async Task GetAdDetailsAsync()
+        public async Task GetAdDetailsAsync(int retry = 0)
         {
 
             ShowLoading(true);
@@ -428,8 +432,14 @@ namespace CalraRen
             catch (Exception ex)
             {
                 Bug("Create User Failed, Retrying: " + ex.ToString());
-                await WaitForRetry();
-                GetAdDetailsAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetAdDetailsAsync(retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<DependencyServices.IToast>().Show("Failed to fetch the Ad. Please check your internet connection.");
                 return;
             }
 
@@ -773,7 +783,17 @@ namespace CalraRen
             WebClient client = new WebClient();
             client.DownloadDataCompleted += async (s, e) =>
             {
-                byte[] bytes = e.Result; // get the downloaded data
+                byte[] bytes;
+                try
+                {
+                    bytes = e.Result; // get the downloaded data
+                }
+                catch (Exception ex)
+                {
+                    // A failed download leaves the icon disabled and the marker as it was.
+                    Bug("Download First Picture Failed: " + ex.ToString());
+                    return;
+                }
 
                 string libraryPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                 Random num = new Random();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -239,6 +240,29 @@ namespace CalraRen.Tests
             Assert.StartsWith("page Calendar_Simple", screen);
             Assert.Contains("redx.png", screen);
             Assert.Contains("Label \"Smoking\"", screen);
+        }
+
+        [Fact]
+        public void The_own_ad_view_shows_the_short_date_and_padded_minutes_and_bears_a_picture_it_cannot_fetch()
+        {
+            using var server = new TestServer();
+            var meet = new DateTime(DateTime.Today.Year + 1, 3, 5, 15, 5, 0, DateTimeKind.Local);
+            server.Signed(server.User("ann@example.com"), "qr=createadvert", "{\"Headline\":\"Tea\",\"Category\":\"Friends\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":500,\"MeetTime\":\"" + meet.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "\",\"Images\":[{\"Url\":\"http://127.0.0.1:9/gone.png\"}]}");
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                using var phone = OpenAds(server);
+                phone.Run("tap row 0");
+                var screen = phone.WaitFor("#AdTimeLabel \"For: ");
+                Assert.Contains("#AdTimeLabel \"For: 3/5/" + meet.Year + " 3:05PM\"", screen);
+                phone.Run("wait 1000");
+                Assert.Empty(phone.Errors);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
 
         [Fact]
