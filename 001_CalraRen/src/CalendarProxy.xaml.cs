@@ -73,7 +73,7 @@ namespace CalraRen
         }
 
 
-        public async Task GetUserMessagesAsync()
+        public async Task GetUserMessagesAsync(int retry = 0)
         {
 
             string queryName = "searchmessage";
@@ -94,10 +94,16 @@ namespace CalraRen
             catch (Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                await WaitForRetry();
                 // After a failure the method waits, then starts itself again with a fresh time
-                // stamp and signature.
-                await GetUserMessagesAsync();
+                // stamp and signature, up to three times; then the user is told and OnAppearing
+                // hides the spinner.
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetUserMessagesAsync(retry + 1);
+                    return;
+                }
+                DependencyService.Get<DependencyServices.IToast>().Show("Failed to fetch your Ads. Please check your internet connection.");
                 return;
             }
             Bug(queryName + " Response: " + server_url);

@@ -326,6 +326,21 @@ namespace CalraRen.Tests
             Assert.Contains("alert \"Delete this Ad?\"", phone.WaitFor("alert \"Delete this Ad?\""));
         }
 
+        [Fact]
+        public void Offline_the_ads_loader_gives_up_and_says_so()
+        {
+            using var server = new TestServer();
+            server.User("ann@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            phone.LogIn("ann@example.com");
+            server.Dispose();
+            phone.Run("tap calendarIcon");
+            var screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to fetch your Ads. Please check your internet connection.\"") && TestPhone.Loaded(shown));
+            Assert.Contains("toast \"Failed to fetch your Ads. Please check your internet connection.\"", screen);
+            Assert.StartsWith("page CalendarProxy", screen);
+            Assert.True(TestPhone.Loaded(screen), screen);
+        }
+
         [Theory]
         [InlineData(3, "alert \"Ad Limit Reached\"")]
         [InlineData(2, "page AdCreation")]
