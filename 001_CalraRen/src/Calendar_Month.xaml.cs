@@ -30,7 +30,9 @@ namespace CalraRen
                 Meeting app = obj as Meeting;
 
                 Bug("Adding Item To Calendar Day View");
-                adlist.Add(app.AdID);
+                // AdID holds "id,date", as in the tap path below; the part before the comma is the
+                // listing id.
+                adlist.Add(app.AdID.Split(',')[0]);
             }
 
             DateTime shortdate = appointment.From.Date;
