@@ -189,11 +189,17 @@ namespace CalraRen
                 double dd;
 
                 dd = centimetres / 30.48;
-                // This reads the text of the quotient, so the result depends on how the current
-                // culture prints the decimal part.
-                int feet = int.Parse(dd.ToString().Split('.')[0]);
+                // The feet and the rest are taken from the number itself, not from its text, so
+                // the culture's decimal separator and a whole quotient don't matter. Inches that
+                // round up to 12 make one more foot.
+                int feet = (int)Math.Floor(dd);
                 double B;
-                B = Math.Round(double.Parse("." + dd.ToString().Split('.')[1]) * 12, 0);
+                B = Math.Round((dd - feet) * 12, 0);
+                if (B == 12)
+                {
+                    feet++;
+                    B = 0;
+                }
                 int inches = int.Parse(B.ToString());
 
                 return feet.ToString() + "ft " + inches.ToString() + "in";
@@ -426,7 +432,7 @@ namespace CalraRen
                     Settings.UserAdDateTime = dt2.ToString();
 
                     int hour = dt2.TimeOfDay.Hours;
-                    string min = dt2.Minute.ToString();
+                    string min = dt2.Minute == 0 ? "0" : dt2.Minute.ToString("00");
                     string H = "";
                     // Hour 0 shows as 12am, hour 12 as 12pm, and hours 13–23 lose 12 and get pm.
                     // For example, 14:30 gives "2:30pm".
@@ -584,8 +590,9 @@ namespace CalraRen
                 }
                 else
                 {
-                    // Substring(0, 11) keeps only the first 11 characters of the formatted date.
-                    AdTimeLabel.Text = "Meet Date: " + dt2.Date.ToString("dd-MMM-yyyy").Substring(0, 11);
+                    // The whole formatted date is shown, as a culture's month abbreviation may be
+                    // longer than three letters.
+                    AdTimeLabel.Text = "Meet Date: " + dt2.Date.ToString("dd-MMM-yyyy");
                 }
                 Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
             }
@@ -646,7 +653,7 @@ namespace CalraRen
                     }
                     else
                     {
-                        AdTimeLabel.Text = "Meet Date: " + dt2.Date.ToString("dd-MMM-yyyy").Substring(0, 11);
+                        AdTimeLabel.Text = "Meet Date: " + dt2.Date.ToString("dd-MMM-yyyy");
                     }
                     Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
                 }

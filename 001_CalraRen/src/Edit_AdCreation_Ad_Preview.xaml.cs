@@ -152,7 +152,7 @@ namespace CalraRen
         }
 
         #region Methods
-        public async Task GetTableAsync()
+        public async Task GetTableAsync(int retry = 0)
         {
             ShowLoading(true);
 
@@ -168,12 +168,18 @@ namespace CalraRen
             }
             catch (Exception ex)
             {
-                // On a failed request the load is started again after WaitForRetry, and this call
-                // returns without touching the UI.
+                // On a failed request the load is started again after WaitForRetry, up to three
+                // times; then the spinner stops and the user is told.
                 Bug("Create User Failed, Retrying: " + ex.ToString());
 
-                await WaitForRetry();
-                GetTableAsync();
+                if (retry < 3)
+                {
+                    await WaitForRetry();
+                    await GetTableAsync(retry + 1);
+                    return;
+                }
+                ShowLoading(false);
+                DependencyService.Get<DependencyServices.IToast>().Show("Failed to fetch your information. Please check your internet connection.");
                 return;
             }
 
@@ -340,15 +346,15 @@ namespace CalraRen
 
                     if (Settings.UserMeasurementUnit == "Metric")
                     {
-                        if (height > 0) descVals += height.ToString() + "cm";
-                        // Weight closes with its own trailing " | " so the stat values appended
-                        // below follow with the same separator.
-                        if (weight > 0) descVals += " | " + weight.ToString() + "kg | ";
+                        // Height and weight each close with their own trailing " | " so the stat
+                        // values appended below follow with the same separator.
+                        if (height > 0) descVals += height.ToString() + "cm | ";
+                        if (weight > 0) descVals += weight.ToString() + "kg | ";
                     }
                     else
                     {
-                        if (height > 0) descVals += ConvertToFT(height);
-                        if (weight > 0) descVals += " | " + ConvertToLB(weight) + "lb | ";
+                        if (height > 0) descVals += ConvertToFT(height) + " | ";
+                        if (weight > 0) descVals += ConvertToLB(weight) + "lb | ";
                     }
 
                     for (int ii = 0; ii < arrTableVals.Length; ii++)
@@ -645,12 +651,17 @@ namespace CalraRen
             {
                 double decFootFeet = centimetres / 30.48;
 
-                // Splitting the number's text on '.' assumes a culture whose decimal separator is
-                // a dot. A value with no fractional part has no second piece, and the exception is
-                // rethrown to the caller.
-                int wholeFt = int.Parse(decFootFeet.ToString().Split('.')[0]);
+                // The feet and the rest are taken from the number itself, not from its text, so
+                // the culture's decimal separator and a whole quotient don't matter. Inches that
+                // round up to 12 make one more foot.
+                int wholeFt = (int)Math.Floor(decFootFeet);
 
-                double fracFt = Math.Round(((double.Parse("." + decFootFeet.ToString().Split('.')[1])) * 12), 0);
+                double fracFt = Math.Round((decFootFeet - wholeFt) * 12, 0);
+                if (fracFt == 12)
+                {
+                    wholeFt++;
+                    fracFt = 0;
+                }
 
                 int fracInt = int.Parse(fracFt.ToString());
 
@@ -929,7 +940,7 @@ namespace CalraRen
                 // culture's format.
                 Settings.UserAdDateTime = d.ToString();
                 int hours = d.TimeOfDay.Hours;
-                string min = d.Minute.ToString();
+                string min = d.Minute == 0 ? "0" : d.Minute.ToString("00");
                 string finalHours = "";
 
                 // Turns the 24-hour hour into 12-hour text. For example, 0 becomes "12…am", 12
@@ -1060,9 +1071,9 @@ namespace CalraRen
                     }
                     else
                     {
-                        // The "dd-MMM-yyyy" format with a three-letter month is 11 characters,
-                        // which the Substring keeps.
-                        AdTimeLabel.Text = "Meet Date: " + d.Date.ToString("dd-MMM-yyyy").Substring(0, 11);
+                        // The whole "dd-MMM-yyyy" text is shown, as a culture's month abbreviation
+                        // may be longer than three letters.
+                        AdTimeLabel.Text = "Meet Date: " + d.Date.ToString("dd-MMM-yyyy");
                     }
 
                     Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
@@ -1116,7 +1127,7 @@ namespace CalraRen
                     }
                     else
                     {
-                        AdTimeLabel.Text = "Meet Date: " + d.Date.ToString("dd-MMM-yyyy").Substring(0, 11);
+                        AdTimeLabel.Text = "Meet Date: " + d.Date.ToString("dd-MMM-yyyy");
                     }
 
                     Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);

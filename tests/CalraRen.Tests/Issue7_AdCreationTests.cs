@@ -199,5 +199,65 @@ namespace CalraRen.Tests
             phone.Run("answer OK");
             Assert.Contains("page AdCreation", phone.WaitFor("page AdCreation"));
         }
+
+        [Fact]
+        public void Under_a_comma_culture_the_preview_shows_the_whole_date_and_padded_minutes()
+        {
+            using var server = new TestServer();
+            server.User("ann7@example.com");
+            var german = new CultureInfo("de-DE");
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = german;
+            try
+            {
+                using var phone = LoggedIn(server, "ann7@example.com");
+                OpenCreation(phone);
+                FillForm(phone, "Picnic");
+                phone.Run("pick MeetDatePicker " + DateTime.Now.AddDays(5).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+                phone.Run("pick MeetTimePicker 18:05");
+                phone.Run("photo " + Photo(7));
+                phone.Run("tap AddPhoto1");
+                phone.Run("tap Next");
+                var screen = phone.WaitFor("page AdCreation_Ad_Preview");
+                Assert.Contains("#AdNearPostalCodeLabel \"Meet Time: 6:05pm\"", screen);
+                Assert.Contains("#AdTimeLabel \"Meet Date: " + DateTime.Now.AddDays(5).ToString("dd-MMM-yyyy", german) + "\"", screen);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void Under_a_comma_culture_the_edit_preview_pads_the_minutes_and_converts_and_separates_the_stats()
+        {
+            using var server = new TestServer();
+            var ann = server.User("ann7@example.com");
+            server.Signed(ann, "qr=edituser", "{\"MeasureUnit\":\"Imperial\",\"Height\":182,\"AttribList\":[{\"Id\":\"Ethnicity\",\"Value\":\"Black\"},{\"Id\":\"EyeColor\",\"Value\":\"Grey\"}]}");
+            var meet = DateTime.Today.AddDays(5).AddHours(18).AddMinutes(5);
+            server.Signed(ann, "qr=createadvert", "{\"Headline\":\"Old headline\",\"Category\":\"M4W\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":1000,\"MeetTime\":\"" + meet.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture) + "\",\"Images\":[{\"ContentType\":\"image/png\",\"ImageData\":\"" + Convert.ToBase64String(CalraRen.Server.ServerApp.BlankPng) + "\"}]}");
+            var german = new CultureInfo("de-DE");
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = german;
+            try
+            {
+                using var phone = LoggedIn(server, "ann7@example.com");
+                OwnAds(phone);
+                phone.Run("tap EditAdLabel");
+                phone.WaitFor("Old headline");
+                phone.Run("tap Edit & Repost");
+                phone.WaitFor("#HeadlineEntry \"Old headline\"");
+                phone.Run("tap Next");
+                var screen = phone.WaitFor(shown => shown.Contains("page Edit_AdCreation_Ad_Preview") && TestPhone.Loaded(shown));
+                Assert.DoesNotContain("alert", screen);
+                Assert.Contains("#AdNearPostalCodeLabel \"Meet Time: 6:05pm\"", screen);
+                Assert.Contains("#AdTimeLabel \"Meet Date: " + meet.ToString("dd-MMM-yyyy", german) + "\"", screen);
+                Assert.Contains(" | 6ft 0in | Black | Grey | \"", screen);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+        }
     }
 }
