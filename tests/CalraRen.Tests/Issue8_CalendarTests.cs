@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -239,6 +240,105 @@ namespace CalraRen.Tests
             Assert.StartsWith("page Calendar_Simple", screen);
             Assert.Contains("redx.png", screen);
             Assert.Contains("Label \"Smoking\"", screen);
+        }
+
+        [Fact]
+        public void The_own_ad_view_shows_the_short_date_and_padded_minutes_and_bears_a_picture_it_cannot_fetch()
+        {
+            using var server = new TestServer();
+            var meet = new DateTime(DateTime.Today.Year + 1, 3, 5, 15, 5, 0, DateTimeKind.Local);
+            server.Signed(server.User("ann@example.com"), "qr=createadvert", "{\"Headline\":\"Tea\",\"Category\":\"Friends\",\"Host\":true,\"Lat\":40.7,\"Lng\":-74.0,\"Radius\":500,\"MeetTime\":\"" + meet.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "\",\"Images\":[{\"Url\":\"http://127.0.0.1:9/gone.png\"}]}");
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                using var phone = OpenAds(server);
+                phone.Run("tap row 0");
+                var screen = phone.WaitFor("#AdTimeLabel \"For: ");
+                Assert.Contains("#AdTimeLabel \"For: 3/5/" + meet.Year + " 3:05PM\"", screen);
+                phone.Run("wait 1000");
+                Assert.Empty(phone.Errors);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void A_day_whose_ads_fail_to_load_closes_only_itself()
+        {
+            using var server = new TestServer();
+            Ads(server);
+            using var phone = OpenAds(server);
+            phone.Run("tap calendaricon_on.png");
+            phone.WaitFor("page Calendar_Month");
+            server.Call("qr=admin&ban=ann@example.com");
+            phone.Run("tap cal_legs_hid");
+            Assert.Contains("alert \"Error\" \"There was an Error viewing this Ad.\"", phone.WaitFor("alert \"Error\""));
+            phone.Run("answer OK");
+            var screen = phone.WaitFor(shown => !shown.Contains("alert"));
+            Assert.StartsWith("page Calendar_Month", screen);
+            Assert.DoesNotContain("alert", screen);
+        }
+
+        [Fact]
+        public void Offline_the_day_list_gives_up_on_its_ad_and_says_so()
+        {
+            using var server = new TestServer();
+            Ads(server, 1);
+            using var phone = OpenAds(server);
+            phone.Run("tap calendaricon_on.png");
+            phone.WaitFor("page Calendar_Month");
+            server.Dispose();
+            phone.Run("tap cal_house");
+            var screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to fetch the Ad. Please check your internet connection.\"") && shown.Contains("ListView #AdListView rows 0") && TestPhone.Loaded(shown));
+            Assert.Contains("toast \"Failed to fetch the Ad. Please check your internet connection.\"", screen);
+            Assert.Contains("ListView #AdListView rows 0", screen);
+            Assert.True(TestPhone.Loaded(screen), screen);
+        }
+
+        [Fact]
+        public void Offline_the_day_rows_map_and_delete_give_up_and_reopen_the_page()
+        {
+            using var server = new TestServer();
+            Ads(server);
+            using var phone = OpenAds(server);
+            phone.Run("tap calendaricon_on.png");
+            phone.Run("tap cal_legs_hid");
+            var screen = phone.WaitFor(shown => shown.Contains("page Calendar_DayAds") && shown.Contains("Hike up the hill") && TestPhone.Loaded(shown));
+            int hike = Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill"));
+            server.Dispose();
+
+            phone.Run("tap legs.png");
+            screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to fetch the location. Please check your internet connection.\"") && TestPhone.Loaded(shown));
+            Assert.Contains("toast \"Failed to fetch the location. Please check your internet connection.\"", screen);
+            Assert.True(TestPhone.Loaded(screen), screen);
+            Assert.DoesNotContain("Hide Map", screen);
+
+            phone.Run("tap row " + hike + " cal_day_delete");
+            Assert.Contains("alert \"Delete this Ad?\"", phone.WaitFor("alert \"Delete this Ad?\""));
+            phone.Run("answer Yes");
+            screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to delete the Ad. Please check your internet connection.\"") && TestPhone.Loaded(shown));
+            Assert.Contains("toast \"Failed to delete the Ad. Please check your internet connection.\"", screen);
+            Assert.True(TestPhone.Loaded(screen), screen);
+            phone.Run("tap row " + hike + " cal_day_delete");
+            Assert.Contains("alert \"Delete this Ad?\"", phone.WaitFor("alert \"Delete this Ad?\""));
+        }
+
+        [Fact]
+        public void Offline_the_ads_loader_gives_up_and_says_so()
+        {
+            using var server = new TestServer();
+            server.User("ann@example.com");
+            using var phone = TestPhone.Start(server.Url);
+            phone.LogIn("ann@example.com");
+            server.Dispose();
+            phone.Run("tap calendarIcon");
+            var screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to fetch your Ads. Please check your internet connection.\"") && TestPhone.Loaded(shown));
+            Assert.Contains("toast \"Failed to fetch your Ads. Please check your internet connection.\"", screen);
+            Assert.StartsWith("page CalendarProxy", screen);
+            Assert.True(TestPhone.Loaded(screen), screen);
         }
 
         [Theory]
