@@ -195,17 +195,17 @@ namespace CalraRen
 
                     // Summary order is height, then weight, then each answered attribute, each
                     // followed by " | ". Age is put in front later. Metric 180 and 75 gives "180cm
-                    // | 75kg | ". With no height, the string starts with " | ".
+                    // | 75kg | ".
                     if (Settings.UserMeasurementUnit == "Metric")
                     {
                         //Metric   
                         if (adHeight > 0)
                         {
-                            adStatString = adStatString + adHeight.ToString() + "cm";
+                            adStatString = adStatString + adHeight.ToString() + "cm | ";
                         }
                         if (adWeight > 0)
                         {
-                            adStatString = adStatString + " | " + adWeight.ToString() + "kg | ";
+                            adStatString = adStatString + adWeight.ToString() + "kg | ";
 
                         }
                     }
@@ -214,11 +214,11 @@ namespace CalraRen
                         //Imperial  
                         if (adHeight > 0)
                         {
-                            adStatString = adStatString + ConvertToFT(adHeight);
+                            adStatString = adStatString + ConvertToFT(adHeight) + " | ";
                         }
                         if (adWeight > 0)
                         {
-                            adStatString = adStatString + " | " + ConvertToLB(adWeight) + "lb | ";
+                            adStatString = adStatString + ConvertToLB(adWeight) + "lb | ";
                         }
 
                     }

@@ -112,7 +112,7 @@ namespace CalraRen.Tests
         [Fact]
         public void A_trashed_thread_counts_in_the_trash_comes_back_on_restore_and_goes_for_good_on_erase()
         {
-            var (server, _, _, _, _, phone) = Inbox();
+            var (server, ann, _, _, _, phone) = Inbox();
             using (server) using (phone)
             {
                 Trash(phone);
@@ -120,9 +120,13 @@ namespace CalraRen.Tests
                 Assert.DoesNotContain("re: Coffee at noon", screen);
                 Assert.Contains("trashcan_2x\n    Label \"1\"", screen.Replace("\r", ""));
 
+                server.Signed(ann, "qr=edituser", "{\"MeasureUnit\":\"Metric\",\"Height\":170,\"AttribList\":[{\"Id\":\"Ethnicity\",\"Value\":\"Black\"}]}");
                 phone.Run("tap trashcan_2x");
                 phone.Run("tap http://127.0.0.1");
                 Assert.Contains("#BigPhoto source http://", phone.WaitFor("#BigPhoto source http://"));
+                phone.Run("tap BigPicViewStatsButton");
+                Assert.Contains(" YO | 170cm | Black | \"", phone.WaitFor("#AdStatsLabel \""));
+                phone.Run("back");
                 phone.Run("back");
                 Assert.Contains("Label \"Restore\"", phone.WaitFor(shown => !shown.Contains("#BigPhoto")));
                 phone.Run("tap Coffee at noon");
