@@ -52,10 +52,6 @@ namespace Xamarin.Essentials
 
         public static Task SetAsync(string key, string value)
         {
-            if (value == null)
-            {
-                throw new ArgumentNullException(nameof(value));
-            }
             lock (gate)
             {
                 using (var aes = Aes.Create())

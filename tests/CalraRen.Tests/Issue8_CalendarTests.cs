@@ -154,19 +154,25 @@ namespace CalraRen.Tests
             Assert.Contains("#AddPhotoAdHidden source mask.png", screen);
         }
 
+        // Opens the day of the hidden ad from the month view and returns the row of "Hike up the hill".
+        static int OpenHikeDay(TestPhone phone)
+        {
+            phone.Run("tap calendaricon_on.png");
+            phone.Run("tap cal_legs_hid");
+            var screen = phone.WaitFor(shown => shown.Contains("page Calendar_DayAds") && shown.Contains("Hike up the hill") && TestPhone.Loaded(shown));
+            return Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill"));
+        }
+
         [Fact]
         public void Day_rows_show_the_map_and_photos_unhide_and_delete()
         {
             using var server = new TestServer();
             Ads(server);
             using var phone = OpenAds(server);
-            phone.Run("tap calendaricon_on.png");
-            phone.Run("tap cal_legs_hid");
-            var screen = phone.WaitFor(shown => shown.Contains("page Calendar_DayAds") && shown.Contains("Hike up the hill") && TestPhone.Loaded(shown));
-            int hike = Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill"));
+            int hike = OpenHikeDay(phone);
 
             phone.Run("tap legs.png");
-            screen = phone.WaitFor("Label \"Hide Map\"");
+            var screen = phone.WaitFor("Label \"Hide Map\"");
             Assert.Contains("Label \"Hide Map\"", screen);
             Assert.Contains("marker \"\" at 40.7,-74", screen);
             phone.Run("tap Hide Map");
@@ -304,14 +310,11 @@ namespace CalraRen.Tests
             using var server = new TestServer();
             Ads(server);
             using var phone = OpenAds(server);
-            phone.Run("tap calendaricon_on.png");
-            phone.Run("tap cal_legs_hid");
-            var screen = phone.WaitFor(shown => shown.Contains("page Calendar_DayAds") && shown.Contains("Hike up the hill") && TestPhone.Loaded(shown));
-            int hike = Array.FindIndex(new[] { 0, 1, 2 }, r => Row(screen, r).Contains("Hike up the hill"));
+            int hike = OpenHikeDay(phone);
             server.Dispose();
 
             phone.Run("tap legs.png");
-            screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to fetch the location. Please check your internet connection.\"") && TestPhone.Loaded(shown));
+            var screen = phone.WaitFor(shown => shown.Contains("toast \"Failed to fetch the location. Please check your internet connection.\"") && TestPhone.Loaded(shown));
             Assert.Contains("toast \"Failed to fetch the location. Please check your internet connection.\"", screen);
             Assert.True(TestPhone.Loaded(screen), screen);
             Assert.DoesNotContain("Hide Map", screen);
