@@ -36,14 +36,14 @@ namespace CalraRen
         {
 
             Appointments = new ObservableCollection<Meeting>();
-            IntializeAppoitments();
+            InitializeAppointments();
         }
 
         /// <summary>
         /// There is no await, so this runs to completion inside the constructor. Being async void,
         /// any exception it throws cannot be caught by the caller.
         /// </summary>
-        async void IntializeAppoitments()
+        async void InitializeAppointments()
         {
             // The window covers 200 days: from 100 days ago up to, but not including, 100 days
             // ahead. Each step keeps the time of day of Now, and only Year, Month and Day are
