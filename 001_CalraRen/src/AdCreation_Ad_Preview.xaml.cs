@@ -186,21 +186,21 @@ namespace CalraRen
         {
             try
             {
-                double dd;
+                double decFootFeet;
 
-                dd = centimetres / 30.48;
+                decFootFeet = centimetres / 30.48;
                 // The feet and the rest are taken from the number itself, not from its text, so
                 // the culture's decimal separator and a whole quotient don't matter. Inches that
                 // round up to 12 make one more foot.
-                int feet = (int)Math.Floor(dd);
-                double B;
-                B = Math.Round((dd - feet) * 12, 0);
-                if (B == 12)
+                int feet = (int)Math.Floor(decFootFeet);
+                double roundedInches;
+                roundedInches = Math.Round((decFootFeet - feet) * 12, 0);
+                if (roundedInches == 12)
                 {
                     feet++;
-                    B = 0;
+                    roundedInches = 0;
                 }
-                int inches = int.Parse(B.ToString());
+                int inches = int.Parse(roundedInches.ToString());
 
                 return feet.ToString() + "ft " + inches.ToString() + "in";
             }
@@ -233,9 +233,9 @@ namespace CalraRen
         {
             String query = MakeRequest(originalUrl);
             Bug("Final Query: " + query);
-            HttpClient c = new HttpClient();
-            c.Timeout = TimeSpan.FromSeconds(20);
-            var response = await c.GetAsync(query);
+            HttpClient client = new HttpClient();
+            client.Timeout = TimeSpan.FromSeconds(20);
+            var response = await client.GetAsync(query);
             Bug(response.ToString());
             var loginResult = response.Content.ReadAsStringAsync().Result;
             Bug(loginResult);
@@ -433,14 +433,14 @@ namespace CalraRen
 
                     int hour = dt2.TimeOfDay.Hours;
                     string min = dt2.Minute == 0 ? "0" : dt2.Minute.ToString("00");
-                    string H = "";
+                    string hourText = "";
                     // Hour 0 shows as 12am, hour 12 as 12pm, and hours 13–23 lose 12 and get pm.
                     // For example, 14:30 gives "2:30pm".
                     if (hour < 13)
                     {
                         if (hour == 12)
                         {
-                            H = hour.ToString();
+                            hourText = hour.ToString();
                             // A whole hour gives a minute of "0", which is padded to ":00".
                             if (min == "0")
                             {
@@ -453,7 +453,7 @@ namespace CalraRen
                         }
                         else if (hour == 0)
                         {
-                            H = "12";
+                            hourText = "12";
                             if (min == "0")
                             {
                                 min = ":00" + "am";
@@ -465,7 +465,7 @@ namespace CalraRen
                         }
                         else
                         {
-                            H = hour.ToString();
+                            hourText = hour.ToString();
                             if (min == "0")
                             {
                                 min = ":00" + "am";
@@ -479,7 +479,7 @@ namespace CalraRen
                     }
                     else
                     {
-                        H = (hour - 12).ToString();
+                        hourText = (hour - 12).ToString();
                         if (min == "0")
                         {
                             min = ":00" + "pm";
@@ -490,7 +490,7 @@ namespace CalraRen
                         }
                     }
 
-                    string txtLabel = H + min;
+                    string txtLabel = hourText + min;
                     return "Meet Time: " + txtLabel;
                 }
                 else

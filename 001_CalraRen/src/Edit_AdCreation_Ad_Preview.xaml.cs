@@ -190,10 +190,10 @@ namespace CalraRen
                 GetTablesObjects gt = JsonConvert.DeserializeObject<GetTablesObjects>(value);
 
                 string _Status = gt.Status;
-                string _Headline = gt.ProcName;
+                string _ProcName = gt.ProcName;
 
                 Bug("Server Response: " + _Status);
-                Bug("Server Response: " + _Headline);
+                Bug("Server Response: " + _ProcName);
 
                 // Only a Status of "ACK" counts as success. Any other status shows the settings
                 // error alert.
@@ -656,16 +656,16 @@ namespace CalraRen
                 // round up to 12 make one more foot.
                 int wholeFt = (int)Math.Floor(decFootFeet);
 
-                double fracFt = Math.Round((decFootFeet - wholeFt) * 12, 0);
-                if (fracFt == 12)
+                double roundedInches = Math.Round((decFootFeet - wholeFt) * 12, 0);
+                if (roundedInches == 12)
                 {
                     wholeFt++;
-                    fracFt = 0;
+                    roundedInches = 0;
                 }
 
-                int fracInt = int.Parse(fracFt.ToString());
+                int inches = int.Parse(roundedInches.ToString());
 
-                string finalFt = wholeFt.ToString() + "ft " + fracInt.ToString() + "in";
+                string finalFt = wholeFt.ToString() + "ft " + inches.ToString() + "in";
 
                 return finalFt;
             }
