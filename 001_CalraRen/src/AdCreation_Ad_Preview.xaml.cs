@@ -174,8 +174,7 @@ namespace CalraRen
             int ft = int.Parse(height.Split('f')[0]);
             int inch = int.Parse(height.Split(' ')[1].Split('i')[0]);
 
-            int cm = int.Parse(Math.Round((double)(ft * 30.48) + (inch * 2.54), 0).ToString());
-            return cm;
+            return int.Parse(Math.Round((ft * 30.48) + (inch * 2.54), 0).ToString());
         }
         /// <summary>
         /// The reverse of ConvertToCM. The whole part of the quotient gives the feet and the
@@ -214,16 +213,14 @@ namespace CalraRen
         /// </summary>
         public String ConvertToLB(double kg)
         {
-            String lb = Math.Round((kg * 2.2046), 0).ToString();
-            return lb;
+            return Math.Round((kg * 2.2046), 0).ToString();
         }
         /// <summary>
         /// Unlike ConvertToLB, this result is not rounded, so it keeps every digit of the division.
         /// </summary>
         public String ConvertToKG(double lb)
         {
-            String kg = (lb / 2.2046).ToString();
-            return kg;
+            return (lb / 2.2046).ToString();
         }
         /// <summary>
         /// Sends a GET with a 20 second timeout and returns the body as text, whatever the status
@@ -427,7 +424,6 @@ namespace CalraRen
 
                     string dateString = Settings.UserAdDate + " " + Settings.UserAdStartTime;
                     DateTime dt = DateTime.Parse(Settings.UserAdDate);
-                    DateTime date2 = DateTime.Now;
                     DateTime dt2 = DateTime.Parse(dateString);
                     Settings.UserAdDateTime = dt2.ToString();
 
@@ -490,8 +486,7 @@ namespace CalraRen
                         }
                     }
 
-                    string txtLabel = hourText + min;
-                    return "Meet Time: " + txtLabel;
+                    return "Meet Time: " + hourText + min;
                 }
                 else
                 {
@@ -501,7 +496,6 @@ namespace CalraRen
                     {
                         string dateString = Settings.UserAdDate + " " + Settings.UserAdStartTime;
                         DateTime dt = DateTime.Parse(Settings.UserAdDate);
-                        DateTime date2 = DateTime.Now;
                         DateTime dt2 = DateTime.Parse(dateString);
                         Settings.UserAdDateTime = dt2.ToString();
 
@@ -555,26 +549,17 @@ namespace CalraRen
 
                 Bug("Today Date: " + date2.ToString() + ", Ad Date: " + dt.Date.ToString());
 
-                int hour = dt2.TimeOfDay.Hours;
-
-                string txtToday = "";
-                string txtYes = "";
-                string txtTom = "";
                 if (date2 == dt.Date)
                 {
                     Bug("Ad Is For Today");
 
-                    txtToday = "Today";
-
-                    AdTimeLabel.Text = "Meet Date: " + txtToday;
+                    AdTimeLabel.Text = "Meet Date: Today";
                 }
                 else if (date2.Date.AddDays(-1) == dt.Date)
                 {
                     Bug("Ad Is For Yesterday");
 
-                    txtYes = "Yesterday";
-
-                    AdTimeLabel.Text = "Meet Date: " + txtYes;
+                    AdTimeLabel.Text = "Meet Date: Yesterday";
 
 
                 }
@@ -582,9 +567,7 @@ namespace CalraRen
                 {
                     Bug("Ad Is For Tomorrow");
 
-                    txtTom = "Tomorrow";
-
-                    AdTimeLabel.Text = "Meet Date: " + txtTom;
+                    AdTimeLabel.Text = "Meet Date: Tomorrow";
 
 
                 }
@@ -618,26 +601,17 @@ namespace CalraRen
 
                     Bug("Today Date: " + date2.ToString() + ", Ad Date: " + dt.Date.ToString());
 
-                    int hour = dt2.TimeOfDay.Hours;
-
-                    string txtToday = "";
-                    string txtYes = "";
-                    string txtTom = "";
                     if (date2 == dt.Date)
                     {
                         Bug("Ad Is For Today");
 
-                        txtToday = "Today";
-
-                        AdTimeLabel.Text = "Meet Date: " + txtToday;
+                        AdTimeLabel.Text = "Meet Date: Today";
                     }
                     else if (date2.Date.AddDays(-1) == dt.Date)
                     {
                         Bug("Ad Is For Yesterday");
 
-                        txtYes = "Yesterday";
-
-                        AdTimeLabel.Text = "Meet Date: " + txtYes;
+                        AdTimeLabel.Text = "Meet Date: Yesterday";
 
 
                     }
@@ -645,9 +619,7 @@ namespace CalraRen
                     {
                         Bug("Ad Is For Tomorrow");
 
-                        txtTom = "Tomorrow";
-
-                        AdTimeLabel.Text = "Meet Date: " + txtTom;
+                        AdTimeLabel.Text = "Meet Date: Tomorrow";
 
 
                     }

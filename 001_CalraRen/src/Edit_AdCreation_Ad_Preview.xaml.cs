@@ -665,9 +665,7 @@ namespace CalraRen
 
                 int inches = int.Parse(roundedInches.ToString());
 
-                string finalFt = wholeFt.ToString() + "ft " + inches.ToString() + "in";
-
-                return finalFt;
+                return wholeFt.ToString() + "ft " + inches.ToString() + "in";
             }
             catch (Exception e)
             {
@@ -698,9 +696,7 @@ namespace CalraRen
             // as a failure to retry.
             client.Timeout = TimeSpan.FromSeconds(20);
 
-            var uri = finalUrl;
-
-            var response = await client.GetAsync(uri);
+            var response = await client.GetAsync(finalUrl);
 
             Bug(response.ToString());
 
@@ -834,12 +830,10 @@ namespace CalraRen
             // culture.
             Position position = new Position(double.Parse(Settings.Edit_AdLat), double.Parse(Settings.Edit_AdLon)); // Latitude, Longitude
 
-            Position mapPosition = position;
-
             CustomPinUnMove pin = new CustomPinUnMove
             {
                 Type = PinType.Place,
-                Position = mapPosition,
+                Position = position,
                 Label = "Ad",
                 Address = "394 Pacific Ave, San Francisco CA",
                 Id = "Xamarin",
@@ -850,7 +844,7 @@ namespace CalraRen
             // circle fills the visible area.
             customMap.Circle = new CustomCircleStatic
             {
-                Position = mapPosition,
+                Position = position,
                 Radius = Settings.Edit_AdSearchRadius
             };
 
@@ -858,7 +852,7 @@ namespace CalraRen
             // The pin is set both in CustomPins, for the custom renderer, and in the map's own
             // Pins collection.
             customMap.Pins.Add(pin);
-            customMap.MoveToRegion(MapSpan.FromCenterAndRadius(mapPosition, Xamarin.Forms.Maps.Distance.FromMeters(Settings.Edit_AdSearchRadius)));
+            customMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Xamarin.Forms.Maps.Distance.FromMeters(Settings.Edit_AdSearchRadius)));
 
 
 
@@ -933,8 +927,6 @@ namespace CalraRen
 
                     return "";
                 }
-                DateTime now = DateTime.Now;
-
                 DateTime d = DateTime.Parse(longDate);
                 // The combined date and start time is saved back as UserAdDateTime, in the current
                 // culture's format.
@@ -1005,9 +997,8 @@ namespace CalraRen
                         min = ":" + min + "pm";
                     }
                 }
-                string time = finalHours + min;
 
-                return "Meet Time: " + time;
+                return "Meet Time: " + finalHours + min;
             }
             else
             {
@@ -1040,34 +1031,25 @@ namespace CalraRen
                     Bug("Final Ad Time: " + d.TimeOfDay.ToString());
                     Bug("Today Date: " + now.ToString() + ", Ad Date: " + dateEdit_UserAdDate.Date);
 
-                    int hours = d.TimeOfDay.Hours;
-
-                    string today = "";
-                    string yesterday = "";
-                    string tomorrow = "";
-
                     // The ad date is compared by calendar day with today, yesterday and tomorrow.
                     // Any other day is shown as an absolute date.
                     if (now == dateEdit_UserAdDate.Date)
                     {
                         Bug("Ad Is For Today");
-                        today = "Today";
 
-                        AdTimeLabel.Text = "Meet Date: " + today;
+                        AdTimeLabel.Text = "Meet Date: Today";
                     }
                     else if (now.Date.AddDays(-1) == dateEdit_UserAdDate.Date)
                     {
                         Bug("Ad Is For Yesterday");
-                        yesterday = "Yesterday";
 
-                        AdTimeLabel.Text = "Meet Date: " + yesterday;
+                        AdTimeLabel.Text = "Meet Date: Yesterday";
                     }
                     else if (now.Date.AddDays(1) == dateEdit_UserAdDate.Date)
                     {
                         Bug("Ad Is For Tomorrow");
-                        tomorrow = "Tomorrow";
 
-                        AdTimeLabel.Text = "Meet Date: " + tomorrow;
+                        AdTimeLabel.Text = "Meet Date: Tomorrow";
                     }
                     else
                     {
@@ -1098,32 +1080,23 @@ namespace CalraRen
                     Bug("Final Ad Time: " + d.TimeOfDay.ToString());
                     Bug("Today Date: " + now.ToString() + ", Ad Date: " + dateEdit_UserAdDate.Date);
 
-                    int hours = d.TimeOfDay.Hours;
-
-                    string today = "";
-                    string yesterday = "";
-                    string tomorrow = "";
-
                     if (now == dateEdit_UserAdDate.Date)
                     {
                         Bug("Ad Is For Today");
-                        today = "Today";
 
-                        AdTimeLabel.Text = "Meet Date: " + today;
+                        AdTimeLabel.Text = "Meet Date: Today";
                     }
                     else if (now.Date.AddDays(-1) == dateEdit_UserAdDate.Date)
                     {
                         Bug("Ad Is For Yesterday");
-                        yesterday = "Yesterday";
 
-                        AdTimeLabel.Text = "Meet Date: " + yesterday;
+                        AdTimeLabel.Text = "Meet Date: Yesterday";
                     }
                     else if (now.Date.AddDays(1) == dateEdit_UserAdDate.Date)
                     {
                         Bug("Ad Is For Tomorrow");
-                        tomorrow = "Tomorrow";
 
-                        AdTimeLabel.Text = "Meet Date: " + tomorrow;
+                        AdTimeLabel.Text = "Meet Date: Tomorrow";
                     }
                     else
                     {
