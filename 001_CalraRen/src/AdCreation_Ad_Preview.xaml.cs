@@ -234,9 +234,9 @@ namespace CalraRen
             client.Timeout = TimeSpan.FromSeconds(20);
             var response = await client.GetAsync(query);
             Bug(response.ToString());
-            var loginResult = response.Content.ReadAsStringAsync().Result;
-            Bug(loginResult);
-            return loginResult;
+            var content = response.Content.ReadAsStringAsync().Result;
+            Bug(content);
+            return content;
         }
         /// <summary>
         /// Slot 1 is always left enabled. The other slots are disabled only when slot 5 is empty,

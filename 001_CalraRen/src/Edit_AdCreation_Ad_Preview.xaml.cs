@@ -557,7 +557,7 @@ namespace CalraRen
                 await Task.Delay(100);
                 BigPhoto.IsVisible = true;
             }
-            catch (Exception c)
+            catch (Exception)
             {
                 Bug("Error Swiping Image");
             }
@@ -622,7 +622,7 @@ namespace CalraRen
                 await Task.Delay(100);
                 BigPhoto.IsVisible = true;
             }
-            catch (Exception c)
+            catch (Exception)
             {
                 Bug("Error Swiping Image");
             }
