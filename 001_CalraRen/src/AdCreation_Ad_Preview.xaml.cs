@@ -37,7 +37,7 @@ namespace CalraRen
             AdHostTravelLabel.Text = "Looking To: " + Settings.UserHostOrTravel;
             HostOrTravelImage.Source = Settings.UserHostOrTravel == "Host" ? "house.png" : "legs.png";
             AdDescriptionLabel.Text = Settings.UserAdDescription;
-            GetAdTime();
+            ShowAdTime();
             AdNearPostalCodeLabel.Text = GetTimeTillAd();
             LoadSavedPhotosAsync();
             SaveCircularImage(Settings.UserHostOrTravel == "Host");
@@ -529,7 +529,7 @@ namespace CalraRen
         /// dates as dd-MMM-yyyy. The date is compared against today's date with the time part
         /// dropped.
         /// </summary>
-        private void GetAdTime()
+        private void ShowAdTime()
         {
             if (!Settings.OpenTime)
             {

@@ -35,7 +35,7 @@ namespace CalraRen
             AdHostTravelLabel.Text = "Looking To: " + Settings.Edit_UserHostOrTravel;
             HostOrTravelImage.Source = Settings.Edit_UserHostOrTravel == "Host" ? "house.png" : "legs.png";
             AdDescriptionLabel.Text = Settings.Edit_UserAdDescription;
-            GetAdTime();
+            ShowAdTime();
             AdNearPostalCodeLabel.Text = GetTimeTillAd();
             string[] photos = { Settings.Edit_PhotoToAdd1, Settings.Edit_PhotoToAdd2, Settings.Edit_PhotoToAdd3, Settings.Edit_PhotoToAdd4, Settings.Edit_PhotoToAdd5 };
             for (int i = 0; i < 5; i++)
@@ -1007,7 +1007,7 @@ namespace CalraRen
             }
         }
 
-        private void GetAdTime()
+        private void ShowAdTime()
         {
             try
             {
