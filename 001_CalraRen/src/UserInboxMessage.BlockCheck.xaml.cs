@@ -8,7 +8,7 @@ namespace CalraRen
 {
     public partial class UserInboxMessage : ContentPage
     {
-        private bool evr ()
+        private bool BlockCheckTick ()
         {
             // When willCheck is false, the block check is skipped for this tick.
             if ( willCheck ) 

@@ -6,7 +6,7 @@ using FormsView = Xamarin.Forms.View;
 namespace CalraRen {
     public partial class UserInboxMessage : ContentPage {
 
-        private sealed partial class abx {
+        private sealed partial class ListViewItemTemplate {
 
             public UserInboxMessage root;
             public object[] parentValues;

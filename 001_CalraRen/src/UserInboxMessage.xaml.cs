@@ -74,7 +74,7 @@ namespace CalraRen
             InitialAdID = fromInboxPage ? msg.AdID : msg.decAdID;
             ChangeVisibility = (sender, adID) => RefreshAdDetails(adID);
             GetUserMessagesAsync(true);
-            Device.StartTimer(TimeSpan.FromSeconds(5), evr);
+            Device.StartTimer(TimeSpan.FromSeconds(5), BlockCheckTick);
         }
 
         protected override void OnAppearing()
