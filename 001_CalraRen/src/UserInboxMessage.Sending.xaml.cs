@@ -57,12 +57,12 @@ namespace CalraRen
       var query = APIs.CREATE_MESSAGE;
       var json = new JObject();
 
-      string toGetUrl = "";
+      string thumbUrl = "";
       // The thumbnail URL is only chosen when the page was not opened from the inbox. The owner
       // gets the big image URL and the other party gets the small one.
       if (!FromInboxPage)
       {
-        toGetUrl = IsOwner ? thisContact.MBigImageURL : thisContact.MImageURL;
+        thumbUrl = IsOwner ? thisContact.MBigImageURL : thisContact.MImageURL;
       }
       // The ad and user GUID sources depend on how the page was opened. From the inbox, the
       // current user is the sender and FGUID the recipient. Otherwise the contact's UserGUID2 and
@@ -75,7 +75,7 @@ namespace CalraRen
       // From the inbox, a non-owner takes the ad images from the first item of messagesList, so
       // the list must hold at least one item.
       json.Add("ImageURL", !FromInboxPage ? thisContact.MBigImageURL : IsOwner ? AdvertThumbImage : (BindingContext as UserInboxMessageVM).messagesList.ToList()[0].BigAdImage);
-      json.Add("ThumbImageURL", !FromInboxPage ? toGetUrl : IsOwner ? AdvertThumbImage : (BindingContext as UserInboxMessageVM).messagesList.ToList()[0].AdImage);
+      json.Add("ThumbImageURL", !FromInboxPage ? thumbUrl : IsOwner ? AdvertThumbImage : (BindingContext as UserInboxMessageVM).messagesList.ToList()[0].AdImage);
       Bug("Query Json: " + json.ToString());
       try
       {
@@ -94,10 +94,10 @@ namespace CalraRen
 
       try
       {
-        var jobject = JsonConvert.DeserializeObject<UnknownResponse>(ret);
-        string err = jobject.ErrorDesc;
-        string stat = jobject.Status;
-        string proc = jobject.ProcName;
+        var response = JsonConvert.DeserializeObject<UnknownResponse>(ret);
+        string err = response.ErrorDesc;
+        string stat = response.Status;
+        string proc = response.ProcName;
         Bug("Server Response: " + stat);
         Bug("Server Response: " + proc);
 
@@ -143,7 +143,7 @@ namespace CalraRen
           isSendingMessage = true;
           GetUserMessagesAsync(false);
         }
-        else if (jobject.ErrorDesc.Contains("THREAD BLOCKED"))
+        else if (response.ErrorDesc.Contains("THREAD BLOCKED"))
         {
           ReplyText_Entry.Text = "";
           DisplayAlert("Thread Blocked", "You have been Blocked on this Thread.", "Okay");
@@ -179,10 +179,10 @@ namespace CalraRen
       var ret = "";
       var query = APIs.CREATE_MESSAGE_PICTURE;
       var json = new JObject();
-      string toGetUrl = "";
+      string thumbUrl = "";
       if (!FromInboxPage)
       {
-        toGetUrl = IsOwner ? thisContact.MBigImageURL : thisContact.MImageURL;
+        thumbUrl = IsOwner ? thisContact.MBigImageURL : thisContact.MImageURL;
       }
       json.Add("encAdvertGUID", !FromInboxPage ? thisContact.decAdID : thisContact.AdID);
       json.Add("encUserGUID", !FromInboxPage ? thisContact.UserGUID2 : Settings.UserGuid);
@@ -190,9 +190,9 @@ namespace CalraRen
       json.Add("encLastMessageGUID", LastMsgGUID);
       json.Add("Body", "You have received a picture");
       json.Add("ImageURL", !FromInboxPage ? thisContact.MBigImageURL : IsOwner ? AdvertThumbImage : (BindingContext as UserInboxMessageVM).messagesList.ToList()[0].BigAdImage);
-      json.Add("ThumbImageURL", !FromInboxPage ? toGetUrl : IsOwner ? AdvertThumbImage : (BindingContext as UserInboxMessageVM).messagesList.ToList()[0].AdImage);
+      json.Add("ThumbImageURL", !FromInboxPage ? thumbUrl : IsOwner ? AdvertThumbImage : (BindingContext as UserInboxMessageVM).messagesList.ToList()[0].AdImage);
 
-      JArray jrray = new JArray();
+      JArray jarray = new JArray();
       string imageURL = ImageToSend;
       // ImageToSend must be a readable local file path. Its bytes are sent base64 encoded and
       // labelled image/png.
@@ -201,10 +201,10 @@ namespace CalraRen
       string base64ImageRepresentation = Convert.ToBase64String(imageArray);
       jimage.Add("ContentType", "image/png");
       jimage.Add("ImageData", base64ImageRepresentation);
-      jrray.Add(jimage);
-      json.Add("Images", jrray);
+      jarray.Add(jimage);
+      json.Add("Images", jarray);
 
-      JArray jthumbrray = new JArray();
+      JArray jthumbarray = new JArray();
       // The thumbnail is the same file's bytes, so the full picture and the thumbnail carry
       // identical data.
       byte[] thumbImageArray = System.IO.File.ReadAllBytes(imageURL);
@@ -212,8 +212,8 @@ namespace CalraRen
       string thumbbase64ImageRepresentation = Convert.ToBase64String(thumbImageArray);
       jthumbimage.Add("ContentType", "image/png");
       jthumbimage.Add("ImageData", thumbbase64ImageRepresentation);
-      jthumbrray.Add(jthumbimage);
-      json.Add("ThumbImages", jthumbrray);
+      jthumbarray.Add(jthumbimage);
+      json.Add("ThumbImages", jthumbarray);
 
       Bug("Query Json: " + json.ToString());
       try
@@ -238,10 +238,10 @@ namespace CalraRen
       Bug("Response: " + ret);
       try
       {
-        var jobject = JsonConvert.DeserializeObject<ImageMessageSentResponse>(ret);
-        string err = jobject.ErrorDesc;
-        string stat = jobject.Status;
-        string proc = jobject.ProcName;
+        var response = JsonConvert.DeserializeObject<ImageMessageSentResponse>(ret);
+        string err = response.ErrorDesc;
+        string stat = response.Status;
+        string proc = response.ProcName;
         Bug("Server Response: " + stat);
         Bug("Server Response: " + proc);
 
@@ -278,7 +278,7 @@ namespace CalraRen
           isSendingMessage = true;
           GetUserMessagesAsync(false);
         }
-        else if (jobject.ErrorDesc.Contains("THREAD BLOCKED"))
+        else if (response.ErrorDesc.Contains("THREAD BLOCKED"))
         {
           DisplayAlert("Thread Blocked", "You have been Blocked on this Thread.", "Okay");
           Application.Current.MainPage.Navigation.PopAsync();
@@ -311,10 +311,10 @@ namespace CalraRen
       var query = APIs.CREATE_MESSAGE_LOCATION;
       var json = new JObject();
 
-      string toGetUrl = "";
+      string thumbUrl = "";
       if (!FromInboxPage)
       {
-        toGetUrl = IsOwner ? thisContact.MBigImageURL : thisContact.MImageURL;
+        thumbUrl = IsOwner ? thisContact.MBigImageURL : thisContact.MImageURL;
       }
 
       json.Add("encAdvertGUID", !FromInboxPage ? thisContact.decAdID : thisContact.AdID);
@@ -323,20 +323,20 @@ namespace CalraRen
       json.Add("encLastMessageGUID", LastMsgGUID);
       json.Add("Body", "You have received a location.");
       json.Add("ImageURL", !FromInboxPage ? thisContact.MBigImageURL : IsOwner ? AdvertThumbImage : (BindingContext as UserInboxMessageVM).messagesList.ToList()[0].BigAdImage);
-      json.Add("ThumbImageURL", !FromInboxPage ? toGetUrl : IsOwner ? AdvertThumbImage : (BindingContext as UserInboxMessageVM).messagesList.ToList()[0].AdImage);
+      json.Add("ThumbImageURL", !FromInboxPage ? thumbUrl : IsOwner ? AdvertThumbImage : (BindingContext as UserInboxMessageVM).messagesList.ToList()[0].AdImage);
 
       // These values are set by DownloadStaticMapAsync just before the map image is fetched.
       json.Add("lat", thisLOCMsgLat);
       json.Add("lng", thisLOCMsgLng);
 
-      JArray jrray = new JArray();
+      JArray jarray = new JArray();
       byte[] imageArray = System.IO.File.ReadAllBytes(ImageToSend);
       var jimage = new JObject();
       string base64ImageRepresentation = Convert.ToBase64String(imageArray);
       jimage.Add("ContentType", "image/png");
       jimage.Add("ImageData", base64ImageRepresentation);
-      jrray.Add(jimage);
-      json.Add("Images", jrray);
+      jarray.Add(jimage);
+      json.Add("Images", jarray);
 
       Bug("Query Json: " + json.ToString());
       try
@@ -362,10 +362,10 @@ namespace CalraRen
 
       try
       {
-        var jobject = JsonConvert.DeserializeObject<ImageMessageSentResponse>(ret);
-        string err = jobject.ErrorDesc;
-        string stat = jobject.Status;
-        string proc = jobject.ProcName;
+        var response = JsonConvert.DeserializeObject<ImageMessageSentResponse>(ret);
+        string err = response.ErrorDesc;
+        string stat = response.Status;
+        string proc = response.ProcName;
         Bug("Server Response: " + stat);
         Bug("Server Response: " + proc);
 
@@ -401,7 +401,7 @@ namespace CalraRen
           isSendingMessage = true;
           GetUserMessagesAsync(false);
         }
-        else if (jobject.ErrorDesc.Contains("THREAD BLOCKED"))
+        else if (response.ErrorDesc.Contains("THREAD BLOCKED"))
         {
           DisplayAlert("Thread Blocked", "You have been Blocked on this Thread.", "Okay");
           Application.Current.MainPage.Navigation.PopAsync();

@@ -311,7 +311,7 @@ namespace CalraRen
 
         async void PopulateListViewAsync (SearchUserMsgJson Response)
         {
-            bool counter = true;
+            bool mustClearList = true;
             msgList.Clear();
             var hasImageOrLoc = false;
 
@@ -370,7 +370,7 @@ namespace CalraRen
 
                 var msgMargin = new Thickness(5, 0, 5, 0);
 
-                var _message = "";
+                var dateHeaderText = "";
                 DateTime ReferDate = new DateTime();
                 bool ShowHeaderUIFlag = false;
 
@@ -410,25 +410,25 @@ namespace CalraRen
                                 var message = SMessage;
                                 threadID = message.EncMessageGuid;
                                 advertID = thisContact.AdID;
-                                DateTime OldMessageDate = message.EntryDate;
-                                OldMessageDate = OldMessageDate.ToLocalTime();
+                                DateTime messageDate = message.EntryDate;
+                                messageDate = messageDate.ToLocalTime();
                                 // A day header is shown only when the local day of year differs
                                 // from the previous message's day. ReferDate starts as the default
                                 // DateTime, so the first message gets a header.
-                                if (OldMessageDate.Date == ReferDate.ToLocalTime().Date)
+                                if (messageDate.Date == ReferDate.ToLocalTime().Date)
                                 {
                                     ShowHeaderUIFlag = false;
-                                    _message = "";
+                                    dateHeaderText = "";
                                 }
                                 else
                                 {
                                     ShowHeaderUIFlag = true;
-                                    OldMessageDate = message.EntryDate;
-                                    OldMessageDate = OldMessageDate.ToLocalTime();
+                                    messageDate = message.EntryDate;
+                                    messageDate = messageDate.ToLocalTime();
                                     // Header text is the local weekday, month and day, for example
                                     // "Monday, Mar 4". The page-2 merge below compares this exact
                                     // text.
-                                    _message = OldMessageDate.ToString("dddd, MMM d");
+                                    dateHeaderText = messageDate.ToString("dddd, MMM d");
                                 }
                                 // Stores the raw entry date; it is converted to local time only at
                                 // the next comparison.
@@ -474,7 +474,7 @@ namespace CalraRen
 
                                 var isPicMsg = false;
                                 var hideBody = false;
-                                var nunlockLabelIsVisible = false;
+                                var unlockLabelIsVisible = false;
                                 var unlockLabelText = "";
                                 var showUI = true;
                                 var unlockRequestOwner = "";
@@ -523,7 +523,7 @@ namespace CalraRen
                                 // type 4 or 5 message processed decides IsAdImagesUnlocked.
                                 if (message.MessageType == 4)
                                 {//"Locked Pictures" Request Window
-                                    nunlockLabelIsVisible = true;
+                                    unlockLabelIsVisible = true;
                                     unlockLabelText = "Picture Unlock Requested";
                                     isPicMsg = false;
                                     IsAdImagesUnlocked = false;
@@ -534,7 +534,7 @@ namespace CalraRen
 
                                 if (message.MessageType == 5)
                                 {//"Pictures Unlocked" Approved Window
-                                    nunlockLabelIsVisible = true;
+                                    unlockLabelIsVisible = true;
                                     IsAdImagesUnlocked = true;
                                     unlockLabelText = "Pictures Unlocked";
                                     isPicMsg = false;
@@ -581,7 +581,7 @@ namespace CalraRen
                                         MessageID = messageID,
                                         ShowDividerLine = false,
                                         UnlockRequestOwner = unlockRequestOwner,
-                                        UnLockLabelIsVisible = nunlockLabelIsVisible,
+                                        UnLockLabelIsVisible = unlockLabelIsVisible,
                                         UnlockLabelText = unlockLabelText,
                                         IsPicMsg = isPicMsg,
                                         HideBody = hideBody,
@@ -592,7 +592,7 @@ namespace CalraRen
                                         MsgDate = message.EntryDate.ToLocalTime().ToString("h:mm tt"),
                                         DateStampLeft = LayoutOptions.End,
                                         ShowTodayDateHeader = ShowHeaderUIFlag,
-                                        DateTodayText = _message,
+                                        DateTodayText = dateHeaderText,
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = Ad.IsOnline,
                                         Expired = message.Expired,
@@ -625,7 +625,7 @@ namespace CalraRen
                                         ShowImageLocked = false,
                                         MessageID = messageID,
                                         UnlockRequestOwner = unlockRequestOwner,
-                                        UnLockLabelIsVisible = nunlockLabelIsVisible,
+                                        UnLockLabelIsVisible = unlockLabelIsVisible,
                                         UnlockLabelText = unlockLabelText,
                                         ShowDividerLine = false,
                                         IsPicMsg = isPicMsg,
@@ -636,7 +636,7 @@ namespace CalraRen
                                         MsgDate = message.EntryDate.ToLocalTime().ToString("h:mm tt"),
                                         DateStampLeft = LayoutOptions.Start,
                                         ShowTodayDateHeader = ShowHeaderUIFlag,
-                                        DateTodayText = _message,
+                                        DateTodayText = dateHeaderText,
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = message.IsOnline,
                                         Expired = message.Expired,
@@ -680,19 +680,19 @@ namespace CalraRen
                             foreach (var SMessage in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
                             {
                                 var message = SMessage;
-                                DateTime OldMessageDate = message.EntryDate;
-                                OldMessageDate = OldMessageDate.ToLocalTime();
-                                if (OldMessageDate.Date == ReferDate.ToLocalTime().Date)
+                                DateTime messageDate = message.EntryDate;
+                                messageDate = messageDate.ToLocalTime();
+                                if (messageDate.Date == ReferDate.ToLocalTime().Date)
                                 {
                                     ShowHeaderUIFlag = false;
-                                    _message = "";
+                                    dateHeaderText = "";
                                 }
                                 else
                                 {
                                     ShowHeaderUIFlag = true;
-                                    OldMessageDate = message.EntryDate;
-                                    OldMessageDate = OldMessageDate.ToLocalTime();
-                                    _message = OldMessageDate.ToString("dddd, MMM d");
+                                    messageDate = message.EntryDate;
+                                    messageDate = messageDate.ToLocalTime();
+                                    dateHeaderText = messageDate.ToString("dddd, MMM d");
                                 }
                                 ReferDate = message.EntryDate;
 
@@ -733,7 +733,7 @@ namespace CalraRen
 
                                 var isPicMsg = false;
                                 var hideBody = false;
-                                var nunlockLabelIsVisible = false;
+                                var unlockLabelIsVisible = false;
                                 var unlockLabelText = "";
                                 var showUI = true;
                                 var unlockRequestOwner = "";
@@ -773,7 +773,7 @@ namespace CalraRen
 
                                 if (message.MessageType == 4)
                                 {//"Locked Pictures" Request Window
-                                    nunlockLabelIsVisible = true;
+                                    unlockLabelIsVisible = true;
                                     unlockLabelText = "Picture Unlock Requested";
                                     isPicMsg = false;
                                     hideBody = false;
@@ -788,7 +788,7 @@ namespace CalraRen
                                     // hidden for the viewer.
                                     UnlockPicsStatusButtonText.IsVisible = false;
                                     IsAdImagesUnlocked = true;
-                                    nunlockLabelIsVisible = true;
+                                    unlockLabelIsVisible = true;
                                     unlockLabelText = "Pictures Unlocked";
                                     isPicMsg = false;
                                     hideBody = false;
@@ -825,7 +825,7 @@ namespace CalraRen
                                         ShowImageLocked = false,
                                         MessageID = messageID,
                                         UnlockRequestOwner = unlockRequestOwner,
-                                        UnLockLabelIsVisible = nunlockLabelIsVisible,
+                                        UnLockLabelIsVisible = unlockLabelIsVisible,
                                         UnlockLabelText = unlockLabelText,
                                         ShowDividerLine = false,
                                         IsPicMsg = isPicMsg,
@@ -837,7 +837,7 @@ namespace CalraRen
                                         MsgDate = message.EntryDate.ToLocalTime().ToString("h:mm tt"),
                                         DateStampLeft = LayoutOptions.End,
                                         ShowTodayDateHeader = ShowHeaderUIFlag,
-                                        DateTodayText = _message,
+                                        DateTodayText = dateHeaderText,
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = message.IsOnline,
                                         Expired = message.Expired,
@@ -873,7 +873,7 @@ namespace CalraRen
                                         ShowImageLocked = false,
                                         MessageID = messageID,
                                         UnlockRequestOwner = unlockRequestOwner,
-                                        UnLockLabelIsVisible = nunlockLabelIsVisible,
+                                        UnLockLabelIsVisible = unlockLabelIsVisible,
                                         UnlockLabelText = unlockLabelText,
                                         ShowDividerLine = false,
                                         IsPicMsg = isPicMsg,
@@ -884,7 +884,7 @@ namespace CalraRen
                                         MsgDate = message.EntryDate.ToLocalTime().ToString("h:mm tt"),
                                         DateStampLeft = LayoutOptions.Start,
                                         ShowTodayDateHeader = ShowHeaderUIFlag,
-                                        DateTodayText = _message,
+                                        DateTodayText = dateHeaderText,
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = Ad.IsOnline,
                                         Expired = message.Expired,
@@ -961,10 +961,10 @@ namespace CalraRen
                         {
                             // The bound list is cleared once, on the first item of page 1, so the
                             // old conversation stays visible until new items arrive.
-                            if (counter)
+                            if (mustClearList)
                             {
                                 (BindingContext as UserInboxMessageVM).messagesList.Clear();
-                                counter = false;
+                                mustClearList = false;
                             }
 
                             (BindingContext as UserInboxMessageVM).messagesList.Add(item);
@@ -1161,9 +1161,9 @@ namespace CalraRen
                 var response = await httpClient.GetAsync(url);
                 Bug(response.ToString());
                 // The read is blocking, but it runs after the response has already been awaited.
-                var git = response.Content.ReadAsStringAsync().Result;
-                Bug(git);
-                return git;
+                var responseText = response.Content.ReadAsStringAsync().Result;
+                Bug(responseText);
+                return responseText;
             }catch(Exception)
             {
                 return "";
