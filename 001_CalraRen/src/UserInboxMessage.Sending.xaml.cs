@@ -440,8 +440,7 @@ namespace CalraRen
         else
         {
           Bug("Failed To Get Last Known Location, Attempting GPS");
-          var platform = Device.RuntimePlatform;
-          if (platform == Device.iOS)
+          if (Device.RuntimePlatform == Device.iOS)
           {
             // On iOS there is a 500 ms pause before asking for a live fix.
             await Task.Delay(500);
@@ -519,8 +518,7 @@ namespace CalraRen
           SendUserLocationAsync();
 
         });
-        Uri uri = new Uri(url);
-        client.DownloadDataAsync(uri);
+        client.DownloadDataAsync(new Uri(url));
       }
       catch (Exception ex)
       {
@@ -562,8 +560,7 @@ namespace CalraRen
     private void UnlockRequestMessageClicked(object sender, EventArgs e)
     {
       Label l = sender as Label;
-      var classname = (sender as Label).ClassId;
-      if (classname == "owner")
+      if (l.ClassId == "owner")
       {
         if (IsAdImagesUnlocked)
         {

@@ -315,7 +315,6 @@ namespace CalraRen
             msgList.Clear();
             var hasImageOrLoc = false;
 
-            new List<InboxUserMessages>();
             try
             {
                 if (Response.Adverts.Count <= 0)
@@ -332,8 +331,7 @@ namespace CalraRen
 
             foreach (Advert Ad in Response.Adverts)
             {
-                var AdID = Ad;
-                await FFImageLoading.ImageService.Instance.InvalidateCacheEntryAsync(AdID.ThumbUrl, FFImageLoading.Cache.CacheType.All, true);
+                await FFImageLoading.ImageService.Instance.InvalidateCacheEntryAsync(Ad.ThumbUrl, FFImageLoading.Cache.CacheType.All, true);
 
                 var hasNew = false;
                 // Walks users and messages from the end so Remove below shifts only entries
@@ -405,9 +403,8 @@ namespace CalraRen
                             // Iterates a reversed copy rather than user.Messages, so the bubbles
                             // are built in the opposite order to the server list and the source
                             // list is not enumerated while anything else touches it.
-                            foreach (var SMessage in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
+                            foreach (var message in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
                             {
-                                var message = SMessage;
                                 threadID = message.EncMessageGuid;
                                 advertID = thisContact.AdID;
                                 DateTime messageDate = message.EntryDate;
@@ -677,9 +674,8 @@ namespace CalraRen
                     {
                         try
                         {
-                            foreach (var SMessage in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
+                            foreach (var message in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
                             {
-                                var message = SMessage;
                                 DateTime messageDate = message.EntryDate;
                                 messageDate = messageDate.ToLocalTime();
                                 if (messageDate.Date == ReferDate.ToLocalTime().Date)
@@ -923,7 +919,6 @@ namespace CalraRen
                 ReplyMsgColWidth = new GridLength(0, GridUnitType.Absolute),
                 ShowDividerLine = true
             });
-            _ = new InboxUserMessages();
             try
             {
                 // Page 1 has no previous first item. Later pages read the current first item
@@ -1080,10 +1075,9 @@ namespace CalraRen
             foreach (Advert Ad in Response.Adverts)
             {
                 var hasImage = false;
-                var AdID = Ad;
                 // Only the first user's messages are checked for unread state, and an advert with no
                 // users has none. Any message that has already been filtered out above is not marked.
-                foreach (var message in AdID.Users.Take(1).SelectMany(user => user.Messages))
+                foreach (var message in Ad.Users.Take(1).SelectMany(user => user.Messages))
                 {
                     // hasImage becomes true as soon as one type 2 message is seen and stays true
                     // for the remaining messages of that advert.
@@ -1093,7 +1087,7 @@ namespace CalraRen
                     // requests.
                     if (!message.WasRead && !message.OwnerMessage)
                     {
-                        await MarkReadUserMessagesAsync(AdID.EncAdvertGuid, !FromInboxPage ? thisContact.UserGUID : thisContact.FGUID);
+                        await MarkReadUserMessagesAsync(Ad.EncAdvertGuid, !FromInboxPage ? thisContact.UserGUID : thisContact.FGUID);
                         hasUnread = true;
                         InboxAdMsg = new Models.InboxAdMessages
                         {
@@ -1202,8 +1196,7 @@ namespace CalraRen
                 // signed text. The hash is appended straight after the query with no separator, so
                 // the server must cut it off by length or format.
                 var hsh = MakeHmac(url);
-                string FinalString = Settings.MainServerURL + url + hsh;
-                return FinalString;
+                return Settings.MainServerURL + url + hsh;
             }
             catch(Exception e)
             {
@@ -1224,7 +1217,6 @@ namespace CalraRen
             try
             {
                 DateTime utc_now = DateTime.UtcNow;
-                string time_stamp;
                 String mon = utc_now.Month.ToString();
                 String day = utc_now.Day.ToString();
                 String hr = utc_now.Hour.ToString();
@@ -1253,9 +1245,8 @@ namespace CalraRen
                 }
 
                 // The year is not padded; a four-digit year is assumed.
-                time_stamp = utc_now.Year.ToString() + mon + day
+                return utc_now.Year.ToString() + mon + day
                         + hr + min + sec;
-                return time_stamp;
             }catch(Exception e)
             {
                 Bug("Failed To Get TimeStamp" + e.ToString());
