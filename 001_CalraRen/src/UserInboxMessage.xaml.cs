@@ -932,7 +932,7 @@ namespace CalraRen
                     // On Android the first page is drawn almost invisible while it is filled and
                     // rotated. Opacity returns to 1 only after the 450 ms delay below, which hides
                     // the list flipping.
-                    if (Device.RuntimePlatform == "Android" && PageNo == 1)
+                    if (Device.RuntimePlatform == Device.Android && PageNo == 1)
                     {
                         MsgListView.Opacity = 0.01;
                     }
@@ -944,7 +944,7 @@ namespace CalraRen
                 }
                 else
                 {
-                    if (Device.RuntimePlatform == "Android" && PageNo == 1)
+                    if (Device.RuntimePlatform == Device.Android && PageNo == 1)
                     {
                         MsgListView.Opacity = 0.01;
                     }
