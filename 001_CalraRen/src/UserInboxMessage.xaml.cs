@@ -74,7 +74,7 @@ namespace CalraRen
             InitialAdID = fromInboxPage ? msg.AdID : msg.decAdID;
             ChangeVisibility = (sender, adID) => RefreshAdDetails(adID);
             GetUserMessagesAsync(true);
-            Device.StartTimer(TimeSpan.FromSeconds(5), evr);
+            Device.StartTimer(TimeSpan.FromSeconds(5), BlockCheckTick);
         }
 
         protected override void OnAppearing()
@@ -311,11 +311,10 @@ namespace CalraRen
 
         async void PopulateListViewAsync (SearchUserMsgJson Response)
         {
-            bool counter = true;
+            bool mustClearList = true;
             msgList.Clear();
             var hasImageOrLoc = false;
 
-            new List<InboxUserMessages>();
             try
             {
                 if (Response.Adverts.Count <= 0)
@@ -332,8 +331,7 @@ namespace CalraRen
 
             foreach (Advert Ad in Response.Adverts)
             {
-                var AdID = Ad;
-                await FFImageLoading.ImageService.Instance.InvalidateCacheEntryAsync(AdID.ThumbUrl, FFImageLoading.Cache.CacheType.All, true);
+                await FFImageLoading.ImageService.Instance.InvalidateCacheEntryAsync(Ad.ThumbUrl, FFImageLoading.Cache.CacheType.All, true);
 
                 var hasNew = false;
                 // Walks users and messages from the end so Remove below shifts only entries
@@ -370,7 +368,7 @@ namespace CalraRen
 
                 var msgMargin = new Thickness(5, 0, 5, 0);
 
-                var _message = "";
+                var dateHeaderText = "";
                 DateTime ReferDate = new DateTime();
                 bool ShowHeaderUIFlag = false;
 
@@ -405,30 +403,29 @@ namespace CalraRen
                             // Iterates a reversed copy rather than user.Messages, so the bubbles
                             // are built in the opposite order to the server list and the source
                             // list is not enumerated while anything else touches it.
-                            foreach (var SMessage in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
+                            foreach (var message in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
                             {
-                                var message = SMessage;
                                 threadID = message.EncMessageGuid;
                                 advertID = thisContact.AdID;
-                                DateTime OldMessageDate = message.EntryDate;
-                                OldMessageDate = OldMessageDate.ToLocalTime();
+                                DateTime messageDate = message.EntryDate;
+                                messageDate = messageDate.ToLocalTime();
                                 // A day header is shown only when the local day of year differs
                                 // from the previous message's day. ReferDate starts as the default
                                 // DateTime, so the first message gets a header.
-                                if (OldMessageDate.Date == ReferDate.ToLocalTime().Date)
+                                if (messageDate.Date == ReferDate.ToLocalTime().Date)
                                 {
                                     ShowHeaderUIFlag = false;
-                                    _message = "";
+                                    dateHeaderText = "";
                                 }
                                 else
                                 {
                                     ShowHeaderUIFlag = true;
-                                    OldMessageDate = message.EntryDate;
-                                    OldMessageDate = OldMessageDate.ToLocalTime();
+                                    messageDate = message.EntryDate;
+                                    messageDate = messageDate.ToLocalTime();
                                     // Header text is the local weekday, month and day, for example
                                     // "Monday, Mar 4". The page-2 merge below compares this exact
                                     // text.
-                                    _message = OldMessageDate.ToString("dddd, MMM d");
+                                    dateHeaderText = messageDate.ToString("dddd, MMM d");
                                 }
                                 // Stores the raw entry date; it is converted to local time only at
                                 // the next comparison.
@@ -474,7 +471,7 @@ namespace CalraRen
 
                                 var isPicMsg = false;
                                 var hideBody = false;
-                                var nunlockLabelIsVisible = false;
+                                var unlockLabelIsVisible = false;
                                 var unlockLabelText = "";
                                 var showUI = true;
                                 var unlockRequestOwner = "";
@@ -523,7 +520,7 @@ namespace CalraRen
                                 // type 4 or 5 message processed decides IsAdImagesUnlocked.
                                 if (message.MessageType == 4)
                                 {//"Locked Pictures" Request Window
-                                    nunlockLabelIsVisible = true;
+                                    unlockLabelIsVisible = true;
                                     unlockLabelText = "Picture Unlock Requested";
                                     isPicMsg = false;
                                     IsAdImagesUnlocked = false;
@@ -534,7 +531,7 @@ namespace CalraRen
 
                                 if (message.MessageType == 5)
                                 {//"Pictures Unlocked" Approved Window
-                                    nunlockLabelIsVisible = true;
+                                    unlockLabelIsVisible = true;
                                     IsAdImagesUnlocked = true;
                                     unlockLabelText = "Pictures Unlocked";
                                     isPicMsg = false;
@@ -581,7 +578,7 @@ namespace CalraRen
                                         MessageID = messageID,
                                         ShowDividerLine = false,
                                         UnlockRequestOwner = unlockRequestOwner,
-                                        UnLockLabelIsVisible = nunlockLabelIsVisible,
+                                        UnLockLabelIsVisible = unlockLabelIsVisible,
                                         UnlockLabelText = unlockLabelText,
                                         IsPicMsg = isPicMsg,
                                         HideBody = hideBody,
@@ -592,7 +589,7 @@ namespace CalraRen
                                         MsgDate = message.EntryDate.ToLocalTime().ToString("h:mm tt"),
                                         DateStampLeft = LayoutOptions.End,
                                         ShowTodayDateHeader = ShowHeaderUIFlag,
-                                        DateTodayText = _message,
+                                        DateTodayText = dateHeaderText,
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = Ad.IsOnline,
                                         Expired = message.Expired,
@@ -625,7 +622,7 @@ namespace CalraRen
                                         ShowImageLocked = false,
                                         MessageID = messageID,
                                         UnlockRequestOwner = unlockRequestOwner,
-                                        UnLockLabelIsVisible = nunlockLabelIsVisible,
+                                        UnLockLabelIsVisible = unlockLabelIsVisible,
                                         UnlockLabelText = unlockLabelText,
                                         ShowDividerLine = false,
                                         IsPicMsg = isPicMsg,
@@ -636,7 +633,7 @@ namespace CalraRen
                                         MsgDate = message.EntryDate.ToLocalTime().ToString("h:mm tt"),
                                         DateStampLeft = LayoutOptions.Start,
                                         ShowTodayDateHeader = ShowHeaderUIFlag,
-                                        DateTodayText = _message,
+                                        DateTodayText = dateHeaderText,
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = message.IsOnline,
                                         Expired = message.Expired,
@@ -677,22 +674,21 @@ namespace CalraRen
                     {
                         try
                         {
-                            foreach (var SMessage in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
+                            foreach (var message in new ObservableCollection<Message>(user.Messages.ToList()).Reverse())
                             {
-                                var message = SMessage;
-                                DateTime OldMessageDate = message.EntryDate;
-                                OldMessageDate = OldMessageDate.ToLocalTime();
-                                if (OldMessageDate.Date == ReferDate.ToLocalTime().Date)
+                                DateTime messageDate = message.EntryDate;
+                                messageDate = messageDate.ToLocalTime();
+                                if (messageDate.Date == ReferDate.ToLocalTime().Date)
                                 {
                                     ShowHeaderUIFlag = false;
-                                    _message = "";
+                                    dateHeaderText = "";
                                 }
                                 else
                                 {
                                     ShowHeaderUIFlag = true;
-                                    OldMessageDate = message.EntryDate;
-                                    OldMessageDate = OldMessageDate.ToLocalTime();
-                                    _message = OldMessageDate.ToString("dddd, MMM d");
+                                    messageDate = message.EntryDate;
+                                    messageDate = messageDate.ToLocalTime();
+                                    dateHeaderText = messageDate.ToString("dddd, MMM d");
                                 }
                                 ReferDate = message.EntryDate;
 
@@ -733,7 +729,7 @@ namespace CalraRen
 
                                 var isPicMsg = false;
                                 var hideBody = false;
-                                var nunlockLabelIsVisible = false;
+                                var unlockLabelIsVisible = false;
                                 var unlockLabelText = "";
                                 var showUI = true;
                                 var unlockRequestOwner = "";
@@ -773,7 +769,7 @@ namespace CalraRen
 
                                 if (message.MessageType == 4)
                                 {//"Locked Pictures" Request Window
-                                    nunlockLabelIsVisible = true;
+                                    unlockLabelIsVisible = true;
                                     unlockLabelText = "Picture Unlock Requested";
                                     isPicMsg = false;
                                     hideBody = false;
@@ -788,7 +784,7 @@ namespace CalraRen
                                     // hidden for the viewer.
                                     UnlockPicsStatusButtonText.IsVisible = false;
                                     IsAdImagesUnlocked = true;
-                                    nunlockLabelIsVisible = true;
+                                    unlockLabelIsVisible = true;
                                     unlockLabelText = "Pictures Unlocked";
                                     isPicMsg = false;
                                     hideBody = false;
@@ -825,7 +821,7 @@ namespace CalraRen
                                         ShowImageLocked = false,
                                         MessageID = messageID,
                                         UnlockRequestOwner = unlockRequestOwner,
-                                        UnLockLabelIsVisible = nunlockLabelIsVisible,
+                                        UnLockLabelIsVisible = unlockLabelIsVisible,
                                         UnlockLabelText = unlockLabelText,
                                         ShowDividerLine = false,
                                         IsPicMsg = isPicMsg,
@@ -837,7 +833,7 @@ namespace CalraRen
                                         MsgDate = message.EntryDate.ToLocalTime().ToString("h:mm tt"),
                                         DateStampLeft = LayoutOptions.End,
                                         ShowTodayDateHeader = ShowHeaderUIFlag,
-                                        DateTodayText = _message,
+                                        DateTodayText = dateHeaderText,
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = message.IsOnline,
                                         Expired = message.Expired,
@@ -873,7 +869,7 @@ namespace CalraRen
                                         ShowImageLocked = false,
                                         MessageID = messageID,
                                         UnlockRequestOwner = unlockRequestOwner,
-                                        UnLockLabelIsVisible = nunlockLabelIsVisible,
+                                        UnLockLabelIsVisible = unlockLabelIsVisible,
                                         UnlockLabelText = unlockLabelText,
                                         ShowDividerLine = false,
                                         IsPicMsg = isPicMsg,
@@ -884,7 +880,7 @@ namespace CalraRen
                                         MsgDate = message.EntryDate.ToLocalTime().ToString("h:mm tt"),
                                         DateStampLeft = LayoutOptions.Start,
                                         ShowTodayDateHeader = ShowHeaderUIFlag,
-                                        DateTodayText = _message,
+                                        DateTodayText = dateHeaderText,
                                         UniqueID = message.EncMessageGuid,
                                         IsOnline = Ad.IsOnline,
                                         Expired = message.Expired,
@@ -923,7 +919,6 @@ namespace CalraRen
                 ReplyMsgColWidth = new GridLength(0, GridUnitType.Absolute),
                 ShowDividerLine = true
             });
-            _ = new InboxUserMessages();
             try
             {
                 // Page 1 has no previous first item. Later pages read the current first item
@@ -937,7 +932,7 @@ namespace CalraRen
                     // On Android the first page is drawn almost invisible while it is filled and
                     // rotated. Opacity returns to 1 only after the 450 ms delay below, which hides
                     // the list flipping.
-                    if (Device.RuntimePlatform == "Android" && PageNo == 1)
+                    if (Device.RuntimePlatform == Device.Android && PageNo == 1)
                     {
                         MsgListView.Opacity = 0.01;
                     }
@@ -949,7 +944,7 @@ namespace CalraRen
                 }
                 else
                 {
-                    if (Device.RuntimePlatform == "Android" && PageNo == 1)
+                    if (Device.RuntimePlatform == Device.Android && PageNo == 1)
                     {
                         MsgListView.Opacity = 0.01;
                     }
@@ -961,10 +956,10 @@ namespace CalraRen
                         {
                             // The bound list is cleared once, on the first item of page 1, so the
                             // old conversation stays visible until new items arrive.
-                            if (counter)
+                            if (mustClearList)
                             {
                                 (BindingContext as UserInboxMessageVM).messagesList.Clear();
-                                counter = false;
+                                mustClearList = false;
                             }
 
                             (BindingContext as UserInboxMessageVM).messagesList.Add(item);
@@ -1080,10 +1075,9 @@ namespace CalraRen
             foreach (Advert Ad in Response.Adverts)
             {
                 var hasImage = false;
-                var AdID = Ad;
                 // Only the first user's messages are checked for unread state, and an advert with no
                 // users has none. Any message that has already been filtered out above is not marked.
-                foreach (var message in AdID.Users.Take(1).SelectMany(user => user.Messages))
+                foreach (var message in Ad.Users.Take(1).SelectMany(user => user.Messages))
                 {
                     // hasImage becomes true as soon as one type 2 message is seen and stays true
                     // for the remaining messages of that advert.
@@ -1093,7 +1087,7 @@ namespace CalraRen
                     // requests.
                     if (!message.WasRead && !message.OwnerMessage)
                     {
-                        await MarkReadUserMessagesAsync(AdID.EncAdvertGuid, !FromInboxPage ? thisContact.UserGUID : thisContact.FGUID);
+                        await MarkReadUserMessagesAsync(Ad.EncAdvertGuid, !FromInboxPage ? thisContact.UserGUID : thisContact.FGUID);
                         hasUnread = true;
                         InboxAdMsg = new Models.InboxAdMessages
                         {
@@ -1161,9 +1155,9 @@ namespace CalraRen
                 var response = await httpClient.GetAsync(url);
                 Bug(response.ToString());
                 // The read is blocking, but it runs after the response has already been awaited.
-                var git = response.Content.ReadAsStringAsync().Result;
-                Bug(git);
-                return git;
+                var responseText = response.Content.ReadAsStringAsync().Result;
+                Bug(responseText);
+                return responseText;
             }catch(Exception)
             {
                 return "";
@@ -1202,8 +1196,7 @@ namespace CalraRen
                 // signed text. The hash is appended straight after the query with no separator, so
                 // the server must cut it off by length or format.
                 var hsh = MakeHmac(url);
-                string FinalString = Settings.MainServerURL + url + hsh;
-                return FinalString;
+                return Settings.MainServerURL + url + hsh;
             }
             catch(Exception e)
             {
@@ -1224,7 +1217,6 @@ namespace CalraRen
             try
             {
                 DateTime utc_now = DateTime.UtcNow;
-                string time_stamp;
                 String mon = utc_now.Month.ToString();
                 String day = utc_now.Day.ToString();
                 String hr = utc_now.Hour.ToString();
@@ -1253,9 +1245,8 @@ namespace CalraRen
                 }
 
                 // The year is not padded; a four-digit year is assumed.
-                time_stamp = utc_now.Year.ToString() + mon + day
+                return utc_now.Year.ToString() + mon + day
                         + hr + min + sec;
-                return time_stamp;
             }catch(Exception e)
             {
                 Bug("Failed To Get TimeStamp" + e.ToString());
