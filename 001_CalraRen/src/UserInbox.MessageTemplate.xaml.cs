@@ -5,7 +5,7 @@ namespace CalraRen
 {
     public partial class UserInbox : ContentPage
     {
-        private sealed partial class um
+        private sealed partial class MsgListViewItemTemplate
         {
             public UserInbox root;
 

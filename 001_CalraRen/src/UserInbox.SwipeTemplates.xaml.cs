@@ -15,7 +15,7 @@ namespace CalraRen
         /// Builds the dark two-column action bar for an inbox row: block on the left, delete on the
         /// right, each half of the row's width.
         /// </summary>
-        private DataTemplate ProceedLoadDataTemplate()
+        private DataTemplate LoadLeftSwipeTemplate()
         {
             // The factory runs once per realized row, so every row gets its own recognizers and
             // images; sharing them across rows would tie all rows to one binding context.
@@ -89,7 +89,7 @@ namespace CalraRen
         /// Same actions as the first template but on a plain grid with no background or column
         /// definitions, and with the two buttons swapped: delete in column 0, block in column 1.
         /// </summary>
-        private DataTemplate ProceedLoadDataTemplateTwo()
+        private DataTemplate LoadRightSwipeTemplate()
         {
             return new DataTemplate(() =>
             {

@@ -177,8 +177,8 @@ namespace CalraRen
                 ReplyHeaderTemplate = CreateInboxItemTemplate(),
                 NoReplyHeaderTemplate = (DataTemplate)LoadNoRepliesDataTemplate()
             };
-            MsgListView.LeftSwipeTemplate = ProceedLoadDataTemplate();
-            MsgListView.RightSwipeTemplate = ProceedLoadDataTemplateTwo();
+            MsgListView.LeftSwipeTemplate = LoadLeftSwipeTemplate();
+            MsgListView.RightSwipeTemplate = LoadRightSwipeTemplate();
             // Starts off screen to the right; ShowDedicationPic slides it to X = 0.
             dedicatedImageView.TranslationX = App.ScreenWidth;
             pullToRefresh.Refreshing += PullToRefresh_Refreshing;
