@@ -816,7 +816,7 @@ namespace CalraRen
                             UpdateUnreadCount();
                         }
 
-                        ToInboxMessage msg1 = new ToInboxMessage()
+                        ToInboxMessage inboxMessage = new ToInboxMessage()
                         {
                             //Form Elements
                             UserAdHeadline = selectedUsr.Headline,
@@ -837,7 +837,7 @@ namespace CalraRen
                         };
 
                         Settings.UserRequestedAdIDHolder = selectedUsr.AdID;
-                        await Application.Current.MainPage.Navigation.PushAsync(new UserInboxMessage(msg1, false));
+                        await Application.Current.MainPage.Navigation.PushAsync(new UserInboxMessage(inboxMessage, false));
                     }
                 }
 
@@ -866,7 +866,7 @@ namespace CalraRen
                 InboxAdMessages selectedUsr = ((UserInboxVM)BindingContext).msgList[LastAdIndexBigPhotoClicked];
                 Bug("OtherBox");
 
-                ToInboxMessage msg1 = new ToInboxMessage()
+                ToInboxMessage inboxMessage = new ToInboxMessage()
                 {
                     //Form Elements
                     UserAdHeadline = selectedUsr.Headline,
@@ -882,7 +882,7 @@ namespace CalraRen
                 };
 
                 Settings.UserRequestedAdIDHolder = selectedUsr.AdID;
-                Application.Current.MainPage.Navigation.PushAsync(new UserInboxMessage(msg1, true));
+                Application.Current.MainPage.Navigation.PushAsync(new UserInboxMessage(inboxMessage, true));
             }
             else
             {

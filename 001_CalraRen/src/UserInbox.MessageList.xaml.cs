@@ -32,14 +32,14 @@ namespace CalraRen
             isClicked = true;
             isClickedMessage = "Deleting Ad. Please wait...";
 
-            string server_querye = "";
+            string serverResponse = "";
             string sTimeUTC = "&settime=" + ConvertToServerUTC(DateTime.UtcNow);
             string _body = APIs.SET_USER_HISTORY_DELETE_DATE + "&aid=" + adID + "&uid=" + userID + "&mid=" + mid + sTimeUTC;
 
             Bug("Query: " + _body);
             try
             {
-                server_querye = await ServerGetAsync(_body);
+                serverResponse = await ServerGetAsync(_body);
             }
             catch (Exception e)
             {
@@ -48,10 +48,10 @@ namespace CalraRen
                 return;
             }
 
-            Bug("Response: " + server_querye);
+            Bug("Response: " + serverResponse);
             try
             {
-                SearchUserMsgJson jsonResponse = JsonConvert.DeserializeObject<SearchUserMsgJson>(server_querye);
+                SearchUserMsgJson jsonResponse = JsonConvert.DeserializeObject<SearchUserMsgJson>(serverResponse);
                 string statusResponse = jsonResponse.Status;
                 string procName = jsonResponse.ProcName;
 
@@ -96,7 +96,7 @@ namespace CalraRen
 
         public async Task MarkReadUserMessagesAsync(string aid, string uid, int retry = 0)
         {
-            string server_querye = "";
+            string serverResponse = "";
 
             string _body = APIs.SEARCH_MESSAGE;
 
@@ -109,7 +109,7 @@ namespace CalraRen
 
             try
             {
-                server_querye = await ServerPostAsync(_body, oJsonObject);
+                serverResponse = await ServerPostAsync(_body, oJsonObject);
             }
             catch (Exception e)
             {
@@ -124,10 +124,10 @@ namespace CalraRen
                 return;
             }
 
-            Bug("Server Response: " + server_querye);
+            Bug("Server Response: " + serverResponse);
             try
             {
-                SearchUserMsgJson jsonResponse = JsonConvert.DeserializeObject<SearchUserMsgJson>(server_querye);
+                SearchUserMsgJson jsonResponse = JsonConvert.DeserializeObject<SearchUserMsgJson>(serverResponse);
                 string statusResponse = jsonResponse.Status;
                 string procName = jsonResponse.ProcName;
 
@@ -192,7 +192,7 @@ namespace CalraRen
         private void PopulateRepliedAds()
         {
             Settings.RepliedToUnreadCount = 0;
-            var users2 = new ObservableCollection<Models.InboxAdMessages>();
+            var newMessages = new ObservableCollection<Models.InboxAdMessages>();
 
             isAdding = true;
 
@@ -202,29 +202,29 @@ namespace CalraRen
                 {
                     threadCount++;
                     DateTime temp = user.Messages[0].LastMessageDate;
-                    string s = "";
-                    string s2 = "";
+                    string unlockIcon = "";
+                    string imgLocDescription = "";
 
 
                     if (user.Messages[0].UnlockGrantedMessage)
                     {
-                        s = "picsunlockreq";
-                        s2 = "Pic Unlock Granted";
+                        unlockIcon = "picsunlockreq";
+                        imgLocDescription = "Pic Unlock Granted";
                     }
                     else if (user.Messages[0].ThreadImage == 2)
                     {
-                        s2 = "New Picture Received";
+                        imgLocDescription = "New Picture Received";
                     }
                     else if (user.Messages[0].LocationMessage)
                     {
-                        s2 = "New Location Received";
+                        imgLocDescription = "New Location Received";
                     }
                     else if (user.Messages[0].MessageType == 1 && user.Messages[0].WasRead == false)
                     {
-                        s2 = "New Message Received";
+                        imgLocDescription = "New Message Received";
                     }
 
-                    var users = new Models.InboxAdMessages
+                    var inboxMessage = new Models.InboxAdMessages
                     {
                         AdID = ad.EncAdvertGuid,
                         Headline = WebUtility.HtmlDecode(ad.Headline),
@@ -250,9 +250,9 @@ namespace CalraRen
                         ImagesUnlockedSrc = ad.ImagesUnlocked ? "imageunlocked" : "imagelock",
                         ImageCount = ad.ImageCnt,
                         MessageIconSrc = user.Messages[0].WasRead ? "letter_read" : "letter",
-                        ImageIconSrc = s != "" ? s : user.Messages[0].ThreadImage == 0 ? "" : user.Messages[0].ThreadImage == 1 ? "imagecount" : "imagecount_unread",
+                        ImageIconSrc = unlockIcon != "" ? unlockIcon : user.Messages[0].ThreadImage == 0 ? "" : user.Messages[0].ThreadImage == 1 ? "imagecount" : "imagecount_unread",
                         LocationIconSrc = user.Messages[0].LocationMessage ? "inboxlocation" : "",
-                        ImgLocDescription = s2,
+                        ImgLocDescription = imgLocDescription,
                         PhotoCount = ad.ImageCnt == 1 ? "" : "+" + (ad.ImageCnt - 1).ToString(),
                         Category = ad.Category.ToLower() + "badge.png",
                         LastMessageDate = temp,
@@ -263,16 +263,16 @@ namespace CalraRen
                     
                     if(!Settings.UserInboxMode)
                     {
-                        if (!(BindingContext as UserInboxVM).messagesList.Any(p => p.BigImageUrl == users.BigImageUrl))
+                        if (!(BindingContext as UserInboxVM).messagesList.Any(p => p.BigImageUrl == inboxMessage.BigImageUrl))
                         {
-                            users2.Add(users);
+                            newMessages.Add(inboxMessage);
                         }
                     }
                 }
             }
-            users2 = new ObservableCollection<Models.InboxAdMessages>(users2);
+            newMessages = new ObservableCollection<Models.InboxAdMessages>(newMessages);
 
-            foreach (var user in users2)
+            foreach (var user in newMessages)
             {
                 if (!Settings.UserInboxMode)
                 {
@@ -291,7 +291,7 @@ namespace CalraRen
         {
             Settings.OwnerUnreadCount = 0;
             otherUsers = new ObservableCollection<Models.InboxAdMessages>();
-            var users2 = new ObservableCollection<Models.InboxAdMessages>();
+            var newMessages = new ObservableCollection<Models.InboxAdMessages>();
             foreach (var ad in OwnedAds)
             {
                 foreach (var user in ad.Users.Where(u => !IsInTrash(u)))
@@ -300,29 +300,29 @@ namespace CalraRen
                     {
 
 
-                        string s = "";
-                        string s2 = "";
+                        string unlockIcon = "";
+                        string imgLocDescription = "";
 
                         if (user.Messages[0].UnlockRequestMessage)
                         {
-                            s = "picsunlocked";
-                            s2 = "Pic Unlock Requested";
+                            unlockIcon = "picsunlocked";
+                            imgLocDescription = "Pic Unlock Requested";
                         }
                         else if (user.Messages[0].ThreadImage == 2)
                         {
-                            s2 = "New Picture Received";
+                            imgLocDescription = "New Picture Received";
                         }
                         else if (user.Messages[0].LocationMessage)
                         {
-                            s2 = "New Location Received";
+                            imgLocDescription = "New Location Received";
                         }
                         else if (user.Messages[0].MessageType == 1 && user.Messages[0].WasRead == false)
                         {
-                            s2 = "New Message Received";
+                            imgLocDescription = "New Message Received";
                         }
 
 
-                        var users = new Models.InboxAdMessages
+                        var inboxMessage = new Models.InboxAdMessages
                         {
                             AdID = ad.EncAdvertGuid,
                             Headline = WebUtility.HtmlDecode(ad.Headline),
@@ -348,9 +348,9 @@ namespace CalraRen
                             ImagesUnlocked = ad.ImagesUnlocked,
                             IsOnline = user.Messages[0].IsOnline,
                             MessageIconSrc = user.Messages[0].WasRead ? "letter_read" : "letter",
-                            ImageIconSrc = s != "" ? s : user.Messages[0].ThreadImage == 0 ? "" : user.Messages[0].ThreadImage == 1 ? "imagecount" : "imagecount_unread",
+                            ImageIconSrc = unlockIcon != "" ? unlockIcon : user.Messages[0].ThreadImage == 0 ? "" : user.Messages[0].ThreadImage == 1 ? "imagecount" : "imagecount_unread",
                             LocationIconSrc = user.Messages[0].LocationMessage ? "inboxlocation" : "",
-                            ImgLocDescription = s2,
+                            ImgLocDescription = imgLocDescription,
                             LastMessageDate = user.Messages[0].LastMessageDate,
                             FirstMessageID = user.Messages[0].FirstMessageID,
                             MessageOwnerID = user.EncUserGuid,
@@ -362,7 +362,7 @@ namespace CalraRen
 
                         if (Settings.UserInboxMode)
                         {
-                            users2.Add(users);
+                            newMessages.Add(inboxMessage);
                         }
 
 
@@ -370,9 +370,9 @@ namespace CalraRen
                 }
             }
 
-            users2 = new ObservableCollection<Models.InboxAdMessages>(users2);
+            newMessages = new ObservableCollection<Models.InboxAdMessages>(newMessages);
 
-            foreach (var user in users2)
+            foreach (var user in newMessages)
             {
                 if (!(BindingContext as UserInboxVM).messagesList.Any(p => p.BigImageUrl == user.BigImageUrl))
                 {
@@ -751,8 +751,8 @@ namespace CalraRen
             client.Timeout = TimeSpan.FromSeconds(20);
             var content = new StringContent(oJson.ToString(), Encoding.UTF8, "application/json");
             Bug("Json Query Length: " + oJson.ToString().Length);
-            var result5 = await client.PostAsync(url, content);
-            string server_response = result5.Content.ReadAsStringAsync().Result;
+            var response = await client.PostAsync(url, content);
+            string server_response = response.Content.ReadAsStringAsync().Result;
             return server_response;
         }
 

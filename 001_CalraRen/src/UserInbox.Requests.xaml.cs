@@ -90,7 +90,7 @@ namespace CalraRen
                     ShowLoading(false);
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 await DisplayAlert("Error", "There was an error deleting your messages", "OK");
                 ShowLoading(false);
@@ -245,7 +245,7 @@ namespace CalraRen
                     ShowLoading(false);
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 await DisplayAlert("Error", "There was an error deleting your messages", "OK");
                 ShowLoading(false);
@@ -326,7 +326,7 @@ namespace CalraRen
                         await MarkReadUserMessagesAsync(aid, tempUID);
                         int InsertPosition = 0;
                         string AdID = "";
-                        int insertpop = 0;
+                        int replyCount = 0;
                         int readmessages = 0;
                         bool isowner = false;
                         foreach (InboxAdMessages msg in ((UserInboxVM)BindingContext).msgList.ToList())
@@ -336,7 +336,7 @@ namespace CalraRen
                             {
                                 InsertPosition = ((UserInboxVM)BindingContext).msgList.IndexOf(msg);
                                 msg.ReplyCount = msg.ReplyCount - 1;
-                                insertpop = msg.ReplyCount;
+                                replyCount = msg.ReplyCount;
                                 AdID = msg.AdID;
 
                                 ((UserInboxVM)BindingContext).msgList.Remove(msg);
@@ -383,11 +383,11 @@ namespace CalraRen
                                 {
                                     if (msg2.AdID == AdID)
                                     {
-                                        msg2.ReplyCount = insertpop;
+                                        msg2.ReplyCount = replyCount;
                                     }
                                 }
 
-                                if (insertpop <= 0)
+                                if (replyCount <= 0)
                                 {
                                     if (Settings.UserInboxMode)
                                     {
@@ -488,7 +488,7 @@ namespace CalraRen
                     ShowLoading(false);
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 Bug(queryName + " Did Not Return ACK");
                 await DisplayAlert("Error", "There was an error " + (isFromTrash ? "restoring" : "deleting") + @" your messages", "OK");
@@ -584,7 +584,7 @@ namespace CalraRen
                     Application.Current.MainPage.Navigation.PopAsync();
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 await DisplayAlert("Error", "There was an error getting your messages", "OK");
                 ShowLoading(false);
@@ -649,7 +649,7 @@ namespace CalraRen
                     statLabels.Clear();
                     for (int i = 0; i < Response.LookupTableListList.Length; i++)
                     {
-                        string tempString = Response.LookupTableListList[i].FldName;
+                        string fieldName = Response.LookupTableListList[i].FldName;
                         string displayCaption = Response.LookupTableListList[i].Description;
                         Frame statFrame = new Frame
                         {
@@ -674,7 +674,7 @@ namespace CalraRen
                         valueLabel.TextColor = Color.Gray;
                         valueLabel.Text = "Test";
                         valueLabel.FontSize = 14;
-                        valueLabel.ClassId = tempString;
+                        valueLabel.ClassId = fieldName;
 
                         stackLayout.Children.Add(nameLabel);
                         statLabels.Add(valueLabel);
@@ -698,7 +698,7 @@ namespace CalraRen
                     ShowLoading(false);
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 isClicked = false;
                 DisplayAlert("Error", "There was an Error getting your Settings.", "OK");

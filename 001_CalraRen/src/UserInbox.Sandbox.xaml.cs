@@ -78,14 +78,14 @@ namespace CalraRen
         private async Task SwitchToSandbox(string code, int retry = 0)
         {
             ShowLoading(true);
-            string devSettings = "passwdman";
+            string queryName = "passwdman";
             string response = "";
-            string url_query = "qr=" + devSettings;
+            string url_query = "qr=" + queryName;
             var parameters = new List<KeyValuePair<string, string>>();
             parameters.Add(new KeyValuePair<string, string>("mode", "1"));
             parameters.Add(new KeyValuePair<string, string>("passwd", code));
 
-            Bug(devSettings + " Query: " + url_query);
+            Bug(queryName + " Query: " + url_query);
             try
             {
                 response = await ServerPostAsync(url_query, parameters);
@@ -105,34 +105,34 @@ namespace CalraRen
                 DependencyService.Get<DependencyServices.IToast>().Show("Failed to switch the environment. Please check your internet connection.");
                 return;
             }
-            Bug(devSettings + " Response: " + response);
+            Bug(queryName + " Response: " + response);
 
             try
             {
-                SearchUserMsgJson sumj = JsonConvert.DeserializeObject<SearchUserMsgJson>(response);
-                var status = sumj.Status;
-                var pn = sumj.ProcName;
+                SearchUserMsgJson reply = JsonConvert.DeserializeObject<SearchUserMsgJson>(response);
+                var status = reply.Status;
+                var procName = reply.ProcName;
 
                 Bug("Server Response: " + status);
-                Bug("Server Response: " + pn);
+                Bug("Server Response: " + procName);
 
                 if (status == "ACK")
                 {
                     // The server's Version string decides the mode: any version containing
                     // "_sandbox" means sandbox, anything else means production, whatever the user
                     // intended.
-                    Settings.InSandboxMode = sumj.Version.Contains("_sandbox")?true:false;
-                    Settings.SandboxModeVersion = sumj.Version;
+                    Settings.InSandboxMode = reply.Version.Contains("_sandbox")?true:false;
+                    Settings.SandboxModeVersion = reply.Version;
                     CodeText.Text = "";
                     // MainServerURL is stored in Settings, so later requests go to the server
                     // picked here.
                     Settings.MainServerURL = Settings.InSandboxMode ? "https://api-sandbox.example/appserver?" : APIs.MAIN_URL;
-                    var msgSwitch = Settings.InSandboxMode ? "Congratulations you are now in Sandbox Mode!" + "Version : " + sumj.Version : "You are now back in Production Mode" + "Version : " + sumj.Version;
+                    var msgSwitch = Settings.InSandboxMode ? "Congratulations you are now in Sandbox Mode!" + "Version : " + reply.Version : "You are now back in Production Mode" + "Version : " + reply.Version;
                     DisplayAlert("Success", msgSwitch, "Okay");
                 }
                 else if (status == "ERR")
                 {
-                    var errMsg = sumj.ErrorDesc;
+                    var errMsg = reply.ErrorDesc;
                     // "NOPASSWD" is the only error code given its own message; every other ERR
                     // reply gets the generic alert.
                     if (errMsg == "NOPASSWD")

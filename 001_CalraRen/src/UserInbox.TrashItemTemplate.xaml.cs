@@ -36,16 +36,16 @@ namespace CalraRen
                 var rowDefinition9 = new RowDefinition();
                 var columnDefinition7 = new ColumnDefinition();
                 var columnDefinition8 = new ColumnDefinition();
-                var SomethingGrid = new Grid { ColumnSpacing = 0, RowSpacing = 0 };
+                var cellGrid = new Grid { ColumnSpacing = 0, RowSpacing = 0 };
                 // The outer grid has an Auto row for the body and a fixed 1-unit row for the
                 // separator. When ShowUI is false the Auto row collapses and only the separator
                 // line remains.
                 rowDefinition1.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto");
-                SomethingGrid.RowDefinitions.Add(rowDefinition1);
+                cellGrid.RowDefinitions.Add(rowDefinition1);
                 rowDefinition2.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("1");
-                SomethingGrid.RowDefinitions.Add(rowDefinition2);
+                cellGrid.RowDefinitions.Add(rowDefinition2);
                 columnDefinition1.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
-                SomethingGrid.ColumnDefinitions.Add(columnDefinition1);
+                cellGrid.ColumnDefinitions.Add(columnDefinition1);
                 Grid bodyGrid = new Grid();
                 bodyGrid.SetValue(Grid.RowProperty, 0);
                 bodyGrid.SetValue(Grid.ColumnProperty, 0);
@@ -129,30 +129,30 @@ namespace CalraRen
                 // row was tapped.
                 var bindingBase6 = new Binding("MessageID");
                 ProfileImage.SetBinding(Grid.ClassIdProperty, bindingBase6);
-                var MsgListView_Ad_Clicked = new TapGestureRecognizer();
-                MsgListView_Ad_Clicked.NumberOfTapsRequired = 1;
+                var profileImageTap = new TapGestureRecognizer();
+                profileImageTap.NumberOfTapsRequired = 1;
                 // The recognizer is created per cell, and only this image, not the whole row,
                 // raises the ad or profile tap.
-                MsgListView_Ad_Clicked.Tapped += MsgListView_UserAd_Clicked;
-                ProfileImage.GestureRecognizers.Add(MsgListView_Ad_Clicked);
+                profileImageTap.Tapped += MsgListView_UserAd_Clicked;
+                ProfileImage.GestureRecognizers.Add(profileImageTap);
                 
 
                 profileGrid.Children.Add(ProfileImage);
                 // InputTransparent lets taps on this overlaid badge reach the ProfileImage beneath
                 // it, which shares the same cells.
-                Xamarin.Forms.Image trashIcon = new Xamarin.Forms.Image {
+                Xamarin.Forms.Image badgeImage = new Xamarin.Forms.Image {
                     InputTransparent = true,
                     HorizontalOptions = LayoutOptions.Start,
                     VerticalOptions = LayoutOptions.End,
                     Margin = new Thickness(0, 0, 0, 0)
                 };
-                trashIcon.SetValue(Grid.RowProperty, 2);
-                trashIcon.SetValue(Grid.ColumnProperty, 0);
+                badgeImage.SetValue(Grid.RowProperty, 2);
+                badgeImage.SetValue(Grid.ColumnProperty, 0);
                 // Because the source comes from M4MBadge, the badge is blank whenever that
                 // property is null.
                 var bindingBase7 = new Binding("M4MBadge");
-                trashIcon.SetBinding(Xamarin.Forms.Image.SourceProperty, bindingBase7);
-                profileGrid.Children.Add(trashIcon);
+                badgeImage.SetBinding(Xamarin.Forms.Image.SourceProperty, bindingBase7);
+                profileGrid.Children.Add(badgeImage);
                 ProfileContentView.Content = profileGrid;
                 
                 bodyGrid.Children.Add(ProfileContentView);
@@ -208,7 +208,7 @@ namespace CalraRen
 
                 bodyGrid.Children.Add(propNamesAndValues);
                 
-                SomethingGrid.Children.Add(bodyGrid);
+                cellGrid.Children.Add(bodyGrid);
                 // HeightRequest 1 matches the 1-unit separator row, and Fill stretches the line
                 // across the whole width of the cell.
                 var separatorBoxView = new BoxView {
@@ -219,9 +219,9 @@ namespace CalraRen
                 };
                 separatorBoxView.SetValue(Grid.RowProperty, 1);
                 separatorBoxView.SetValue(Grid.ColumnProperty, 0);
-                SomethingGrid.Children.Add(separatorBoxView);
+                cellGrid.Children.Add(separatorBoxView);
 
-                return new ViewCell { View = SomethingGrid };
+                return new ViewCell { View = cellGrid };
             });
         }
     }
