@@ -277,11 +277,9 @@ namespace CalraRen
                     }
 
                     DateTime zeroTime = new DateTime(1, 1, 1);
-
-                    DateTime a = Response.DOB;
                     // Age in whole years: the span since DOB is added to 1/1/0001 and one is taken
                     // off the year. A span of 9000 days lands in year 25, so the age is 24.
-                    TimeSpan span = DateTime.Now - a;
+                    TimeSpan span = DateTime.Now - Response.DOB;
                     // because we start at year 1 for the Gregorian
                     // calendar, we must subtract a year here.
                     var yearsDOB = (zeroTime + span).Year - 1;
@@ -910,27 +908,27 @@ namespace CalraRen
 
                     CachedImage view = sender as CachedImage;
 
-                    Bug("Inbox User Image Tapped: " + ((object)view.Source).ToString());
-                    Bug("Inbox User Image Tapped: " + ((Element)view).ClassId.ToString());
+                    Bug("Inbox User Image Tapped: " + view.Source.ToString());
+                    Bug("Inbox User Image Tapped: " + view.ClassId.ToString());
 
                     //Get UserID from tapped imaage
 
-                    LastFGUID = ((Element)view).ClassId.ToString().Split(',')[1];
-                    LastImageAdID = ((Element)view).ClassId.ToString().Split(',')[0];
+                    LastFGUID = view.ClassId.ToString().Split(',')[1];
+                    LastImageAdID = view.ClassId.ToString().Split(',')[0];
 
                     // An image showing mask.png stands for a hidden ad, so only the alert is shown
                     // and nothing is loaded.
-                    if ( ((object)view.Source).ToString().Contains ("File: mask.png") )
+                    if ( view.Source.ToString().Contains ("File: mask.png") )
                     {
                         DisplayAlert("This Ad is Hidden.", "If you want your Ad to show on the Looking Screen you can Unhide it on your Calendar.", "Ok");
                         isClicked = false;
                         return;
                     }
 
-                    if (((Element)view).ClassId.ToString().Split(',')[3] == "true")
+                    if (view.ClassId.ToString().Split(',')[3] == "true")
                     {
                         LastImageQueryIsAdMsg = true;
-                        LastImageQueryIsAdMsgOwnerID = ((Element)view).ClassId.ToString().Split(',')[4];
+                        LastImageQueryIsAdMsgOwnerID = view.ClassId.ToString().Split(',')[4];
                     }
                     else
                     {
@@ -943,7 +941,7 @@ namespace CalraRen
                     {
                         // If the index is missing or not a number, the previous
                         // LastAdIndexBigPhotoClicked stays in place.
-                        LastAdIndexBigPhotoClicked = int.Parse(((Element)view).ClassId.ToString().Split(',')[5]);
+                        LastAdIndexBigPhotoClicked = int.Parse(view.ClassId.ToString().Split(',')[5]);
                     }
                     catch (Exception e1)
                     {
@@ -952,7 +950,7 @@ namespace CalraRen
                     
 
 
-                    if (((Element)view).ClassId.ToString().Split(',')[2] == "true")
+                    if (view.ClassId.ToString().Split(',')[2] == "true")
                     {
                         LastImageQueryIsAd = true;
                     }
@@ -964,7 +962,7 @@ namespace CalraRen
 
                     // Field 0 is passed as the message id. For ads, GetMessageDetailsAsync ignores
                     // it and loads the table.
-                    GetMessageDetailsAsync(((Element)view).ClassId.ToString().Split(',')[0]);
+                    GetMessageDetailsAsync(view.ClassId.ToString().Split(',')[0]);
 
 
                 }
@@ -977,7 +975,7 @@ namespace CalraRen
                     {
                         CachedImage view = sender as CachedImage;
 
-                        if (((object)view.Source).ToString().Contains("File: mask.png"))
+                        if (view.Source.ToString().Contains("File: mask.png"))
                         {
                             DisplayAlert("This Ad is Hidden.", "If you want your Ad to show on the Looking Screen you can Unhide it on your Calendar.", "Ok");
                             isClicked = false;
@@ -985,10 +983,10 @@ namespace CalraRen
                         }
 
                         LastImageQueryIsAd = true;
-                        LastImageAdID = ((Element)view).ClassId.ToString().Split(',')[0];
+                        LastImageAdID = view.ClassId.ToString().Split(',')[0];
 
 
-                        GetMessageDetailsAsync(((Element)view).ClassId.ToString().Split(',')[0]);
+                        GetMessageDetailsAsync(view.ClassId.ToString().Split(',')[0]);
 
 
                     }

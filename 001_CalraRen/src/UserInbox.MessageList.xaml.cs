@@ -53,7 +53,6 @@ namespace CalraRen
             {
                 SearchUserMsgJson jsonResponse = JsonConvert.DeserializeObject<SearchUserMsgJson>(serverResponse);
                 string statusResponse = jsonResponse.Status;
-                string procName = jsonResponse.ProcName;
 
                 if (statusResponse == "ACK")
                 {
@@ -201,7 +200,6 @@ namespace CalraRen
                 foreach (var user in ad.Users.Where(u => !IsInTrash(u)))
                 {
                     threadCount++;
-                    DateTime temp = user.Messages[0].LastMessageDate;
                     string unlockIcon = "";
                     string imgLocDescription = "";
 
@@ -255,7 +253,7 @@ namespace CalraRen
                         ImgLocDescription = imgLocDescription,
                         PhotoCount = ad.ImageCnt == 1 ? "" : "+" + (ad.ImageCnt - 1).ToString(),
                         Category = ad.Category.ToLower() + "badge.png",
-                        LastMessageDate = temp,
+                        LastMessageDate = user.Messages[0].LastMessageDate,
                         FirstMessageID = user.Messages[0].FirstMessageID,
                         MessageOwnerID = user.EncUserGuid,
                         encThreadGUID = user.Messages[0].encThreadGUID

@@ -8,7 +8,7 @@ namespace CalraRen
     {
         internal object LoadNoRepliesDataTemplate()
         {
-            DataTemplate dataTemplate = new DataTemplate(() =>
+            return new DataTemplate(() =>
             {
                 // Resolved once per created cell and shared by every binding below; may be null
                 // when no "scaleHelper" resource exists, in which case the bindings pass the raw
@@ -68,7 +68,6 @@ namespace CalraRen
 
                 return rgd_viewMsg;
             });
-            return dataTemplate;
         }
 
         /// <summary>

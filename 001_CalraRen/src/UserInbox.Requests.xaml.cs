@@ -67,8 +67,7 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
-                SearchUserMsgJson Response = (SearchUserMsgJson)a;
+                SearchUserMsgJson Response = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
                 string status = Response.Status;
                 string procname = Response.ProcName;
                 Bug("Server Response: " + status);
@@ -138,8 +137,7 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<UnknownResponse>(getCallResponse);
-                UnknownResponse Response = (UnknownResponse)a;
+                UnknownResponse Response = JsonConvert.DeserializeObject<UnknownResponse>(getCallResponse);
                 string status = "";
                 string procname = "";
                 try
@@ -215,8 +213,7 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
-                SearchUserMsgJson Response = (SearchUserMsgJson)a;
+                SearchUserMsgJson Response = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
                 string status = Response.Status;
                 string procname = Response.ProcName;
                 Bug("Server Response: " + status);
@@ -296,8 +293,7 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
-                SearchUserMsgJson Response = (SearchUserMsgJson)a;
+                SearchUserMsgJson Response = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
                 string status = Response.Status;
                 string procname = Response.ProcName;
                 Bug("Server Response: " + status);
@@ -549,10 +545,8 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
-                SearchUserMsgJson Response = (SearchUserMsgJson)a;
+                SearchUserMsgJson Response = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
                 string status = Response.Status;
-                string procname = Response.ProcName;
                 if (status == "ACK")
                 {
                     Bug(queryName + " Success");

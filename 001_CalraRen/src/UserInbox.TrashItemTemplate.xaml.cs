@@ -52,10 +52,9 @@ namespace CalraRen
                 // The body row below is 100 tall, so with 5 units of padding above and below, its
                 // children get 90 units of height.
                 bodyGrid.Padding = new Thickness(0, 5, 0, 5);
-                var bindingBase1 = new Binding("ShowUI");
                 // ShowUI drives both this grid and the profile grid, so hiding the row also hides
                 // the picture.
-                bodyGrid.SetBinding(VisualElement.IsVisibleProperty, bindingBase1);
+                bodyGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowUI"));
                 rowDefinition3.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("100");
                 bodyGrid.RowDefinitions.Add(rowDefinition3);
                 columnDefinition2.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("0");
@@ -76,10 +75,8 @@ namespace CalraRen
                 };
                 ReplyImage1.SetValue(Grid.RowProperty, 0);
                 ReplyImage1.SetValue(Grid.ColumnProperty, 0);
-                var bindingBase2 = new Binding("ShowReplyImage");
-                ReplyImage1.SetBinding(VisualElement.IsVisibleProperty, bindingBase2);
-                var bindingBase3 = new Binding("ReplyImage");
-                ReplyImage1.SetBinding(CachedImage.SourceProperty, bindingBase3);
+                ReplyImage1.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowReplyImage"));
+                ReplyImage1.SetBinding(CachedImage.SourceProperty, new Binding("ReplyImage"));
                 bodyGrid.Children.Add(ReplyImage1);
                 var ProfileContentView = new Frame() { 
                     BackgroundColor = Color.Transparent,
@@ -91,8 +88,7 @@ namespace CalraRen
                 ProfileContentView.SetValue(Grid.ColumnProperty, 1);
 
                 var profileGrid = new Grid();
-                var bindingBase4 = new Binding("ShowUI");
-                profileGrid.SetBinding(VisualElement.IsVisibleProperty, bindingBase4);
+                profileGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowUI"));
                 // The profile grid has rows of 20, * and 30 and columns of * and 30. The badge
                 // sits in the bottom-left cell, and the image spans all six cells.
                 rowDefinition4.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("20");
@@ -123,12 +119,10 @@ namespace CalraRen
                 ProfileImage.SetValue(Grid.ColumnSpanProperty, 2);
                 // The binding is set on the UriImageSource rather than on the image, so AdImage
                 // feeds the Uri of the source object itself.
-                var bindingBase5 = new Binding("AdImage");
-                ((UriImageSource)ProfileImage.Source).SetBinding(UriImageSource.UriProperty, bindingBase5);
+                ((UriImageSource)ProfileImage.Source).SetBinding(UriImageSource.UriProperty, new Binding("AdImage"));
                 // MessageID is stored in ClassId so the tap handler can tell from the sender which
                 // row was tapped.
-                var bindingBase6 = new Binding("MessageID");
-                ProfileImage.SetBinding(Grid.ClassIdProperty, bindingBase6);
+                ProfileImage.SetBinding(Grid.ClassIdProperty, new Binding("MessageID"));
                 var profileImageTap = new TapGestureRecognizer();
                 profileImageTap.NumberOfTapsRequired = 1;
                 // The recognizer is created per cell, and only this image, not the whole row,
@@ -150,8 +144,7 @@ namespace CalraRen
                 badgeImage.SetValue(Grid.ColumnProperty, 0);
                 // Because the source comes from M4MBadge, the badge is blank whenever that
                 // property is null.
-                var bindingBase7 = new Binding("M4MBadge");
-                badgeImage.SetBinding(Xamarin.Forms.Image.SourceProperty, bindingBase7);
+                badgeImage.SetBinding(Xamarin.Forms.Image.SourceProperty, new Binding("M4MBadge"));
                 profileGrid.Children.Add(badgeImage);
                 ProfileContentView.Content = profileGrid;
                 
@@ -180,16 +173,14 @@ namespace CalraRen
                 var Headline = new Label { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, FontSize = 14, TextColor = Color.White, FontFamily = "SF-UI-Text-Regular", IsVisible = true };
                 Headline.SetValue(Grid.RowProperty, 0);
                 Headline.SetValue(Grid.ColumnProperty, 0);
-                var bindingBase8 = new Binding("Headline");
-                Headline.SetBinding(Label.TextProperty, bindingBase8);
+                Headline.SetBinding(Label.TextProperty, new Binding("Headline"));
                 propNamesAndValues.Children.Add(Headline);
                 // Html text is shown up to three lines, with the tail cut off, so long messages
                 // never grow the fixed 100-high row.
                 var Description = new Label { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation, TextColor = Color.White, TextType = TextType.Html, MaxLines = 3, FontSize = 14, FontFamily = "SF-UI-Text-Regular", VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Start") };
                 Description.SetValue(Grid.RowProperty, 1);
                 Description.SetValue(Grid.ColumnProperty, 0);
-                var bindingBase9 = new Binding("Description");
-                Description.SetBinding(Label.TextProperty, bindingBase9);
+                Description.SetBinding(Label.TextProperty, new Binding("Description"));
                 propNamesAndValues.Children.Add(Description);
                 // The source is fixed to the "off" image with no binding, so any checked state has
                 // to be applied to this view from elsewhere.
