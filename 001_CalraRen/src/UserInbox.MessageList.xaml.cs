@@ -621,22 +621,22 @@ namespace CalraRen
             if (!isClicked)
             {
                 var item = (sender as BoxView).ClassId.ToString();
-                Models.InboxAdMessages adMessages = new Models.InboxAdMessages();
+                Models.InboxAdMessages adMessage = new Models.InboxAdMessages();
                 foreach (Models.InboxAdMessages message in (BindingContext as UserInboxVM).messagesList.ToList())
                 {
                     if (message.ThumbUrl == item)
                     {
-                        adMessages = message;
+                        adMessage = message;
                     }
                 }
-                MsgListView.SelectedItem = adMessages;
+                MsgListView.SelectedItem = adMessage;
 
-                bool popAnswer = await DisplayAlert("", "This user has replied to your Ad: \n\n\"" + adMessages.Headline + "\"", "Report", "Dismiss");
+                bool popAnswer = await DisplayAlert("", "This user has replied to your Ad: \n\n\"" + adMessage.Headline + "\"", "Report", "Dismiss");
                 MsgListView.SelectedItem = null;
                 if (popAnswer)
                 {
-                    var preTextPage = new ReportUserPage(adMessages.AdID, adMessages.encThreadGUID);
-                    bool reported = await preTextPage.Show();
+                    var reportPage = new ReportUserPage(adMessage.AdID, adMessage.encThreadGUID);
+                    bool reported = await reportPage.Show();
                     await PopupNavigation.Instance.PopAsync();
                     if (reported)
                     {
@@ -645,11 +645,11 @@ namespace CalraRen
 
                         isClicked = true;
                         ShowLoading(true);
-                        await SetUserBlocked(adMessages.MessageOwnerID, adMessages.OwnerID, adMessages, false);
+                        await SetUserBlocked(adMessage.MessageOwnerID, adMessage.OwnerID, adMessage, false);
 
                         await Task.Delay(1000);
 
-                        await SetUserBlocked(adMessages.OwnerID, adMessages.MessageOwnerID, adMessages, true);
+                        await SetUserBlocked(adMessage.OwnerID, adMessage.MessageOwnerID, adMessage, true);
                         isClicked = false;
                         isClickedMessage = "";
                     }

@@ -154,9 +154,9 @@ namespace CalraRen
                 if (status == "ACK")
                 {
                     Bug("Login APP LoginUser For Unread Success");
-                    LoginUserObjects Response2 = JsonConvert.DeserializeObject<LoginUserObjects>(getCallResponse);
-                    Bug("Setting APP LoginUser Unread Count To: " + Response2.UnreadMessageCount);
-                    Settings.UnReadMessageCount = Response2.UnreadMessageCount;
+                    LoginUserObjects loginReply = JsonConvert.DeserializeObject<LoginUserObjects>(getCallResponse);
+                    Bug("Setting APP LoginUser Unread Count To: " + loginReply.UnreadMessageCount);
+                    Settings.UnReadMessageCount = loginReply.UnreadMessageCount;
                     UpdateUnreadCount();
 
                 }

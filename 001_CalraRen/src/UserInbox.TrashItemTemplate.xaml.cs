@@ -65,7 +65,7 @@ namespace CalraRen
                 bodyGrid.ColumnDefinitions.Add(columnDefinition3);
                 columnDefinition4.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
                 bodyGrid.ColumnDefinitions.Add(columnDefinition4);
-                var ReplyImage1 = new CachedImage {
+                var replyImage = new CachedImage {
                     LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("black"),
                     VerticalOptions = LayoutOptions.Start,
                     WidthRequest = 30,
@@ -73,11 +73,11 @@ namespace CalraRen
                     DownsampleToViewSize = true,
                     HorizontalOptions = LayoutOptions.Fill
                 };
-                ReplyImage1.SetValue(Grid.RowProperty, 0);
-                ReplyImage1.SetValue(Grid.ColumnProperty, 0);
-                ReplyImage1.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowReplyImage"));
-                ReplyImage1.SetBinding(CachedImage.SourceProperty, new Binding("ReplyImage"));
-                bodyGrid.Children.Add(ReplyImage1);
+                replyImage.SetValue(Grid.RowProperty, 0);
+                replyImage.SetValue(Grid.ColumnProperty, 0);
+                replyImage.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowReplyImage"));
+                replyImage.SetBinding(CachedImage.SourceProperty, new Binding("ReplyImage"));
+                bodyGrid.Children.Add(replyImage);
                 var ProfileContentView = new Frame() { 
                     BackgroundColor = Color.Transparent,
                     BorderColor = Color.Transparent,
@@ -151,37 +151,37 @@ namespace CalraRen
                 bodyGrid.Children.Add(ProfileContentView);
                 
 
-                Grid propNamesAndValues = new Grid { ColumnSpacing = 0, 
+                Grid textGrid = new Grid { ColumnSpacing = 0, 
                     IsVisible = true, RowSpacing = 0,
                 };
-                propNamesAndValues.SetValue(Grid.RowProperty, 0);
-                propNamesAndValues.SetValue(Grid.ColumnProperty, 2);
+                textGrid.SetValue(Grid.RowProperty, 0);
+                textGrid.SetValue(Grid.ColumnProperty, 2);
                 rowDefinition7.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
-                propNamesAndValues.RowDefinitions.Add(rowDefinition7);
+                textGrid.RowDefinitions.Add(rowDefinition7);
                 // Rows of *, 3* and * split the 90 units of available height as 18, 54 and 18,
                 // which gives the description most of the space.
                 rowDefinition8.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("3*");
-                propNamesAndValues.RowDefinitions.Add(rowDefinition8);
+                textGrid.RowDefinitions.Add(rowDefinition8);
                 rowDefinition9.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
-                propNamesAndValues.RowDefinitions.Add(rowDefinition9);
+                textGrid.RowDefinitions.Add(rowDefinition9);
                 columnDefinition7.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
-                propNamesAndValues.ColumnDefinitions.Add(columnDefinition7);
+                textGrid.ColumnDefinitions.Add(columnDefinition7);
                 // The 50-wide right column holds the checkmark, and the text takes the rest of the
                 // width.
                 columnDefinition8.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("50");
-                propNamesAndValues.ColumnDefinitions.Add(columnDefinition8);
+                textGrid.ColumnDefinitions.Add(columnDefinition8);
                 var Headline = new Label { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, FontSize = 14, TextColor = Color.White, FontFamily = "SF-UI-Text-Regular", IsVisible = true };
                 Headline.SetValue(Grid.RowProperty, 0);
                 Headline.SetValue(Grid.ColumnProperty, 0);
                 Headline.SetBinding(Label.TextProperty, new Binding("Headline"));
-                propNamesAndValues.Children.Add(Headline);
+                textGrid.Children.Add(Headline);
                 // Html text is shown up to three lines, with the tail cut off, so long messages
                 // never grow the fixed 100-high row.
                 var Description = new Label { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation, TextColor = Color.White, TextType = TextType.Html, MaxLines = 3, FontSize = 14, FontFamily = "SF-UI-Text-Regular", VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Start") };
                 Description.SetValue(Grid.RowProperty, 1);
                 Description.SetValue(Grid.ColumnProperty, 0);
                 Description.SetBinding(Label.TextProperty, new Binding("Description"));
-                propNamesAndValues.Children.Add(Description);
+                textGrid.Children.Add(Description);
                 // The source is fixed to the "off" image with no binding, so any checked state has
                 // to be applied to this view from elsewhere.
                 Xamarin.Forms.Image showTrashImage = new Xamarin.Forms.Image {
@@ -195,9 +195,9 @@ namespace CalraRen
                 // It spans all three rows so it can be centred over the full text height.
                 showTrashImage.SetValue(Grid.RowSpanProperty, 3);
                 showTrashImage.SetValue(Grid.ColumnProperty, 1);
-                propNamesAndValues.Children.Add(showTrashImage);
+                textGrid.Children.Add(showTrashImage);
 
-                bodyGrid.Children.Add(propNamesAndValues);
+                bodyGrid.Children.Add(textGrid);
                 
                 cellGrid.Children.Add(bodyGrid);
                 // HeightRequest 1 matches the 1-unit separator row, and Fill stretches the line
