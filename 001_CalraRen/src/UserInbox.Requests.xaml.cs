@@ -67,8 +67,7 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
-                SearchUserMsgJson Response = (SearchUserMsgJson)a;
+                SearchUserMsgJson Response = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
                 string status = Response.Status;
                 string procname = Response.ProcName;
                 Bug("Server Response: " + status);
@@ -90,7 +89,7 @@ namespace CalraRen
                     ShowLoading(false);
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 await DisplayAlert("Error", "There was an error deleting your messages", "OK");
                 ShowLoading(false);
@@ -138,8 +137,7 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<UnknownResponse>(getCallResponse);
-                UnknownResponse Response = (UnknownResponse)a;
+                UnknownResponse Response = JsonConvert.DeserializeObject<UnknownResponse>(getCallResponse);
                 string status = "";
                 string procname = "";
                 try
@@ -156,9 +154,9 @@ namespace CalraRen
                 if (status == "ACK")
                 {
                     Bug("Login APP LoginUser For Unread Success");
-                    LoginUserObjects Response2 = JsonConvert.DeserializeObject<LoginUserObjects>(getCallResponse);
-                    Bug("Setting APP LoginUser Unread Count To: " + Response2.UnreadMessageCount);
-                    Settings.UnReadMessageCount = Response2.UnreadMessageCount;
+                    LoginUserObjects loginReply = JsonConvert.DeserializeObject<LoginUserObjects>(getCallResponse);
+                    Bug("Setting APP LoginUser Unread Count To: " + loginReply.UnreadMessageCount);
+                    Settings.UnReadMessageCount = loginReply.UnreadMessageCount;
                     UpdateUnreadCount();
 
                 }
@@ -215,8 +213,7 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
-                SearchUserMsgJson Response = (SearchUserMsgJson)a;
+                SearchUserMsgJson Response = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
                 string status = Response.Status;
                 string procname = Response.ProcName;
                 Bug("Server Response: " + status);
@@ -245,7 +242,7 @@ namespace CalraRen
                     ShowLoading(false);
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 await DisplayAlert("Error", "There was an error deleting your messages", "OK");
                 ShowLoading(false);
@@ -296,8 +293,7 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
-                SearchUserMsgJson Response = (SearchUserMsgJson)a;
+                SearchUserMsgJson Response = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
                 string status = Response.Status;
                 string procname = Response.ProcName;
                 Bug("Server Response: " + status);
@@ -326,7 +322,7 @@ namespace CalraRen
                         await MarkReadUserMessagesAsync(aid, tempUID);
                         int InsertPosition = 0;
                         string AdID = "";
-                        int insertpop = 0;
+                        int replyCount = 0;
                         int readmessages = 0;
                         bool isowner = false;
                         foreach (InboxAdMessages msg in ((UserInboxVM)BindingContext).msgList.ToList())
@@ -336,7 +332,7 @@ namespace CalraRen
                             {
                                 InsertPosition = ((UserInboxVM)BindingContext).msgList.IndexOf(msg);
                                 msg.ReplyCount = msg.ReplyCount - 1;
-                                insertpop = msg.ReplyCount;
+                                replyCount = msg.ReplyCount;
                                 AdID = msg.AdID;
 
                                 ((UserInboxVM)BindingContext).msgList.Remove(msg);
@@ -383,11 +379,11 @@ namespace CalraRen
                                 {
                                     if (msg2.AdID == AdID)
                                     {
-                                        msg2.ReplyCount = insertpop;
+                                        msg2.ReplyCount = replyCount;
                                     }
                                 }
 
-                                if (insertpop <= 0)
+                                if (replyCount <= 0)
                                 {
                                     if (Settings.UserInboxMode)
                                     {
@@ -488,7 +484,7 @@ namespace CalraRen
                     ShowLoading(false);
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 Bug(queryName + " Did Not Return ACK");
                 await DisplayAlert("Error", "There was an error " + (isFromTrash ? "restoring" : "deleting") + @" your messages", "OK");
@@ -549,10 +545,8 @@ namespace CalraRen
             Bug(queryName + " Response: " + getCallResponse);
             try
             {
-                object a = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
-                SearchUserMsgJson Response = (SearchUserMsgJson)a;
+                SearchUserMsgJson Response = JsonConvert.DeserializeObject<SearchUserMsgJson>(getCallResponse);
                 string status = Response.Status;
-                string procname = Response.ProcName;
                 if (status == "ACK")
                 {
                     Bug(queryName + " Success");
@@ -584,7 +578,7 @@ namespace CalraRen
                     Application.Current.MainPage.Navigation.PopAsync();
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 await DisplayAlert("Error", "There was an error getting your messages", "OK");
                 ShowLoading(false);
@@ -649,7 +643,7 @@ namespace CalraRen
                     statLabels.Clear();
                     for (int i = 0; i < Response.LookupTableListList.Length; i++)
                     {
-                        string tempString = Response.LookupTableListList[i].FldName;
+                        string fieldName = Response.LookupTableListList[i].FldName;
                         string displayCaption = Response.LookupTableListList[i].Description;
                         Frame statFrame = new Frame
                         {
@@ -674,7 +668,7 @@ namespace CalraRen
                         valueLabel.TextColor = Color.Gray;
                         valueLabel.Text = "Test";
                         valueLabel.FontSize = 14;
-                        valueLabel.ClassId = tempString;
+                        valueLabel.ClassId = fieldName;
 
                         stackLayout.Children.Add(nameLabel);
                         statLabels.Add(valueLabel);
@@ -698,7 +692,7 @@ namespace CalraRen
                     ShowLoading(false);
                 }
             }
-            catch (Exception toke)
+            catch (Exception ex)
             {
                 isClicked = false;
                 DisplayAlert("Error", "There was an Error getting your Settings.", "OK");

@@ -36,26 +36,25 @@ namespace CalraRen
                 var rowDefinition9 = new RowDefinition();
                 var columnDefinition7 = new ColumnDefinition();
                 var columnDefinition8 = new ColumnDefinition();
-                var SomethingGrid = new Grid { ColumnSpacing = 0, RowSpacing = 0 };
+                var cellGrid = new Grid { ColumnSpacing = 0, RowSpacing = 0 };
                 // The outer grid has an Auto row for the body and a fixed 1-unit row for the
                 // separator. When ShowUI is false the Auto row collapses and only the separator
                 // line remains.
                 rowDefinition1.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto");
-                SomethingGrid.RowDefinitions.Add(rowDefinition1);
+                cellGrid.RowDefinitions.Add(rowDefinition1);
                 rowDefinition2.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("1");
-                SomethingGrid.RowDefinitions.Add(rowDefinition2);
+                cellGrid.RowDefinitions.Add(rowDefinition2);
                 columnDefinition1.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
-                SomethingGrid.ColumnDefinitions.Add(columnDefinition1);
+                cellGrid.ColumnDefinitions.Add(columnDefinition1);
                 Grid bodyGrid = new Grid();
                 bodyGrid.SetValue(Grid.RowProperty, 0);
                 bodyGrid.SetValue(Grid.ColumnProperty, 0);
                 // The body row below is 100 tall, so with 5 units of padding above and below, its
                 // children get 90 units of height.
                 bodyGrid.Padding = new Thickness(0, 5, 0, 5);
-                var bindingBase1 = new Binding("ShowUI");
                 // ShowUI drives both this grid and the profile grid, so hiding the row also hides
                 // the picture.
-                bodyGrid.SetBinding(VisualElement.IsVisibleProperty, bindingBase1);
+                bodyGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowUI"));
                 rowDefinition3.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("100");
                 bodyGrid.RowDefinitions.Add(rowDefinition3);
                 columnDefinition2.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("0");
@@ -66,7 +65,7 @@ namespace CalraRen
                 bodyGrid.ColumnDefinitions.Add(columnDefinition3);
                 columnDefinition4.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
                 bodyGrid.ColumnDefinitions.Add(columnDefinition4);
-                var ReplyImage1 = new CachedImage {
+                var replyImage = new CachedImage {
                     LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("black"),
                     VerticalOptions = LayoutOptions.Start,
                     WidthRequest = 30,
@@ -74,13 +73,11 @@ namespace CalraRen
                     DownsampleToViewSize = true,
                     HorizontalOptions = LayoutOptions.Fill
                 };
-                ReplyImage1.SetValue(Grid.RowProperty, 0);
-                ReplyImage1.SetValue(Grid.ColumnProperty, 0);
-                var bindingBase2 = new Binding("ShowReplyImage");
-                ReplyImage1.SetBinding(VisualElement.IsVisibleProperty, bindingBase2);
-                var bindingBase3 = new Binding("ReplyImage");
-                ReplyImage1.SetBinding(CachedImage.SourceProperty, bindingBase3);
-                bodyGrid.Children.Add(ReplyImage1);
+                replyImage.SetValue(Grid.RowProperty, 0);
+                replyImage.SetValue(Grid.ColumnProperty, 0);
+                replyImage.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowReplyImage"));
+                replyImage.SetBinding(CachedImage.SourceProperty, new Binding("ReplyImage"));
+                bodyGrid.Children.Add(replyImage);
                 var ProfileContentView = new Frame() { 
                     BackgroundColor = Color.Transparent,
                     BorderColor = Color.Transparent,
@@ -91,8 +88,7 @@ namespace CalraRen
                 ProfileContentView.SetValue(Grid.ColumnProperty, 1);
 
                 var profileGrid = new Grid();
-                var bindingBase4 = new Binding("ShowUI");
-                profileGrid.SetBinding(VisualElement.IsVisibleProperty, bindingBase4);
+                profileGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowUI"));
                 // The profile grid has rows of 20, * and 30 and columns of * and 30. The badge
                 // sits in the bottom-left cell, and the image spans all six cells.
                 rowDefinition4.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("20");
@@ -123,74 +119,69 @@ namespace CalraRen
                 ProfileImage.SetValue(Grid.ColumnSpanProperty, 2);
                 // The binding is set on the UriImageSource rather than on the image, so AdImage
                 // feeds the Uri of the source object itself.
-                var bindingBase5 = new Binding("AdImage");
-                ((UriImageSource)ProfileImage.Source).SetBinding(UriImageSource.UriProperty, bindingBase5);
+                ((UriImageSource)ProfileImage.Source).SetBinding(UriImageSource.UriProperty, new Binding("AdImage"));
                 // MessageID is stored in ClassId so the tap handler can tell from the sender which
                 // row was tapped.
-                var bindingBase6 = new Binding("MessageID");
-                ProfileImage.SetBinding(Grid.ClassIdProperty, bindingBase6);
-                var MsgListView_Ad_Clicked = new TapGestureRecognizer();
-                MsgListView_Ad_Clicked.NumberOfTapsRequired = 1;
+                ProfileImage.SetBinding(Grid.ClassIdProperty, new Binding("MessageID"));
+                var profileImageTap = new TapGestureRecognizer();
+                profileImageTap.NumberOfTapsRequired = 1;
                 // The recognizer is created per cell, and only this image, not the whole row,
                 // raises the ad or profile tap.
-                MsgListView_Ad_Clicked.Tapped += MsgListView_UserAd_Clicked;
-                ProfileImage.GestureRecognizers.Add(MsgListView_Ad_Clicked);
+                profileImageTap.Tapped += MsgListView_UserAd_Clicked;
+                ProfileImage.GestureRecognizers.Add(profileImageTap);
                 
 
                 profileGrid.Children.Add(ProfileImage);
                 // InputTransparent lets taps on this overlaid badge reach the ProfileImage beneath
                 // it, which shares the same cells.
-                Xamarin.Forms.Image trashIcon = new Xamarin.Forms.Image {
+                Xamarin.Forms.Image badgeImage = new Xamarin.Forms.Image {
                     InputTransparent = true,
                     HorizontalOptions = LayoutOptions.Start,
                     VerticalOptions = LayoutOptions.End,
                     Margin = new Thickness(0, 0, 0, 0)
                 };
-                trashIcon.SetValue(Grid.RowProperty, 2);
-                trashIcon.SetValue(Grid.ColumnProperty, 0);
+                badgeImage.SetValue(Grid.RowProperty, 2);
+                badgeImage.SetValue(Grid.ColumnProperty, 0);
                 // Because the source comes from M4MBadge, the badge is blank whenever that
                 // property is null.
-                var bindingBase7 = new Binding("M4MBadge");
-                trashIcon.SetBinding(Xamarin.Forms.Image.SourceProperty, bindingBase7);
-                profileGrid.Children.Add(trashIcon);
+                badgeImage.SetBinding(Xamarin.Forms.Image.SourceProperty, new Binding("M4MBadge"));
+                profileGrid.Children.Add(badgeImage);
                 ProfileContentView.Content = profileGrid;
                 
                 bodyGrid.Children.Add(ProfileContentView);
                 
 
-                Grid propNamesAndValues = new Grid { ColumnSpacing = 0, 
+                Grid textGrid = new Grid { ColumnSpacing = 0, 
                     IsVisible = true, RowSpacing = 0,
                 };
-                propNamesAndValues.SetValue(Grid.RowProperty, 0);
-                propNamesAndValues.SetValue(Grid.ColumnProperty, 2);
+                textGrid.SetValue(Grid.RowProperty, 0);
+                textGrid.SetValue(Grid.ColumnProperty, 2);
                 rowDefinition7.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
-                propNamesAndValues.RowDefinitions.Add(rowDefinition7);
+                textGrid.RowDefinitions.Add(rowDefinition7);
                 // Rows of *, 3* and * split the 90 units of available height as 18, 54 and 18,
                 // which gives the description most of the space.
                 rowDefinition8.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("3*");
-                propNamesAndValues.RowDefinitions.Add(rowDefinition8);
+                textGrid.RowDefinitions.Add(rowDefinition8);
                 rowDefinition9.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
-                propNamesAndValues.RowDefinitions.Add(rowDefinition9);
+                textGrid.RowDefinitions.Add(rowDefinition9);
                 columnDefinition7.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
-                propNamesAndValues.ColumnDefinitions.Add(columnDefinition7);
+                textGrid.ColumnDefinitions.Add(columnDefinition7);
                 // The 50-wide right column holds the checkmark, and the text takes the rest of the
                 // width.
                 columnDefinition8.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("50");
-                propNamesAndValues.ColumnDefinitions.Add(columnDefinition8);
+                textGrid.ColumnDefinitions.Add(columnDefinition8);
                 var Headline = new Label { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, FontSize = 14, TextColor = Color.White, FontFamily = "SF-UI-Text-Regular", IsVisible = true };
                 Headline.SetValue(Grid.RowProperty, 0);
                 Headline.SetValue(Grid.ColumnProperty, 0);
-                var bindingBase8 = new Binding("Headline");
-                Headline.SetBinding(Label.TextProperty, bindingBase8);
-                propNamesAndValues.Children.Add(Headline);
+                Headline.SetBinding(Label.TextProperty, new Binding("Headline"));
+                textGrid.Children.Add(Headline);
                 // Html text is shown up to three lines, with the tail cut off, so long messages
                 // never grow the fixed 100-high row.
                 var Description = new Label { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation, TextColor = Color.White, TextType = TextType.Html, MaxLines = 3, FontSize = 14, FontFamily = "SF-UI-Text-Regular", VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Start") };
                 Description.SetValue(Grid.RowProperty, 1);
                 Description.SetValue(Grid.ColumnProperty, 0);
-                var bindingBase9 = new Binding("Description");
-                Description.SetBinding(Label.TextProperty, bindingBase9);
-                propNamesAndValues.Children.Add(Description);
+                Description.SetBinding(Label.TextProperty, new Binding("Description"));
+                textGrid.Children.Add(Description);
                 // The source is fixed to the "off" image with no binding, so any checked state has
                 // to be applied to this view from elsewhere.
                 Xamarin.Forms.Image showTrashImage = new Xamarin.Forms.Image {
@@ -204,11 +195,11 @@ namespace CalraRen
                 // It spans all three rows so it can be centred over the full text height.
                 showTrashImage.SetValue(Grid.RowSpanProperty, 3);
                 showTrashImage.SetValue(Grid.ColumnProperty, 1);
-                propNamesAndValues.Children.Add(showTrashImage);
+                textGrid.Children.Add(showTrashImage);
 
-                bodyGrid.Children.Add(propNamesAndValues);
+                bodyGrid.Children.Add(textGrid);
                 
-                SomethingGrid.Children.Add(bodyGrid);
+                cellGrid.Children.Add(bodyGrid);
                 // HeightRequest 1 matches the 1-unit separator row, and Fill stretches the line
                 // across the whole width of the cell.
                 var separatorBoxView = new BoxView {
@@ -219,9 +210,9 @@ namespace CalraRen
                 };
                 separatorBoxView.SetValue(Grid.RowProperty, 1);
                 separatorBoxView.SetValue(Grid.ColumnProperty, 0);
-                SomethingGrid.Children.Add(separatorBoxView);
+                cellGrid.Children.Add(separatorBoxView);
 
-                return new ViewCell { View = SomethingGrid };
+                return new ViewCell { View = cellGrid };
             });
         }
     }
