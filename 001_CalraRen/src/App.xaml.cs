@@ -388,7 +388,7 @@ namespace CalraRen
             Bug(queryName + " Response: " + result);
 
             string StatusResponse = "";
-            string ProP = "";
+            string procName = "";
 
             // The response is first read as a generic status. The full login object is only
             // deserialized once the status is ACK.
@@ -400,9 +400,9 @@ namespace CalraRen
             try
             {
                 StatusResponse = globalResult.Status;
-                ProP = globalResult.ProcName;
+                procName = globalResult.ProcName;
                 Bug("Server Response: " + StatusResponse);
-                Bug("Server Response: " + ProP);
+                Bug("Server Response: " + procName);
             }
             catch (Exception ex)
             { }
@@ -458,9 +458,9 @@ namespace CalraRen
 
             AdDetailsObject globalResult = JsonConvert.DeserializeObject<AdDetailsObject>(result);
             string StatusResponse = globalResult.Status;
-            string ProP = globalResult.ProcName;
+            string procName = globalResult.ProcName;
             Bug("Server Response: " + StatusResponse);
-            Bug("Server Response: " + ProP);
+            Bug("Server Response: " + procName);
 
             if (StatusResponse == "ACK")
             {
@@ -615,7 +615,7 @@ namespace CalraRen
         /// Outside iOS this only records the notification info, and only when credentials exist. On
         /// iOS it resets to the root and rebuilds a back stack under the target page.
         /// </summary>
-        static async void ToInboxMessage(ToInboxMessage info, bool Isxpired)
+        static async void ToInboxMessage(ToInboxMessage info, bool isExpired)
         {
             try
             {
@@ -656,7 +656,7 @@ namespace CalraRen
                         {
                         }
 
-                        if (!Isxpired)
+                        if (!isExpired)
                         {
                             // Length is read directly, so a null email or password throws and the
                             // outer catch ends the navigation.

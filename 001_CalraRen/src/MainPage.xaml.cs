@@ -126,9 +126,9 @@ namespace CalraRen
         }
         void PasswordTextBoxFocused(object sender, FocusEventArgs e)
         {
-            var ScaleHeight = Device.RuntimePlatform == "Android" ? 200 : App.ScreenHeight <= 666 ? 110 : 200;
+            var rowHeight = Device.RuntimePlatform == "Android" ? 200 : App.ScreenHeight <= 666 ? 110 : 200;
                 
-            mainGrid.RowDefinitions[1].Height = ScaleHelper.ScaleCS.ScaleHeight(ScaleHeight);
+            mainGrid.RowDefinitions[1].Height = ScaleHelper.ScaleCS.ScaleHeight(rowHeight);
             
             PasswordText.PlaceholderColor = Color.Black;
 
@@ -310,13 +310,13 @@ namespace CalraRen
 
             try
             {
-                var jsionResult = JsonConvert.DeserializeObject<UnknownResponse>(getCallResponse);
+                var jsonResult = JsonConvert.DeserializeObject<UnknownResponse>(getCallResponse);
 
                 try
                 {
-                    responseStatusGetCall = jsionResult.Status;
-                    ProcName = jsionResult.ProcName;
-                    responseErrorDesc = jsionResult.ErrorDesc;
+                    responseStatusGetCall = jsonResult.Status;
+                    ProcName = jsonResult.ProcName;
+                    responseErrorDesc = jsonResult.ErrorDesc;
 
                     Bug("Server Response: " + responseStatusGetCall);
                     Bug("Server Response: " + ProcName);
@@ -334,8 +334,8 @@ namespace CalraRen
                     Settings.UserEmail = EmailText.Text;
                     Settings.UserPassword = PasswordText.Text;
 
-                    var IsOnBan = Navigation.NavigationStack.Last().ToString();
-                    if (!IsOnBan.Contains("BannedUserPage"))
+                    var topPageName = Navigation.NavigationStack.Last().ToString();
+                    if (!topPageName.Contains("BannedUserPage"))
                     {
 
                         await Application.Current.MainPage.Navigation.PushAsync(new BannedUserPage(EmailText.Text));
@@ -545,7 +545,7 @@ namespace CalraRen
                 {
                     LogoHideLogin.IsVisible = false;
 
-                    if (jsionResult.ErrorDesc == "OLDVERSION")
+                    if (jsonResult.ErrorDesc == "OLDVERSION")
                     {
                         var result = await DisplayAlert("Update Ready", "Please Update to the latest Version of LookingList to Continue.", "Update", "Cancel");
 
@@ -675,12 +675,12 @@ namespace CalraRen
 
             try
             {
-                UnknownResponse jsionResult = JsonConvert.DeserializeObject<UnknownResponse>(getCallResponse);
+                UnknownResponse jsonResult = JsonConvert.DeserializeObject<UnknownResponse>(getCallResponse);
 
                 try
                 {
-                    responseStatusGetCall = jsionResult.Status;
-                    ProcName = jsionResult.ProcName;
+                    responseStatusGetCall = jsonResult.Status;
+                    ProcName = jsonResult.ProcName;
 
                     Bug("Server Response: " + responseStatusGetCall);
                     Bug("Server Response: " + ProcName);

@@ -354,7 +354,7 @@ namespace CalraRen
            
             var result = "";
             var responseStatusGetCall = "";
-            var errorDescription = "";
+            var procName = "";
             var serverUrl = APIs.LOGIN_USER;
 
             var query = new List<KeyValuePair<string, string>>();
@@ -393,10 +393,10 @@ namespace CalraRen
                 try
                 {
                     responseStatusGetCall = response.Status;
-                    errorDescription = response.ProcName;
+                    procName = response.ProcName;
 
                     Bug("Server Response: " + responseStatusGetCall);
-                    Bug("Server Response: " + errorDescription);
+                    Bug("Server Response: " + procName);
                 }
                 catch (Exception)
                 {
@@ -618,10 +618,10 @@ namespace CalraRen
         private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
            
-                Image QuickrunsCheckBox = sender as Image;
-                await QuickrunsCheckBox.ScaleTo(0.8, 100);
-                await QuickrunsCheckBox.ScaleTo(1, 100);
-                QuickrunsCheckBox.Source = QuickrunsCheckBox.Source.ToString().Contains("uncheck") ? "checked" : "uncheck";
+                Image tappedCheckBox = sender as Image;
+                await tappedCheckBox.ScaleTo(0.8, 100);
+                await tappedCheckBox.ScaleTo(1, 100);
+                tappedCheckBox.Source = tappedCheckBox.Source.ToString().Contains("uncheck") ? "checked" : "uncheck";
         }
     }
 }

@@ -98,8 +98,8 @@ namespace CalraRen
                     NotifyVibrateSwitch.IsToggled = Settings.UserNotifyVibrate;
                     KeepAliveSwitch.IsToggled = Settings.UserKeepAlive;
 
-                    MakeHeightMetric();
-                    MakeWeightMetric();
+                    MakeHeightPicker();
+                    MakeWeightPicker();
 
                     for (int i = 0; i < result.LookupTableListList.Length; i++)
                     {
@@ -578,7 +578,7 @@ namespace CalraRen
             string version = Xamarin.Essentials.VersionTracking.CurrentVersion;
             Settings.AppCurrentVersion = version;
             string responseStatusGetCall = "";
-            string responseSubStringGetCall = "";
+            string procName = "";
 
             var url = APIs.LOGIN_USER;
 
@@ -612,13 +612,13 @@ namespace CalraRen
             Bug("Login User Response: " + responseContent);          
             try
             {
-                var result2 = JsonConvert.DeserializeObject<UnknownResponse>(responseContent);  
+                var statusResponse = JsonConvert.DeserializeObject<UnknownResponse>(responseContent);  
                 try
                 {
-                    responseStatusGetCall = result2.Status;
-                    responseSubStringGetCall = result2.ProcName;
+                    responseStatusGetCall = statusResponse.Status;
+                    procName = statusResponse.ProcName;
                     Bug("Server Response: " + responseStatusGetCall);
-                    Bug("Server Response: " + responseSubStringGetCall);
+                    Bug("Server Response: " + procName);
                 }
                 catch (Exception)
                 {
@@ -678,7 +678,7 @@ namespace CalraRen
                 }
                 else
                 {
-                    if(result2.ErrorDesc == "OLDVERSION")
+                    if(statusResponse.ErrorDesc == "OLDVERSION")
                     {
                         bool answer = await DisplayAlert("Update Ready", "Please Update to the latest Version of LookingList to Continue.", "Update", "Cancel");
                         Bug("Answer: " + answer);
@@ -730,8 +730,8 @@ namespace CalraRen
 
             var content = new StringContent(oJson.ToString(), System.Text.Encoding.UTF8, "application/json");
             Bug("Json Query Length: " + oJson.ToString().Length.ToString());
-            var request = await client.PostAsync(uri, content);
-            var response = request.Content.ReadAsStringAsync().Result;
+            var httpResponse = await client.PostAsync(uri, content);
+            var response = httpResponse.Content.ReadAsStringAsync().Result;
             return response;
         }
 
@@ -746,8 +746,8 @@ namespace CalraRen
             var req = new HttpRequestMessage(HttpMethod.Post, uri) { Content = new FormUrlEncodedContent(keys) };
 
             var customClient = client.SendAsync(req);
-            var request = await customClient;
-            var response = request.Content.ReadAsStringAsync().Result;
+            var httpResponse = await customClient;
+            var response = httpResponse.Content.ReadAsStringAsync().Result;
 
             return response;
 
@@ -763,9 +763,9 @@ namespace CalraRen
             client.Timeout = TimeSpan.FromSeconds(20);
 
             var uri = url;
-            var request = await client.GetAsync(uri);
-            Bug(request.ToString());
-            var response = request.Content.ReadAsStringAsync().Result;
+            var httpResponse = await client.GetAsync(uri);
+            Bug(httpResponse.ToString());
+            var response = httpResponse.Content.ReadAsStringAsync().Result;
             Bug(response);
             return response;
         }
@@ -795,21 +795,21 @@ namespace CalraRen
 
                 DateTime dt = DateTime.UtcNow;
                 var month = dt.Month.ToString();
-                var hour = dt.Day.ToString();
-                var day = dt.Hour.ToString();
+                var day = dt.Day.ToString();
+                var hour = dt.Hour.ToString();
                 var min = dt.Minute.ToString();
                 var sec = dt.Second.ToString();
                 if (month.Length < 2)
                 {
                     month = "0" + month;
                 }
-                if (hour.Length < 2)
-                {
-                    hour = "0" + hour;
-                }
                 if (day.Length < 2)
                 {
                     day = "0" + day;
+                }
+                if (hour.Length < 2)
+                {
+                    hour = "0" + hour;
                 }
                 if (min.Length < 2)
                 {
@@ -819,7 +819,7 @@ namespace CalraRen
                 {
                     sec = "0" + sec;
                 }
-                return dt.Year.ToString() + month + hour + day + min + sec;
+                return dt.Year.ToString() + month + day + hour + min + sec;
             }
             catch (Exception e)
             {

@@ -125,7 +125,7 @@ namespace CalraRen
         /// Fills the height picker in the unit the user chose: whole centimetres, or feet and
         /// inches as ConvertToFT writes them.
         /// </summary>
-        private void MakeHeightMetric()
+        private void MakeHeightPicker()
         {
             HeightPicker = MakeMeasurePicker(HeightPicker, "Height");
             if (selectedMeasurementUnit == "Metric")
@@ -147,7 +147,7 @@ namespace CalraRen
             }
         }
 
-        private void MakeWeightMetric()
+        private void MakeWeightPicker()
         {
             WeightPicker = MakeMeasurePicker(WeightPicker, "Weight");
             bool metric = selectedMeasurementUnit == "Metric";
@@ -202,8 +202,8 @@ namespace CalraRen
             selectedMeasurementUnit = unit;
             Metric_Button.BorderColor = Color.FromHex(unit == "Metric" ? "#C90707" : "#291C1C");
             Imperial_Button.BorderColor = Color.FromHex(unit == "Metric" ? "#291C1C" : "#C90707");
-            MakeHeightMetric();
-            MakeWeightMetric();
+            MakeHeightPicker();
+            MakeWeightPicker();
             if (tempUserHeight != "")
             {
                 int cm = int.Parse(tempUserHeight);
@@ -332,15 +332,15 @@ namespace CalraRen
             try
             {
                 List<Page> navStack = Application.Current.MainPage.Navigation.NavigationStack.ToList();
-                string eleTagNameHolder = this.ToString();
-                Bug("Page Name: " + eleTagNameHolder);
+                string pageName = this.ToString();
+                Bug("Page Name: " + pageName);
                 foreach (var pageInfo in navStack)
                 {
-                    string eleTagNameHolder2 = pageInfo.ToString();
-                    Bug("Navigation Stack: " + eleTagNameHolder2);
+                    string stackPageName = pageInfo.ToString();
+                    Bug("Navigation Stack: " + stackPageName);
                     // This compares type names, so the instance being built is also matched if it
                     // was already pushed.
-                    if (eleTagNameHolder2 == eleTagNameHolder)
+                    if (stackPageName == pageName)
                     {
                         Bug("Found Duplicate Page: " + pageInfo.ToString());
                         Application.Current.MainPage.Navigation.RemovePage(pageInfo);
