@@ -233,8 +233,7 @@ namespace CalraRen
             Bug("Json Query Length: " + oJson.ToString().Length.ToString());
 
             var response = await httpClient.PostAsync(newUrl, httpContent);
-            var stringContents = response.Content.ReadAsStringAsync().Result;
-            return stringContents;
+            return response.Content.ReadAsStringAsync().Result;
 
         }
 
@@ -301,9 +300,7 @@ namespace CalraRen
                 }
                 // The year is not padded. It is always four digits for current dates, which keeps
                 // the string at 14 characters.
-                string CurrentTime = now.Year.ToString() + month + day + hour + minute + second;
-
-                return CurrentTime;
+                return now.Year.ToString() + month + day + hour + minute + second;
             }
             catch (Exception ex)
             {

@@ -749,9 +749,7 @@ namespace CalraRen
             client.Timeout = TimeSpan.FromSeconds(20);
 
 
-            var request = newUrl;
-
-            var response = await client.GetAsync(request);
+            var response = await client.GetAsync(newUrl);
             Bug(response.ToString());
             var responseString = response.Content.ReadAsStringAsync().Result;
 

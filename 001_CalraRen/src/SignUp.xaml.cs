@@ -444,20 +444,18 @@ namespace CalraRen
 
             var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
-            var requestUri = Url;
 
             var content = new StringContent(oJson.ToString(), System.Text.Encoding.UTF8, "application/json");
 
             Bug("Json Query Length: " + oJson.ToString().Length.ToString());
 
-            var resultTask = client.PostAsync(requestUri, content);
-            var result = await (await resultTask).Content.ReadAsStringAsync();
+            var result = await (await client.PostAsync(Url, content)).Content.ReadAsStringAsync();
 
             if (Url.Equals("https://appapi.example/appserver?qr=createuser"))
             {
                 try
                 {
-                    var cu = JsonConvert.DeserializeObject<CreateUserResponse>(result.ToString());
+                    JsonConvert.DeserializeObject<CreateUserResponse>(result.ToString());
                 }
                 catch (Exception)
                 {
@@ -476,9 +474,7 @@ namespace CalraRen
             var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
 
-            var requestUri = Url;
-
-            HttpResponseMessage getMessage = await client.GetAsync(requestUri);
+            HttpResponseMessage getMessage = await client.GetAsync(Url);
 
             Bug(getMessage.ToString());
 
@@ -503,8 +499,7 @@ namespace CalraRen
                 Content = new FormUrlEncodedContent(keys)
             };
 
-            var resultTask = client.SendAsync(request);
-            var result = (await resultTask).Content.ReadAsStringAsync().Result;
+            var result = (await client.SendAsync(request)).Content.ReadAsStringAsync().Result;
 
             return result;
         }

@@ -182,7 +182,6 @@ namespace CalraRen
                         {
                             try
                             {
-                                var splitString = savedUserDetailFields[s].Split('+');
                                 if (HeightPicker.Items.IndexOf(Settings.UserHeight + " cm") != -1)
                                 {
                                     HeightPicker.SelectedIndex = HeightPicker.Items.IndexOf(Settings.UserHeight + " cm");
@@ -196,7 +195,6 @@ namespace CalraRen
                         {
                             try
                             {
-                                var splitString = savedUserDetailFields[s].Split('+');
                                 if (WeightPicker.Items.IndexOf(Settings.UserWeight + " kg") != -1)
                                 {
                                     WeightPicker.SelectedIndex = WeightPicker.Items.IndexOf(Settings.UserWeight + " kg");
@@ -213,7 +211,6 @@ namespace CalraRen
                         {
                             try
                             {
-                                var splitString = savedUserDetailFields[s].Split('+');
                                 if (HeightPicker.Items.IndexOf(ConvertToFT(int.Parse(Settings.UserHeight))) != -1)
                                 {
                                     HeightPicker.SelectedIndex = HeightPicker.Items.IndexOf(ConvertToFT(int.Parse(Settings.UserHeight)));
@@ -227,7 +224,6 @@ namespace CalraRen
                         {
                             try
                             {
-                                var splitString = savedUserDetailFields[s].Split('+');
                                 if (WeightPicker.Items.IndexOf(ConvertToLB(double.Parse(Settings.UserWeight)) + " lb") != -1)
                                 {
                                     WeightPicker.SelectedIndex = WeightPicker.Items.IndexOf(ConvertToLB(double.Parse(Settings.UserWeight)) + " lb");
@@ -326,8 +322,7 @@ namespace CalraRen
         public string ConvertToLB(double kg)
         {
             double result = kg * 2.2046;
-            string data = Math.Round(result,0).ToString();
-            return data;
+            return Math.Round(result,0).ToString();
         }
         public string ConvertToKG(double lb)
         {       
@@ -726,11 +721,9 @@ namespace CalraRen
             var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
 
-            var uri = url;
-
             var content = new StringContent(oJson.ToString(), System.Text.Encoding.UTF8, "application/json");
             Bug("Json Query Length: " + oJson.ToString().Length.ToString());
-            var httpResponse = await client.PostAsync(uri, content);
+            var httpResponse = await client.PostAsync(url, content);
             var response = httpResponse.Content.ReadAsStringAsync().Result;
             return response;
         }
@@ -742,11 +735,9 @@ namespace CalraRen
             var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
             client.DefaultRequestHeaders.Add("Accept", "application/x-www-form-urlencoded");
-            var uri = url;
-            var req = new HttpRequestMessage(HttpMethod.Post, uri) { Content = new FormUrlEncodedContent(keys) };
+            var req = new HttpRequestMessage(HttpMethod.Post, url) { Content = new FormUrlEncodedContent(keys) };
 
-            var customClient = client.SendAsync(req);
-            var httpResponse = await customClient;
+            var httpResponse = await client.SendAsync(req);
             var response = httpResponse.Content.ReadAsStringAsync().Result;
 
             return response;
@@ -762,8 +753,7 @@ namespace CalraRen
             HttpClient client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
 
-            var uri = url;
-            var httpResponse = await client.GetAsync(uri);
+            var httpResponse = await client.GetAsync(url);
             Bug(httpResponse.ToString());
             var response = httpResponse.Content.ReadAsStringAsync().Result;
             Bug(response);

@@ -190,7 +190,6 @@ namespace CalraRen.Helper
             {
                 CalendarBadge expiredAdJson = JsonConvert.DeserializeObject<CalendarBadge>(getCallResponse);
                 string status = expiredAdJson.Status;
-                string procName = expiredAdJson.ProcName;
                 // The list is rebuilt on every call with the indexes 0, 1, 2…, not ids from the
                 // response. The loop breaks after adding 11, so it holds at most 12 entries.
                 Constants.expired_ads_ids.Clear();
@@ -220,7 +219,6 @@ namespace CalraRen.Helper
         public async Task<int> GetUnreadMessageCount(bool isOn = false)
         {
             int unreadMessages = Settings.UnReadMessageCount;
-            string appCenterGuid = Settings.AppCenterInstallID;
             string version = Settings.AppCurrentVersion;
             string getCallResponse = "";
             string getCallUrl = APIs.LOGIN_USER;
@@ -251,7 +249,6 @@ namespace CalraRen.Helper
                 try
                 {
                     status = userInfo.Status;
-                    string proc = userInfo.ProcName;
                 }
                 catch (Exception) { }
                 if (status == "ACK")
@@ -409,10 +406,9 @@ namespace CalraRen.Helper
             PermissionStatus status = await CrossPermissions.Current.CheckPermissionStatusAsync<CameraPermission>();
             if (status != PermissionStatus.Granted)
             {
-                var result = await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Camera);
+                await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Camera);
                 allowed = false;
-                var request = await CrossPermissions.Current.RequestPermissionAsync<CameraPermission>();
-                status = request;
+                status = await CrossPermissions.Current.RequestPermissionAsync<CameraPermission>();
             }
             if (status == PermissionStatus.Granted)
             {
@@ -432,10 +428,9 @@ namespace CalraRen.Helper
                 PermissionStatus status = await CrossPermissions.Current.CheckPermissionStatusAsync<StoragePermission>();
                 if (status != PermissionStatus.Granted)
                 {
-                    var result = await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Storage);
+                    await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Storage);
                     allowed = false;
-                    var request = await CrossPermissions.Current.RequestPermissionAsync<StoragePermission>();
-                    status = request;
+                    status = await CrossPermissions.Current.RequestPermissionAsync<StoragePermission>();
                 }
                 if (status == PermissionStatus.Granted)
                 {
@@ -447,10 +442,9 @@ namespace CalraRen.Helper
                 PermissionStatus status = await CrossPermissions.Current.CheckPermissionStatusAsync<PhotosPermission>();
                 if (status != PermissionStatus.Granted)
                 {
-                    var result = await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Photos);
+                    await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Photos);
                     allowed = false;
-                    var request = await CrossPermissions.Current.RequestPermissionAsync<PhotosPermission>();
-                    status = request;
+                    status = await CrossPermissions.Current.RequestPermissionAsync<PhotosPermission>();
                 }
                 if (status == PermissionStatus.Granted)
                 {
@@ -583,7 +577,6 @@ namespace CalraRen.Helper
             {
                 Models.AdCountModel res = JsonConvert.DeserializeObject<Models.AdCountModel>(getCallResponse);
                 string status = res.Status;
-                string procName = res.ProcName;
                 if (status == "ACK")
                 {
                     count = int.Parse(res.Info);

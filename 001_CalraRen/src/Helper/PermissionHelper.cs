@@ -14,15 +14,9 @@ namespace CalraRen.Helper
         /// </summary>
         public static async Task<PermissionStatus> CheckPermissions(Permission permission)
         {
-            PermissionStatus status = PermissionStatus.Unknown;
-            status = await CrossPermissions.Current.CheckPermissionStatusAsync(permission);
+            PermissionStatus status = await CrossPermissions.Current.CheckPermissionStatusAsync(permission);
             if (status == PermissionStatus.Denied && Device.RuntimePlatform == Device.iOS)
             {
-                var title = $"{permission} Permission";
-                if (permission != Permission.LocationWhenInUse)
-                {
-                    var question = $"To use this plugin the {permission} permission is required. Please go into Settings and turn on {permission} for the app.";
-                }
                 return status;
             }
             return status;
