@@ -152,9 +152,9 @@ namespace CalraRen
             Bug("SignUp Swiped");
         }
 
-        private void Login_Server_Label_Tapped(object sender, EventArgs e)
+        private void SignUp_Server_Label_Tapped(object sender, EventArgs e)
         {
-            Login_Server_Label();
+            SignUp_Server_Label();
         }
 
         private async void Subscribe_Check_Tapped(object sender, EventArgs e)
@@ -164,7 +164,7 @@ namespace CalraRen
             SubscribeCheckBox.Source = SubscribeCheckBox.Source.ToString().Contains("uncheck") ? "checked" : "uncheck" ;
         }
 
-        private void Login_Server_Label()
+        private void SignUp_Server_Label()
         {
             Bug("Login Server Tapped");
 
