@@ -295,7 +295,7 @@ namespace CalraRen
         {
             try
             {
-                double feet = ((double)centimetres / 30.48);
+                double feet = centimetres / 30.48;
                 int ft = (int)Math.Floor(feet);
                 int inches = (int)Math.Round((feet - ft) * 12);
                 if (inches == 12)
