@@ -152,9 +152,9 @@ namespace CalraRen
             Bug("SignUp Swiped");
         }
 
-        private void Login_Server_Label_Tapped(object sender, EventArgs e)
+        private void SignUp_Server_Label_Tapped(object sender, EventArgs e)
         {
-            Login_Server_Label();
+            SignUp_Server_Label();
         }
 
         private async void Subscribe_Check_Tapped(object sender, EventArgs e)
@@ -164,7 +164,7 @@ namespace CalraRen
             SubscribeCheckBox.Source = SubscribeCheckBox.Source.ToString().Contains("uncheck") ? "checked" : "uncheck" ;
         }
 
-        private void Login_Server_Label()
+        private void SignUp_Server_Label()
         {
             Bug("Login Server Tapped");
 
@@ -354,7 +354,7 @@ namespace CalraRen
            
             var result = "";
             var responseStatusGetCall = "";
-            var errorDescription = "";
+            var procName = "";
             var serverUrl = APIs.LOGIN_USER;
 
             var query = new List<KeyValuePair<string, string>>();
@@ -393,10 +393,10 @@ namespace CalraRen
                 try
                 {
                     responseStatusGetCall = response.Status;
-                    errorDescription = response.ProcName;
+                    procName = response.ProcName;
 
                     Bug("Server Response: " + responseStatusGetCall);
-                    Bug("Server Response: " + errorDescription);
+                    Bug("Server Response: " + procName);
                 }
                 catch (Exception)
                 {
@@ -444,20 +444,18 @@ namespace CalraRen
 
             var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
-            var requestUri = Url;
 
             var content = new StringContent(oJson.ToString(), System.Text.Encoding.UTF8, "application/json");
 
             Bug("Json Query Length: " + oJson.ToString().Length.ToString());
 
-            var resultTask = client.PostAsync(requestUri, content);
-            var result = await (await resultTask).Content.ReadAsStringAsync();
+            var result = await (await client.PostAsync(Url, content)).Content.ReadAsStringAsync();
 
             if (Url.Equals("https://appapi.example/appserver?qr=createuser"))
             {
                 try
                 {
-                    var cu = JsonConvert.DeserializeObject<CreateUserResponse>(result.ToString());
+                    JsonConvert.DeserializeObject<CreateUserResponse>(result.ToString());
                 }
                 catch (Exception)
                 {
@@ -476,9 +474,7 @@ namespace CalraRen
             var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
 
-            var requestUri = Url;
-
-            HttpResponseMessage getMessage = await client.GetAsync(requestUri);
+            HttpResponseMessage getMessage = await client.GetAsync(Url);
 
             Bug(getMessage.ToString());
 
@@ -503,8 +499,7 @@ namespace CalraRen
                 Content = new FormUrlEncodedContent(keys)
             };
 
-            var resultTask = client.SendAsync(request);
-            var result = (await resultTask).Content.ReadAsStringAsync().Result;
+            var result = (await client.SendAsync(request)).Content.ReadAsStringAsync().Result;
 
             return result;
         }
@@ -618,10 +613,10 @@ namespace CalraRen
         private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
            
-                Image QuickrunsCheckBox = sender as Image;
-                await QuickrunsCheckBox.ScaleTo(0.8, 100);
-                await QuickrunsCheckBox.ScaleTo(1, 100);
-                QuickrunsCheckBox.Source = QuickrunsCheckBox.Source.ToString().Contains("uncheck") ? "checked" : "uncheck";
+                Image tappedCheckBox = sender as Image;
+                await tappedCheckBox.ScaleTo(0.8, 100);
+                await tappedCheckBox.ScaleTo(1, 100);
+                tappedCheckBox.Source = tappedCheckBox.Source.ToString().Contains("uncheck") ? "checked" : "uncheck";
         }
     }
 }

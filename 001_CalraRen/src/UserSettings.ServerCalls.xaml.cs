@@ -98,8 +98,8 @@ namespace CalraRen
                     NotifyVibrateSwitch.IsToggled = Settings.UserNotifyVibrate;
                     KeepAliveSwitch.IsToggled = Settings.UserKeepAlive;
 
-                    MakeHeightMetric();
-                    MakeWeightMetric();
+                    MakeHeightPicker();
+                    MakeWeightPicker();
 
                     for (int i = 0; i < result.LookupTableListList.Length; i++)
                     {
@@ -182,7 +182,6 @@ namespace CalraRen
                         {
                             try
                             {
-                                var splitString = savedUserDetailFields[s].Split('+');
                                 if (HeightPicker.Items.IndexOf(Settings.UserHeight + " cm") != -1)
                                 {
                                     HeightPicker.SelectedIndex = HeightPicker.Items.IndexOf(Settings.UserHeight + " cm");
@@ -196,7 +195,6 @@ namespace CalraRen
                         {
                             try
                             {
-                                var splitString = savedUserDetailFields[s].Split('+');
                                 if (WeightPicker.Items.IndexOf(Settings.UserWeight + " kg") != -1)
                                 {
                                     WeightPicker.SelectedIndex = WeightPicker.Items.IndexOf(Settings.UserWeight + " kg");
@@ -213,7 +211,6 @@ namespace CalraRen
                         {
                             try
                             {
-                                var splitString = savedUserDetailFields[s].Split('+');
                                 if (HeightPicker.Items.IndexOf(ConvertToFT(int.Parse(Settings.UserHeight))) != -1)
                                 {
                                     HeightPicker.SelectedIndex = HeightPicker.Items.IndexOf(ConvertToFT(int.Parse(Settings.UserHeight)));
@@ -227,7 +224,6 @@ namespace CalraRen
                         {
                             try
                             {
-                                var splitString = savedUserDetailFields[s].Split('+');
                                 if (WeightPicker.Items.IndexOf(ConvertToLB(double.Parse(Settings.UserWeight)) + " lb") != -1)
                                 {
                                     WeightPicker.SelectedIndex = WeightPicker.Items.IndexOf(ConvertToLB(double.Parse(Settings.UserWeight)) + " lb");
@@ -299,7 +295,7 @@ namespace CalraRen
         {
             try
             {
-                double feet = ((double)centimetres / 30.48);
+                double feet = centimetres / 30.48;
                 int ft = (int)Math.Floor(feet);
                 int inches = (int)Math.Round((feet - ft) * 12);
                 if (inches == 12)
@@ -326,8 +322,7 @@ namespace CalraRen
         public string ConvertToLB(double kg)
         {
             double result = kg * 2.2046;
-            string data = Math.Round(result,0).ToString();
-            return data;
+            return Math.Round(result,0).ToString();
         }
         public string ConvertToKG(double lb)
         {       
@@ -578,7 +573,7 @@ namespace CalraRen
             string version = Xamarin.Essentials.VersionTracking.CurrentVersion;
             Settings.AppCurrentVersion = version;
             string responseStatusGetCall = "";
-            string responseSubStringGetCall = "";
+            string procName = "";
 
             var url = APIs.LOGIN_USER;
 
@@ -612,13 +607,13 @@ namespace CalraRen
             Bug("Login User Response: " + responseContent);          
             try
             {
-                var result2 = JsonConvert.DeserializeObject<UnknownResponse>(responseContent);  
+                var statusResponse = JsonConvert.DeserializeObject<UnknownResponse>(responseContent);  
                 try
                 {
-                    responseStatusGetCall = result2.Status;
-                    responseSubStringGetCall = result2.ProcName;
+                    responseStatusGetCall = statusResponse.Status;
+                    procName = statusResponse.ProcName;
                     Bug("Server Response: " + responseStatusGetCall);
-                    Bug("Server Response: " + responseSubStringGetCall);
+                    Bug("Server Response: " + procName);
                 }
                 catch (Exception)
                 {
@@ -678,7 +673,7 @@ namespace CalraRen
                 }
                 else
                 {
-                    if(result2.ErrorDesc == "OLDVERSION")
+                    if(statusResponse.ErrorDesc == "OLDVERSION")
                     {
                         bool answer = await DisplayAlert("Update Ready", "Please Update to the latest Version of LookingList to Continue.", "Update", "Cancel");
                         Bug("Answer: " + answer);
@@ -726,12 +721,10 @@ namespace CalraRen
             var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
 
-            var uri = url;
-
             var content = new StringContent(oJson.ToString(), System.Text.Encoding.UTF8, "application/json");
             Bug("Json Query Length: " + oJson.ToString().Length.ToString());
-            var request = await client.PostAsync(uri, content);
-            var response = request.Content.ReadAsStringAsync().Result;
+            var httpResponse = await client.PostAsync(url, content);
+            var response = httpResponse.Content.ReadAsStringAsync().Result;
             return response;
         }
 
@@ -742,12 +735,10 @@ namespace CalraRen
             var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
             client.DefaultRequestHeaders.Add("Accept", "application/x-www-form-urlencoded");
-            var uri = url;
-            var req = new HttpRequestMessage(HttpMethod.Post, uri) { Content = new FormUrlEncodedContent(keys) };
+            var req = new HttpRequestMessage(HttpMethod.Post, url) { Content = new FormUrlEncodedContent(keys) };
 
-            var customClient = client.SendAsync(req);
-            var request = await customClient;
-            var response = request.Content.ReadAsStringAsync().Result;
+            var httpResponse = await client.SendAsync(req);
+            var response = httpResponse.Content.ReadAsStringAsync().Result;
 
             return response;
 
@@ -762,10 +753,9 @@ namespace CalraRen
             HttpClient client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(20);
 
-            var uri = url;
-            var request = await client.GetAsync(uri);
-            Bug(request.ToString());
-            var response = request.Content.ReadAsStringAsync().Result;
+            var httpResponse = await client.GetAsync(url);
+            Bug(httpResponse.ToString());
+            var response = httpResponse.Content.ReadAsStringAsync().Result;
             Bug(response);
             return response;
         }
@@ -795,21 +785,21 @@ namespace CalraRen
 
                 DateTime dt = DateTime.UtcNow;
                 var month = dt.Month.ToString();
-                var hour = dt.Day.ToString();
-                var day = dt.Hour.ToString();
+                var day = dt.Day.ToString();
+                var hour = dt.Hour.ToString();
                 var min = dt.Minute.ToString();
                 var sec = dt.Second.ToString();
                 if (month.Length < 2)
                 {
                     month = "0" + month;
                 }
-                if (hour.Length < 2)
-                {
-                    hour = "0" + hour;
-                }
                 if (day.Length < 2)
                 {
                     day = "0" + day;
+                }
+                if (hour.Length < 2)
+                {
+                    hour = "0" + hour;
                 }
                 if (min.Length < 2)
                 {
@@ -819,7 +809,7 @@ namespace CalraRen
                 {
                     sec = "0" + sec;
                 }
-                return dt.Year.ToString() + month + hour + day + min + sec;
+                return dt.Year.ToString() + month + day + hour + min + sec;
             }
             catch (Exception e)
             {
