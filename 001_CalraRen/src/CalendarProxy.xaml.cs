@@ -43,7 +43,7 @@ namespace CalraRen
             ShowLoading(true);
             // The short delay lets the spinner appear before the request starts.
             await Task.Delay(100);
-            await GetUserMessagesAsync();
+            await GetUserAdsAsync();
             ShowLoading(false);
         }
 
@@ -73,11 +73,11 @@ namespace CalraRen
         }
 
 
-        public async Task GetUserMessagesAsync(int retry = 0)
+        public async Task GetUserAdsAsync(int retry = 0)
         {
 
             string queryName = "searchmessage";
-            string server_url = "";
+            string serverResponse = "";
             string query = "qr=" + queryName;
 
             Bug(queryName + " Query: " + query);
@@ -89,7 +89,7 @@ namespace CalraRen
             try
             {
                 // The body carries the user GUID as JSON. Authentication travels in the URL.
-                server_url = await ServerGetAsync(query, queryJson);
+                serverResponse = await ServerGetAsync(query, queryJson);
             }
             catch (Exception e)
             {
@@ -100,19 +100,19 @@ namespace CalraRen
                 if (retry < 3)
                 {
                     await WaitForRetry();
-                    await GetUserMessagesAsync(retry + 1);
+                    await GetUserAdsAsync(retry + 1);
                     return;
                 }
                 DependencyService.Get<DependencyServices.IToast>().Show("Failed to fetch your Ads. Please check your internet connection.");
                 return;
             }
-            Bug(queryName + " Response: " + server_url);
+            Bug(queryName + " Response: " + serverResponse);
 
 
 
             try
             {
-                var results = JsonConvert.DeserializeObject<SearchUserMsgJson>(server_url);
+                var results = JsonConvert.DeserializeObject<SearchUserMsgJson>(serverResponse);
 
                 string status = results.Status;
                 string procName = results.ProcName;

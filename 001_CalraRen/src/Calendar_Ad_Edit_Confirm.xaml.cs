@@ -30,7 +30,7 @@ namespace CalraRen {
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
             adToEdit = adId;
-            bwm(adId);
+            ResetEditAndLoadTables(adId);
         }
 
         private void Bug(string msg)
@@ -119,7 +119,7 @@ namespace CalraRen {
         /// Handler taking a string it never reads; clears the pending edit details, then reloads
         /// the listing data, in that order, so the reload does not pick up the stale edit.
         /// </summary>
-        void bwm(String nn) {
+        void ResetEditAndLoadTables(String adId) {
             UserSettings.ClearAdEditDetails ();
             // Not awaited here: the ad's details wait for the rows they fill.
             tables = GetTableAsync ();

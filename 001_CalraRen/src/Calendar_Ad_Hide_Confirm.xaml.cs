@@ -417,17 +417,17 @@ namespace CalraRen
         {
 
             ShowLoading(true);
-            string s = "";
+            string response = "";
 
             string url = CalraRen.Helper.APIs.GET_ADVERT + "&aid=" + ThisAd;
             Bug(" Query: " + url);
-            JObject o = new JObject();
-            o.Add("encUserGUID", Settings.UserGuid);
-            Bug(" Query Json: " + o.ToString());
+            JObject queryJson = new JObject();
+            queryJson.Add("encUserGUID", Settings.UserGuid);
+            Bug(" Query Json: " + queryJson.ToString());
 
             try
             {
-                s = await ServerGetAsync(url, o);
+                response = await ServerGetAsync(url, queryJson);
             }
             catch (Exception ex)
             {
@@ -443,16 +443,16 @@ namespace CalraRen
                 return;
             }
 
-            Bug(" Response: " + s);
+            Bug(" Response: " + response);
 
             try
             {
-                AdDetailsObject x;
+                AdDetailsObject adDetails;
 
-                x = JsonConvert.DeserializeObject<AdDetailsObject>(s);
+                adDetails = JsonConvert.DeserializeObject<AdDetailsObject>(response);
                 
-                string status = x.Status;
-                string proc_name = x.ProcName;
+                string status = adDetails.Status;
+                string proc_name = adDetails.ProcName;
     
                 Bug("Server Response: " + status);
                 Bug("Server Response: " + proc_name);
@@ -465,27 +465,27 @@ namespace CalraRen
 
                     // The server time is shifted to device-local time once. Both the caption and
                     // the countdown use this same value.
-                    var OffsetTime = x.MeetTime.Value.ToLocalTime();
+                    var OffsetTime = adDetails.MeetTime.Value.ToLocalTime();
 
                     // The server sends "No Response" instead of a number for unanswered fields.
                     // That case is stored as 0, and 0 is what the labels below treat as "No
                     // Response", shown in grey.
-                    if (x.Height == "No Response")
+                    if (adDetails.Height == "No Response")
                     {
                         adHeight = 0;
                     }
                     else
                     {
-                        adHeight = Int32.Parse(x.Height);
+                        adHeight = Int32.Parse(adDetails.Height);
                     }
 
-                    if (x.Weight == "No Response")
+                    if (adDetails.Weight == "No Response")
                     {
                         adWeight = 0;
                     }
                     else
                     {
-                        adWeight = Double.Parse(x.Weight);
+                        adWeight = Double.Parse(adDetails.Weight);
                     }
                     Bug(Settings.UserMeasurementUnit);
                     if (Settings.UserMeasurementUnit == "Metric")
@@ -537,9 +537,9 @@ namespace CalraRen
                     }
                     // These Settings values record the ad's owner, host/travel mode, radius and
                     // location for other screens to read after this one.
-                    Settings.AdSearchOwnerGUID = x.OwnerGUID;
+                    Settings.AdSearchOwnerGUID = adDetails.OwnerGUID;
 
-                    if (x.Host == true)
+                    if (adDetails.Host == true)
                     {
                         AdHostString = "Host";
                         Settings.AdSearchHostTravel = "Host";
@@ -556,10 +556,10 @@ namespace CalraRen
                     // The text is appended to what the label already holds (its caption from the
                     // XAML), so running this twice would repeat the value.
                     AdHostTravelLabel.Text = AdHostTravelLabel.Text + AdHostString;
-                    AdHeadlineLabel.Text = AdHeadlineLabel.Text + "\"" + x.Headline + "\"";
+                    AdHeadlineLabel.Text = AdHeadlineLabel.Text + "\"" + adDetails.Headline + "\"";
                     AdTimeLabel.Text = GetAdTime(OffsetTime);
-                    AdDescriptionLabel.Text = x.Description;
-                    openTime = x.OpenTime;
+                    AdDescriptionLabel.Text = adDetails.Description;
+                    openTime = adDetails.OpenTime;
 
 
 
@@ -579,25 +579,25 @@ namespace CalraRen
 
 
                     //Get Pictures
-                    int imageCount = x.Images.Count;
+                    int imageCount = adDetails.Images.Count;
                     // Enables the first imageCount thumbnails and disables the rest before the
                     // sources are assigned.
                     DisableEmptyImages(imageCount);
 
-                    for (int i = 0; i < x.Images.Count; i++)
+                    for (int i = 0; i < adDetails.Images.Count; i++)
                     {
 
-                        Bug("Image URL: " + x.Images[i].Url);
+                        Bug("Image URL: " + adDetails.Images[i].Url);
 
                         var thisimage = GetImageControl("AddPhoto" + (i + 1).ToString());
                         // Caching is off with a zero validity, so each visit reloads the photos
                         // from their URLs.
-                        thisimage.Source = new UriImageSource { Uri = new System.Uri(x.Images[i].Url), CachingEnabled = false, CacheValidity = new System.TimeSpan(0, 0, 00) };
+                        thisimage.Source = new UriImageSource { Uri = new System.Uri(adDetails.Images[i].Url), CachingEnabled = false, CacheValidity = new System.TimeSpan(0, 0, 00) };
                     }
                  
                     // Not awaited. The download and transform finish in the background while the
                     // page carries on filling in.
-                    SaveCircularImage(x.Images[0].Url, x.Host);
+                    SaveCircularImage(adDetails.Images[0].Url, adDetails.Host);
 
                     //Get Stats
                     string adStats = "";
@@ -605,9 +605,9 @@ namespace CalraRen
                     // Attributes are flattened to "id+value" pairs joined by commas, then split
                     // back below. For example, ids 3 and 7 with values "Blue" and "No Response"
                     // become "3+Blue,3+No Response" split into two entries.
-                    for (int i = 0; i < x.AttribList.Count; i++)
+                    for (int i = 0; i < adDetails.AttribList.Count; i++)
                     {
-                        adStats = adStats + "," + x.AttribList[i].Id.ToString() + "+" + x.AttribList[i].Value.ToString();
+                        adStats = adStats + "," + adDetails.AttribList[i].Id.ToString() + "+" + adDetails.AttribList[i].Value.ToString();
                     }
 
                     if (adStats.StartsWith(","))
@@ -616,20 +616,20 @@ namespace CalraRen
                     Bug("adStats Array: " + adStats);
 
 
-                    // TEST builds the one-line summary. The order is height, then weight, then
+                    // statSummary builds the one-line summary. The order is height, then weight, then
                     // each answered attribute, each followed by " | ", with the age placed in
                     // front if it is shown.
                     string[] arrStats = adStats.Split(',');
-                    string TEST = "";
+                    string statSummary = "";
                     if (Settings.UserMeasurementUnit == "Metric")
                     {
                         if (adHeight > 0)
                         {
-                            TEST = TEST + adHeight.ToString() + "cm | ";
+                            statSummary = statSummary + adHeight.ToString() + "cm | ";
                         }
                         if (adWeight > 0)
                         {
-                            TEST = TEST + adWeight.ToString() + "kg | ";
+                            statSummary = statSummary + adWeight.ToString() + "kg | ";
                         }
 
                     }
@@ -637,11 +637,11 @@ namespace CalraRen
                     {
                         if (adHeight > 0)
                         {
-                            TEST = TEST + ConvertToFT(adHeight) + " | ";
+                            statSummary = statSummary + ConvertToFT(adHeight) + " | ";
                         }
                         if (adWeight > 0)
                         {
-                            TEST = TEST + ConvertToLB(adWeight) + "lb | ";
+                            statSummary = statSummary + ConvertToLB(adWeight) + "lb | ";
                         }
 
                     }
@@ -653,29 +653,29 @@ namespace CalraRen
                     {
                         try
                         {
-                             string[] attAddID = arrStats[j].Split('+');
-                            Bug(attAddID[0] + "," + attAddID[1]);
-                            if (attAddID[1] != ("No Response"))
+                             string[] statDetail = arrStats[j].Split('+');
+                            Bug(statDetail[0] + "," + statDetail[1]);
+                            if (statDetail[1] != ("No Response"))
                             {
                                 for (int g = 0; g < statLabels.Count; g++)
                                 {
 
-                                    if (statLabels[g].ClassId == attAddID[0])
+                                    if (statLabels[g].ClassId == statDetail[0])
                                     {
-                                        statLabels[g].Text = attAddID[1];
+                                        statLabels[g].Text = statDetail[1];
                                         statLabels[g].TextColor = Color.White;
                                     }
                                 }
-                                TEST = TEST + attAddID[1] + " | ";
+                                statSummary = statSummary + statDetail[1] + " | ";
                             }
                             else
                             {
                                 for (int h = 0; h < statLabels.Count; h++)
                                 {
 
-                                    if (statLabels[h].ClassId == attAddID[0])
+                                    if (statLabels[h].ClassId == statDetail[0])
                                     {
-                                        statLabels[h].Text = attAddID[1];
+                                        statLabels[h].Text = statDetail[1];
                                         statLabels[h].TextColor = Color.FromHex("#5D5B5B");
                                     }
                                 }
@@ -689,7 +689,7 @@ namespace CalraRen
                     }
                     DateTime dt = new DateTime();
                     DateTime adBirthday = new DateTime();
-                    adBirthday = x.DOB;
+                    adBirthday = adDetails.DOB;
 
                     TimeSpan span = DateTime.Now - adBirthday;
                     // Adding the time since birth to DateTime's year-1 start gives a year one
@@ -698,14 +698,14 @@ namespace CalraRen
                     int userAge = (dt + span).Year - 1;
                     string userAgeString = (userAge).ToString() + " YO";
 
-                    if (x.ShowAge == true)
+                    if (adDetails.ShowAge == true)
                     {
-                        TEST = userAgeString + " | " + TEST;
+                        statSummary = userAgeString + " | " + statSummary;
                     }
 
 
 
-                    if (x.ShowAge == false)
+                    if (adDetails.ShowAge == false)
                     {
                         AgeLabel.Text = "No Response";
                         AgeLabel.TextColor = Color.FromHex("#5D5B5B");
@@ -718,33 +718,33 @@ namespace CalraRen
 
 
 
-                    AdStatsLabel.Text = TEST;
+                    AdStatsLabel.Text = statSummary;
 
                     //Get Location
-                    Settings.AdSearchRadius = x.Radius;
-                    Settings.AdSearchLat = x.Lat;
-                    Settings.AdSearchLon = x.Lng;
-                    Position adCenterLocation = new Position(x.Lat, x.Lng);
-                    customMap.MoveToRegion(MapSpan.FromCenterAndRadius(adCenterLocation, Distance.FromMeters(x.Radius)));
+                    Settings.AdSearchRadius = adDetails.Radius;
+                    Settings.AdSearchLat = adDetails.Lat;
+                    Settings.AdSearchLon = adDetails.Lng;
+                    Position adCenterLocation = new Position(adDetails.Lat, adDetails.Lng);
+                    customMap.MoveToRegion(MapSpan.FromCenterAndRadius(adCenterLocation, Distance.FromMeters(adDetails.Radius)));
 
                     //Get Category
-                    catpreviewbadge.Source = x.Category.ToLower().Replace(" ", "") + "previewbadge.png";
+                    catpreviewbadge.Source = adDetails.Category.ToLower().Replace(" ", "") + "previewbadge.png";
 
                     // The swipe list is rebuilt in server order, and MaxImages is set to its last
                     // index so the swipe handlers wrap correctly.
                     RSVPImageList.Clear();
 
-                    foreach (ServerImage image in x.Images)
+                    foreach (ServerImage image in adDetails.Images)
                     {
                         Bug("GetUserMessageDetails adding Image URL: " + image.Url.ToString());
                         RSVPImageList.Add(image.Url.ToString());
                     }
 
-                    MaxImages = (x.Images.Count) - 1;
+                    MaxImages = (adDetails.Images.Count) - 1;
 
                     ShowLoading(false);
 
-                    if (x.Expired)
+                    if (adDetails.Expired)
                     {
                         await PopupNavigation.Instance.PushAsync(Device.RuntimePlatform == Device.iOS ? (PopupPage)new View.PopupPages.AdExpiredPopupPage(ThisAd) : new View.PopupPages.AdExpiredAndroidPopupPage(ThisAd));
                     }
@@ -796,8 +796,8 @@ namespace CalraRen
                 }
 
                 string libraryPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-                Random num = new Random();
-                string name = "tempfirstpic" + num.Next().ToString() + ".png";
+                Random random = new Random();
+                string name = "tempfirstpic" + random.Next().ToString() + ".png";
                 string localPath = Path.Combine(libraryPath, name);
                 Settings.AdSearchTempFirstPic = localPath; //set the path for the next time.
 

@@ -449,21 +449,21 @@ namespace CalraRen
                         staticLabel.Text = curDescription;
                         staticLabel.FontSize = 14;
 
-                        Label staticLabel1 = new Label();
-                        staticLabel1.HorizontalOptions = LayoutOptions.FillAndExpand;
-                        staticLabel1.HorizontalTextAlignment = TextAlignment.End;
-                        staticLabel1.TextColor = Color.Gray;
+                        Label valueLabel = new Label();
+                        valueLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
+                        valueLabel.HorizontalTextAlignment = TextAlignment.End;
+                        valueLabel.TextColor = Color.Gray;
                         // "Test" is a placeholder until GetUserDetailsAsync writes the real value.
                         // A field that has no matching attribute keeps it.
-                        staticLabel1.Text = "Test";
-                        staticLabel1.FontSize = 14;
+                        valueLabel.Text = "Test";
+                        valueLabel.FontSize = 14;
                         // The value label's ClassId holds the field name; GetUserDetailsAsync
                         // matches attribute ids against it.
-                        staticLabel1.ClassId = curFldName;
+                        valueLabel.ClassId = curFldName;
 
                         staticStack.Children.Add(staticLabel);
-                        statLabels.Add(staticLabel1);
-                        staticStack.Children.Add(staticLabel1);
+                        statLabels.Add(valueLabel);
+                        staticStack.Children.Add(valueLabel);
 
                         staticFrame.Content = staticStack;
 
@@ -621,21 +621,21 @@ namespace CalraRen
 
                     // Flattens the attributes into "id+value" pairs joined by commas, then splits
                     // them back out. For example, ids 3 and 5 give "3+Blue,5+Tall".
-                    var adList = "";
+                    var statPairs = "";
                     for (int i = 0; i < userProfileObj.AttribList.Count; i++)
                     {
-                        adList = adList + "," + userProfileObj.AttribList[i].Id.ToString() + "+" + userProfileObj.AttribList[i].Value.ToString();
+                        statPairs = statPairs + "," + userProfileObj.AttribList[i].Id.ToString() + "+" + userProfileObj.AttribList[i].Value.ToString();
                     }
 
                     // The loop puts a comma before every pair, so the first one is trimmed off
                     // here.
-                    if (adList.StartsWith(","))
+                    if (statPairs.StartsWith(","))
                     {
-                        adList = adList.TrimStart(',');
+                        statPairs = statPairs.TrimStart(',');
                     }
 
-                    Bug("adStats Array: " + adList);
-                    var adStats = adList.Split(',');
+                    Bug("adStats Array: " + statPairs);
+                    var adStats = statPairs.Split(',');
 
                     var statSummary = "";
 

@@ -228,7 +228,7 @@ namespace CalraRen
 
             }
             UpdateUnreadCount();
-            Main(mainAds);
+            LoadAdsAsync(mainAds);
 
         }
 
@@ -261,7 +261,7 @@ namespace CalraRen
         /// because it is the same List instance, and reassigning it alone would not make the
         /// ListView redraw.
         /// </summary>
-        async Task Main(List<string> ads)
+        async Task LoadAdsAsync(List<string> ads)
         {
             people.Clear();
          
@@ -346,7 +346,7 @@ namespace CalraRen
 
         private async void PullToRefresh_Refreshing(object sender, EventArgs e)
         {
-            await Main(mainAds);
+            await LoadAdsAsync(mainAds);
             pullToRefresh.IsRefreshing = false;
         }
 
@@ -587,7 +587,7 @@ namespace CalraRen
             catch(Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                // The retry is awaited, so Main binds the list only after the retried ad is in
+                // The retry is awaited, so LoadAdsAsync binds the list only after the retried ad is in
                 // people. After three retries the ad is left out and the user is told.
                 if (retry < 3)
                 {
@@ -678,20 +678,20 @@ namespace CalraRen
                     // Ads start as hidden and are switched to visible only when the server marks
                     // them Active. ChangeVis_IsAdHid is a page field that is overwritten for each
                     // ad, so after a load it holds the last ad's state.
-                    string HAALable = "cal_day_visibility_hid";
+                    string hideAdButtonSource = "cal_day_visibility_hid";
     
                     ChangeVis_IsAdHid = true;
                     bool hidden = true;
                     if (Object.Active)
                     {
                         ChangeVis_IsAdHid = false;
-                        HAALable = "cal_day_visibility";
+                        hideAdButtonSource = "cal_day_visibility";
     
                        hidden = false;
                     }
                     int MsgCounts = Response.MessageUserCnt;
                     
-                    // Rows are appended in the order of the ads list because Main awaits each
+                    // Rows are appended in the order of the ads list because LoadAdsAsync awaits each
                     // fetch before starting the next. The ad GUID serves as both AdID and
                     // MessageID.
                     people.Add(new Person
@@ -709,7 +709,7 @@ namespace CalraRen
                         IsHidden = hidden,
                         HideAdLabelText = ChangeVis_IsAdHid,
                         Owner = Object.Owner,
-                        HideAdButtonSource = HAALable,
+                        HideAdButtonSource = hideAdButtonSource,
                         TotalReplies = "Total Replies: " + MsgCounts.ToString(),
                         Expired = Object.Expired
                     });
@@ -722,7 +722,7 @@ namespace CalraRen
                 else
                 {
                     Bug(" Did Not Return ACK");
-                    // A non-ACK reply or a parse failure for any one ad pops the whole page. Main
+                    // A non-ACK reply or a parse failure for any one ad pops the whole page. LoadAdsAsync
                     // still runs the loop for the remaining ads, so only a failure while this page
                     // is on top reports and pops; later ones must not pop the pages below it.
                     if (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() != this)
@@ -784,7 +784,7 @@ namespace CalraRen
                     Bug(" Success");
                     // After a successful activate or deactivate, the whole day list is reloaded
                     // from the server instead of one row being changed.
-                    Main(mainAds);
+                    LoadAdsAsync(mainAds);
                     ShowLoading(false);
                 }
                 else
@@ -840,7 +840,7 @@ namespace CalraRen
                 if (serverStatus == "ACK")//success
                 {
                     Bug("Success");
-                    Main(mainAds);
+                    LoadAdsAsync(mainAds);
                     ShowLoading(false);
                 }
                 else
@@ -889,8 +889,8 @@ namespace CalraRen
                 // signature covers them. The signature is appended straight onto the end of the
                 // URL.
                 url = url + "&ts=" + getTimeStamp() + "&huid=" + Settings.UserGuid;
-                string robo_x_code = MakeHmac(url);
-                return Settings.MainServerURL + url + robo_x_code;
+                string hmac = MakeHmac(url);
+                return Settings.MainServerURL + url + hmac;
             }
             catch (Exception e)
             {

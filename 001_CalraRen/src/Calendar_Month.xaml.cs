@@ -20,12 +20,12 @@ namespace CalraRen
         void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             Meeting appointment = e.Item as Meeting;
-            ListView vis = sender as ListView;
+            ListView listView = sender as ListView;
 
             List<string> adlist = new List<string>();
 
             // Every listing on that day goes to the day page, not only the tapped one.
-            foreach (object obj in vis.ItemsSource)
+            foreach (object obj in listView.ItemsSource)
             {
                 Meeting app = obj as Meeting;
 
@@ -38,7 +38,7 @@ namespace CalraRen
             DateTime shortdate = appointment.From.Date;
 
             // Clearing the selection lets the same row be tapped again.
-            vis.SelectedItem = null;
+            listView.SelectedItem = null;
 
             
             Bug("Calendar Item Tapped: " + appointment.ToString());
