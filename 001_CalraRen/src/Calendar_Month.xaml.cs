@@ -98,7 +98,7 @@ namespace CalraRen
                 DataSource = new ViewModel().Appointments
             };
             NameScope.SetNameScope(this, new NameScope());
-            ((INameScope)NameScope.GetNameScope(this)).RegisterName("schedule", schedule);
+            NameScope.GetNameScope(this).RegisterName("schedule", schedule);
             Content = schedule;
             Behaviors.Add(new ScheduleBehavior());
         }
