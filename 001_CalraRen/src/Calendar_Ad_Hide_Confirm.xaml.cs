@@ -688,8 +688,7 @@ namespace CalraRen
                         }
                     }
                     DateTime dt = new DateTime();
-                    DateTime adBirthday = new DateTime();
-                    adBirthday = adDetails.DOB;
+                    DateTime adBirthday = adDetails.DOB;
 
                     TimeSpan span = DateTime.Now - adBirthday;
                     // Adding the time since birth to DateTime's year-1 start gives a year one

@@ -499,9 +499,7 @@ namespace CalraRen
             ShowLoading(true);
             string queryName = "getuser";
             string result = "";
-            var data = "";
-
-            data = "qr=" + queryName + "&uid=" + Settings.UserGuid;
+            var data = "qr=" + queryName + "&uid=" + Settings.UserGuid;
             JObject json = new JObject
             {
                 {"encUserGUID", Settings.UserGuid }
@@ -805,10 +803,9 @@ namespace CalraRen
                 
                 Bug("Show Ad Clicked: " + hideButton.ClassId);
                 Bug("Show Ad hide Clicked Image Source:" + hideButton.Source?.ToString());
-                CachedImage ci = sender as CachedImage;
                     // The image source string is the only record of the ad's state.
                     // "cal_day_visibility" means the ad is visible now, so confirming hides it.
-                    if (ci.Source.ToString() == "File: cal_day_visibility")
+                    if (hideButton.Source.ToString() == "File: cal_day_visibility")
                     {
                         var answer = await DisplayAlert("Change Visibility of this Ad?", "*This will Hide your Ad. No one new will be able to see it until you Unhide it again.", "Yes", "No");
                         Bug("Answer: " + answer);
@@ -885,9 +882,7 @@ namespace CalraRen
         /// </summary>
         public string ConvertToLB(double kg)
         {
-            var convert = Math.Round(kg * 2.2046, 0).ToString();
-
-            return convert;
+            return Math.Round(kg * 2.2046, 0).ToString();
         }
 
         private void CurrentRSVPImageSwipeLeft(object sender, SwipedEventArgs e)
@@ -901,10 +896,8 @@ namespace CalraRen
                 {
                     return;
                 }
-                int maxImageSwipeLimit = 2;
-                maxImageSwipeLimit = 4;
-                // Only this last assignment counts. The highest index is CurMaxImages - 1.
-                maxImageSwipeLimit = CurMaxImages - 1;
+                // The highest index is CurMaxImages - 1.
+                int maxImageSwipeLimit = CurMaxImages - 1;
 
                 CurrentRSVPImageSwipe++;
                 Bug("Current RSVP Swipe Left: " + CurrentRSVPImageSwipe.ToString());
@@ -933,9 +926,7 @@ namespace CalraRen
                 {
                     return;
                 }
-                int maxImageSwipeLimit = 2;
-                maxImageSwipeLimit = 4;
-                maxImageSwipeLimit = CurMaxImages - 1;
+                int maxImageSwipeLimit = CurMaxImages - 1;
 
                 CurrentRSVPImageSwipe--;
                 Bug("Current RSVP Swipe Right: " + CurrentRSVPImageSwipe.ToString());

@@ -611,12 +611,11 @@ namespace CalraRen
                 if (serverStatus == "ACK")//success
                 {
                     Bug(" Success");
-                    AdDetailsObject Object = Response;
 
                     // Day and month are compared after converting the meet time to local time,
                     // matching the local conversion of the selected date in the constructor; the
                     // year is not compared, so the same day in another year also matches.
-                    if ((Object.MeetTime.Value.ToLocalTime().Day == TempSelectedDay.Day) && (Object.MeetTime.Value.ToLocalTime().Month == TempSelectedDay.Month))
+                    if ((Response.MeetTime.Value.ToLocalTime().Day == TempSelectedDay.Day) && (Response.MeetTime.Value.ToLocalTime().Month == TempSelectedDay.Month))
                     {
 
                     }
@@ -627,7 +626,7 @@ namespace CalraRen
                     if (FromImageClick)
                     {
                         Bug("From User Clicked Get Ad Details Running GetTable");
-                        CurMaxImages = Object.Images.Count;
+                        CurMaxImages = Response.Images.Count;
                         RSVPImageList.Clear();
                         foreach (ServerImage image in Response.Images)
                         {
@@ -643,7 +642,7 @@ namespace CalraRen
 
                     string IndicatorColor = "";
                     string HostTravelImage = "";
-                    if (Object.Host)
+                    if (Response.Host)
                     {
                         IndicatorColor = "#FF0000";
                         HostTravelImage = "house.png";
@@ -657,7 +656,7 @@ namespace CalraRen
                     }
 
                     string PhotoCount = "";
-                    if (Object.Images.Count <= 1)
+                    if (Response.Images.Count <= 1)
                     {
                         PhotoCount = "";
                     }
@@ -665,15 +664,15 @@ namespace CalraRen
                     {
                         // The first image is shown on the row, so the badge counts only the rest:
                         // five images give "+4", and one or none give no badge.
-                        PhotoCount = "+" + (Object.Images.Count - 1).ToString();
+                        PhotoCount = "+" + (Response.Images.Count - 1).ToString();
                     }
 
                     // An ad with no images gets one empty ServerImage so that Images[0] below
                     // never throws; PhotoCount has already been worked out from the real count, so
                     // it stays empty.
-                    if (Object.Images.Count < 1)
+                    if (Response.Images.Count < 1)
                     {
-                        Object.Images.Add(new ServerImage());
+                        Response.Images.Add(new ServerImage());
                     }
                     // Ads start as hidden and are switched to visible only when the server marks
                     // them Active. ChangeVis_IsAdHid is a page field that is overwritten for each
@@ -682,7 +681,7 @@ namespace CalraRen
     
                     ChangeVis_IsAdHid = true;
                     bool hidden = true;
-                    if (Object.Active)
+                    if (Response.Active)
                     {
                         ChangeVis_IsAdHid = false;
                         hideAdButtonSource = "cal_day_visibility";
@@ -698,20 +697,20 @@ namespace CalraRen
                     {
                         HeadlineTextColor = IndicatorColor,
                         HostTravelImage = HostTravelImage,
-                        M4MBadge = Object.Category.ToLower() + "badge.png",
-                        Headline = Object.Headline,
-                        Description = Object.Description,
-                        AdImage = Object.Images[0].Url,
+                        M4MBadge = Response.Category.ToLower() + "badge.png",
+                        Headline = Response.Headline,
+                        Description = Response.Description,
+                        AdImage = Response.Images[0].Url,
                         ImageLocked = "imagelock.png",
                         PhotoCount = PhotoCount,
-                        AdID = Object.encAdvertGUID,
-                        MessageID = Object.encAdvertGUID,
+                        AdID = Response.encAdvertGUID,
+                        MessageID = Response.encAdvertGUID,
                         IsHidden = hidden,
                         HideAdLabelText = ChangeVis_IsAdHid,
-                        Owner = Object.Owner,
+                        Owner = Response.Owner,
                         HideAdButtonSource = hideAdButtonSource,
                         TotalReplies = "Total Replies: " + MsgCounts.ToString(),
-                        Expired = Object.Expired
+                        Expired = Response.Expired
                     });
 
     
@@ -861,23 +860,18 @@ namespace CalraRen
 
         public async Task<string> ServerGetAsync(string originalUrl, Newtonsoft.Json.Linq.JObject oJson)
         {
-            string serverUrl = "";
-
-            serverUrl = MakeRequest(originalUrl);
+            string serverUrl = MakeRequest(originalUrl);
             Bug("Final Query: " + serverUrl);
-            var responseContent = "";
 
             var http = new HttpClient();
             // Each request uses a new client with a 20 s timeout. A timeout throws, and the
             // callers' catch blocks start their retry path.
             http.Timeout = TimeSpan.FromSeconds(20);
-            var url = serverUrl;
 
             var httpContent = new StringContent(oJson.ToString(), Encoding.UTF8, "application/json");
             Bug("Json Query Length: " + oJson.ToString().Length.ToString());
-            var response = await http.PostAsync(url, httpContent);
-            responseContent = response.Content.ReadAsStringAsync().Result;
-            return responseContent;
+            var response = await http.PostAsync(serverUrl, httpContent);
+            return response.Content.ReadAsStringAsync().Result;
         }
 
 
