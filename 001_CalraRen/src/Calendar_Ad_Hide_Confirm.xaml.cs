@@ -80,7 +80,7 @@ namespace CalraRen
 
             // On iOS the map gets a pin, a circle sized by Settings.AdSearchRadius and a one-mile
             // region. The pin is then cleared from Pins but stays in CustomPins.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
 
                 CustomPinUnMove pin = new CustomPinUnMove
@@ -592,7 +592,7 @@ namespace CalraRen
                         var thisimage = GetImageControl("AddPhoto" + (i + 1).ToString());
                         // Caching is off with a zero validity, so each visit reloads the photos
                         // from their URLs.
-                        thisimage.Source = new UriImageSource { Uri = new System.Uri(adDetails.Images[i].Url), CachingEnabled = false, CacheValidity = new System.TimeSpan(0, 0, 00) };
+                        thisimage.Source = new UriImageSource { Uri = new System.Uri(adDetails.Images[i].Url), CachingEnabled = false, CacheValidity = System.TimeSpan.Zero };
                     }
                  
                     // Not awaited. The download and transform finish in the background while the
@@ -943,7 +943,7 @@ namespace CalraRen
 
         private void ShowLoading(bool show)
         {
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 if (show)
                 {

@@ -100,7 +100,7 @@ namespace CalraRen
         {
             if (show)
             {
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     Grid.SetRow(iosLoadingSpinner, 4);
                     mainGrid.Children.Add(iosLoadingSpinner);
@@ -112,7 +112,7 @@ namespace CalraRen
             }
             else
             {
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     mainGrid.Children.Remove(iosLoadingSpinner);
                 }
@@ -708,7 +708,7 @@ namespace CalraRen
                     // The viewer opens on the first image, so RSVPImageList must already hold at
                     // least one absolute URI. Caching is off, so the image is fetched fresh each
                     // time.
-                    BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[0]), CachingEnabled = false, CacheValidity = new TimeSpan(0) };
+                    BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[0]), CachingEnabled = false, CacheValidity = TimeSpan.Zero };
                     Settings.PreviewImagesList = RSVPImageList.ToString();
 
                     // Opacity is set to 0 before the layout is made visible, so the fade-in starts
@@ -909,7 +909,7 @@ namespace CalraRen
                     CurrentRSVPImageSwipe = 0;
                 }
 
-                BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]), CachingEnabled = false, CacheValidity = new TimeSpan(0) };
+                BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]), CachingEnabled = false, CacheValidity = TimeSpan.Zero };
             }
             catch (Exception ex)
             {
@@ -937,7 +937,7 @@ namespace CalraRen
                     CurrentRSVPImageSwipe = maxImageSwipeLimit;
                 }
 
-                BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]), CachingEnabled = false, CacheValidity = new TimeSpan(0) };
+                BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]), CachingEnabled = false, CacheValidity = TimeSpan.Zero };
             }
             catch (Exception ex)
             {

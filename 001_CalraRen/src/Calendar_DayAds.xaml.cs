@@ -145,7 +145,7 @@ namespace CalraRen
 
              // On iOS the preview map is given a pin, circle and region before first use; ShowMap
              // replaces them with the ad's own location.
-             if (Device.RuntimePlatform == "iOS")
+             if (Device.RuntimePlatform == Device.iOS)
             {
                 CustomPinUnMove CurUserPin = new CustomPinUnMove
                 {
@@ -469,7 +469,7 @@ namespace CalraRen
             // The zoom radius has a lower limit on each platform: at least 50 m on Android and 200
             // m elsewhere. For example, a UserAdRadius of 30 zooms to 50 m on Android and to
             // 200 m on iOS.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 if (Settings.UserAdRadius < 50)
                 {
