@@ -29,7 +29,7 @@ namespace CalraRen
 		RowDefinition BannerSpace;
 		Grid mainGrid;
 		CachedImage calendarIcon, LetterIcon, BannerImage, BigPhoto;
-		Label InboxLabel, ExpiryDayLabel, BigPicViewStatsButton, AgeLabel, HeightLabel, WeightLabel;
+		Label TitleLabel, ExpiryDayLabel, BigPicViewStatsButton, AgeLabel, HeightLabel, WeightLabel;
 		SfPullToRefresh pullToRefresh;
 		ListView AdListView;
 		StackLayout EmptyCalendartut, StatsOverylaySubStatsStacklayout;
@@ -634,7 +634,7 @@ namespace CalraRen
 			Place(titleBackArrow, 1, 0);
 			titleGrid.Children.Add(titleBackArrow);
 
-			InboxLabel = new Label
+			TitleLabel = new Label
 			{
 				TextColor = Color.White,
 				FontAttributes = FontAttributes.Bold,
@@ -642,9 +642,9 @@ namespace CalraRen
 				VerticalOptions = LayoutOptions.Center,
 				HorizontalOptions = LayoutOptions.Center
 			};
-			InboxLabel.SetBinding(Label.FontSizeProperty, Scaled("fontSize=18"));
-			Place(InboxLabel, 1, 0);
-			titleGrid.Children.Add(InboxLabel);
+			TitleLabel.SetBinding(Label.FontSizeProperty, Scaled("fontSize=18"));
+			Place(TitleLabel, 1, 0);
+			titleGrid.Children.Add(TitleLabel);
 
 			mainGrid.Children.Add(titleGrid);
 			#endregion
