@@ -145,7 +145,7 @@ namespace CalraRen
 
              // On iOS the preview map is given a pin, circle and region before first use; ShowMap
              // replaces them with the ad's own location.
-             if (Device.RuntimePlatform == "iOS")
+             if (Device.RuntimePlatform == Device.iOS)
             {
                 CustomPinUnMove CurUserPin = new CustomPinUnMove
                 {
@@ -228,7 +228,7 @@ namespace CalraRen
 
             }
             UpdateUnreadCount();
-            Main(mainAds);
+            LoadAdsAsync(mainAds);
 
         }
 
@@ -261,7 +261,7 @@ namespace CalraRen
         /// because it is the same List instance, and reassigning it alone would not make the
         /// ListView redraw.
         /// </summary>
-        async Task Main(List<string> ads)
+        async Task LoadAdsAsync(List<string> ads)
         {
             people.Clear();
          
@@ -346,7 +346,7 @@ namespace CalraRen
 
         private async void PullToRefresh_Refreshing(object sender, EventArgs e)
         {
-            await Main(mainAds);
+            await LoadAdsAsync(mainAds);
             pullToRefresh.IsRefreshing = false;
         }
 
@@ -469,7 +469,7 @@ namespace CalraRen
             // The zoom radius has a lower limit on each platform: at least 50 m on Android and 200
             // m elsewhere. For example, a UserAdRadius of 30 zooms to 50 m on Android and to
             // 200 m on iOS.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 if (Settings.UserAdRadius < 50)
                 {
@@ -587,7 +587,7 @@ namespace CalraRen
             catch(Exception e)
             {
                 Bug("Create User Failed, Retrying: " + e.ToString());
-                // The retry is awaited, so Main binds the list only after the retried ad is in
+                // The retry is awaited, so LoadAdsAsync binds the list only after the retried ad is in
                 // people. After three retries the ad is left out and the user is told.
                 if (retry < 3)
                 {
@@ -611,12 +611,11 @@ namespace CalraRen
                 if (serverStatus == "ACK")//success
                 {
                     Bug(" Success");
-                    AdDetailsObject Object = Response;
 
                     // Day and month are compared after converting the meet time to local time,
                     // matching the local conversion of the selected date in the constructor; the
                     // year is not compared, so the same day in another year also matches.
-                    if ((Object.MeetTime.Value.ToLocalTime().Day == TempSelectedDay.Day) && (Object.MeetTime.Value.ToLocalTime().Month == TempSelectedDay.Month))
+                    if ((Response.MeetTime.Value.ToLocalTime().Day == TempSelectedDay.Day) && (Response.MeetTime.Value.ToLocalTime().Month == TempSelectedDay.Month))
                     {
 
                     }
@@ -627,7 +626,7 @@ namespace CalraRen
                     if (FromImageClick)
                     {
                         Bug("From User Clicked Get Ad Details Running GetTable");
-                        CurMaxImages = Object.Images.Count;
+                        CurMaxImages = Response.Images.Count;
                         RSVPImageList.Clear();
                         foreach (ServerImage image in Response.Images)
                         {
@@ -643,7 +642,7 @@ namespace CalraRen
 
                     string IndicatorColor = "";
                     string HostTravelImage = "";
-                    if (Object.Host)
+                    if (Response.Host)
                     {
                         IndicatorColor = "#FF0000";
                         HostTravelImage = "house.png";
@@ -657,7 +656,7 @@ namespace CalraRen
                     }
 
                     string PhotoCount = "";
-                    if (Object.Images.Count <= 1)
+                    if (Response.Images.Count <= 1)
                     {
                         PhotoCount = "";
                     }
@@ -665,53 +664,53 @@ namespace CalraRen
                     {
                         // The first image is shown on the row, so the badge counts only the rest:
                         // five images give "+4", and one or none give no badge.
-                        PhotoCount = "+" + (Object.Images.Count - 1).ToString();
+                        PhotoCount = "+" + (Response.Images.Count - 1).ToString();
                     }
 
                     // An ad with no images gets one empty ServerImage so that Images[0] below
                     // never throws; PhotoCount has already been worked out from the real count, so
                     // it stays empty.
-                    if (Object.Images.Count < 1)
+                    if (Response.Images.Count < 1)
                     {
-                        Object.Images.Add(new ServerImage());
+                        Response.Images.Add(new ServerImage());
                     }
                     // Ads start as hidden and are switched to visible only when the server marks
                     // them Active. ChangeVis_IsAdHid is a page field that is overwritten for each
                     // ad, so after a load it holds the last ad's state.
-                    string HAALable = "cal_day_visibility_hid";
+                    string hideAdButtonSource = "cal_day_visibility_hid";
     
                     ChangeVis_IsAdHid = true;
                     bool hidden = true;
-                    if (Object.Active)
+                    if (Response.Active)
                     {
                         ChangeVis_IsAdHid = false;
-                        HAALable = "cal_day_visibility";
+                        hideAdButtonSource = "cal_day_visibility";
     
                        hidden = false;
                     }
                     int MsgCounts = Response.MessageUserCnt;
                     
-                    // Rows are appended in the order of the ads list because Main awaits each
+                    // Rows are appended in the order of the ads list because LoadAdsAsync awaits each
                     // fetch before starting the next. The ad GUID serves as both AdID and
                     // MessageID.
                     people.Add(new Person
                     {
                         HeadlineTextColor = IndicatorColor,
                         HostTravelImage = HostTravelImage,
-                        M4MBadge = Object.Category.ToLower() + "badge.png",
-                        Headline = Object.Headline,
-                        Description = Object.Description,
-                        AdImage = Object.Images[0].Url,
+                        M4MBadge = Response.Category.ToLower() + "badge.png",
+                        Headline = Response.Headline,
+                        Description = Response.Description,
+                        AdImage = Response.Images[0].Url,
                         ImageLocked = "imagelock.png",
                         PhotoCount = PhotoCount,
-                        AdID = Object.encAdvertGUID,
-                        MessageID = Object.encAdvertGUID,
+                        AdID = Response.encAdvertGUID,
+                        MessageID = Response.encAdvertGUID,
                         IsHidden = hidden,
                         HideAdLabelText = ChangeVis_IsAdHid,
-                        Owner = Object.Owner,
-                        HideAdButtonSource = HAALable,
+                        Owner = Response.Owner,
+                        HideAdButtonSource = hideAdButtonSource,
                         TotalReplies = "Total Replies: " + MsgCounts.ToString(),
-                        Expired = Object.Expired
+                        Expired = Response.Expired
                     });
 
     
@@ -722,7 +721,7 @@ namespace CalraRen
                 else
                 {
                     Bug(" Did Not Return ACK");
-                    // A non-ACK reply or a parse failure for any one ad pops the whole page. Main
+                    // A non-ACK reply or a parse failure for any one ad pops the whole page. LoadAdsAsync
                     // still runs the loop for the remaining ads, so only a failure while this page
                     // is on top reports and pops; later ones must not pop the pages below it.
                     if (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() != this)
@@ -784,7 +783,7 @@ namespace CalraRen
                     Bug(" Success");
                     // After a successful activate or deactivate, the whole day list is reloaded
                     // from the server instead of one row being changed.
-                    Main(mainAds);
+                    LoadAdsAsync(mainAds);
                     ShowLoading(false);
                 }
                 else
@@ -840,7 +839,7 @@ namespace CalraRen
                 if (serverStatus == "ACK")//success
                 {
                     Bug("Success");
-                    Main(mainAds);
+                    LoadAdsAsync(mainAds);
                     ShowLoading(false);
                 }
                 else
@@ -861,23 +860,18 @@ namespace CalraRen
 
         public async Task<string> ServerGetAsync(string originalUrl, Newtonsoft.Json.Linq.JObject oJson)
         {
-            string serverUrl = "";
-
-            serverUrl = MakeRequest(originalUrl);
+            string serverUrl = MakeRequest(originalUrl);
             Bug("Final Query: " + serverUrl);
-            var responseContent = "";
 
             var http = new HttpClient();
             // Each request uses a new client with a 20 s timeout. A timeout throws, and the
             // callers' catch blocks start their retry path.
             http.Timeout = TimeSpan.FromSeconds(20);
-            var url = serverUrl;
 
             var httpContent = new StringContent(oJson.ToString(), Encoding.UTF8, "application/json");
             Bug("Json Query Length: " + oJson.ToString().Length.ToString());
-            var response = await http.PostAsync(url, httpContent);
-            responseContent = response.Content.ReadAsStringAsync().Result;
-            return responseContent;
+            var response = await http.PostAsync(serverUrl, httpContent);
+            return response.Content.ReadAsStringAsync().Result;
         }
 
 
@@ -889,8 +883,8 @@ namespace CalraRen
                 // signature covers them. The signature is appended straight onto the end of the
                 // URL.
                 url = url + "&ts=" + getTimeStamp() + "&huid=" + Settings.UserGuid;
-                string robo_x_code = MakeHmac(url);
-                return Settings.MainServerURL + url + robo_x_code;
+                string hmac = MakeHmac(url);
+                return Settings.MainServerURL + url + hmac;
             }
             catch (Exception e)
             {

@@ -100,7 +100,7 @@ namespace CalraRen
         {
             if (show)
             {
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     Grid.SetRow(iosLoadingSpinner, 4);
                     mainGrid.Children.Add(iosLoadingSpinner);
@@ -112,7 +112,7 @@ namespace CalraRen
             }
             else
             {
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     mainGrid.Children.Remove(iosLoadingSpinner);
                 }
@@ -449,21 +449,21 @@ namespace CalraRen
                         staticLabel.Text = curDescription;
                         staticLabel.FontSize = 14;
 
-                        Label staticLabel1 = new Label();
-                        staticLabel1.HorizontalOptions = LayoutOptions.FillAndExpand;
-                        staticLabel1.HorizontalTextAlignment = TextAlignment.End;
-                        staticLabel1.TextColor = Color.Gray;
+                        Label valueLabel = new Label();
+                        valueLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
+                        valueLabel.HorizontalTextAlignment = TextAlignment.End;
+                        valueLabel.TextColor = Color.Gray;
                         // "Test" is a placeholder until GetUserDetailsAsync writes the real value.
                         // A field that has no matching attribute keeps it.
-                        staticLabel1.Text = "Test";
-                        staticLabel1.FontSize = 14;
+                        valueLabel.Text = "Test";
+                        valueLabel.FontSize = 14;
                         // The value label's ClassId holds the field name; GetUserDetailsAsync
                         // matches attribute ids against it.
-                        staticLabel1.ClassId = curFldName;
+                        valueLabel.ClassId = curFldName;
 
                         staticStack.Children.Add(staticLabel);
-                        statLabels.Add(staticLabel1);
-                        staticStack.Children.Add(staticLabel1);
+                        statLabels.Add(valueLabel);
+                        staticStack.Children.Add(valueLabel);
 
                         staticFrame.Content = staticStack;
 
@@ -499,9 +499,7 @@ namespace CalraRen
             ShowLoading(true);
             string queryName = "getuser";
             string result = "";
-            var data = "";
-
-            data = "qr=" + queryName + "&uid=" + Settings.UserGuid;
+            var data = "qr=" + queryName + "&uid=" + Settings.UserGuid;
             JObject json = new JObject
             {
                 {"encUserGUID", Settings.UserGuid }
@@ -621,21 +619,21 @@ namespace CalraRen
 
                     // Flattens the attributes into "id+value" pairs joined by commas, then splits
                     // them back out. For example, ids 3 and 5 give "3+Blue,5+Tall".
-                    var adList = "";
+                    var statPairs = "";
                     for (int i = 0; i < userProfileObj.AttribList.Count; i++)
                     {
-                        adList = adList + "," + userProfileObj.AttribList[i].Id.ToString() + "+" + userProfileObj.AttribList[i].Value.ToString();
+                        statPairs = statPairs + "," + userProfileObj.AttribList[i].Id.ToString() + "+" + userProfileObj.AttribList[i].Value.ToString();
                     }
 
                     // The loop puts a comma before every pair, so the first one is trimmed off
                     // here.
-                    if (adList.StartsWith(","))
+                    if (statPairs.StartsWith(","))
                     {
-                        adList = adList.TrimStart(',');
+                        statPairs = statPairs.TrimStart(',');
                     }
 
-                    Bug("adStats Array: " + adList);
-                    var adStats = adList.Split(',');
+                    Bug("adStats Array: " + statPairs);
+                    var adStats = statPairs.Split(',');
 
                     var statSummary = "";
 
@@ -710,7 +708,7 @@ namespace CalraRen
                     // The viewer opens on the first image, so RSVPImageList must already hold at
                     // least one absolute URI. Caching is off, so the image is fetched fresh each
                     // time.
-                    BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[0]), CachingEnabled = false, CacheValidity = new TimeSpan(0) };
+                    BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[0]), CachingEnabled = false, CacheValidity = TimeSpan.Zero };
                     Settings.PreviewImagesList = RSVPImageList.ToString();
 
                     // Opacity is set to 0 before the layout is made visible, so the fade-in starts
@@ -805,10 +803,9 @@ namespace CalraRen
                 
                 Bug("Show Ad Clicked: " + hideButton.ClassId);
                 Bug("Show Ad hide Clicked Image Source:" + hideButton.Source?.ToString());
-                CachedImage ci = sender as CachedImage;
                     // The image source string is the only record of the ad's state.
                     // "cal_day_visibility" means the ad is visible now, so confirming hides it.
-                    if (ci.Source.ToString() == "File: cal_day_visibility")
+                    if (hideButton.Source.ToString() == "File: cal_day_visibility")
                     {
                         var answer = await DisplayAlert("Change Visibility of this Ad?", "*This will Hide your Ad. No one new will be able to see it until you Unhide it again.", "Yes", "No");
                         Bug("Answer: " + answer);
@@ -885,9 +882,7 @@ namespace CalraRen
         /// </summary>
         public string ConvertToLB(double kg)
         {
-            var convert = Math.Round(kg * 2.2046, 0).ToString();
-
-            return convert;
+            return Math.Round(kg * 2.2046, 0).ToString();
         }
 
         private void CurrentRSVPImageSwipeLeft(object sender, SwipedEventArgs e)
@@ -901,10 +896,8 @@ namespace CalraRen
                 {
                     return;
                 }
-                int maxImageSwipeLimit = 2;
-                maxImageSwipeLimit = 4;
-                // Only this last assignment counts. The highest index is CurMaxImages - 1.
-                maxImageSwipeLimit = CurMaxImages - 1;
+                // The highest index is CurMaxImages - 1.
+                int maxImageSwipeLimit = CurMaxImages - 1;
 
                 CurrentRSVPImageSwipe++;
                 Bug("Current RSVP Swipe Left: " + CurrentRSVPImageSwipe.ToString());
@@ -916,7 +909,7 @@ namespace CalraRen
                     CurrentRSVPImageSwipe = 0;
                 }
 
-                BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]), CachingEnabled = false, CacheValidity = new TimeSpan(0) };
+                BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]), CachingEnabled = false, CacheValidity = TimeSpan.Zero };
             }
             catch (Exception ex)
             {
@@ -933,9 +926,7 @@ namespace CalraRen
                 {
                     return;
                 }
-                int maxImageSwipeLimit = 2;
-                maxImageSwipeLimit = 4;
-                maxImageSwipeLimit = CurMaxImages - 1;
+                int maxImageSwipeLimit = CurMaxImages - 1;
 
                 CurrentRSVPImageSwipe--;
                 Bug("Current RSVP Swipe Right: " + CurrentRSVPImageSwipe.ToString());
@@ -946,7 +937,7 @@ namespace CalraRen
                     CurrentRSVPImageSwipe = maxImageSwipeLimit;
                 }
 
-                BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]), CachingEnabled = false, CacheValidity = new TimeSpan(0) };
+                BigPhoto.Source = new UriImageSource { Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]), CachingEnabled = false, CacheValidity = TimeSpan.Zero };
             }
             catch (Exception ex)
             {
