@@ -79,7 +79,7 @@ namespace CalraRen
                 adImageSource.SetBinding(UriImageSource.UriProperty, "AdImage");
                 adImage.Source = adImageSource;
                 var adImageTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-                adImageTap.Tapped += MsgListView_UserAd_Clicked;
+                adImageTap.Tapped += AdImage_Tapped;
                 adImage.GestureRecognizers.Add(adImageTap);
                 photoGrid.Children.Add(adImage);
 
@@ -230,7 +230,7 @@ namespace CalraRen
             });
         }
 
-        private async void MsgListView_UserAd_Clicked(System.Object sender, System.EventArgs e)
+        private async void AdImage_Tapped(System.Object sender, System.EventArgs e)
         {
             // The sender is the tapped view. Its BindingContext is the row's Person, which the
             // template sets through the ViewCell.
@@ -242,7 +242,7 @@ namespace CalraRen
 
         private void TravelHostImage_Tapped(System.Object sender, System.EventArgs e)
         {
-            MsgListView_UserAd_Clicked(sender, e);
+            AdImage_Tapped(sender, e);
         }
     }
 }

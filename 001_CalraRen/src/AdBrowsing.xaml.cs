@@ -909,7 +909,7 @@ namespace CalraRen
         {
         }
 
-        private async void AdListView_ItemSelected(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
+        private async void AdListView_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             if (!isClicked)
             {

@@ -618,7 +618,7 @@ namespace CalraRen
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new PopupPages.AdMapPage(Settings.AdSearchLat, Settings.AdSearchLon, Settings.AdSearchTempFirstPic), true);
         }
 
-        private void Discard_Button_Clicked(object sender, EventArgs e)
+        private void BackArrow_Tapped(object sender, EventArgs e)
         {
             // Clears the selected listing before leaving the page.
             Settings.UserRequestedAdID = "";

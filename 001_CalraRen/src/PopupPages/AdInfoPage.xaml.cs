@@ -35,7 +35,7 @@ namespace CalraRen.PopupPages
             _tcs?.TrySetResult(false);
         }
 
-        private void NextButton_Clicked(object sender, EventArgs e)
+        private void DismissButton_Clicked(object sender, EventArgs e)
         {
             _tcs?.TrySetResult(false);
         }

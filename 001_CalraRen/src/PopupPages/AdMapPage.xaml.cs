@@ -66,7 +66,7 @@ namespace CalraRen.PopupPages
         /// Both the "Hide Map" header grid and its hidden arrow call this. Background taps don't
         /// close the popup, so this is the way out.
         /// </summary>
-        async void Discard_Button_Clicked(object sender, EventArgs e)
+        async void HideMap_Tapped(object sender, EventArgs e)
         {
             await PopupNavigation.Instance.PopAsync();
         }

@@ -10,7 +10,7 @@ namespace CalraRen.PopupPages
 {
     public partial class SearchAdLocationPage : PopupPage
     {
-        private async void tap_Tapped(object sender, EventArgs e)
+        private async void ShowLastLocation_Tapped(object sender, EventArgs e)
         {
             try
             {

@@ -47,7 +47,7 @@ namespace CalraRen.PopupPages
             }
             else
             {
-                tap_Tapped(this, EventArgs.Empty);
+                ShowLastLocation_Tapped(this, EventArgs.Empty);
             }
             await Navigation.PushPopupAsync(this);
             await MapOverlayFrameLayout.FadeTo(1, 250);
@@ -286,7 +286,7 @@ namespace CalraRen.PopupPages
                 VerticalOptions = LayoutOptions.Center
             };
             var dontShowTap = new TapGestureRecognizer();
-            dontShowTap.Tapped += TOS_Check_Tapped;
+            dontShowTap.Tapped += DontShowLabel_Tapped;
             dontShowTap.NumberOfTapsRequired = 1;
             dontShowLabel.GestureRecognizers.Add(dontShowTap);
             checkBoxRow.Children.Add(dontShowLabel);
@@ -380,7 +380,7 @@ namespace CalraRen.PopupPages
 
         private void ChooseLocation_MyLocation_Tapped(object sender, EventArgs e)
         {
-            tap_Tapped(sender, e);
+            ShowLastLocation_Tapped(sender, e);
         }
 
         private void Checkbox_Tapped(object sender, EventArgs e)
@@ -388,7 +388,7 @@ namespace CalraRen.PopupPages
             TutCheckBox.Source = TutCheckBox.Source.ToString().Contains("uncheckwhite") ? "checkwhite" : "uncheckwhite";
         }
 
-        private void TOS_Check_Tapped(object sender, EventArgs e)
+        private void DontShowLabel_Tapped(object sender, EventArgs e)
         {
             Checkbox_Tapped(sender, e);
         }
