@@ -381,17 +381,17 @@ namespace CalraRen
                     Bug("Success");
 
                     //Analytics
-                    Dictionary<string, string> anr = new Dictionary<string, string>();
-                    anr.Add("Email - Keyword - Category - LOC", Settings.UserEmail + " - " + 
+                    Dictionary<string, string> searchProperties = new Dictionary<string, string>();
+                    searchProperties.Add("Email - Keyword - Category - LOC", Settings.UserEmail + " - " + 
                         Settings.AdSearchKeyword + " - " + 
                         Settings.AdSearchCategory + " - " + 
                         Math.Round(latToSearchFrom, 4) + "," + 
                         Math.Round(LonToSearchFrom, 4));
 
-                    anr.Add("Searched Keyword", Settings.AdSearchKeyword);
-                    anr.Add("Searched Category", Settings.AdSearchCategory);
+                    searchProperties.Add("Searched Keyword", Settings.AdSearchKeyword);
+                    searchProperties.Add("Searched Category", Settings.AdSearchCategory);
 
-                    Analytics.TrackEvent("Ad Search", anr);
+                    Analytics.TrackEvent("Ad Search", searchProperties);
 
                     Dictionary<string, string> attr = new Dictionary<string, string> {
                         { "Email", Settings.UserEmail },
@@ -446,16 +446,16 @@ namespace CalraRen
                             TempHostTravelUnlockPics = "false";
                         }
 
-                        string PhoCount = "";
+                        string PhotoCountText = "";
                         // Cnt counts all photos. The badge shows how many there are besides the
                         // thumbnail, so Cnt 4 gives "+3" and Cnt 1 shows nothing.
                         if (thisRes.Cnt == 1)
                         {
-                            PhoCount = "";
+                            PhotoCountText = "";
                         }
                         else
                         {
-                            PhoCount = "+" + (thisRes.Cnt - 1).ToString();
+                            PhotoCountText = "+" + (thisRes.Cnt - 1).ToString();
                         }
 
                         //Images
@@ -481,14 +481,14 @@ namespace CalraRen
                             }
                         }
 
-                        string AreMsgd = "";
+                        string IsMessaged = "";
                         if (thisRes.MessageCnt > 0)
                         {
-                            AreMsgd = "true";
+                            IsMessaged = "true";
                         }
                         else
                         {
-                            AreMsgd = "false";
+                            IsMessaged = "false";
                         }
 
                         // When a time slot is active, a result is kept only if its MeetTime hour
@@ -520,9 +520,9 @@ namespace CalraRen
                                         Description = WebUtility.HtmlDecode(thisRes.Description),
                                         AdImage = thisRes.ThumbUrl,
                                         ImageLocked = IsLocked,
-                                        PhotoCount = PhoCount,
+                                        PhotoCount = PhotoCountText,
                                         AdID = thisRes.encAdvertGUID,
-                                        MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + AreMsgd + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
+                                        MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + IsMessaged + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
                                         IsOnline = thisRes.IsOnline,
                                     });
                                 }
@@ -547,9 +547,9 @@ namespace CalraRen
                                 Description = WebUtility.HtmlDecode(thisRes.Description),
                                 AdImage = thisRes.ThumbUrl,
                                 ImageLocked = IsLocked,
-                                PhotoCount = PhoCount,
+                                PhotoCount = PhotoCountText,
                                 AdID = thisRes.encAdvertGUID,
-                                MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + AreMsgd + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
+                                MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + IsMessaged + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
                                 IsOnline = thisRes.IsOnline,
                             });
                         }

@@ -87,7 +87,7 @@ namespace CalraRen
         {
             ShowLoading(true);
             isClicked = true;
-            string UserMeetUpString;
+            string requestUrl;
             string apiResponse = "";
 
             // convview tells the server whether the ad is opened from a conversation. Only
@@ -95,18 +95,18 @@ namespace CalraRen
             // chat partner can still open a hidden ad.
             if (fromConversation)
             {
-                UserMeetUpString = APIs.GET_ADVERT + "&aid=" + Settings.UserRequestedAdID + "&uid=" + Settings.UserGuid + "&convview=true";
+                requestUrl = APIs.GET_ADVERT + "&aid=" + Settings.UserRequestedAdID + "&uid=" + Settings.UserGuid + "&convview=true";
             }
             else
             {
-                UserMeetUpString = APIs.GET_ADVERT + "&aid=" + Settings.UserRequestedAdID + "&uid=" + Settings.UserGuid + "&convview=false";
+                requestUrl = APIs.GET_ADVERT + "&aid=" + Settings.UserRequestedAdID + "&uid=" + Settings.UserGuid + "&convview=false";
             }
 
-            Bug(" Query: " + UserMeetUpString);
+            Bug(" Query: " + requestUrl);
 
             try
             {
-                apiResponse = await ServerGetRequestAsync(UserMeetUpString);
+                apiResponse = await ServerGetRequestAsync(requestUrl);
             }
             catch (Exception e)
             {
@@ -175,8 +175,8 @@ namespace CalraRen
                     Settings.OpenTime = GetAdDetailsResponse.OpenTime;
 
                     // Server meet time is converted to local time once here; GetAdTime and
-                    // GetTimeTillAd both receive this local value. A null MeetTime stays null,
-                    // which GetTimeTillAd only tolerates when Settings.OpenTime is true.
+                    // GetMeetTime both receive this local value. A null MeetTime stays null,
+                    // which GetMeetTime only tolerates when Settings.OpenTime is true.
                     localAdTime = GetAdDetailsResponse.MeetTime == null ? (DateTime?)null : GetAdDetailsResponse.MeetTime.Value.ToLocalTime();
 
                     if (GetAdDetailsResponse.MessageCnt > 0)
@@ -282,7 +282,7 @@ namespace CalraRen
                     headline = WebUtility.HtmlDecode(GetAdDetailsResponse.Headline);
                     AdTimeLabel.Text = GetAdTime(localAdTime);
                     AdDescriptionLabel.Text = WebUtility.HtmlDecode(GetAdDetailsResponse.Description);
-                    AdNearPostalCodeLabel.Text = GetTimeTillAd(localAdTime);
+                    AdNearPostalCodeLabel.Text = GetMeetTime(localAdTime);
 
                     int calcImageCount = GetAdDetailsResponse.Images.Count;
 
@@ -346,16 +346,16 @@ namespace CalraRen
                                 GetPhotoOverlayControl("AddPhotoOverLay" + (i + 1)).Source = "imagesLockedThumb_White.png";
                             }
 
-                            var ImgToUse = await ImageService.Instance.LoadUrl(GetAdDetailsResponse.ThumbImages[i].Url)
+                            var blurredImage = await ImageService.Instance.LoadUrl(GetAdDetailsResponse.ThumbImages[i].Url)
                                                                       .Transform(new BlurredTransformation(blurVal))
                                                                       .AsPNGStreamAsync();
 
-                            var fs = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                            string fileName = System.IO.Path.Combine(fs, (i + 1).ToString() + ".png");
+                            var appDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                            string fileName = System.IO.Path.Combine(appDataFolder, (i + 1).ToString() + ".png");
                             await ImageService.Instance.InvalidateCacheEntryAsync(fileName, FFImageLoading.Cache.CacheType.All, true);
-                            using (var fsNew = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+                            using (var fileStream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
                             {
-                                ImgToUse.CopyTo(fsNew);
+                                blurredImage.CopyTo(fileStream);
                             }
 
                             GetImageControl("AddPhoto" + (i + 1)).Source = fileName;
@@ -683,14 +683,14 @@ namespace CalraRen
         public async Task GetTableAsync(AdDetailsObject obj, int retry = 0)
         {
             string apiResponse = "";
-            string UserMeetUpString;
+            string requestUrl;
 
-            UserMeetUpString = APIs.GET_TABLES;
-            Bug("GetTable Query: " + UserMeetUpString);
+            requestUrl = APIs.GET_TABLES;
+            Bug("GetTable Query: " + requestUrl);
 
             try
             {
-                apiResponse = await LoginServerGetAsync(UserMeetUpString);
+                apiResponse = await LoginServerGetAsync(requestUrl);
             }
             catch (Exception e)
             {
@@ -732,8 +732,8 @@ namespace CalraRen
                     {
                         try
                         {
-                            string collectionName = GetTableResponse.LookupTableListList[x].FldName;
-                            string collectionDescription = GetTableResponse.LookupTableListList[x].Description;
+                            string fieldName = GetTableResponse.LookupTableListList[x].FldName;
+                            string fieldDescription = GetTableResponse.LookupTableListList[x].Description;
 
                             string adAttributeValue = "";
                             // If the ad has the same attribute id more than once, the last
@@ -741,14 +741,14 @@ namespace CalraRen
                             // is shown as-is rather than as "No Response".
                             foreach (var item in obj.AttribList)
                             {
-                                if (item.Id == collectionName)
+                                if (item.Id == fieldName)
                                 {
                                     adAttributeValue = string.IsNullOrEmpty(item.Value) ? "No Response" : item.Value;
                                 }
                             }
 
                             // attribute list
-                            Frame fr = new Frame
+                            Frame attributeFrame = new Frame
                             {
                                 Margin = 0,
                                 BackgroundColor = Color.FromHex("#2E2020"),
@@ -757,7 +757,7 @@ namespace CalraRen
                                 HorizontalOptions = LayoutOptions.FillAndExpand
                             };
 
-                            StackLayout st = new StackLayout
+                            StackLayout attributeRow = new StackLayout
                             {
                                 Orientation = StackOrientation.Horizontal,
                                 HorizontalOptions = LayoutOptions.FillAndExpand
@@ -767,7 +767,7 @@ namespace CalraRen
                             {
                                 HorizontalOptions = LayoutOptions.Start,
                                 TextColor = Color.Gray,
-                                Text = collectionDescription,
+                                Text = fieldDescription,
                                 FontSize = 14
                             };
 
@@ -779,16 +779,16 @@ namespace CalraRen
                                 TextColor = adAttributeValue == "No Response" ? Color.Gray : Color.White,
                                 Text = adAttributeValue,
                                 FontSize = 14,
-                                ClassId = collectionName
+                                ClassId = fieldName
                             };
 
-                            st.Children.Add(LabelAttrib);
+                            attributeRow.Children.Add(LabelAttrib);
                             statLabels.Add(LabelValue);
-                            st.Children.Add(LabelValue);
+                            attributeRow.Children.Add(LabelValue);
 
-                            fr.Content = st;
+                            attributeFrame.Content = attributeRow;
 
-                            StatsOverylaySubStatsStacklayout.Children.Add(fr);
+                            StatsOverylaySubStatsStacklayout.Children.Add(attributeFrame);
 
 
                         }
@@ -876,27 +876,27 @@ namespace CalraRen
         /// 1:05pm". Noon gives "12:00pm" and
         /// midnight gives "12:00am". When OpenTime is false, a null adTime throws at adTime.Value.
         /// </summary>
-        private string GetTimeTillAd(DateTime? adTime)
+        private string GetMeetTime(DateTime? adTime)
         {
             if (Settings.OpenTime == false)
             {
-                String local = adTime.ToString();
-                DateTime d = DateTime.Parse(adTime.Value.Date.ToString());
+                String inputTime = adTime.ToString();
+                DateTime adDate = DateTime.Parse(adTime.Value.Date.ToString());
 
-                DateTime dt = DateTime.Now;
+                DateTime now = DateTime.Now;
 
-                DateTime ad = DateTime.Parse(local);
+                DateTime adDateTime = DateTime.Parse(inputTime);
                 // Stores the local meet time as text in settings each time the page loads, so
                 // other screens can read it.
-                Settings.UserAdDateTime = ad.ToString();
+                Settings.UserAdDateTime = adDateTime.ToString();
 
-                Bug("Final Ad Date: " + d.ToString());
-                Bug("Final Ad Time: " + ad.TimeOfDay.ToString());
+                Bug("Final Ad Date: " + adDate.ToString());
+                Bug("Final Ad Time: " + adDateTime.TimeOfDay.ToString());
 
-                Bug("Today Date: " + dt.ToString() + ", Ad Date: " + d.Date.ToString());
+                Bug("Today Date: " + now.ToString() + ", Ad Date: " + adDate.Date.ToString());
 
-                var hours = ad.TimeOfDay.Hours;
-                var minutes = ad.Minute.ToString("00");
+                var hours = adDateTime.TimeOfDay.Hours;
+                var minutes = adDateTime.Minute.ToString("00");
 
                 var hourResult = "";
 

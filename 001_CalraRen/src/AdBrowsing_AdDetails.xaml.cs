@@ -328,10 +328,10 @@ namespace CalraRen
 
                 DateTime adDate = DateTime.Parse(adTime.Value.Date.ToString());
                 DateTime today = DateTime.Now.Date;
-                DateTime adT = DateTime.Parse(inputTime);
+                DateTime adDateTime = DateTime.Parse(inputTime);
 
                 Bug("Final Ad Date: " + adDate.ToString());
-                Bug("Final Ad Time: " + adT.TimeOfDay.ToString());
+                Bug("Final Ad Time: " + adDateTime.TimeOfDay.ToString());
                 Bug("Today Date: " + today.ToString() + ", Ad Date: " + adDate.Date.ToString());
 
                 string final = "";
@@ -363,7 +363,7 @@ namespace CalraRen
                     Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
                     // The month name is the culture's abbreviation, so the text is 11 characters
                     // only when that name is three letters long.
-                    return "Meet Date: " + adT.Date.ToString("dd-MMM-yyyy");
+                    return "Meet Date: " + adDateTime.Date.ToString("dd-MMM-yyyy");
                 }
             }
             else
@@ -376,10 +376,10 @@ namespace CalraRen
 
                     DateTime adDate = DateTime.Parse(adTime.Value.Date.ToString());
                     DateTime today = DateTime.Now.Date;
-                    DateTime adT = DateTime.Parse(inputTime);
+                    DateTime adDateTime = DateTime.Parse(inputTime);
 
                     Bug("Final Ad Date: " + adDate.ToString());
-                    Bug("Final Ad Time: " + adT.TimeOfDay.ToString());
+                    Bug("Final Ad Time: " + adDateTime.TimeOfDay.ToString());
                     Bug("Today Date: " + today.ToString() + ", Ad Date: " + adDate.Date.ToString());
 
                     string final = "";
@@ -409,7 +409,7 @@ namespace CalraRen
                     else
                     {
                         Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
-                        return "Meet Date: " + adT.Date.ToString("dd-MMM-yyyy");
+                        return "Meet Date: " + adDateTime.Date.ToString("dd-MMM-yyyy");
                     }
                 }
                 else
@@ -751,18 +751,18 @@ namespace CalraRen
                     DateTime? selectedDate = localAdTime;
                     // Keeps only listings this user owns whose meet time, in local time, falls on
                     // the same day, month and year as this listing.
-                    foreach (Advert a in searchUserMsgJson.Adverts)
+                    foreach (Advert advert in searchUserMsgJson.Adverts)
                     {
-                        if (a.Owner)
+                        if (advert.Owner)
                         {
-                            DateTime adDate = a.MeetTime.ToLocalTime();
+                            DateTime adDate = advert.MeetTime.ToLocalTime();
                             if (selectedDate.Value.Day == adDate.Day)
                             {
                                 if (selectedDate.Value.Month == adDate.Month)
                                 {
                                     if (selectedDate.Value.Year == adDate.Year)
                                     {
-                                        tempGuids.Add(a.EncAdvertGuid);
+                                        tempGuids.Add(advert.EncAdvertGuid);
                                     }
                                 }
                             }
@@ -901,9 +901,9 @@ namespace CalraRen
 
             try
             {
-                AdDetailsObject activateAdObjJson = JsonConvert.DeserializeObject<AdDetailsObject>(response);
-                string status = activateAdObjJson.Status;
-                string procname = activateAdObjJson.ProcName;
+                AdDetailsObject deactivateAdObjJson = JsonConvert.DeserializeObject<AdDetailsObject>(response);
+                string status = deactivateAdObjJson.Status;
+                string procname = deactivateAdObjJson.ProcName;
 
                 Bug("Server Response: " + status);
                 Bug("Server Response: " + procname);
@@ -977,9 +977,9 @@ namespace CalraRen
 
             try
             {
-                AdDetailsObject activateAdObjJson = JsonConvert.DeserializeObject<AdDetailsObject>(response);
-                string status = activateAdObjJson.Status;
-                string procname = activateAdObjJson.ProcName;
+                AdDetailsObject deleteAdObjJson = JsonConvert.DeserializeObject<AdDetailsObject>(response);
+                string status = deleteAdObjJson.Status;
+                string procname = deleteAdObjJson.ProcName;
 
                 Bug("Server Response: " + status);
                 Bug("Server Response: " + procname);
@@ -1074,10 +1074,10 @@ namespace CalraRen
             string localPath = Path.Combine(path, filename);
             Settings.AdSearchTempFirstPic = localPath;
 
-            List<FFImageLoading.Work.ITransformation> tran;
+            List<FFImageLoading.Work.ITransformation> transformations;
             if (IsHost)
             {
-                tran = new List<FFImageLoading.Work.ITransformation>
+                transformations = new List<FFImageLoading.Work.ITransformation>
                 {
                     new CircleTransformation(45, "#CC2326"),
                     new CircleTransformation(1, "#ff0000"),
@@ -1085,7 +1085,7 @@ namespace CalraRen
             }
             else
             {
-                tran = new List<FFImageLoading.Work.ITransformation>
+                transformations = new List<FFImageLoading.Work.ITransformation>
                 {
                     new CircleTransformation(45, "#F8F8F8"),
                     new CircleTransformation(1, "#FF0000"),
@@ -1095,7 +1095,7 @@ namespace CalraRen
             //Save First Image as Circle
             var stream = await FFImageLoading.ImageService.Instance
                 .LoadUrl(imageURL)
-                .Transform(tran)
+                .Transform(transformations)
                 .AsPNGStreamAsync();
 
             //Converts stream to byteArray

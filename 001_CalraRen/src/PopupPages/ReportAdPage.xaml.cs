@@ -57,8 +57,8 @@ namespace CalraRen.PopupPages
             }
             else
             {
-                var res = await HelperMethods.Instance.ReportAdvert(adID, code, "");
-                _tcs?.TrySetResult(res);
+                var reported = await HelperMethods.Instance.ReportAdvert(adID, code, "");
+                _tcs?.TrySetResult(reported);
             }
         }
 

@@ -50,8 +50,8 @@ namespace CalraRen.PopupPages {
                 return;
             }
 
-            var a = await HelperMethods.Instance.ReportAdvert(adID, code, tid);
-            _tcs?.TrySetResult(a);
+            var reported = await HelperMethods.Instance.ReportAdvert(adID, code, tid);
+            _tcs?.TrySetResult(reported);
         }
 
         private async void CustomEntry_Completed(object sender, EventArgs e) {

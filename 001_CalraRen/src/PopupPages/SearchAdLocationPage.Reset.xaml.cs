@@ -22,18 +22,18 @@ namespace CalraRen.PopupPages
                 var lastLocation = new Location(double.Parse(Settings.LastPositionLatitude), double.Parse(Settings.LastPositionLongitude));
                 if (lastLocation != null)
                 {
-                    var googlePosition = new Position(lastLocation.Latitude, lastLocation.Longitude);
+                    var lastPosition = new Position(lastLocation.Latitude, lastLocation.Longitude);
 
                     var LastClickPin = new Pin
                     {
                         Type = PinType.Place,
-                        Position = googlePosition,
+                        Position = lastPosition,
                         Label = "",
                         Address = "",
                     };
 
                     // Centres the map on the saved position with a 500 m radius around it.
-                    customMap.MoveToRegion(MapSpan.FromCenterAndRadius(googlePosition, Distance.FromMeters(500)));
+                    customMap.MoveToRegion(MapSpan.FromCenterAndRadius(lastPosition, Distance.FromMeters(500)));
 
                 }
             }
