@@ -393,12 +393,6 @@ namespace CalraRen
 
                     Analytics.TrackEvent("Ad Search", searchProperties);
 
-                    Dictionary<string, string> attr = new Dictionary<string, string> {
-                        { "Email", Settings.UserEmail },
-                        { "Location", Math.Round(latToSearchFrom, 4)+","+Math.Round(LonToSearchFrom, 4) },
-                        { "Keyword", Settings.AdSearchKeyword },
-                        { "Category", Settings.AdSearchCategory }};
-
                     AdListView.ListViewCachingStrategy = Syncfusion.ListView.XForms.ListViewCachingStrategy.RecycleTemplate;
 
                     // The list is cleared for page 1 only when the response has results. An empty
@@ -732,7 +726,6 @@ namespace CalraRen
             // sends the caller into its retry path.
             client.Timeout = TimeSpan.FromSeconds(20);
 
-            string serviceAddress = RequestConstructed;
             HttpContent contentPost = new StringContent(oJson.ToString(), Encoding.UTF8, "application/json");
 
             if (!silent)
@@ -740,7 +733,7 @@ namespace CalraRen
                 Bug("Json Query Length: " + oJson.ToString().Length.ToString());
             }
 
-            HttpResponseMessage response = await client.PostAsync(serviceAddress, contentPost);
+            HttpResponseMessage response = await client.PostAsync(RequestConstructed, contentPost);
             // The response status is not checked. Any body the server sends is returned for the
             // caller to parse.
             return response.Content.ReadAsStringAsync().Result;
@@ -757,8 +750,7 @@ namespace CalraRen
 
                 httpClient.Timeout = TimeSpan.FromSeconds(20);
 
-                string uri = RequestConstructed;
-                HttpResponseMessage httpResponse = await httpClient.GetAsync(uri);
+                HttpResponseMessage httpResponse = await httpClient.GetAsync(RequestConstructed);
 
                 Bug(httpResponse.ToString());
 

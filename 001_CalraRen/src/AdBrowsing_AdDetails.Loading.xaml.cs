@@ -284,9 +284,7 @@ namespace CalraRen
                     AdDescriptionLabel.Text = WebUtility.HtmlDecode(GetAdDetailsResponse.Description);
                     AdNearPostalCodeLabel.Text = GetMeetTime(localAdTime);
 
-                    int calcImageCount = GetAdDetailsResponse.Images.Count;
-
-                    DisableEmptyImages(calcImageCount);
+                    DisableEmptyImages(GetAdDetailsResponse.Images.Count);
 
                     RSVPImageList.Clear();
 
@@ -521,7 +519,6 @@ namespace CalraRen
                     Settings.AdSearchRadius = GetAdDetailsResponse.Radius;
                     Settings.AdSearchLat = GetAdDetailsResponse.Lat;
                     Settings.AdSearchLon = GetAdDetailsResponse.Lng;
-                    var thislocations = new Xamarin.Forms.Maps.Position(GetAdDetailsResponse.Lat, GetAdDetailsResponse.Lng);
 
                     catpreviewbadge.Source = GetAdDetailsResponse.Category.ToLower().Replace(" ", "") + "previewbadge.png";
                     tutCatpreviewbadge.Source = GetAdDetailsResponse.Category.ToLower().Replace(" ", "") + "previewbadge.png";
@@ -956,9 +953,7 @@ namespace CalraRen
                     }
                 }
 
-                var savedLocalAdTime = hourResult + minutes;
-
-                return "Meet Time: " + savedLocalAdTime;
+                return "Meet Time: " + hourResult + minutes;
             }
             else
             {

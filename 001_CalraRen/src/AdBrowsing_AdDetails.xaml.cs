@@ -334,29 +334,22 @@ namespace CalraRen
                 Bug("Final Ad Time: " + adDateTime.TimeOfDay.ToString());
                 Bug("Today Date: " + today.ToString() + ", Ad Date: " + adDate.Date.ToString());
 
-                string final = "";
-                string today2 = "";
-                string tom = "";
-
                 //Determine if Today, Tomorrow or Future AD
                 if (today == adDate.Date)
                 {
                     Bug("Ad Is For Today");
-                    today2 = "Today";
                     Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
-                    return "Meet Date: " + today2;
+                    return "Meet Date: Today";
                 }
                 else if ((today.Date.AddDays(-1)) == adDate.Date)
                 {
                     Bug("Ad Is For Yesterday");
-                    final = "Yesterday";
-                    return "Meet Date: " + final;
+                    return "Meet Date: Yesterday";
                 }
                 else if ((today.Date.AddDays(1)) == adDate.Date)
                 {
                     Bug("Ad Is For Tomorrow");
-                    tom = "Tomorrow";
-                    return "Meet Date: " + tom;
+                    return "Meet Date: Tomorrow";
                 }
                 else
                 {
@@ -382,29 +375,22 @@ namespace CalraRen
                     Bug("Final Ad Time: " + adDateTime.TimeOfDay.ToString());
                     Bug("Today Date: " + today.ToString() + ", Ad Date: " + adDate.Date.ToString());
 
-                    string final = "";
-                    string today2 = "";
-                    string tom = "";
-
                     //Determine if Today, Tomorrow or Future AD
                     if (today == adDate.Date)
                     {
                         Bug("Ad Is For Today");
-                        today2 = "Today";
                         Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
-                        return "Meet Date: " + today2;
+                        return "Meet Date: Today";
                     }
                     else if ((today.Date.AddDays(-1)) == adDate.Date)
                     {
                         Bug("Ad Is For Yesterday");
-                        final = "Yesterday";
-                        return "Meet Date: " + final;
+                        return "Meet Date: Yesterday";
                     }
                     else if ((today.Date.AddDays(1)) == adDate.Date)
                     {
                         Bug("Ad Is For Tomorrow");
-                        tom = "Tomorrow";
-                        return "Meet Date: " + tom;
+                        return "Meet Date: Tomorrow";
                     }
                     else
                     {

@@ -76,16 +76,7 @@ namespace CalraRen.PopupPages
         /// </summary>
         void ChooseLocation_MyLocation_Tapped(object sender, EventArgs e)
         {
-            var currentCoordinates = new Position(lat, lng);
-
-            var pinLocation = new Position(currentCoordinates.Latitude, currentCoordinates.Longitude);
-            var pingAddress = new Pin
-            {
-                Type = PinType.Place,
-                Position = pinLocation,
-                Label = "",
-                Address = ""
-            };
+            var pinLocation = new Position(lat, lng);
 
             customMap.Circle = new CustomCircleStatic
             {

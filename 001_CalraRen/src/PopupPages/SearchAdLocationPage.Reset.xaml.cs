@@ -24,14 +24,6 @@ namespace CalraRen.PopupPages
                 {
                     var lastPosition = new Position(lastLocation.Latitude, lastLocation.Longitude);
 
-                    var LastClickPin = new Pin
-                    {
-                        Type = PinType.Place,
-                        Position = lastPosition,
-                        Label = "",
-                        Address = "",
-                    };
-
                     // Centres the map on the saved position with a 500 m radius around it.
                     customMap.MoveToRegion(MapSpan.FromCenterAndRadius(lastPosition, Distance.FromMeters(500)));
 
