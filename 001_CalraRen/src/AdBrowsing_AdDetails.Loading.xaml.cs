@@ -382,7 +382,7 @@ namespace CalraRen
                             {
                                 Uri = new Uri(GetAdDetailsResponse.Images[i].Url),
                                 CachingEnabled = false,
-                                CacheValidity = new TimeSpan(0)
+                                CacheValidity = TimeSpan.Zero
                             };
 
                             imageControl.IsVisible = true;

@@ -454,7 +454,7 @@ namespace CalraRen
                     {
                         Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]),
                         CachingEnabled = false,
-                        CacheValidity = new TimeSpan(0, 0, 0, 0, 0)
+                        CacheValidity = TimeSpan.Zero
                     };
                 }
                 else
@@ -545,7 +545,7 @@ namespace CalraRen
                     {
                         Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]),
                         CachingEnabled = false,
-                        CacheValidity = new TimeSpan(0, 0, 0, 0, 0)
+                        CacheValidity = TimeSpan.Zero
                     };
                 }
                 else
