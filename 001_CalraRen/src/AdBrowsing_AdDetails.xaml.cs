@@ -117,7 +117,7 @@ namespace CalraRen
 
             // Set only when the tapped slot holds a real photo. If it stays false, the viewer does
             // not open.
-            bool IsVisible = false;
+            bool showViewer = false;
             //Show Preview Image
             if (grid.ClassId == "AddPhoto1")
             {
@@ -126,7 +126,7 @@ namespace CalraRen
                 BigPhotoObscure.IsVisible = false;
                 BigPhoto.Source = AddPhoto1.Source;
                 BigPhotoCallToAction.IsVisible = false;
-                IsVisible = true;
+                showViewer = true;
                 CurrentRSVPImageSwipe = 0;
             }
             else if (grid.ClassId == "AddPhoto2")
@@ -160,7 +160,7 @@ namespace CalraRen
                     // These indexes match the positions in RSVPImageList that the swipe handlers
                     // use.
                     CurrentRSVPImageSwipe = 1;
-                    IsVisible = true;
+                    showViewer = true;
                     BigPhoto.Source = AddPhoto2.Source;
                 }
             }
@@ -191,7 +191,7 @@ namespace CalraRen
                         BigPhotoObscure.IsVisible = false;
                     }
                     CurrentRSVPImageSwipe = 2;
-                    IsVisible = true;
+                    showViewer = true;
                     BigPhoto.Source = AddPhoto3.Source;
                 }
             }
@@ -221,7 +221,7 @@ namespace CalraRen
                         BigPhotoObscure.IsVisible = false;
                     }
                     CurrentRSVPImageSwipe = 3;
-                    IsVisible = true;
+                    showViewer = true;
                     BigPhoto.Source = AddPhoto4.Source;
                 }
             }
@@ -251,14 +251,14 @@ namespace CalraRen
                         BigPhotoObscure.IsVisible = false;
                     }
                     CurrentRSVPImageSwipe = 4;
-                    IsVisible = true;
+                    showViewer = true;
                     BigPhoto.Source = AddPhoto5.Source;
                 }
             }
 
             // The frame is shown first. The photo appears 200 ms later, which gives the new source
             // time to load while hidden.
-            if (IsVisible)
+            if (showViewer)
             {
                 BigPicFrameLayout.IsVisible = true;
                 await Task.Delay(200);
