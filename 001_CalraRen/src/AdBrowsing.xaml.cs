@@ -455,22 +455,22 @@ namespace CalraRen
                         //Images
                         await ImageService.Instance.InvalidateCacheEntryAsync(thisRes.ThumbUrl, CacheType.All, true);
 
-                        string IsLocked = "", TempUnlockPics = "";
+                        string LockIcon = "", TempUnlockPics = "";
                         // Owners get no lock icon, and their unlock flag stays empty in MessageID.
                         if (thisRes.Owner)
                         {
-                            IsLocked = "";
+                            LockIcon = "";
                         }
                         else
                         {
                             if (thisRes.ImagesUnlocked)
                             {
-                                IsLocked = "imageunlocked.png";
+                                LockIcon = "imageunlocked.png";
                                 TempUnlockPics = "false";
                             }
                             else
                             {
-                                IsLocked = "imagelock.png";
+                                LockIcon = "imagelock.png";
                                 TempUnlockPics = "true";
                             }
                         }
@@ -494,13 +494,13 @@ namespace CalraRen
                             Bug("thisAdSearchDateStart: " + thisAdSearchDateStart);
                             var thisStartTime = DateTime.Parse(thisAdSearchDateStart);
                             thisStartTime = thisStartTime.ToUniversalTime();
-                            int selH = thisStartTime.Hour;
+                            int slotHour = thisStartTime.Hour;
                             thisStartTime = DateTime.Parse(thisAdSearchDateStart);
                             thisStartTime = thisStartTime.ToUniversalTime();
-                            int selM = thisStartTime.Minute;
-                            if (thisRes.MeetTime.Value.Hour == selH)
+                            int slotMinute = thisStartTime.Minute;
+                            if (thisRes.MeetTime.Value.Hour == slotHour)
                             {
-                                if (thisRes.MeetTime.Value.Minute == selM)
+                                if (thisRes.MeetTime.Value.Minute == slotMinute)
                                 {
                                     // MessageID packs six comma-separated values in a fixed order:
                                     // advert id, user id, photo count, messaged flag, unlock flag,
@@ -513,7 +513,7 @@ namespace CalraRen
                                         Headline = WebUtility.HtmlDecode(thisRes.Headline),
                                         Description = WebUtility.HtmlDecode(thisRes.Description),
                                         AdImage = thisRes.ThumbUrl,
-                                        ImageLocked = IsLocked,
+                                        ImageLocked = LockIcon,
                                         PhotoCount = PhotoCountText,
                                         AdID = thisRes.encAdvertGUID,
                                         MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + IsMessaged + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
@@ -540,7 +540,7 @@ namespace CalraRen
                                 Headline = WebUtility.HtmlDecode(thisRes.Headline),
                                 Description = WebUtility.HtmlDecode(thisRes.Description),
                                 AdImage = thisRes.ThumbUrl,
-                                ImageLocked = IsLocked,
+                                ImageLocked = LockIcon,
                                 PhotoCount = PhotoCountText,
                                 AdID = thisRes.encAdvertGUID,
                                 MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + IsMessaged + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
