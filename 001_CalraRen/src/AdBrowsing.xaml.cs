@@ -381,23 +381,17 @@ namespace CalraRen
                     Bug("Success");
 
                     //Analytics
-                    Dictionary<string, string> anr = new Dictionary<string, string>();
-                    anr.Add("Email - Keyword - Category - LOC", Settings.UserEmail + " - " + 
+                    Dictionary<string, string> searchProperties = new Dictionary<string, string>();
+                    searchProperties.Add("Email - Keyword - Category - LOC", Settings.UserEmail + " - " + 
                         Settings.AdSearchKeyword + " - " + 
                         Settings.AdSearchCategory + " - " + 
                         Math.Round(latToSearchFrom, 4) + "," + 
                         Math.Round(LonToSearchFrom, 4));
 
-                    anr.Add("Searched Keyword", Settings.AdSearchKeyword);
-                    anr.Add("Searched Category", Settings.AdSearchCategory);
+                    searchProperties.Add("Searched Keyword", Settings.AdSearchKeyword);
+                    searchProperties.Add("Searched Category", Settings.AdSearchCategory);
 
-                    Analytics.TrackEvent("Ad Search", anr);
-
-                    Dictionary<string, string> attr = new Dictionary<string, string> {
-                        { "Email", Settings.UserEmail },
-                        { "Location", Math.Round(latToSearchFrom, 4)+","+Math.Round(LonToSearchFrom, 4) },
-                        { "Keyword", Settings.AdSearchKeyword },
-                        { "Category", Settings.AdSearchCategory }};
+                    Analytics.TrackEvent("Ad Search", searchProperties);
 
                     AdListView.ListViewCachingStrategy = Syncfusion.ListView.XForms.ListViewCachingStrategy.RecycleTemplate;
 
@@ -446,49 +440,49 @@ namespace CalraRen
                             TempHostTravelUnlockPics = "false";
                         }
 
-                        string PhoCount = "";
+                        string PhotoCountText = "";
                         // Cnt counts all photos. The badge shows how many there are besides the
                         // thumbnail, so Cnt 4 gives "+3" and Cnt 1 shows nothing.
                         if (thisRes.Cnt == 1)
                         {
-                            PhoCount = "";
+                            PhotoCountText = "";
                         }
                         else
                         {
-                            PhoCount = "+" + (thisRes.Cnt - 1).ToString();
+                            PhotoCountText = "+" + (thisRes.Cnt - 1).ToString();
                         }
 
                         //Images
                         await ImageService.Instance.InvalidateCacheEntryAsync(thisRes.ThumbUrl, CacheType.All, true);
 
-                        string IsLocked = "", TempUnlockPics = "";
+                        string LockIcon = "", TempUnlockPics = "";
                         // Owners get no lock icon, and their unlock flag stays empty in MessageID.
                         if (thisRes.Owner)
                         {
-                            IsLocked = "";
+                            LockIcon = "";
                         }
                         else
                         {
                             if (thisRes.ImagesUnlocked)
                             {
-                                IsLocked = "imageunlocked.png";
+                                LockIcon = "imageunlocked.png";
                                 TempUnlockPics = "false";
                             }
                             else
                             {
-                                IsLocked = "imagelock.png";
+                                LockIcon = "imagelock.png";
                                 TempUnlockPics = "true";
                             }
                         }
 
-                        string AreMsgd = "";
+                        string IsMessaged = "";
                         if (thisRes.MessageCnt > 0)
                         {
-                            AreMsgd = "true";
+                            IsMessaged = "true";
                         }
                         else
                         {
-                            AreMsgd = "false";
+                            IsMessaged = "false";
                         }
 
                         // When a time slot is active, a result is kept only if its MeetTime hour
@@ -500,13 +494,13 @@ namespace CalraRen
                             Bug("thisAdSearchDateStart: " + thisAdSearchDateStart);
                             var thisStartTime = DateTime.Parse(thisAdSearchDateStart);
                             thisStartTime = thisStartTime.ToUniversalTime();
-                            int selH = thisStartTime.Hour;
+                            int slotHour = thisStartTime.Hour;
                             thisStartTime = DateTime.Parse(thisAdSearchDateStart);
                             thisStartTime = thisStartTime.ToUniversalTime();
-                            int selM = thisStartTime.Minute;
-                            if (thisRes.MeetTime.Value.Hour == selH)
+                            int slotMinute = thisStartTime.Minute;
+                            if (thisRes.MeetTime.Value.Hour == slotHour)
                             {
-                                if (thisRes.MeetTime.Value.Minute == selM)
+                                if (thisRes.MeetTime.Value.Minute == slotMinute)
                                 {
                                     // MessageID packs six comma-separated values in a fixed order:
                                     // advert id, user id, photo count, messaged flag, unlock flag,
@@ -519,10 +513,10 @@ namespace CalraRen
                                         Headline = WebUtility.HtmlDecode(thisRes.Headline),
                                         Description = WebUtility.HtmlDecode(thisRes.Description),
                                         AdImage = thisRes.ThumbUrl,
-                                        ImageLocked = IsLocked,
-                                        PhotoCount = PhoCount,
+                                        ImageLocked = LockIcon,
+                                        PhotoCount = PhotoCountText,
                                         AdID = thisRes.encAdvertGUID,
-                                        MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + AreMsgd + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
+                                        MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + IsMessaged + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
                                         IsOnline = thisRes.IsOnline,
                                     });
                                 }
@@ -546,10 +540,10 @@ namespace CalraRen
                                 Headline = WebUtility.HtmlDecode(thisRes.Headline),
                                 Description = WebUtility.HtmlDecode(thisRes.Description),
                                 AdImage = thisRes.ThumbUrl,
-                                ImageLocked = IsLocked,
-                                PhotoCount = PhoCount,
+                                ImageLocked = LockIcon,
+                                PhotoCount = PhotoCountText,
                                 AdID = thisRes.encAdvertGUID,
-                                MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + AreMsgd + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
+                                MessageID = thisRes.encAdvertGUID + "," + thisRes.encUserGUID + "," + thisRes.Cnt + "," + IsMessaged + "," + TempUnlockPics + "," + TempHostTravelUnlockPics,
                                 IsOnline = thisRes.IsOnline,
                             });
                         }
@@ -732,7 +726,6 @@ namespace CalraRen
             // sends the caller into its retry path.
             client.Timeout = TimeSpan.FromSeconds(20);
 
-            string serviceAddress = RequestConstructed;
             HttpContent contentPost = new StringContent(oJson.ToString(), Encoding.UTF8, "application/json");
 
             if (!silent)
@@ -740,7 +733,7 @@ namespace CalraRen
                 Bug("Json Query Length: " + oJson.ToString().Length.ToString());
             }
 
-            HttpResponseMessage response = await client.PostAsync(serviceAddress, contentPost);
+            HttpResponseMessage response = await client.PostAsync(RequestConstructed, contentPost);
             // The response status is not checked. Any body the server sends is returned for the
             // caller to parse.
             return response.Content.ReadAsStringAsync().Result;
@@ -757,8 +750,7 @@ namespace CalraRen
 
                 httpClient.Timeout = TimeSpan.FromSeconds(20);
 
-                string uri = RequestConstructed;
-                HttpResponseMessage httpResponse = await httpClient.GetAsync(uri);
+                HttpResponseMessage httpResponse = await httpClient.GetAsync(RequestConstructed);
 
                 Bug(httpResponse.ToString());
 
@@ -909,7 +901,7 @@ namespace CalraRen
         {
         }
 
-        private async void AdListView_ItemSelected(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
+        private async void AdListView_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             if (!isClicked)
             {

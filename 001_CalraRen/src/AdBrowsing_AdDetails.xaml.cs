@@ -117,7 +117,7 @@ namespace CalraRen
 
             // Set only when the tapped slot holds a real photo. If it stays false, the viewer does
             // not open.
-            bool IsVisible = false;
+            bool showViewer = false;
             //Show Preview Image
             if (grid.ClassId == "AddPhoto1")
             {
@@ -126,7 +126,7 @@ namespace CalraRen
                 BigPhotoObscure.IsVisible = false;
                 BigPhoto.Source = AddPhoto1.Source;
                 BigPhotoCallToAction.IsVisible = false;
-                IsVisible = true;
+                showViewer = true;
                 CurrentRSVPImageSwipe = 0;
             }
             else if (grid.ClassId == "AddPhoto2")
@@ -160,7 +160,7 @@ namespace CalraRen
                     // These indexes match the positions in RSVPImageList that the swipe handlers
                     // use.
                     CurrentRSVPImageSwipe = 1;
-                    IsVisible = true;
+                    showViewer = true;
                     BigPhoto.Source = AddPhoto2.Source;
                 }
             }
@@ -191,7 +191,7 @@ namespace CalraRen
                         BigPhotoObscure.IsVisible = false;
                     }
                     CurrentRSVPImageSwipe = 2;
-                    IsVisible = true;
+                    showViewer = true;
                     BigPhoto.Source = AddPhoto3.Source;
                 }
             }
@@ -221,7 +221,7 @@ namespace CalraRen
                         BigPhotoObscure.IsVisible = false;
                     }
                     CurrentRSVPImageSwipe = 3;
-                    IsVisible = true;
+                    showViewer = true;
                     BigPhoto.Source = AddPhoto4.Source;
                 }
             }
@@ -251,14 +251,14 @@ namespace CalraRen
                         BigPhotoObscure.IsVisible = false;
                     }
                     CurrentRSVPImageSwipe = 4;
-                    IsVisible = true;
+                    showViewer = true;
                     BigPhoto.Source = AddPhoto5.Source;
                 }
             }
 
             // The frame is shown first. The photo appears 200 ms later, which gives the new source
             // time to load while hidden.
-            if (IsVisible)
+            if (showViewer)
             {
                 BigPicFrameLayout.IsVisible = true;
                 await Task.Delay(200);
@@ -328,42 +328,35 @@ namespace CalraRen
 
                 DateTime adDate = DateTime.Parse(adTime.Value.Date.ToString());
                 DateTime today = DateTime.Now.Date;
-                DateTime adT = DateTime.Parse(inputTime);
+                DateTime adDateTime = DateTime.Parse(inputTime);
 
                 Bug("Final Ad Date: " + adDate.ToString());
-                Bug("Final Ad Time: " + adT.TimeOfDay.ToString());
+                Bug("Final Ad Time: " + adDateTime.TimeOfDay.ToString());
                 Bug("Today Date: " + today.ToString() + ", Ad Date: " + adDate.Date.ToString());
-
-                string final = "";
-                string today2 = "";
-                string tom = "";
 
                 //Determine if Today, Tomorrow or Future AD
                 if (today == adDate.Date)
                 {
                     Bug("Ad Is For Today");
-                    today2 = "Today";
                     Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
-                    return "Meet Date: " + today2;
+                    return "Meet Date: Today";
                 }
                 else if ((today.Date.AddDays(-1)) == adDate.Date)
                 {
                     Bug("Ad Is For Yesterday");
-                    final = "Yesterday";
-                    return "Meet Date: " + final;
+                    return "Meet Date: Yesterday";
                 }
                 else if ((today.Date.AddDays(1)) == adDate.Date)
                 {
                     Bug("Ad Is For Tomorrow");
-                    tom = "Tomorrow";
-                    return "Meet Date: " + tom;
+                    return "Meet Date: Tomorrow";
                 }
                 else
                 {
                     Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
                     // The month name is the culture's abbreviation, so the text is 11 characters
                     // only when that name is three letters long.
-                    return "Meet Date: " + adT.Date.ToString("dd-MMM-yyyy");
+                    return "Meet Date: " + adDateTime.Date.ToString("dd-MMM-yyyy");
                 }
             }
             else
@@ -376,40 +369,33 @@ namespace CalraRen
 
                     DateTime adDate = DateTime.Parse(adTime.Value.Date.ToString());
                     DateTime today = DateTime.Now.Date;
-                    DateTime adT = DateTime.Parse(inputTime);
+                    DateTime adDateTime = DateTime.Parse(inputTime);
 
                     Bug("Final Ad Date: " + adDate.ToString());
-                    Bug("Final Ad Time: " + adT.TimeOfDay.ToString());
+                    Bug("Final Ad Time: " + adDateTime.TimeOfDay.ToString());
                     Bug("Today Date: " + today.ToString() + ", Ad Date: " + adDate.Date.ToString());
-
-                    string final = "";
-                    string today2 = "";
-                    string tom = "";
 
                     //Determine if Today, Tomorrow or Future AD
                     if (today == adDate.Date)
                     {
                         Bug("Ad Is For Today");
-                        today2 = "Today";
                         Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
-                        return "Meet Date: " + today2;
+                        return "Meet Date: Today";
                     }
                     else if ((today.Date.AddDays(-1)) == adDate.Date)
                     {
                         Bug("Ad Is For Yesterday");
-                        final = "Yesterday";
-                        return "Meet Date: " + final;
+                        return "Meet Date: Yesterday";
                     }
                     else if ((today.Date.AddDays(1)) == adDate.Date)
                     {
                         Bug("Ad Is For Tomorrow");
-                        tom = "Tomorrow";
-                        return "Meet Date: " + tom;
+                        return "Meet Date: Tomorrow";
                     }
                     else
                     {
                         Bug("Ads Final Date and Time: " + Settings.UserAdDateTime);
-                        return "Meet Date: " + adT.Date.ToString("dd-MMM-yyyy");
+                        return "Meet Date: " + adDateTime.Date.ToString("dd-MMM-yyyy");
                     }
                 }
                 else
@@ -468,7 +454,7 @@ namespace CalraRen
                     {
                         Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]),
                         CachingEnabled = false,
-                        CacheValidity = new TimeSpan(0, 0, 0, 0, 0)
+                        CacheValidity = TimeSpan.Zero
                     };
                 }
                 else
@@ -559,7 +545,7 @@ namespace CalraRen
                     {
                         Uri = new Uri(RSVPImageList[CurrentRSVPImageSwipe]),
                         CachingEnabled = false,
-                        CacheValidity = new TimeSpan(0, 0, 0, 0, 0)
+                        CacheValidity = TimeSpan.Zero
                     };
                 }
                 else
@@ -618,7 +604,7 @@ namespace CalraRen
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new PopupPages.AdMapPage(Settings.AdSearchLat, Settings.AdSearchLon, Settings.AdSearchTempFirstPic), true);
         }
 
-        private void Discard_Button_Clicked(object sender, EventArgs e)
+        private void BackArrow_Tapped(object sender, EventArgs e)
         {
             // Clears the selected listing before leaving the page.
             Settings.UserRequestedAdID = "";
@@ -751,18 +737,18 @@ namespace CalraRen
                     DateTime? selectedDate = localAdTime;
                     // Keeps only listings this user owns whose meet time, in local time, falls on
                     // the same day, month and year as this listing.
-                    foreach (Advert a in searchUserMsgJson.Adverts)
+                    foreach (Advert advert in searchUserMsgJson.Adverts)
                     {
-                        if (a.Owner)
+                        if (advert.Owner)
                         {
-                            DateTime adDate = a.MeetTime.ToLocalTime();
+                            DateTime adDate = advert.MeetTime.ToLocalTime();
                             if (selectedDate.Value.Day == adDate.Day)
                             {
                                 if (selectedDate.Value.Month == adDate.Month)
                                 {
                                     if (selectedDate.Value.Year == adDate.Year)
                                     {
-                                        tempGuids.Add(a.EncAdvertGuid);
+                                        tempGuids.Add(advert.EncAdvertGuid);
                                     }
                                 }
                             }
@@ -901,9 +887,9 @@ namespace CalraRen
 
             try
             {
-                AdDetailsObject activateAdObjJson = JsonConvert.DeserializeObject<AdDetailsObject>(response);
-                string status = activateAdObjJson.Status;
-                string procname = activateAdObjJson.ProcName;
+                AdDetailsObject deactivateAdObjJson = JsonConvert.DeserializeObject<AdDetailsObject>(response);
+                string status = deactivateAdObjJson.Status;
+                string procname = deactivateAdObjJson.ProcName;
 
                 Bug("Server Response: " + status);
                 Bug("Server Response: " + procname);
@@ -977,9 +963,9 @@ namespace CalraRen
 
             try
             {
-                AdDetailsObject activateAdObjJson = JsonConvert.DeserializeObject<AdDetailsObject>(response);
-                string status = activateAdObjJson.Status;
-                string procname = activateAdObjJson.ProcName;
+                AdDetailsObject deleteAdObjJson = JsonConvert.DeserializeObject<AdDetailsObject>(response);
+                string status = deleteAdObjJson.Status;
+                string procname = deleteAdObjJson.ProcName;
 
                 Bug("Server Response: " + status);
                 Bug("Server Response: " + procname);
@@ -1074,10 +1060,10 @@ namespace CalraRen
             string localPath = Path.Combine(path, filename);
             Settings.AdSearchTempFirstPic = localPath;
 
-            List<FFImageLoading.Work.ITransformation> tran;
+            List<FFImageLoading.Work.ITransformation> transformations;
             if (IsHost)
             {
-                tran = new List<FFImageLoading.Work.ITransformation>
+                transformations = new List<FFImageLoading.Work.ITransformation>
                 {
                     new CircleTransformation(45, "#CC2326"),
                     new CircleTransformation(1, "#ff0000"),
@@ -1085,7 +1071,7 @@ namespace CalraRen
             }
             else
             {
-                tran = new List<FFImageLoading.Work.ITransformation>
+                transformations = new List<FFImageLoading.Work.ITransformation>
                 {
                     new CircleTransformation(45, "#F8F8F8"),
                     new CircleTransformation(1, "#FF0000"),
@@ -1095,7 +1081,7 @@ namespace CalraRen
             //Save First Image as Circle
             var stream = await FFImageLoading.ImageService.Instance
                 .LoadUrl(imageURL)
-                .Transform(tran)
+                .Transform(transformations)
                 .AsPNGStreamAsync();
 
             //Converts stream to byteArray

@@ -66,7 +66,7 @@ namespace CalraRen.PopupPages
         /// Both the "Hide Map" header grid and its hidden arrow call this. Background taps don't
         /// close the popup, so this is the way out.
         /// </summary>
-        async void Discard_Button_Clicked(object sender, EventArgs e)
+        async void HideMap_Tapped(object sender, EventArgs e)
         {
             await PopupNavigation.Instance.PopAsync();
         }
@@ -76,16 +76,7 @@ namespace CalraRen.PopupPages
         /// </summary>
         void ChooseLocation_MyLocation_Tapped(object sender, EventArgs e)
         {
-            var currentCoordinates = new Position(lat, lng);
-
-            var pinLocation = new Position(currentCoordinates.Latitude, currentCoordinates.Longitude);
-            var pingAddress = new Pin
-            {
-                Type = PinType.Place,
-                Position = pinLocation,
-                Label = "",
-                Address = ""
-            };
+            var pinLocation = new Position(lat, lng);
 
             customMap.Circle = new CustomCircleStatic
             {

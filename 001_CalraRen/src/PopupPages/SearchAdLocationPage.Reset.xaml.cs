@@ -10,7 +10,7 @@ namespace CalraRen.PopupPages
 {
     public partial class SearchAdLocationPage : PopupPage
     {
-        private async void tap_Tapped(object sender, EventArgs e)
+        private async void ShowLastLocation_Tapped(object sender, EventArgs e)
         {
             try
             {
@@ -22,18 +22,10 @@ namespace CalraRen.PopupPages
                 var lastLocation = new Location(double.Parse(Settings.LastPositionLatitude), double.Parse(Settings.LastPositionLongitude));
                 if (lastLocation != null)
                 {
-                    var googlePosition = new Position(lastLocation.Latitude, lastLocation.Longitude);
-
-                    var LastClickPin = new Pin
-                    {
-                        Type = PinType.Place,
-                        Position = googlePosition,
-                        Label = "",
-                        Address = "",
-                    };
+                    var lastPosition = new Position(lastLocation.Latitude, lastLocation.Longitude);
 
                     // Centres the map on the saved position with a 500 m radius around it.
-                    customMap.MoveToRegion(MapSpan.FromCenterAndRadius(googlePosition, Distance.FromMeters(500)));
+                    customMap.MoveToRegion(MapSpan.FromCenterAndRadius(lastPosition, Distance.FromMeters(500)));
 
                 }
             }
