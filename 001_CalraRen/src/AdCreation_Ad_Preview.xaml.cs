@@ -38,7 +38,7 @@ namespace CalraRen
             HostOrTravelImage.Source = Settings.UserHostOrTravel == "Host" ? "house.png" : "legs.png";
             AdDescriptionLabel.Text = Settings.UserAdDescription;
             ShowAdTime();
-            AdNearPostalCodeLabel.Text = GetTimeTillAd();
+            AdNearPostalCodeLabel.Text = GetMeetTime();
             LoadSavedPhotosAsync();
             SaveCircularImage(Settings.UserHostOrTravel == "Host");
         }
@@ -74,7 +74,7 @@ namespace CalraRen
             JArray images = new JArray();
             try
             {
-                GetTimeTillAd();
+                GetMeetTime();
                 json.Add("MeetTime", DateTime.Parse(Settings.UserAdDateTime).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
                 for (int i = 1; i < 6; i++)
                 {
@@ -410,7 +410,7 @@ namespace CalraRen
         /// result is written back into Settings, so later reads see the trimmed value.
         /// UserAdDateTime is also stored as a side effect.
         /// </summary>
-        private string GetTimeTillAd()
+        private string GetMeetTime()
         {
             try
             {

@@ -563,7 +563,7 @@ namespace CalraRen
 
 
 
-                    AdNearPostalCodeLabel.Text = GetTimeTillAd(OffsetTime);
+                    AdNearPostalCodeLabel.Text = GetMeetTime(OffsetTime);
 
                     // System.Timers fires on a pool thread, so the label update is marshalled to
                     // the main thread. The countdown refreshes once a second.
@@ -571,7 +571,7 @@ namespace CalraRen
                     TimeTillAd_Timer.Elapsed += (sender, e) => {
 
                         Device.BeginInvokeOnMainThread(() => {
-                            AdNearPostalCodeLabel.Text = GetTimeTillAd(OffsetTime);
+                            AdNearPostalCodeLabel.Text = GetMeetTime(OffsetTime);
                         });
                     };
 
@@ -975,7 +975,7 @@ namespace CalraRen
 
         private string ConvertToLB(double kg) => HelperMethods.Instance.ConvertToLB(kg);
 
-        private string GetTimeTillAd(DateTime adTime)
+        private string GetMeetTime(DateTime adTime)
         {
             return "Meet Time: " + (openTime ? "Open" : adTime.ToString("h:mmtt", System.Globalization.CultureInfo.InvariantCulture).ToLower());
         }

@@ -36,7 +36,7 @@ namespace CalraRen
             HostOrTravelImage.Source = Settings.Edit_UserHostOrTravel == "Host" ? "house.png" : "legs.png";
             AdDescriptionLabel.Text = Settings.Edit_UserAdDescription;
             ShowAdTime();
-            AdNearPostalCodeLabel.Text = GetTimeTillAd();
+            AdNearPostalCodeLabel.Text = GetMeetTime();
             string[] photos = { Settings.Edit_PhotoToAdd1, Settings.Edit_PhotoToAdd2, Settings.Edit_PhotoToAdd3, Settings.Edit_PhotoToAdd4, Settings.Edit_PhotoToAdd5 };
             for (int i = 0; i < 5; i++)
             {
@@ -899,7 +899,7 @@ namespace CalraRen
             }
         }
 
-        private string GetTimeTillAd()
+        private string GetMeetTime()
         {
             if (!Settings.OpenTime)
             {

@@ -119,7 +119,7 @@ namespace CalraRen.Droid
                 Bug("GetAlt: " + getAltitude(y).ToString());
                 // When the search location was chosen by a click, the stored centre and zoomLevel
                 // are not changed.
-                if (!CalraRen.Helper.Constants.isCLickSearchLocation)
+                if (!CalraRen.Helper.Constants.isClickSearchLocation)
                 {
                     CalraRen.Helper.Constants.currentLat = NativeMap.CameraPosition.Target.Latitude;
                     CalraRen.Helper.Constants.currentLong = NativeMap.CameraPosition.Target.Longitude;

@@ -14,7 +14,7 @@ namespace CalraRen.Droid
         /// never holds the file open. Because the method is async void, callers cannot await it or
         /// catch its exceptions.
         /// </summary>
-        public async void RetriveImageFromLocation(string location,CachedImage image)
+        public async void RetrieveImageFromLocation(string location,CachedImage image)
         {
             var memoryStream = new MemoryStream();
             using (var fileStream = File.OpenRead(location))

@@ -4,6 +4,6 @@ namespace CalraRen
 {
     public interface IDependency
     {
-        void RetriveImageFromLocation(string location, CachedImage image);
+        void RetrieveImageFromLocation(string location, CachedImage image);
     }
 }

@@ -30,6 +30,6 @@ namespace CalraRen.Helper
         public static double currentLat;
         public static double currentLong;
         public static double zoomLevel;
-        public static bool isCLickSearchLocation;
+        public static bool isClickSearchLocation;
     }
 }
