@@ -52,8 +52,6 @@ namespace CalraRen.Droid
             base.OnCreate(savedInstanceState);
             Xamarin.Forms.Forms.Init(this, savedInstanceState);
 
-            float density = Resources.DisplayMetrics.Density;
-
             // Sizes in dp are pixels / density. Example: 1080 px at density 2.625 gives 411.
             App.ScreenHeight = (int)(Resources.DisplayMetrics.HeightPixels / Resources.DisplayMetrics.Density);
             App.ScreenWidth = (int)(Resources.DisplayMetrics.WidthPixels / Resources.DisplayMetrics.Density);
@@ -100,7 +98,7 @@ namespace CalraRen.Droid
             // that arrive while it is running.
             FirebasePushNotificationManager.ProcessIntent(this, Intent,true);
 
-            initFirebase();
+            InitFirebase();
 
            
             Bundle extras = Intent.Extras;
@@ -137,10 +135,10 @@ namespace CalraRen.Droid
             }
         }
 
-        private void initFirebase()
+        private void InitFirebase()
         {
             //Create Notification Chanel
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 FirebasePushNotificationManager.DefaultNotificationChannelId = "FirebasePushNotificationChannel";
                 FirebasePushNotificationManager.DefaultNotificationChannelName = "General";
