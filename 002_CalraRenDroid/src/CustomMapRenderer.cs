@@ -30,9 +30,7 @@ namespace CalraRen.Droid
         protected override void OnElementChanged(global::Xamarin.Forms.Platform.Android.ElementChangedEventArgs<global::Xamarin.Forms.Maps.Map> e)
         {
             base.OnElementChanged(e);
-            var oldPins = e.OldElement;
-            var newPins = e.NewElement;
-            if (newPins != null)
+            if (e.NewElement != null)
             {
                 var formsMap = (CustomMap)e.NewElement;
                 // The circle must be read here, before GetMapAsync, because OnMapReady uses it.
@@ -53,7 +51,7 @@ namespace CalraRen.Droid
             // the CameraIdle handler below is still attached.
             try
             {
-                // Zoom is capped at 18. This also bounds the smallest radius getAltitude can
+                // Zoom is capped at 18. This also bounds the smallest radius GetAltitude can
                 // produce.
                 NativeMap.SetMaxZoomPreference(18f);
                 var circleOptions = new CircleOptions();
@@ -74,10 +72,10 @@ namespace CalraRen.Droid
                                   
             // CameraIdle fires once after each pan or zoom ends, not continuously while the map
             // moves. This handler therefore runs only when the map is at rest.
-            NativeMap.CameraIdle += NativeMap_CameraMove;
+            NativeMap.CameraIdle += NativeMap_CameraIdle;
         }
 
-        void NativeMap_CameraMove(object sender, EventArgs e)
+        void NativeMap_CameraIdle(object sender, EventArgs e)
         { 
             try
             {
@@ -109,14 +107,13 @@ namespace CalraRen.Droid
                 }
                 NativeMap.AddMarker(marker);
 
-                float y = NativeMap.CameraPosition.Zoom;
+                float zoom = NativeMap.CameraPosition.Zoom;
 
-                // The radius is derived from the zoom level. At zoom 10 getAltitude gives about
+                // The radius is derived from the zoom level. At zoom 10 GetAltitude gives about
                 // 31,328, and each further zoom step halves it.
-                float altitude = getAltitude(y);
-                float finalradius = altitude;
-                Bug("Android MapAlt: " + y.ToString() + " Final Radius: " + finalradius.ToString());
-                Bug("GetAlt: " + getAltitude(y).ToString());
+                float altitude = GetAltitude(zoom);
+                Bug("Android MapAlt: " + zoom.ToString() + " Final Radius: " + altitude.ToString());
+                Bug("GetAlt: " + GetAltitude(zoom).ToString());
                 // When the search location was chosen by a click, the stored centre and zoomLevel
                 // are not changed.
                 if (!CalraRen.Helper.Constants.isClickSearchLocation)
@@ -164,7 +161,7 @@ namespace CalraRen.Droid
                     double maxradius = 75000;
                     Settings.AdSearchFromLat = latlng.Latitude;
                     Settings.AdSearchFromLon = latlng.Longitude;
-                    if (finalradius / 2 > maxradius)
+                    if (altitude / 2 > maxradius)
                     {
                         circleOptions.InvokeCenter(latlng);
                         circleOptions.InvokeRadius(maxradius);
@@ -173,8 +170,8 @@ namespace CalraRen.Droid
                     else
                     {
                         circleOptions.InvokeCenter(latlng);
-                        circleOptions.InvokeRadius(finalradius / 2);
-                        Settings.AdSearchAdsInRadius = (finalradius / 2) / 1000;
+                        circleOptions.InvokeRadius(altitude / 2);
+                        Settings.AdSearchAdsInRadius = (altitude / 2) / 1000;
                     }
                 }
                 else
@@ -182,8 +179,8 @@ namespace CalraRen.Droid
                     // Outside search mode, half the altitude becomes the user's ad radius. At zoom
                     // 10 that is about 15,664.
                     circleOptions.InvokeCenter(latlng);
-                    circleOptions.InvokeRadius(finalradius/2);
-                    Settings.UserAdRadius = finalradius/2;
+                    circleOptions.InvokeRadius(altitude/2);
+                    Settings.UserAdRadius = altitude/2;
                 }               
                 NativeMap.AddCircle(circleOptions);
             }
@@ -206,7 +203,7 @@ namespace CalraRen.Droid
         /// Example: zoom 10 gives 28,889.5 × 1.0844 ≈ 31,328. The result is a float, so the
         /// precision of the double arithmetic is reduced.
         /// </summary>
-        public float getAltitude(float mapzoom)
+        public float GetAltitude(float mapzoom)
         {
             float x = (float)(0.05 * (5.916575505E8 / Java.Lang.Math.Pow(2, mapzoom - 1f) / 2f));
             x = x * ((float)Java.Lang.Math.Cos(Java.Lang.Math.ToRadians(42.681)) / (float)Java.Lang.Math.Sin(Java.Lang.Math.ToRadians(42.681)));
@@ -232,11 +229,8 @@ namespace CalraRen.Droid
         {
             base.OnElementChanged(e);
 
-            var oldPins = e.OldElement;
-            var newPins = e.NewElement;
-            if (newPins != null)
+            if (e.NewElement != null)
             {
-                var formsMap = (CustomMapStatic)e.NewElement;
                 Control.GetMapAsync(this);
             }
         }
@@ -273,7 +267,7 @@ namespace CalraRen.Droid
                 circleOptions.InvokeCenter(new Android.Gms.Maps.Model.LatLng(circle.Position.Latitude, circle.Position.Longitude));
                 circleOptions.InvokeRadius(rad);
                 circleOptions.InvokeFillColor(0x66FF0000);
-                circleOptions.InvokeStrokeColor(0x66C90707); ;
+                circleOptions.InvokeStrokeColor(0x66C90707);
                 circleOptions.InvokeStrokeWidth(1);
                 NativeMap.AddCircle(circleOptions);
             }
@@ -281,10 +275,10 @@ namespace CalraRen.Droid
             {               
             }
 
-            NativeMap.CameraIdle += NativeMap_CameraMove;
+            NativeMap.CameraIdle += NativeMap_CameraIdle;
         }
 
-        void NativeMap_CameraMove(object sender, EventArgs e)
+        void NativeMap_CameraIdle(object sender, EventArgs e)
         {
             double lat = 0;
             double lon = 0;
@@ -328,11 +322,11 @@ namespace CalraRen.Droid
             }          
 
             NativeMap.AddMarker(marker);
-            float y = NativeMap.CameraPosition.Zoom;
+            float zoom = NativeMap.CameraPosition.Zoom;
 
-            float altitude = getAltitude(y);
-            Bug("Android MapAlt: " + y.ToString() + " Final Radius: " + altitude.ToString());
-            Bug("GetAlt: " + getAltitude(y).ToString());
+            float altitude = GetAltitude(zoom);
+            Bug("Android MapAlt: " + zoom.ToString() + " Final Radius: " + altitude.ToString());
+            Bug("GetAlt: " + GetAltitude(zoom).ToString());
 
             var circleOptions = new CircleOptions();
             circleOptions.InvokeCenter(latlng);
@@ -358,7 +352,7 @@ namespace CalraRen.Droid
             System.Console.WriteLine(msg);
         }
 
-        public float getAltitude(float mapzoom)
+        public float GetAltitude(float mapzoom)
         {
             float x = (float)(0.05 * (5.916575505E8 / Java.Lang.Math.Pow(2, mapzoom - 1f) / 2f));
             x = x * ((float)Java.Lang.Math.Cos(Java.Lang.Math.ToRadians(42.681)) / (float)Java.Lang.Math.Sin(Java.Lang.Math.ToRadians(42.681)));
@@ -384,9 +378,7 @@ namespace CalraRen.Droid
         {
             base.OnElementChanged(e);
 
-            var oldPins = e.OldElement;
-            var newPins = e.NewElement;
-            if (newPins != null)
+            if (e.NewElement != null)
             {
                 var formsMap = (CustomMapUnMove)e.NewElement;
                 customPins = formsMap.CustomPins;
@@ -605,7 +597,6 @@ namespace CalraRen.Droid
 
         private CustomPinUnMove GetCustomPin(Marker annotation)
         {
-            var position = new Position(annotation.Position.Latitude, annotation.Position.Longitude);
             foreach (var pin in customPins)
             {
                 return pin;
